@@ -1,0 +1,9 @@
+namespace VeltaZa
+{
+    /// <summary>
+    /// Formconfig class that contains the form config.
+    /// </summary>
+    public class FormConfig
+    {
+    }
+}
