@@ -7,7 +7,7 @@ namespace Welbeza.Widgets.RalleTra
     using System.Web;
     using System.Web.UI;
     using System.Web.UI.WebControls;
-    using Welbeza.Widgets.WidgetCommon;
+    using Welbeza.Widgets.Base;
 
     /// <summary>
     /// Asset Services Universal Widgets for Estimate.
