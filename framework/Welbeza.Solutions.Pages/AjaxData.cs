@@ -18,5 +18,36 @@ namespace Welbeza.Solutions.Pages
             sbExecuteJavaScript.Append(strJavaScript).Append(";");
         }
         #endregion
+
+        #region WriteExecuteJavaScript
+        /// <summary>
+        /// Sets the JavaScript executed on the client after the answer, replacing what was added before.
+        /// </summary>
+        public void WriteExecuteJavaScript(string strJavaScript)
+        {
+            sbExecuteJavaScript.Length = 0;
+            AppendExecuteJavaScript(strJavaScript);
+        }
+
+        /// <summary>The JavaScript statements collected for the client.</summary>
+        public string ExecuteJavaScript
+        {
+            get { return sbExecuteJavaScript.ToString(); }
+        }
+        #endregion
+
+        #region DoSubmitForAllControls
+        private bool m_DoSubmitForAllControls = true;
+
+        /// <summary>
+        /// True when the request submits the whole page (every control is rendered again);
+        /// false during a partial Ajax update, where scripts go through ExecuteJavaScript.
+        /// </summary>
+        public bool DoSubmitForAllControls
+        {
+            get { return m_DoSubmitForAllControls; }
+            set { m_DoSubmitForAllControls = value; }
+        }
+        #endregion
     }
 }

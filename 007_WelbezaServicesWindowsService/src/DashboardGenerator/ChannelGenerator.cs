@@ -128,9 +128,8 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator
                 //if not then send the unchained data
                 TD.Cachemanger.GetChannelUniqueID(DashboardID, PageID, ChannelID, ref TD.InputData.Standardparameters, out UniqueID);
                 // Naming the pool thread after the channel makes it identifiable in traces;
-                // setting Name a second time on the same thread throws InvalidOperationException,
-                // which the outer catch reports.
-                Thread.CurrentThread.Name = UniqueID;
+                // a thread's Name can be set only once, so a reused pool thread keeps its first name.
+                if (Thread.CurrentThread.Name == null) Thread.CurrentThread.Name = UniqueID;
 
                 ErrorMessage = TD.Cachemanger.GetUserChannelDetailsbyID(DashboardID, PageID, ChannelID, out ChannelDetails, out ChannelDefNode,
                     ref TD.InputData.Standardparameters);

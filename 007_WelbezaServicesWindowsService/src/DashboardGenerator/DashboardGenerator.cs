@@ -101,7 +101,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator
                     MyThreadContextData.Cachemanger.GetDashboardUniqueID(DashboardID, ref MyThreadContextData.InputData.Standardparameters, out DashboardUniqueCountID);
                     // On .NET Framework a thread's Name can be set only once. Naming it with the
                     // unique ID ties trace output to this dashboard.
-                    System.Threading.Thread.CurrentThread.Name = DashboardUniqueCountID;
+                    if (System.Threading.Thread.CurrentThread.Name == null) System.Threading.Thread.CurrentThread.Name = DashboardUniqueCountID;
 
                     // SelectedPageID is reset so that in the DEFAULT/ALL branch it holds only a
                     // real default page ID, or null.

@@ -80,9 +80,9 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator
 
                 //first try the page CACHE
                 MyThreadContextData.Cachemanger.GetPageUniqueID(DashboardID, PageID, ref MyThreadContextData.InputData.Standardparameters, out UniqueID);
-                // The pool thread is renamed after the page's unique ID for tracing, replacing the
-                // name the server gave it.
-                Thread.CurrentThread.Name = UniqueID;
+                // The pool thread is named after the page's unique ID for tracing; a thread's Name
+                // can be set only once, so a reused pool thread keeps its first name.
+                if (Thread.CurrentThread.Name == null) Thread.CurrentThread.Name = UniqueID;
 
                 ErrorXml = MyThreadContextData.Cachemanger.GetUserPageDetailsbyID(DashboardID, PageID, out PageXMLNode, ref MyThreadContextData.InputData.Standardparameters);
                 if (ErrorXml != null)

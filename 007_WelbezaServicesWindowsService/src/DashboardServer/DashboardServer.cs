@@ -145,10 +145,9 @@ namespace Welbeza.Services.WindowsService.DashboardServer
                 // The first argument is the input capacity: three named entries plus the standard
                 // session, user, tenant and language values.
                 InputData = new InputParameters(10, SessionID, UserID, TenantName, Language);
-                // The pool thread is renamed for diagnostics. Setting Name a second time on the
-                // same thread throws InvalidOperationException, which the catch below turns into
-                // error XML.
-                Thread.CurrentThread.Name = "GenerateDashboard_" + PageToGenerate;
+                // The pool thread is named for diagnostics. A thread's Name can be set only once,
+                // so a connection thread serving a further call keeps its first name.
+                if (Thread.CurrentThread.Name == null) Thread.CurrentThread.Name = "GenerateDashboard_" + PageToGenerate;
                 InputData.Add("DashboardName", DashboardName);
                 InputData.Add("PageToGenerate", PageToGenerate);
                 InputData.Add("AdditionalInfo", AdditionalInfo);
@@ -227,7 +226,7 @@ namespace Welbeza.Services.WindowsService.DashboardServer
                 {
                     DashboardID = "NULL";
                 }
-                Thread.CurrentThread.Name = "GenerateDashboardPage_" + DashboardID + "_" + PageID;
+                if (Thread.CurrentThread.Name == null) Thread.CurrentThread.Name = "GenerateDashboardPage_" + DashboardID + "_" + PageID;
                 InputData.Add("DashboardID", DashboardID);
                 InputData.Add("PageID", PageID);
                 InputData.Add("AdditionalInfo", AdditionalInfo);
@@ -302,7 +301,7 @@ namespace Welbeza.Services.WindowsService.DashboardServer
                     PageID = "NULL";
                 }
 
-                Thread.CurrentThread.Name = "GenerateDashboardChannel_" + DashboardID + "_" + PageID + "_" + ChannelID;
+                if (Thread.CurrentThread.Name == null) Thread.CurrentThread.Name = "GenerateDashboardChannel_" + DashboardID + "_" + PageID + "_" + ChannelID;
 
                 MyThreadContextData = new GeneratorThreadContextData(InputData, 10, ref CacheManagerObj);
 

@@ -1,0 +1,10 @@
+namespace Welbeza
+{
+    /// <summary>Priority of a notification channel message.</summary>
+    public enum PriorityType
+    {
+        Low,
+        Normal,
+        High
+    }
+}

@@ -1,0 +1,142 @@
+// Stand-in for the form facade (assembly CommonFacadeExtension): reads a form configuration
+// (FORMCONFIGURATION with TARGETOBJECT and FIELDLIST/FIELD/FIELDNAME), builds the search that reads the
+// form's fields and the form input XML from its answer. Configuration: ConfigurationXML (XML text or
+// a file path), else install/<tenant>/<solution>/Configuration/Forms/<FormName>.xml.
+#region Using
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Security;
+using System.Text;
+using System.Xml;
+using Welbeza.AppServer;
+#endregion
+
+namespace Welbeza.Solutions.Facade.CommonFacade
+{
+    /// <summary>An object associated with the form's data (type, ID, relation).</summary>
+    public class ObjectInfo
+    {
+        public string ObjectType;
+        public string ObjectID;
+        public string RelationName;
+    }
+
+    public class FormFacade
+    {
+        #region Properties
+        public string FormName { get; set; }
+        public string SessionID { get; set; }
+        public string UserID { get; set; }
+        public string TenantName { get; set; }
+        public string SolutionName { get; set; }
+        public string WidgetName { get; set; }
+        public string CurrentLanguage { get; set; }
+        public string ConfigurationXML { get; set; }
+        public bool ShowConfiguredFields { get; set; }
+        #endregion
+
+        public FormFacade() { }
+
+        public FormFacade(string SessionID, string UserID, string TenantName, string CurrentLanguage)
+        {
+            this.SessionID = SessionID;
+            this.UserID = UserID;
+            this.TenantName = TenantName;
+            this.CurrentLanguage = CurrentLanguage;
+        }
+
+        #region Configuration
+        private XmlDocument LoadConfiguration()
+        {
+            XmlDocument xmlDoc = new XmlDocument();
+            xmlDoc.XmlResolver = null;
+            if (!string.IsNullOrEmpty(ConfigurationXML) && ConfigurationXML.TrimStart().StartsWith("<"))
+                xmlDoc.LoadXml(ConfigurationXML);
+            else if (!string.IsNullOrEmpty(ConfigurationXML) && File.Exists(ConfigurationXML))
+                xmlDoc.Load(ConfigurationXML);
+            else
+                xmlDoc.Load(Path.Combine(EntityStore.TenantFolder(TenantName), Path.Combine(SolutionName ?? "",
+                    Path.Combine("Configuration", Path.Combine("Forms", FormName + ".xml")))));
+            return xmlDoc;
+        }
+
+        private static string TargetObject(XmlDocument Configuration)
+        {
+            XmlNode xmlTarget = Configuration.SelectSingleNode("descendant::TARGETOBJECT");
+            return xmlTarget == null ? "WORKFLOWPROCESS" : xmlTarget.InnerText.Trim();
+        }
+
+        private static List<string> Fields(XmlDocument Configuration)
+        {
+            List<string> lst_Fields = new List<string>();
+            foreach (XmlNode xmlField in Configuration.SelectNodes("descendant::FIELDLIST/FIELD/FIELDNAME"))
+                if (!lst_Fields.Contains(xmlField.InnerText.Trim())) lst_Fields.Add(xmlField.InnerText.Trim());
+            return lst_Fields;
+        }
+        #endregion
+
+        #region Methods
+        /// <summary>The SEARCH over the form's target object and the list of its fields (FIELDLIST/FIELDNAME).</summary>
+        public string GetSearchAndFieldCollectionXML(out string SearchConfigXML, out string AttributesListXML)
+        {
+            SearchConfigXML = AttributesListXML = null;
+            XmlDocument xmlConfig;
+            try { xmlConfig = LoadConfiguration(); }
+            catch (Exception ex) { return EntityStore.ErrorXML("FORM_CONFIGURATION_NOT_FOUND", ex.Message); }
+            string str_Search;
+            GetHierarchicalSearchXML("EDIT", out str_Search);
+            SearchConfigXML = str_Search;
+            StringBuilder sb_Fields = new StringBuilder("<FIELDLIST TARGETOBJECT=\"" + SecurityElement.Escape(TargetObject(xmlConfig)) + "\">");
+            foreach (string str_Field in Fields(xmlConfig))
+                sb_Fields.Append("<FIELDNAME>" + SecurityElement.Escape(str_Field) + "</FIELDNAME>");
+            AttributesListXML = sb_Fields.Append("</FIELDLIST>").ToString();
+            return null;
+        }
+
+        /// <summary>An empty data record of the fields (a new object).</summary>
+        public string CreateDataXML(string AttributesListXML, out string DataXML)
+        {
+            DataXML = null;
+            XmlDocument xmlFields = new XmlDocument();
+            xmlFields.LoadXml(AttributesListXML);
+            string str_Target = xmlFields.DocumentElement.GetAttribute("TARGETOBJECT");
+            StringBuilder sb_Data = new StringBuilder("<" + str_Target + "COLLECTION><" + str_Target + ">");
+            foreach (XmlNode xmlField in xmlFields.SelectNodes("FIELDLIST/FIELDNAME"))
+                sb_Data.Append("<" + xmlField.InnerText + "/>");
+            DataXML = sb_Data.Append("</" + str_Target + "></" + str_Target + "COLLECTION>").ToString();
+            return null;
+        }
+
+        /// <summary>The hierarchical SEARCH selecting the form's fields of its target object.</summary>
+        public string GetHierarchicalSearchXML(string Mode, out string SearchXML)
+        {
+            SearchXML = null;
+            XmlDocument xmlConfig;
+            try { xmlConfig = LoadConfiguration(); }
+            catch (Exception ex) { return EntityStore.ErrorXML("FORM_CONFIGURATION_NOT_FOUND", ex.Message); }
+            StringBuilder sb_Search = new StringBuilder("<SEARCH><TARGETOBJECT>" + SecurityElement.Escape(TargetObject(xmlConfig)) + "</TARGETOBJECT><TARGETENTITY><SELECTLIST>");
+            foreach (string str_Field in Fields(xmlConfig))
+                sb_Search.Append("<EXPRESSION><FIELDNAME>" + SecurityElement.Escape(str_Field) + "</FIELDNAME><ALIAS>" + SecurityElement.Escape(str_Field) + "</ALIAS></EXPRESSION>");
+            SearchXML = sb_Search.Append("</SELECTLIST></TARGETENTITY></SEARCH>").ToString();
+            return null;
+        }
+
+        /// <summary>The form input (FORMINPUT with the form name, mode and the first data record).</summary>
+        public string GetFormInputXML(string Mode, string DataXML, out string FormInputXML, out List<ObjectInfo> ObjectAssociations)
+        {
+            FormInputXML = null;
+            ObjectAssociations = new List<ObjectInfo>();
+            if (string.IsNullOrEmpty(DataXML))
+                return EntityStore.ErrorXML("FORM_NO_DATA", "The form has no data.");
+            XmlDocument xmlData = new XmlDocument();
+            xmlData.XmlResolver = null;
+            xmlData.LoadXml(DataXML);
+            XmlNode xmlRecord = xmlData.DocumentElement.SelectSingleNode("*");
+            FormInputXML = "<FORMINPUT FORMNAME=\"" + SecurityElement.Escape(FormName) + "\" MODE=\"" + SecurityElement.Escape(Mode) + "\">"
+                + (xmlRecord == null ? "" : xmlRecord.OuterXml) + "</FORMINPUT>";
+            return null;
+        }
+        #endregion
+    }
+}

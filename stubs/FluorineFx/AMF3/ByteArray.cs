@@ -1,0 +1,20 @@
+// Stand-in for FluorineFx's AMF3 ByteArray (FluorineFx is not served): a byte buffer passed to and from
+// remoting services.
+using System;
+using System.IO;
+
+namespace FluorineFx.AMF3
+{
+    public class ByteArray
+    {
+        private MemoryStream m_Stream;
+
+        public ByteArray() { m_Stream = new MemoryStream(); }
+
+        public ByteArray(byte[] Bytes) { m_Stream = new MemoryStream(); m_Stream.Write(Bytes, 0, Bytes.Length); m_Stream.Position = 0; }
+
+        public uint Length { get { return (uint)m_Stream.Length; } }
+
+        public byte[] ToArray() { return m_Stream.ToArray(); }
+    }
+}

@@ -1,0 +1,188 @@
+// Stand-in for the project-management facade of the application server (PMFacadeClass): process
+// definitions, processes, unique IDs, vaults/sections and facet types, answered from the one in-memory
+// entity store (stubs/AppServer/EntityStore.cs). Day/minute conversion uses the tenant's
+// CONFIGURATION/DATECALCULATION/WORKINGHOURS (8 when absent).
+#region Using
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Xml;
+using Welbeza.AppServer;
+#endregion
+
+namespace Welbeza.Solutions.Facade.PMFacade
+{
+    public class PMFacadeClass
+    {
+        #region Declarations
+        private string m_SessionID;
+        private string m_UserID;
+        private string m_TenantName;
+        private string m_Language;
+        #endregion
+
+        #region Constructor
+        public PMFacadeClass(string SessionID, string UserID, string TenantName, string Language)
+        {
+            m_SessionID = SessionID;
+            m_UserID = UserID;
+            m_TenantName = TenantName;
+            m_Language = Language;
+        }
+        #endregion
+
+        private EntityStore Store
+        {
+            get { return EntityStore.ForTenant(m_TenantName); }
+        }
+
+        #region Working time
+        /// <summary>The tenant's working hours per day (CONFIGURATION/DATECALCULATION/WORKINGHOURS), 8 by default.</summary>
+        public static long WorkingHours(string TenantName)
+        {
+            long lng_Hours = 8;
+            string str_File = Path.Combine(EntityStore.TenantFolder(TenantName ?? "DemoTenant"), Path.Combine("Configuration", "TenantSettings.xml"));
+            if (File.Exists(str_File))
+            {
+                XmlDocument xmlDoc = new XmlDocument();
+                xmlDoc.Load(str_File);
+                XmlNode xmlNode = xmlDoc.SelectSingleNode("CONFIGURATION/DATECALCULATION/WORKINGHOURS");
+                if (xmlNode != null && long.TryParse(xmlNode.InnerText.Trim(), out lng_Hours) && lng_Hours > 0)
+                    return lng_Hours;
+                lng_Hours = 8;
+            }
+            return lng_Hours;
+        }
+
+        /// <summary>Working days as minutes (days x working hours x 60).</summary>
+        public long ConvertDaysToMinutes(long Days)
+        {
+            return Days * WorkingHours(m_TenantName) * 60;
+        }
+
+        /// <summary>Whole working days in the minutes; the minutes left over go to RemainderMinutes.</summary>
+        public long ConvertMinutesToDays(long Minutes, ref long RemainderMinutes)
+        {
+            long lng_DayMinutes = WorkingHours(m_TenantName) * 60;
+            RemainderMinutes = Minutes % lng_DayMinutes;
+            return Minutes / lng_DayMinutes;
+        }
+        #endregion
+
+        #region IDs
+        /// <summary>A new ID from the store's counter.</summary>
+        public string GetUniqueID(ref ulong UniqueID)
+        {
+            UniqueID = Convert.ToUInt64(Store.NextID());
+            return null;
+        }
+        #endregion
+
+        #region Definitions
+        /// <summary>PACKAGEDEFINITION/PACKAGE/PACKAGE_PROCESS/WORKFLOWPROCESS of the stored process definition.</summary>
+        public string GetProcessDefinitionByID(string PackageDefinitionID, string ProcessDefinitionID, out string ProcessDefinitionXML)
+        {
+            ProcessDefinitionXML = null;
+            XmlElement xmlDefinition = Store.GetEntity("PROCESSDEFINITION", ProcessDefinitionID);
+            if (xmlDefinition == null)
+                return EntityStore.ErrorXML("PROCESSDEFINITION_NOT_FOUND", "Process definition " + ProcessDefinitionID + " does not exist.");
+            StringBuilder sb_Output = new StringBuilder();
+            sb_Output.Append("<PACKAGEDEFINITION><PACKAGEDEFINITIONID>" + PackageDefinitionID + "</PACKAGEDEFINITIONID><PACKAGE><PACKAGE_PROCESS>");
+            sb_Output.Append("<WORKFLOWPROCESS><WORKFLOWPROCESSID>" + ProcessDefinitionID + "</WORKFLOWPROCESSID>" + xmlDefinition.InnerXml.Replace("<PROCESSDEFINITIONID>" + ProcessDefinitionID + "</PROCESSDEFINITIONID>", "") + "</WORKFLOWPROCESS>");
+            sb_Output.Append("</PACKAGE_PROCESS></PACKAGE></PACKAGEDEFINITION>");
+            ProcessDefinitionXML = sb_Output.ToString();
+            return null;
+        }
+
+        /// <summary>The stored PACKAGEDEFINITION of that name with its process definitions.</summary>
+        public string GetPackageDefinitionByName(string PackageName, out string PackageDefinitionXML)
+        {
+            PackageDefinitionXML = null;
+            foreach (XmlElement xmlPackage in Store.GetEntities("PACKAGEDEFINITION"))
+            {
+                XmlNode xmlName = xmlPackage.SelectSingleNode("PACKAGENAME");
+                if (xmlName != null && string.Equals(xmlName.InnerText, PackageName, StringComparison.OrdinalIgnoreCase))
+                {
+                    StringBuilder sb_Output = new StringBuilder("<PACKAGEDEFINITION>" + xmlPackage.InnerXml);
+                    foreach (XmlElement xmlProcess in Store.GetRelated(xmlPackage["PACKAGEDEFINITIONID"].InnerText, "PACKAGE_PROCESS"))
+                        sb_Output.Append("<PACKAGE_PROCESS>" + xmlProcess.OuterXml + "</PACKAGE_PROCESS>");
+                    sb_Output.Append("</PACKAGEDEFINITION>");
+                    PackageDefinitionXML = sb_Output.ToString();
+                    return null;
+                }
+            }
+            return EntityStore.ErrorXML("PACKAGEDEFINITION_NOT_FOUND", "Package " + PackageName + " does not exist.");
+        }
+
+        /// <summary>TYPE with PRIMARYKEY (the facet type ID) and its FIELDS.</summary>
+        public string GetFacetTypeFields(string FacetTypeID, out string FacetFieldsXML)
+        {
+            FacetFieldsXML = null;
+            XmlElement xmlType = Store.GetEntity(null, FacetTypeID);
+            if (xmlType == null)
+                return EntityStore.ErrorXML("FACETTYPE_NOT_FOUND", "Facet type " + FacetTypeID + " does not exist.");
+            FacetFieldsXML = "<TYPE><PRIMARYKEY>" + FacetTypeID + "</PRIMARYKEY>" + xmlType.InnerXml + "</TYPE>";
+            return null;
+        }
+        #endregion
+
+        #region Processes
+        /// <summary>Applies the WORKFLOWPROCESS update (fields and TYPE='RELATION' children) to the store.</summary>
+        public string UpdateProcess(bool CalculateTimeline, bool SendNotification, ref string ProcessXML)
+        {
+            XmlDocument xmlDoc = new XmlDocument();
+            xmlDoc.XmlResolver = null;
+            xmlDoc.LoadXml(ProcessXML);
+            string str_Error = Store.UpdateEntity(xmlDoc.DocumentElement);
+            if (str_Error == null)
+                ProcessXML = xmlDoc.OuterXml;
+            return str_Error;
+        }
+        #endregion
+
+        #region Vaults
+        /// <summary>True when a CABINET entity of that name is stored.</summary>
+        public bool IsVaultPresent(string CabinetName)
+        {
+            foreach (XmlElement xmlCabinet in Store.GetEntities("CABINET"))
+            {
+                XmlNode xmlName = xmlCabinet.SelectSingleNode("CABINETNAME");
+                if (xmlName != null && string.Equals(xmlName.InnerText, CabinetName, StringComparison.OrdinalIgnoreCase))
+                    return true;
+            }
+            return false;
+        }
+
+        /// <summary>Creates the SECTIONs of the backslash-separated path that are not stored yet; the last one's ID.</summary>
+        public string CreateSectionOnPath(string SectionPath, out ulong SectionID)
+        {
+            SectionID = 0;
+            string str_ParentID = "";
+            if (string.IsNullOrEmpty(SectionPath))
+                return EntityStore.ErrorXML("SECTIONPATH_EMPTY", "Section path is empty.");
+            foreach (string str_Name in SectionPath.Split(new char[] { '\\' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string str_Found = null;
+                foreach (XmlElement xmlSection in Store.GetEntities("SECTION"))
+                {
+                    if (xmlSection["SECTIONNAME"] != null && xmlSection["SECTIONNAME"].InnerText == str_Name
+                        && (xmlSection["PARENTSECTIONID"] == null ? "" : xmlSection["PARENTSECTIONID"].InnerText) == str_ParentID)
+                        str_Found = xmlSection["SECTIONID"].InnerText;
+                }
+                if (str_Found == null)
+                {
+                    XmlDocument xmlDoc = new XmlDocument();
+                    xmlDoc.LoadXml("<SECTION><SECTIONID/><SECTIONNAME/><PARENTSECTIONID/></SECTION>");
+                    xmlDoc.DocumentElement["SECTIONNAME"].InnerText = str_Name;
+                    xmlDoc.DocumentElement["PARENTSECTIONID"].InnerText = str_ParentID;
+                    str_Found = Store.CreateEntity(xmlDoc.DocumentElement);
+                }
+                str_ParentID = str_Found;
+            }
+            SectionID = Convert.ToUInt64(str_ParentID);
+            return null;
+        }
+        #endregion
+    }
+}

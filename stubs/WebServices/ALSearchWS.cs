@@ -1,0 +1,91 @@
+// Stand-in for the application server's search web service (ALSearchWS.asmx proxy): every search is
+// answered by the one in-memory entity store (stubs/AppServer/EntityStore.cs).
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Xml;
+using Welbeza.AppServer;
+
+namespace Welbeza.WebServices.ALSearchWS
+{
+    public class ALServiceHeader
+    {
+        public ulong SessionID;
+        public ulong UserID;
+        public string Language;
+        public string TenantName;
+    }
+
+    /// <summary>Search service: flat and hierarchical searches and stored-procedure reads.</summary>
+    public class Search : ALWebServiceClient
+    {
+        public ALServiceHeader ALServiceHeaderValue;
+
+        private string Tenant(string InputXml)
+        {
+            return TenantOf(InputXml, ALServiceHeaderValue != null ? ALServiceHeaderValue.TenantName : null);
+        }
+
+        /// <summary>SEARCHCOLLECTION request; answer SEARCHOUTPUTXML/TCOLLECTION/T. Null on success.</summary>
+        public string DoSearch(string SearchInputXml, ref string SearchResultXML)
+        {
+            return StoreOf(Tenant(SearchInputXml)).DoSearch(SearchInputXml, ref SearchResultXML);
+        }
+
+        /// <summary>SEARCH/TARGETENTITY request; answer TCOLLECTION/T. Null on success.</summary>
+        public string GetHierarchialData(string InputXML, ref string OutputSearchResult)
+        {
+            return StoreOf(Tenant(InputXML)).GetHierarchialData(InputXML, ref OutputSearchResult);
+        }
+
+        /// <summary>Same request and answer as GetHierarchialData.</summary>
+        public string GetHierarchialDataEx(string InputXML, ref string OutputSearchResult)
+        {
+            return StoreOf(Tenant(InputXML)).GetHierarchialData(InputXML, ref OutputSearchResult);
+        }
+
+        /// <summary>
+        /// A stored procedure reads the entities of the type its name carries after "usp_Get"/"Get"
+        /// (e.g. "usp_GetUser" reads USER), filtered by each PARAMETER (NAME = field, VALUE = value,
+        /// equality) of the parameter collection. Answer: TCOLLECTION/T.
+        /// </summary>
+        public string GetDataUsingStoredProcedure(string StoredProcedureName, string ParameterCollectionXML, ref string ObjectCollectionXML)
+        {
+            XmlDocument obj_Input = new XmlDocument();
+            try
+            {
+                obj_Input.LoadXml(ParameterCollectionXML);
+            }
+            catch (Exception exc)
+            {
+                return EntityStore.ErrorXML("STOREDPROCEDURE_INVALIDINPUT", exc.Message);
+            }
+            string str_Type = StoredProcedureName ?? "";
+            foreach (string str_Prefix in new string[] { "usp_Get", "usp_get", "usp_", "Get" })
+            {
+                if (str_Type.StartsWith(str_Prefix))
+                {
+                    str_Type = str_Type.Substring(str_Prefix.Length);
+                    break;
+                }
+            }
+            str_Type = str_Type.ToUpperInvariant();
+            if (str_Type == "")
+            {
+                return EntityStore.ErrorXML("STOREDPROCEDURE_NOTFOUND", "Stored procedure " + StoredProcedureName + " does not exist.");
+            }
+            StringBuilder sb_Search = new StringBuilder();
+            sb_Search.AppendFormat("<SEARCH><TARGETOBJECT>{0}</TARGETOBJECT><TARGETENTITY><FILTERLIST>", str_Type);
+            foreach (XmlNode obj_Parameter in obj_Input.SelectNodes("//PARAMETER"))
+            {
+                XmlNode obj_Name = obj_Parameter.SelectSingleNode("NAME|@NAME|@Name");
+                XmlNode obj_Value = obj_Parameter.SelectSingleNode("VALUE|@VALUE|@Value");
+                if (obj_Name == null || obj_Value == null) continue;
+                sb_Search.AppendFormat("<FILTER><EXPRESSION>{0}</EXPRESSION><OPERATOR>EQUALTO</OPERATOR><EXPRESSIONVALUE>{1}</EXPRESSIONVALUE></FILTER>",
+                    System.Security.SecurityElement.Escape(obj_Name.InnerText.Trim().TrimStart('@')), System.Security.SecurityElement.Escape(obj_Value.InnerText));
+            }
+            sb_Search.Append("</FILTERLIST></TARGETENTITY></SEARCH>");
+            return StoreOf(Tenant(ParameterCollectionXML)).GetHierarchialData(sb_Search.ToString(), ref ObjectCollectionXML);
+        }
+    }
+}

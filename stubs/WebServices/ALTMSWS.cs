@@ -1,0 +1,49 @@
+// Stand-in for the application server's taxonomy web service (ALTMSWS.asmx proxy): named-hierarchy
+// values from the one in-memory entity store (stubs/AppServer/NamedHierarchies.cs).
+using System;
+using Welbeza.AppServer;
+
+namespace Welbeza.WebServices.ALTMSWS
+{
+    public class ALServiceHeader
+    {
+        public ulong SessionID;
+        public ulong UserID;
+        public string Language;
+        public string TenantName;
+    }
+
+    public class ALTMSWS : ALWebServiceClient
+    {
+        public ALServiceHeader ALServiceHeaderValue;
+
+        private EntityStore Store
+        {
+            get { return StoreOf(ALServiceHeaderValue != null ? ALServiceHeaderValue.TenantName : null); }
+        }
+
+        /// <summary>ROOT XML of the node with its direct children. Null or error XML.</summary>
+        public string getChildvalues(string NamedHierarchyID, bool IsObsolete, ref string NamedHierarchyXML)
+        {
+            string str_Xml = NamedHierarchies.GetXml(Store, NamedHierarchyID, IsObsolete, false);
+            if (str_Xml == null)
+            {
+                return EntityStore.ErrorXML("NAMEDHIERARCHY_NOTFOUND", "Named hierarchy " + NamedHierarchyID + " does not exist.");
+            }
+            NamedHierarchyXML = str_Xml;
+            return null;
+        }
+
+        /// <summary>ROOT XML of the node with all values below it. Null or error XML.</summary>
+        public string getNamedHierarchyValues(string NamedHierarchyID, bool GetObsoleteValues, ref string NamedHierarchyXML)
+        {
+            string str_Xml = NamedHierarchies.GetXml(Store, NamedHierarchyID, GetObsoleteValues, true);
+            if (str_Xml == null)
+            {
+                return EntityStore.ErrorXML("NAMEDHIERARCHY_NOTFOUND", "Named hierarchy " + NamedHierarchyID + " does not exist.");
+            }
+            NamedHierarchyXML = str_Xml;
+            return null;
+        }
+    }
+}

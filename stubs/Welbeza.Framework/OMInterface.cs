@@ -1,0 +1,117 @@
+// Stand-in for the application server's object manager interface (Welbeza.Framework.OMInterface):
+// every call is answered by the one in-memory entity store (stubs/AppServer/EntityStore.cs).
+#region Using
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Xml;
+using Welbeza.AppServer;
+#endregion
+
+namespace Welbeza.Framework
+{
+    /// <summary>Object manager calls of the engines: operation queues, hierarchical searches, type data.</summary>
+    public class OMInterface
+    {
+        #region Declarations
+        private UInt64 m_UserID;
+        private string m_Language;
+        private string m_TenantName;
+        #endregion
+
+        #region Constructor
+        public OMInterface(UInt64 UserID, string CurrentLanguage, string TenantName)
+        {
+            m_UserID = UserID;
+            m_Language = CurrentLanguage;
+            m_TenantName = TenantName;
+        }
+        #endregion
+
+        #region Methods
+        /// <summary>Applies an operation queue; the new IDs are written back into the queue XML. Null on success.</summary>
+        public string Execute(ref string OperationQueueXml)
+        {
+            return EntityStore.ForTenant(m_TenantName).Execute(ref OperationQueueXml);
+        }
+
+        /// <summary>Answers a hierarchical SEARCH request with its TCOLLECTION. Null on success.</summary>
+        public string GetHierarchialData(string InputXml, ref string OutputXml)
+        {
+            return EntityStore.ForTenant(m_TenantName).GetHierarchialData(InputXml, ref OutputXml);
+        }
+
+        /// <summary>
+        /// Type data of the one operation in the queue, computed from the stored entities:
+        /// ENTITYTYPE/FACETTYPE READBYNAME (PARAM ENTITYTYPENAME/FACETTYPENAME) or READBYID answer
+        /// TYPE with TYPENAME and FIELDCOLLECTION/FIELD (FIELDNAME, ISPRIMARYKEY) from the fields the
+        /// stored entities of that type carry; RELATION READRELATIONSHIPBYNAME answers RELATIONSHIP
+        /// with RELATIONSHIPNAME, CONTAINERTYPENAME and CONTAINSTYPENAME from the stored links.
+        /// Null on success; error XML when the queue names no operation or the type is unknown.
+        /// </summary>
+        public string GetTypeData(string OperationQueueXml, ref string TypeDataXml)
+        {
+            XmlDocument objQueue = new XmlDocument();
+            objQueue.LoadXml(OperationQueueXml);
+            XmlNode objOperation = objQueue.SelectSingleNode("INPUTXML/OPERATION");
+            if (objOperation == null)
+            {
+                return EntityStore.ErrorXML("INVALID_OPERATIONQUEUE", "The operation queue holds no operation.");
+            }
+            EntityStore objStore = EntityStore.ForTenant(m_TenantName);
+            string str_Object = objOperation.SelectSingleNode("OBJECTNAME").InnerText.ToUpper();
+            XmlNode objParam = objOperation.SelectSingleNode("PARAM");
+            string str_Value = objParam == null ? "" : objParam.InnerText.Trim();
+
+            if (str_Object == "RELATION")
+            {
+                return GetRelationData(objStore, str_Value, ref TypeDataXml);
+            }
+
+            List<XmlElement> lst_Entities = objStore.GetEntities(str_Value);
+            if (lst_Entities.Count == 0)
+            {
+                return EntityStore.ErrorXML("TYPE_NOT_FOUND", "No type named " + str_Value + ".");
+            }
+            string str_Key = EntityStore.KeyFieldName(lst_Entities[0]);
+            List<string> lst_Fields = new List<string>();
+            foreach (XmlElement objEntity in lst_Entities)
+            {
+                foreach (XmlNode objField in objEntity.ChildNodes)
+                {
+                    if (objField is XmlElement && !lst_Fields.Contains(objField.Name)
+                        && ((XmlElement)objField).GetAttribute("TYPE") != "RELATION")
+                    {
+                        lst_Fields.Add(objField.Name);
+                    }
+                }
+            }
+            StringBuilder sb_Type = new StringBuilder(256);
+            sb_Type.Append("<TYPE><TYPEID>" + str_Value + "</TYPEID><TYPENAME>" + str_Value + "</TYPENAME><FIELDCOLLECTION>");
+            foreach (string str_Field in lst_Fields)
+            {
+                sb_Type.Append("<FIELD><FIELDNAME>" + str_Field + "</FIELDNAME><ISPRIMARYKEY>" + (str_Field == str_Key ? "TRUE" : "FALSE") + "</ISPRIMARYKEY></FIELD>");
+            }
+            sb_Type.Append("</FIELDCOLLECTION></TYPE>");
+            TypeDataXml = sb_Type.ToString();
+            return null;
+        }
+
+        private string GetRelationData(EntityStore objStore, string RelationName, ref string TypeDataXml)
+        {
+            foreach (string[] arr_Link in objStore.GetLinks(RelationName))
+            {
+                XmlElement objFrom = objStore.GetEntity(null, arr_Link[0]);
+                XmlElement objTo = objStore.GetEntity(null, arr_Link[1]);
+                if (objFrom != null && objTo != null)
+                {
+                    TypeDataXml = "<RELATIONSHIP><RELATIONSHIPNAME>" + RelationName + "</RELATIONSHIPNAME><CONTAINERTYPENAME>" + objFrom.Name
+                        + "</CONTAINERTYPENAME><CONTAINSTYPENAME>" + objTo.Name + "</CONTAINSTYPENAME></RELATIONSHIP>";
+                    return null;
+                }
+            }
+            return EntityStore.ErrorXML("RELATION_NOT_FOUND", "No relationship named " + RelationName + ".");
+        }
+        #endregion
+    }
+}
