@@ -99,6 +99,42 @@ namespace Welbeza
             return strInstallationDir ?? "";
         }
 
+        /// <summary>The protocol of the product's URLs with its separator: registry SOFTWARE\WELBEZA "Communication Protocol" (http when missing) + "://".</summary>
+        public static string GetCommunicationProtocol()
+        {
+            string str_Protocol = ReadRegistryValue(@"SOFTWARE\WELBEZA", "Communication Protocol");
+            return (string.IsNullOrEmpty(str_Protocol) ? "http" : str_Protocol.Trim()) + "://";
+        }
+
+        /// <summary>The host (and port) of the product's URLs: registry SOFTWARE\WELBEZA "Internet Address", else 127.0.0.1.</summary>
+        public static string GetInternetAddress()
+        {
+            string str_Address = ReadRegistryValue(@"SOFTWARE\WELBEZA", "Internet Address");
+            return string.IsNullOrEmpty(str_Address) ? "127.0.0.1" : str_Address.Trim();
+        }
+
+        /// <summary>A solution's configuration XML file: &lt;Installed Path&gt;&lt;Tenant&gt;\&lt;Solution&gt;\Configuration\XML\&lt;File&gt;.xml.</summary>
+        public static string GetSolutionConfigurationXMLPath(string TenantName, string SolutionName, string ConfigurationFile)
+        {
+            return GetInstallationDir() + TenantName + @"\" + SolutionName + @"\Configuration\XML\" + ConfigurationFile + ".xml";
+        }
+
+        /// <summary>The values as the list an IN filter takes, e.g. (12,15); empty entries are left out.</summary>
+        public static string PrepareFilterValueForINClause(string[] Values)
+        {
+            System.Text.StringBuilder sb_Values = new System.Text.StringBuilder();
+            if (Values != null)
+            {
+                foreach (string str_Value in Values)
+                {
+                    if (string.IsNullOrEmpty(str_Value)) continue;
+                    if (sb_Values.Length > 0) sb_Values.Append(",");
+                    sb_Values.Append(str_Value);
+                }
+            }
+            return "(" + sb_Values.ToString() + ")";
+        }
+
         /// <summary>The Temp folder under the installation folder, ending with a separator; created when missing.</summary>
         public static string GetTempPath()
         {
@@ -334,6 +370,19 @@ namespace Welbeza
             return System.Net.IPAddress.Loopback.ToString();
         }
 
+        /// <summary>This machine's first IPv4 address (loopback when it has none).</summary>
+        public static string GetLocalMachineIPAddress()
+        {
+            foreach (System.Net.IPAddress objAddress in System.Net.Dns.GetHostAddresses(System.Net.Dns.GetHostName()))
+            {
+                if (objAddress.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
+                {
+                    return objAddress.ToString();
+                }
+            }
+            return System.Net.IPAddress.Loopback.ToString();
+        }
+
         /// <summary>Error XML in the product's shape: ERRORCOLLECTION/ERROR/(ERRORCODE, ERRORMESSAGE).</summary>
         private static string PrepareErrorXML(string ErrorCode, string Message)
         {
@@ -516,6 +565,16 @@ namespace Welbeza
         public static string FormatShortDateField(string FormatXMLPath, string Day, string Month, string Year, System.Globalization.CultureInfo Culture, string CustomDateFormat)
         {
             return FormatDate(FormatXMLPath, Day, Month, Year, null, null, null, Culture, CustomDateFormat, "SHORTDATEFORMAT");
+        }
+
+        public static string FormatDateField(string FormatXMLPath, string Day, string Month, string Year, System.Globalization.CultureInfo Culture)
+        {
+            return FormatDateField(FormatXMLPath, Day, Month, Year, Culture, null);
+        }
+
+        public static string FormatDateTimeField(string FormatXMLPath, string Day, string Month, string Year, string Hour, string Minute, string Second, System.Globalization.CultureInfo Culture, string CustomDateTimeFormat)
+        {
+            return FormatDateTimeField(FormatXMLPath, Day, Month, Year, Hour, Minute, Second, Culture, CustomDateTimeFormat, null);
         }
 
         public static string FormatDateTimeField(string FormatXMLPath, string Day, string Month, string Year, string Hour, string Minute, string Second, System.Globalization.CultureInfo Culture, string CustomDateTimeFormat, string TenantName)

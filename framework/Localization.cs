@@ -79,6 +79,22 @@ namespace Welbeza
             get { return ALCommon.GetFormatValue(ALCommon.GetFormatXMLPath(m_TenantName), "MONTHYEARFORMAT"); }
         }
 
+        /// <summary>
+        /// The FORMAT XML of a culture: the tenant's Formats\&lt;SpecificCulture&gt;.xml, else the tenant's
+        /// own formats file (ALCommon.GetFormatXMLPath).
+        /// </summary>
+        public string getCultureSpecicficFormats(string TenantName, string SpecificCulture)
+        {
+            string str_FormatXMLPath = ALCommon.GetInstallationDir() + TenantName + @"\Formats\" + SpecificCulture + ".xml";
+            if (string.IsNullOrEmpty(SpecificCulture) || !System.IO.File.Exists(str_FormatXMLPath))
+            {
+                str_FormatXMLPath = ALCommon.GetFormatXMLPath(TenantName);
+            }
+            System.Xml.XmlDocument XmlDoc_Format = new System.Xml.XmlDocument();
+            XmlDoc_Format.Load(str_FormatXMLPath);
+            return XmlDoc_Format.DocumentElement.OuterXml;
+        }
+
         /// <summary>A float value written by the tenant's float format.</summary>
         public string FormatFloatField(string Value, System.Globalization.CultureInfo Culture)
         {
@@ -158,6 +174,36 @@ namespace Welbeza
                 Text = Text.Replace("$" + str_Key.ToUpper() + "$", PlaceHolders[str_Key]);
             }
             return Text;
+        }
+
+        /// <summary>
+        /// Sets the thread's culture and UI culture to the language: a culture name (en-US) or a language
+        /// NAME of the tenant's CONFIGURATION/LANGUAGELIST (its CODE is taken). An unknown language leaves them.
+        /// </summary>
+        public static void SetCultureForPage(string Language, string TenantName)
+        {
+            string str_Code = Language;
+            System.Xml.XmlNode xmlLanguages = null;
+            if (string.IsNullOrEmpty(Language))
+                return;
+            if (ALCommon.GetTenantSettingNode(TenantName, "CONFIGURATION/LANGUAGELIST", out xmlLanguages) == null && xmlLanguages != null)
+            {
+                foreach (System.Xml.XmlNode xmlLanguage in xmlLanguages.SelectNodes("LANGUAGE"))
+                {
+                    if (xmlLanguage.SelectSingleNode("NAME") != null && xmlLanguage.SelectSingleNode("CODE") != null
+                        && string.Equals(xmlLanguage.SelectSingleNode("NAME").InnerText.Trim(), Language.Trim(), System.StringComparison.OrdinalIgnoreCase))
+                        str_Code = xmlLanguage.SelectSingleNode("CODE").InnerText.Trim();
+                }
+            }
+            try
+            {
+                System.Globalization.CultureInfo objCulture = new System.Globalization.CultureInfo(str_Code.Trim());
+                System.Threading.Thread.CurrentThread.CurrentCulture = objCulture;
+                System.Threading.Thread.CurrentThread.CurrentUICulture = objCulture;
+            }
+            catch (System.Globalization.CultureNotFoundException)
+            {
+            }
         }
 
         /// <summary>

@@ -195,6 +195,7 @@ namespace Welbeza.QueueComponents
             string MTOM_TFS_ERR = "Success";
             String OutputFolderPath;
             String OutputXML;
+            ErrorXML = null;
 
             try
             {
@@ -311,9 +312,8 @@ namespace Welbeza.QueueComponents
 
                             }
 
-                            // ErrorXML is a field and is not cleared at the start of this method,
-                            // so a transfer error from an earlier message can still mark a
-                            // same-network or GETINFO job as failed.
+                            // ErrorXML is cleared at the start of this method, so only a transfer
+                            // error of this message marks the job as failed.
                             if (string.IsNullOrEmpty(ErrorXML) == false)
                             {
                                 // The token and error are injected by replacing the literal
@@ -442,7 +442,7 @@ namespace Welbeza.QueueComponents
             XPathNodeIterator XPathNodeIterator_Output = null;
             FileTransferInfrastructure objFileTransferInfrastructure = null;
             string MTOM_TFS_ERR = "Success";
-            // ErrorXML is cleared here, unlike in GenrateOutputXML, so the error branch below
+            // ErrorXML is cleared here, as in GenrateOutputXML, so the error branch below
             // reflects only this call.
             ErrorXML = null;
             string OutputFolderPath;
@@ -592,15 +592,14 @@ namespace Welbeza.QueueComponents
                     AppendStatustoOutputXml(XpNav_OutputXML.InnerXml, "Exception occured: " + ex.Message);
 
                     // ErrorXML is non-empty for any exception message, so the error branch is
-                    // taken, but it writes MTOM_TFS_ERR, which may still be "Success", rather than
-                    // the exception text.
+                    // taken and writes the exception text.
                     ErrorXML = Convert.ToString(ex.Message);
 
                     if (string.IsNullOrEmpty(ErrorXML) == false)
                     {
                         OutputXML = XpNav_OutputXML.InnerXml.Replace(@"<FILECONVERTEROUTPUT>",
                         @"<FILECONVERTEROUTPUT><REQUESTTOKEN>" + RequestToken +
-                        @"</REQUESTTOKEN><ERRORXML>" + ALCommon.TrimAndReplaceSpecialChars(MTOM_TFS_ERR) + @"</ERRORXML>");
+                        @"</REQUESTTOKEN><ERRORXML>" + ALCommon.TrimAndReplaceSpecialChars(ErrorXML) + @"</ERRORXML>");
                     }
                     else
                     {

@@ -26,6 +26,7 @@ using System.Collections.Specialized;
 using System.Diagnostics;
 using System.Security.Principal;
 using System.Threading;
+using Welbeza.Framework;
 
 #endregion "Namespaces"
 
@@ -2353,7 +2354,7 @@ namespace Welbeza.Solutions
                 OutputXML = objStreamReader.ReadToEnd();
                 // Remove encoding from the start of filter string 
 
-                int i = OutputXML.IndexOf("\r\n", 0);
+                int i = OutputXML.IndexOf(Environment.NewLine, 0);
                 OutputXML = OutputXML.Substring(i);
 
             }
@@ -3484,37 +3485,37 @@ namespace Welbeza.Solutions
 
                 if (tmpFileSize < 1024)
                 {
-                    return tmpFileSize.ToString() + Welbeza.Solutions.Localization.GetString("ALResource", str_TenantName, "MWB_Bytes_Shared", "Bytes");
+                    return tmpFileSize.ToString() + Welbeza.Localization.GetString("ALResource", str_TenantName, "MWB_Bytes_Shared", "Bytes");
                 }
                 if (tmpFileSize < 1048576) //KB
                 {
                     Result = (double)tmpFileSize / 1024;
-                    OutputText = Welbeza.Solutions.Localization.GetString("ALResource", str_TenantName, "MWB_KB_Shared", "KB");
+                    OutputText = Welbeza.Localization.GetString("ALResource", str_TenantName, "MWB_KB_Shared", "KB");
                 }
                 else if (tmpFileSize < 1073741824) // MB
                 {
                     Result = (double)tmpFileSize / 1048576;
-                    OutputText = Welbeza.Solutions.Localization.GetString("ALResource", str_TenantName, "MWB_MB_Shared", "MB");
+                    OutputText = Welbeza.Localization.GetString("ALResource", str_TenantName, "MWB_MB_Shared", "MB");
                 }
                 else if (tmpFileSize < 1099511627776) // GB
                 {
                     Result = (double)tmpFileSize / 1073741824;
-                    OutputText = Welbeza.Solutions.Localization.GetString("ALResource", str_TenantName, "MWB_GB_Shared", "GB");
+                    OutputText = Welbeza.Localization.GetString("ALResource", str_TenantName, "MWB_GB_Shared", "GB");
                 }
                 else if (tmpFileSize < 1125899906842624) // TB
                 {
                     Result = (double)tmpFileSize / 1099511627776;
-                    OutputText = Welbeza.Solutions.Localization.GetString("ALResource", str_TenantName, "MWB_TB_Shared", "TB");
+                    OutputText = Welbeza.Localization.GetString("ALResource", str_TenantName, "MWB_TB_Shared", "TB");
                 }
                 else if (tmpFileSize < 1152921504606846976) // PB
                 {
                     Result = (double)tmpFileSize / 1125899906842624;
-                    OutputText = Welbeza.Solutions.Localization.GetString("ALResource", str_TenantName, "MWB_PB_Shared", "PB");
+                    OutputText = Welbeza.Localization.GetString("ALResource", str_TenantName, "MWB_PB_Shared", "PB");
                 }
                 else // EB
                 {
                     Result = (double)tmpFileSize / 1152921504606846976;
-                    OutputText = Welbeza.Solutions.Localization.GetString("ALResource", str_TenantName, "MWB_EB_Shared", "EB");
+                    OutputText = Welbeza.Localization.GetString("ALResource", str_TenantName, "MWB_EB_Shared", "EB");
                 }
 
                 szCalculatedSize = Result.ToString();
@@ -3588,40 +3589,40 @@ namespace Welbeza.Solutions
                     switch (MonthNumber)
                     {
                         case 1:
-                            MonthName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "January_Shared");
+                            MonthName = Welbeza.Localization.GetString("ALResource", TenantName, "January_Shared");
                             break;
                         case 2:
-                            MonthName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "Febuary_Shared");
+                            MonthName = Welbeza.Localization.GetString("ALResource", TenantName, "Febuary_Shared");
                             break;
                         case 3:
-                            MonthName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "March_Shared");
+                            MonthName = Welbeza.Localization.GetString("ALResource", TenantName, "March_Shared");
                             break;
                         case 4:
-                            MonthName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "April_Shared");
+                            MonthName = Welbeza.Localization.GetString("ALResource", TenantName, "April_Shared");
                             break;
                         case 5:
-                            MonthName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "May_Shared");
+                            MonthName = Welbeza.Localization.GetString("ALResource", TenantName, "May_Shared");
                             break;
                         case 6:
-                            MonthName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "June_Shared");
+                            MonthName = Welbeza.Localization.GetString("ALResource", TenantName, "June_Shared");
                             break;
                         case 7:
-                            MonthName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "July_Shared");
+                            MonthName = Welbeza.Localization.GetString("ALResource", TenantName, "July_Shared");
                             break;
                         case 8:
-                            MonthName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "August_Shared");
+                            MonthName = Welbeza.Localization.GetString("ALResource", TenantName, "August_Shared");
                             break;
                         case 9:
-                            MonthName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "September_Shared");
+                            MonthName = Welbeza.Localization.GetString("ALResource", TenantName, "September_Shared");
                             break;
                         case 10:
-                            MonthName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "October_Shared");
+                            MonthName = Welbeza.Localization.GetString("ALResource", TenantName, "October_Shared");
                             break;
                         case 11:
-                            MonthName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "November_Shared");
+                            MonthName = Welbeza.Localization.GetString("ALResource", TenantName, "November_Shared");
                             break;
                         case 12:
-                            MonthName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "December_Shared");
+                            MonthName = Welbeza.Localization.GetString("ALResource", TenantName, "December_Shared");
                             break;
                         default:
                             break;
@@ -3632,40 +3633,40 @@ namespace Welbeza.Solutions
                     switch (MonthNumber)
                     {
                         case 1:
-                            MonthName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "January_Short_Shared");
+                            MonthName = Welbeza.Localization.GetString("ALResource", TenantName, "January_Short_Shared");
                             break;
                         case 2:
-                            MonthName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "Febuary_Short_Shared");
+                            MonthName = Welbeza.Localization.GetString("ALResource", TenantName, "Febuary_Short_Shared");
                             break;
                         case 3:
-                            MonthName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "March_Short_Shared");
+                            MonthName = Welbeza.Localization.GetString("ALResource", TenantName, "March_Short_Shared");
                             break;
                         case 4:
-                            MonthName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "April_Short_Shared");
+                            MonthName = Welbeza.Localization.GetString("ALResource", TenantName, "April_Short_Shared");
                             break;
                         case 5:
-                            MonthName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "May_Short_Shared");
+                            MonthName = Welbeza.Localization.GetString("ALResource", TenantName, "May_Short_Shared");
                             break;
                         case 6:
-                            MonthName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "June_Short_Shared");
+                            MonthName = Welbeza.Localization.GetString("ALResource", TenantName, "June_Short_Shared");
                             break;
                         case 7:
-                            MonthName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "July_Short_Shared");
+                            MonthName = Welbeza.Localization.GetString("ALResource", TenantName, "July_Short_Shared");
                             break;
                         case 8:
-                            MonthName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "August_Short_Shared");
+                            MonthName = Welbeza.Localization.GetString("ALResource", TenantName, "August_Short_Shared");
                             break;
                         case 9:
-                            MonthName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "September_Short_Shared");
+                            MonthName = Welbeza.Localization.GetString("ALResource", TenantName, "September_Short_Shared");
                             break;
                         case 10:
-                            MonthName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "October_Short_Shared");
+                            MonthName = Welbeza.Localization.GetString("ALResource", TenantName, "October_Short_Shared");
                             break;
                         case 11:
-                            MonthName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "November_Short_Shared");
+                            MonthName = Welbeza.Localization.GetString("ALResource", TenantName, "November_Short_Shared");
                             break;
                         case 12:
-                            MonthName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "December_Short_Shared");
+                            MonthName = Welbeza.Localization.GetString("ALResource", TenantName, "December_Short_Shared");
                             break;
                         default:
                             break;
@@ -3685,88 +3686,88 @@ namespace Welbeza.Solutions
             switch (str_SolutionName.ToUpper())
             {
                 case "STRATEGICPLANNER":
-                    SolutionDisplayName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "SP_StrategicPlanner_Shared");
+                    SolutionDisplayName = Welbeza.Localization.GetString("ALResource", TenantName, "SP_StrategicPlanner_Shared");
                     break;
                 case "CAMPAIGNMANAGER":
-                    SolutionDisplayName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "CampaignManager_Shared");
+                    SolutionDisplayName = Welbeza.Localization.GetString("ALResource", TenantName, "CampaignManager_Shared");
                     break;
                 case "MARKETINGWORKBENCH":
-                    SolutionDisplayName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MWB_MarketingWorkbench_Shared");
+                    SolutionDisplayName = Welbeza.Localization.GetString("ALResource", TenantName, "MWB_MarketingWorkbench_Shared");
                     break;
                 case "APPROVALS":
-                    SolutionDisplayName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "Approvals_Approvals_Shared");
+                    SolutionDisplayName = Welbeza.Localization.GetString("ALResource", TenantName, "Approvals_Approvals_Shared");
                     break;
                 case "DAM":
-                    SolutionDisplayName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "DAM_DigitalLibrary_Shared");
+                    SolutionDisplayName = Welbeza.Localization.GetString("ALResource", TenantName, "DAM_DigitalLibrary_Shared");
                     break;
                 case "SITEBUILDER":
-                    SolutionDisplayName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "SiteBuilder_Shared");
+                    SolutionDisplayName = Welbeza.Localization.GetString("ALResource", TenantName, "SiteBuilder_Shared");
                     break;
                 case "ARTWORKPRODUCER":
-                    SolutionDisplayName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "AP_ArtworkProducer_Shared");
+                    SolutionDisplayName = Welbeza.Localization.GetString("ALResource", TenantName, "AP_ArtworkProducer_Shared");
                     break;
                 case "MYCALENDARS":
-                    SolutionDisplayName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MyCalendar_PageTitle");
+                    SolutionDisplayName = Welbeza.Localization.GetString("ALResource", TenantName, "MyCalendar_PageTitle");
                     break;
                 case "ADMINISTRATION":
-                    SolutionDisplayName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "Administration_Shared");
+                    SolutionDisplayName = Welbeza.Localization.GetString("ALResource", TenantName, "Administration_Shared");
                     break;
                 case "MARKETINGEVENT":
-                    SolutionDisplayName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "MarketingEvent_Admin");
+                    SolutionDisplayName = Welbeza.Localization.GetString("ALResource", TenantName, "MarketingEvent_Admin");
                     break;
                 case "REPORTS":
-                    SolutionDisplayName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "Reports_shared");
+                    SolutionDisplayName = Welbeza.Localization.GetString("ALResource", TenantName, "Reports_shared");
                     break;
                 case "IMPORTDATA":
-                    SolutionDisplayName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "ID_ImportData_Shared");
+                    SolutionDisplayName = Welbeza.Localization.GetString("ALResource", TenantName, "ID_ImportData_Shared");
                     break;
                 case "RESOURCEMANAGEMENT":
-                    SolutionDisplayName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "TS_Settings_TaskPane");
+                    SolutionDisplayName = Welbeza.Localization.GetString("ALResource", TenantName, "TS_Settings_TaskPane");
                     break;
                 case "SCHEMADESIGNER":
-                    SolutionDisplayName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "SD_SchemaDesigner_Shared");
+                    SolutionDisplayName = Welbeza.Localization.GetString("ALResource", TenantName, "SD_SchemaDesigner_Shared");
                     break;
                 case "PROCESSDESIGNER":
-                    SolutionDisplayName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "PD_ProcessDesigner_Shared");
+                    SolutionDisplayName = Welbeza.Localization.GetString("ALResource", TenantName, "PD_ProcessDesigner_Shared");
                     break;
                 case "PCM":
-                    SolutionDisplayName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "PCM_PCM_Shared");
+                    SolutionDisplayName = Welbeza.Localization.GetString("ALResource", TenantName, "PCM_PCM_Shared");
                     break;
                 case "BANNERADS":
-                    SolutionDisplayName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "AP_BannerAds_Shared");
+                    SolutionDisplayName = Welbeza.Localization.GetString("ALResource", TenantName, "AP_BannerAds_Shared");
                     break;
 	        case "ADVERTISEMENT":
-                    SolutionDisplayName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "AP_Advertisement_Shared");
+                    SolutionDisplayName = Welbeza.Localization.GetString("ALResource", TenantName, "AP_Advertisement_Shared");
                     break;
                 case "MEDIALIBRARY":
-                    SolutionDisplayName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "PCM_MediaLibrary_DisplayName_Shared");
+                    SolutionDisplayName = Welbeza.Localization.GetString("ALResource", TenantName, "PCM_MediaLibrary_DisplayName_Shared");
                     break;
                 //PCM solution display name mapping (ALEC-191)
                 case "CAPABILITYMANAGEMENT":
-                    SolutionDisplayName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "PCM_CapabilityMgmt_Shared");
+                    SolutionDisplayName = Welbeza.Localization.GetString("ALResource", TenantName, "PCM_CapabilityMgmt_Shared");
                     break;
                 //for adding promotional planner in solution option in Transaction Viewer
                 case "PROMOTIONALPLANNER":
-                    SolutionDisplayName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "PP_PromotionalPlanner_PageTitle");
+                    SolutionDisplayName = Welbeza.Localization.GetString("ALResource", TenantName, "PP_PromotionalPlanner_PageTitle");
                     break;
 
                 //recovery solution display name mapping (ALEC-189)
                 case "CLAIMSMANAGEMENT":
-                    SolutionDisplayName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "CLM_ClaimsManagement_Shared");
+                    SolutionDisplayName = Welbeza.Localization.GetString("ALResource", TenantName, "CLM_ClaimsManagement_Shared");
                     break;
 
                 //timesheets solution display name mapping (ALEC-183)
                 case "TIMESHEETS":
-                    SolutionDisplayName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "TS_Timesheets");
+                    SolutionDisplayName = Welbeza.Localization.GetString("ALResource", TenantName, "TS_Timesheets");
                     break;
 
                 //estimate solution display name mapping (ALEC-182)
                 case "ESTIMATE":
-                    SolutionDisplayName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "SP_EstimateWgt_ListHeading_Shared");
+                    SolutionDisplayName = Welbeza.Localization.GetString("ALResource", TenantName, "SP_EstimateWgt_ListHeading_Shared");
                     break;
 
                 case "PIM":
-                    SolutionDisplayName = Welbeza.Solutions.Localization.GetString("ALResource", TenantName, "PIM_ProductInfoMgmt_Shared");
+                    SolutionDisplayName = Welbeza.Localization.GetString("ALResource", TenantName, "PIM_ProductInfoMgmt_Shared");
                     break;
 
                 default:

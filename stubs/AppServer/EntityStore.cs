@@ -5,8 +5,8 @@
 // ENTITY XML SHAPE
 //   An entity of type T is an element <T> whose children are its fields; the key field is <TID>
 //   (e.g. <USER><USERID>3</USERID><LOGINNAME>jsmith</LOGINNAME>...</USER>). If an element has no
-//   <TID> child, the key set by SetKeyField(T, field) is used (NAMEDHIERARCHYVALUE: NAMEDHIERARCHYID),
-//   else its first child whose name ends in "ID".
+//   <TID> child, the key set by SetKeyField(T, field) is used (NAMEDHIERARCHYVALUE: NAMEDHIERARCHYID,
+//   PROCESSREVIEWDETAILS: REVIEWFILEID), else TID (added by a create).
 //   Dates are structured fields: <DUEDATE><DAY>5</DAY><MONTH>3</MONTH><YEAR>2026</YEAR>
 //   [<HOUR/><MINUTE/><SECOND/>]</DUEDATE>.
 //   A file field X is kept as <FILESYSTEM><FILE><FIELDNAME>X</FIELDNAME><FILEID/><NAME/>
@@ -38,7 +38,9 @@
 //      'REL[.REL2]' to filter on related entities), SORTLIST/SORTEXPRESSION(COLUMNNAME, SORTORDER),
 //      nested RELATIONSHIP[@NAME] with the same children (its filters restrict the related rows).
 //      Answer: <TCOLLECTION><T>ALIAS-named fields<REL><U>...</U></REL></T></TCOLLECTION>.
-//   No SELECTLIST / no FIELD: all fields. The key field is always returned.
+//   Every TCOLLECTION carries TotalRecordCount (rows found before MAXRESULTSIZE).
+//   No SELECTLIST / no FIELD: all fields; a FIELD named like the entity type (USER): all its fields.
+//   The key field is always returned.
 //   Filters: same field and path OR-ed, different ones AND-ed. Operators EQUALTO, NOTEQUALTO, LIKE
 //   (contains; % and * wildcards), GREATERTHAN[EQUALTO], LESSTHAN[EQUALTO], INRANGE (VALUE Order 1..2,
 //   inclusive), IN / NOTIN ('(1,2,3)' or '1,2,3'), ISNULL / ISNOTNULL. Values compare as dates
@@ -77,7 +79,7 @@ using Microsoft.Win32;
 namespace Welbeza.AppServer
 {
     /// <summary>In-memory XML entity store of one tenant (application-server stand-in).</summary>
-    public class EntityStore
+    public partial class EntityStore
     {
         #region Link
         private class Link
@@ -93,6 +95,7 @@ namespace Welbeza.AppServer
         static EntityStore()
         {
             SetKeyField("NAMEDHIERARCHYVALUE", "NAMEDHIERARCHYID");
+            SetKeyField("PROCESSREVIEWDETAILS", "REVIEWFILEID");
         }
 
         private static readonly Dictionary<string, EntityStore> m_Stores = new Dictionary<string, EntityStore>(StringComparer.OrdinalIgnoreCase);
@@ -238,7 +241,7 @@ namespace Welbeza.AppServer
             }
         }
 
-        /// <summary>Name of the key field of an entity element: TID, else its first child ending in ID.</summary>
+        /// <summary>Name of the key field of an entity element: TID when present, else the SetKeyField mapping, else TID.</summary>
         private static readonly Dictionary<string, string> m_KeyFields = new Dictionary<string, string>();
 
         /// <summary>Names the key field of a type whose key is not TID (e.g. NAMEDHIERARCHYVALUE -> NAMEDHIERARCHYID).</summary>
@@ -264,15 +267,8 @@ namespace Welbeza.AppServer
                     return str_Key;
                 }
             }
-            str_Key = Entity.Name + "ID";
-            foreach (XmlNode obj_Child in Entity.ChildNodes)
-            {
-                if (obj_Child.NodeType == XmlNodeType.Element && obj_Child.Name.EndsWith("ID") && !IsRelation(obj_Child))
-                {
-                    return obj_Child.Name;
-                }
-            }
-            return str_Key;
+            // A type without its own key mapping gets the key TID (created when missing).
+            return Entity.Name + "ID";
         }
 
         private static string KeyOf(XmlElement Entity)
@@ -625,6 +621,7 @@ namespace Welbeza.AppServer
                     {
                         lst_Rows = ApplyFilters(lst_Rows, obj_TargetEntity.SelectNodes("FILTERLIST/FILTER"), "EXPRESSION", "EXPRESSIONVALUE", false, null);
                         Sort(lst_Rows, obj_TargetEntity.SelectNodes("SORTLIST/SORTEXPRESSION"));
+                        Collection.SetAttribute("TotalRecordCount", lst_Rows.Count.ToString());
                         lst_Rows = Limit(lst_Rows, Text(SearchNode, "MAXRESULTSIZE"));
                         foreach (XmlElement obj_Row in lst_Rows)
                         {
@@ -640,6 +637,7 @@ namespace Welbeza.AppServer
                         {
                             SortBy(lst_Rows, str_SortColumn, Text(SearchNode, "SORTORDER"));
                         }
+                        Collection.SetAttribute("TotalRecordCount", lst_Rows.Count.ToString());
                         lst_Rows = Limit(lst_Rows, Text(SearchNode, "MAXRESULTSIZE"));
                         foreach (XmlElement obj_Row in lst_Rows)
                         {
@@ -965,6 +963,18 @@ namespace Welbeza.AppServer
         /// <summary>Copies one field (or its FILESYSTEM node) of the entity under the given name.</summary>
         private static void CopyField(XmlDocument Out, XmlElement Target, XmlElement Entity, string FieldName, string Alias)
         {
+            if (string.Equals(FieldName, Entity.Name, StringComparison.OrdinalIgnoreCase))
+            {
+                // A field named like the entity type stands for the whole entity (e.g. USER for a user-name column).
+                foreach (XmlNode obj_Child in Entity.ChildNodes)
+                {
+                    if (obj_Child.NodeType == XmlNodeType.Element && Target.SelectSingleNode(obj_Child.Name) == null)
+                    {
+                        Target.AppendChild(Out.ImportNode(obj_Child, true));
+                    }
+                }
+                return;
+            }
             XmlNode obj_File = Entity.SelectSingleNode("FILESYSTEM[FILE/FIELDNAME='" + FieldName.Replace("'", "") + "']");
             if (obj_File != null)
             {

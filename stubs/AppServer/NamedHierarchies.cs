@@ -4,6 +4,7 @@
 // DISPLAYTEXTID, ISOBSOLETE, ...). Answers the shape the callers read:
 // <ROOT><NAMEDHIERARCHYID/><NAME/><DISPLAYTEXTID/><NOOFCHILDREN/>
 //   <NAMEDHIERARCHYVALUECOLLECTION><NAMEDHIERARCHYVALUE>...</NAMEDHIERARCHYVALUE></NAMEDHIERARCHYVALUECOLLECTION></ROOT>
+// (every value carries DISPLAYTEXTID, DESCRIPTION and NOOFCHILDREN, empty when not stored).
 using System;
 using System.Collections.Generic;
 using System.Xml;
@@ -87,6 +88,7 @@ namespace Welbeza.AppServer
             {
                 XmlElement obj_Copy = (XmlElement)obj_Out.ImportNode(obj_Value, true);
                 EnsureField(obj_Copy, "DISPLAYTEXTID");
+                EnsureField(obj_Copy, "DESCRIPTION");
                 SetField(obj_Copy, "NOOFCHILDREN", Children(Store, Field(obj_Value, "NAMEDHIERARCHYID"), IncludeObsolete).Count.ToString());
                 obj_Collection.AppendChild(obj_Copy);
             }

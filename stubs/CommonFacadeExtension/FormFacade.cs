@@ -34,6 +34,8 @@ namespace Welbeza.Solutions.Facade.CommonFacade
         public string CurrentLanguage { get; set; }
         public string ConfigurationXML { get; set; }
         public bool ShowConfiguredFields { get; set; }
+        /// <summary>"XMLPATH" when ConfigurationXML is a file path, "INNERXML" when it is the XML itself.</summary>
+        public string ConfigurationXMLType { get; set; }
         #endregion
 
         public FormFacade() { }
@@ -136,6 +138,70 @@ namespace Welbeza.Solutions.Facade.CommonFacade
             FormInputXML = "<FORMINPUT FORMNAME=\"" + SecurityElement.Escape(FormName) + "\" MODE=\"" + SecurityElement.Escape(Mode) + "\">"
                 + (xmlRecord == null ? "" : xmlRecord.OuterXml) + "</FORMINPUT>";
             return null;
+        }
+        #endregion
+
+        #region Form control data
+        /// <summary>
+        /// The data of a Form control as one record: FORMDATA with an element per field of the
+        /// form's InputXML (read from the control, so it holds the values being edited), carrying
+        /// the field's value (Value text; the selected items' values joined by "$AL$").
+        /// </summary>
+        public void GetEntireFormDataXml(string Mode, string FilterValue, System.Web.UI.Control FormControl, ref string FormDataXML)
+        {
+            string str_InputXML = (string)FormControl.GetType().GetProperty("InputXML").GetValue(FormControl, null);
+            XmlDocument xmlInput = new XmlDocument();
+            xmlInput.XmlResolver = null;
+            if (str_InputXML.TrimStart().StartsWith("<"))
+                xmlInput.LoadXml(str_InputXML);
+            else
+                xmlInput.Load(str_InputXML);
+            StringBuilder sb_Data = new StringBuilder("<FORMDATA FORMNAME=\"" + SecurityElement.Escape(FormName) + "\" MODE=\"" + SecurityElement.Escape(Mode) + "\">");
+            string str_Filter = string.IsNullOrEmpty(FilterValue) ? "" : " and @FilterValue=" + ALXmlUtil.GetXpathValueString(FilterValue);
+            foreach (XmlElement xmlField in xmlInput.SelectNodes("FieldList/Field[@Name" + str_Filter + "]"))
+            {
+                string str_Name = XmlConvert.EncodeLocalName(xmlField.GetAttribute("Name"));
+                List<string> lst_Values = new List<string>();
+                foreach (XmlNode xmlItem in xmlField.SelectNodes("Item[translate(@Selected,'yes','YES')='YES']/Value"))
+                    lst_Values.Add(xmlItem.InnerText);
+                XmlNode xmlValue = xmlField.SelectSingleNode("Value");
+                if (lst_Values.Count == 0 && xmlValue != null)
+                    lst_Values.Add(xmlValue.InnerText);
+                sb_Data.Append("<" + str_Name + ">" + SecurityElement.Escape(string.Join("$AL$", lst_Values.ToArray())) + "</" + str_Name + ">");
+            }
+            FormDataXML = sb_Data.Append("</FORMDATA>").ToString();
+        }
+
+        /// <summary>
+        /// Writes a web service's answer into the form input: each output parameter (a child of the
+        /// answer's root) becomes the Value of the form field of the same name (of the current filter
+        /// when one is given); complex or XML parameters keep their markup. InputXML gets the new input.
+        /// </summary>
+        public void GetUpdatedFormXml(List<string> ListOfWSOutputParams, string OutputXML, ref string InputXML, string ConfigurationXML, bool HasComplexParameter, bool HasXMLDataType, string FilterValue)
+        {
+            XmlDocument xmlOutput = new XmlDocument();
+            xmlOutput.XmlResolver = null;
+            xmlOutput.LoadXml(OutputXML);
+            XmlDocument xmlInput = new XmlDocument();
+            xmlInput.XmlResolver = null;
+            xmlInput.LoadXml(InputXML);
+            string str_Filter = string.IsNullOrEmpty(FilterValue) ? "" : " and @FilterValue=" + ALXmlUtil.GetXpathValueString(FilterValue);
+            foreach (string str_Param in ListOfWSOutputParams)
+            {
+                XmlNode xmlParam = xmlOutput.DocumentElement.SelectSingleNode(str_Param);
+                XmlElement xmlField = (XmlElement)xmlInput.SelectSingleNode("FieldList/Field[@Name=" + ALXmlUtil.GetXpathValueString(str_Param) + str_Filter + "]");
+                if (xmlParam == null || xmlField == null)
+                    continue;
+                XmlNode xmlValue = xmlField.SelectSingleNode("Value");
+                if (xmlValue == null)
+                    xmlValue = xmlField.AppendChild(xmlInput.CreateElement("Value"));
+                bool bMarkup = (HasComplexParameter && xmlParam.SelectSingleNode("*") != null) || (HasXMLDataType && ((XmlElement)xmlParam).GetAttribute("DataType").ToUpper() == "XML");
+                if (bMarkup)
+                    xmlValue.InnerXml = xmlParam.InnerXml;
+                else
+                    xmlValue.InnerText = xmlParam.InnerText;
+            }
+            InputXML = xmlInput.OuterXml;
         }
         #endregion
     }

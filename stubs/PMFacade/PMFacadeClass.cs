@@ -134,7 +134,7 @@ namespace Welbeza.Solutions.Facade.PMFacade
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.XmlResolver = null;
             xmlDoc.LoadXml(ProcessXML);
-            string str_Error = Store.UpdateEntity(xmlDoc.DocumentElement);
+            string str_Error = Store.ApplyWithIDRelations(xmlDoc.DocumentElement, false);
             if (str_Error == null)
                 ProcessXML = xmlDoc.OuterXml;
             return str_Error;

@@ -35,48 +35,11 @@ namespace Welbeza.Solutions.Facade.ResourceManagementFacade
             xmlDoc.LoadXml(InputXML);
             foreach (XmlNode xmlNode in xmlDoc.SelectNodes("descendant-or-self::" + EntityName + "[not(ancestor::" + EntityName + ")]"))
             {
-                XmlElement xmlEntity = (XmlElement)xmlNode;
-                List<string[]> lst_Links = new List<string[]>();
-                foreach (XmlNode xmlChild in new List<XmlNode>(EnumerateChildren(xmlEntity)))
-                {
-                    XmlElement xmlRelation = xmlChild as XmlElement;
-                    if (xmlRelation != null && string.Equals(xmlRelation.GetAttribute("TYPE"), "RELATION", StringComparison.OrdinalIgnoreCase)
-                        && xmlRelation.SelectSingleNode("*") == null)
-                    {
-                        if (xmlRelation.InnerText.Trim() != "")
-                            lst_Links.Add(new string[] { xmlRelation.Name, xmlRelation.InnerText.Trim(), xmlRelation.GetAttribute("DISASSOCIATE") });
-                        xmlEntity.RemoveChild(xmlRelation);
-                    }
-                }
-                string str_ID;
-                if (Update)
-                {
-                    string str_Error = Store.UpdateEntity(xmlEntity);
-                    if (str_Error != null) return str_Error;
-                    str_ID = xmlEntity[EntityStore.KeyFieldName(xmlEntity)].InnerText.Trim();
-                }
-                else
-                {
-                    str_ID = Store.CreateEntity(xmlEntity);
-                }
-                foreach (string[] arr_Link in lst_Links)
-                {
-                    if (Store.GetEntity(null, arr_Link[1]) == null)
-                        return EntityStore.ErrorXML("ENTITY_NOT_FOUND", arr_Link[0] + ": entity " + arr_Link[1] + " does not exist.");
-                    if (string.Equals(arr_Link[2], "TRUE", StringComparison.OrdinalIgnoreCase))
-                        Store.Disassociate(arr_Link[0], arr_Link[1], str_ID);
-                    else
-                        Store.Associate(arr_Link[0], arr_Link[1], str_ID);
-                }
+                string str_Error = Store.ApplyWithIDRelations((XmlElement)xmlNode, !Update);
+                if (str_Error != null) return str_Error;
             }
             InputXML = xmlDoc.OuterXml;
             return null;
-        }
-
-        private static IEnumerable<XmlNode> EnumerateChildren(XmlElement Entity)
-        {
-            foreach (XmlNode xmlChild in Entity.ChildNodes)
-                yield return xmlChild;
         }
     }
 

@@ -1,9 +1,13 @@
 // Stand-in for the application server's DAM web service (ALDAMWS.asmx proxy): dynamic rendering is an
-// image resize done here with System.Drawing.
+// image resize done here with System.Drawing; section access rights come from the one in-memory entity store.
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Security;
+using System.Text;
+using System.Xml;
 using Welbeza.AppServer;
 
 namespace Welbeza.WebServices.ALDAMWS
@@ -71,6 +75,54 @@ namespace Welbeza.WebServices.ALDAMWS
             {
                 return EntityStore.ErrorXML("DYNAMICRENDERING_FAILED", exc.Message);
             }
+        }
+
+        // Section rights, lowest first; a user's right on a section is the highest of the SECTIONPERMISSION
+        // entities (SECTIONID, USERID or GROUPID, ACCESSRIGHT) naming the section and the user or a group
+        // the user belongs to (GROUP_MEMBERUSER); DW_READ_PERMISSION when none does.
+        private static readonly string[] m_AccessRights = { "DW_NO_ACCESS", "DW_READ_PERMISSION", "DW_CREATE_PERMISSION", "DW_DELETE_PERMISSION", "DW_COMPLETE_ACCESS" };
+
+        /// <summary>
+        /// The header user's highest access right on each SECTION of SectionCollectionXML, answered as
+        /// SECTIONCOLLECTION/SECTION(SECTIONID, ACCESSRIGHT). Null or error XML.
+        /// </summary>
+        public string GetMaxAccessRightEx(string SectionCollectionXML, out string AccessRightXML)
+        {
+            AccessRightXML = null;
+            XmlDocument xmlSections = new XmlDocument();
+            try
+            {
+                xmlSections.LoadXml(SectionCollectionXML);
+            }
+            catch (XmlException exc)
+            {
+                return EntityStore.ErrorXML("INVALID_INPUTXML", exc.Message);
+            }
+            EntityStore obj_Store = StoreOf(ALServiceHeaderValue.TenantName);
+            string str_UserID = ALServiceHeaderValue.UserID.ToString();
+            List<string> lst_Holders = new List<string>();
+            lst_Holders.Add(str_UserID);
+            foreach (string[] arr_Link in obj_Store.GetLinks("GROUP_MEMBERUSER"))
+            {
+                if (arr_Link[1] == str_UserID) lst_Holders.Add(arr_Link[0]);
+            }
+            List<XmlElement> lst_Permissions = obj_Store.GetEntities("SECTIONPERMISSION");
+            StringBuilder sb_Output = new StringBuilder("<SECTIONCOLLECTION>");
+            foreach (XmlNode xmlSectionID in xmlSections.SelectNodes("//SECTION/SECTIONID"))
+            {
+                int int_Right = -1;
+                foreach (XmlElement xmlPermission in lst_Permissions)
+                {
+                    string str_Holder = xmlPermission["USERID"] != null ? xmlPermission["USERID"].InnerText.Trim() : (xmlPermission["GROUPID"] != null ? xmlPermission["GROUPID"].InnerText.Trim() : "");
+                    if (xmlPermission["SECTIONID"] != null && xmlPermission["SECTIONID"].InnerText.Trim() == xmlSectionID.InnerText.Trim() && lst_Holders.Contains(str_Holder))
+                    {
+                        int_Right = Math.Max(int_Right, Array.IndexOf(m_AccessRights, xmlPermission["ACCESSRIGHT"].InnerText.Trim()));
+                    }
+                }
+                sb_Output.AppendFormat("<SECTION><SECTIONID>{0}</SECTIONID><ACCESSRIGHT>{1}</ACCESSRIGHT></SECTION>", SecurityElement.Escape(xmlSectionID.InnerText.Trim()), m_AccessRights[int_Right < 0 ? 1 : int_Right]);
+            }
+            AccessRightXML = sb_Output.Append("</SECTIONCOLLECTION>").ToString();
+            return null;
         }
     }
 }

@@ -204,6 +204,8 @@ namespace Welbeza.WebServices.ALMarketingWorkBenchWS
                 return EntityStore.ErrorXML("MWB_INVALID_INPUT", "The input has no WORKFLOWPROCESS.");
             if (ParentID != null && GetProcess(ParentID, ParentRelation == "PROJECT_DELIVERABLE" ? "PROJECT" : "DELIVERABLE") == null)
                 return NotFound(ParentRelation == "PROJECT_DELIVERABLE" ? "PROJECT" : "DELIVERABLE", ParentID);
+            if (xmlProcess["WORKFLOWPROCESSID"] == null)
+                xmlProcess.PrependChild(xmlDoc.CreateElement("WORKFLOWPROCESSID"));
             SetField(xmlProcess, "PROCESSTYPE", ProcessType);
             if (!string.IsNullOrEmpty(PackageDefinitionID)) SetField(xmlProcess, "PACKAGEDEFINITIONID", PackageDefinitionID);
             if (!string.IsNullOrEmpty(ProcessDefinitionID)) SetField(xmlProcess, "PROCESSDEFINITIONID", ProcessDefinitionID);
@@ -227,7 +229,10 @@ namespace Welbeza.WebServices.ALMarketingWorkBenchWS
                     if (xmlSteps.HasChildNodes) xmlProcess.AppendChild(xmlSteps);
                 }
             }
-            string str_ID = Store.CreateEntity(xmlProcess);
+            string str_Error = Store.ApplyWithIDRelations(xmlProcess, true);
+            if (str_Error != null)
+                return str_Error;
+            string str_ID = Field(xmlProcess, "WORKFLOWPROCESSID");
             if (ParentID != null)
                 Store.Associate(ParentRelation, ParentID, str_ID);
             if (!string.IsNullOrEmpty(PredecessorListXML))
@@ -519,7 +524,7 @@ namespace Welbeza.WebServices.ALMarketingWorkBenchWS
         {
             foreach (XmlNode xmlProcess in Load(InputXML).SelectNodes("descendant-or-self::WORKFLOWPROCESS[WORKFLOWPROCESSID][not(ancestor::WORKFLOWPROCESS)]"))
             {
-                string str_Error = Store.UpdateEntity((XmlElement)xmlProcess);
+                string str_Error = Store.ApplyWithIDRelations((XmlElement)xmlProcess, false);
                 if (str_Error != null) return str_Error;
             }
             return null;
@@ -548,7 +553,7 @@ namespace Welbeza.WebServices.ALMarketingWorkBenchWS
                 if (xmlInput != null)
                 {
                     SetField(xmlInput, "WORKFLOWPROCESSID", DeliverableID);
-                    str_Error = Store.UpdateEntity(xmlInput);
+                    str_Error = Store.ApplyWithIDRelations(xmlInput, false);
                 }
             }
             if (str_Error == null && !string.IsNullOrEmpty(ActivityCollectionXML))
@@ -568,7 +573,7 @@ namespace Welbeza.WebServices.ALMarketingWorkBenchWS
             XmlDocument xmlDoc = Load(DeliverableInputXML);
             if (GetProcess(Field(xmlDoc.DocumentElement, "WORKFLOWPROCESSID"), null) == null)
                 return NotFound("PROCESS", Field(xmlDoc.DocumentElement, "WORKFLOWPROCESSID"));
-            string str_Error = Store.UpdateEntity(xmlDoc.DocumentElement);
+            string str_Error = Store.ApplyWithIDRelations(xmlDoc.DocumentElement, false);
             if (str_Error == null)
                 DeliverableInputXML = xmlDoc.OuterXml;
             return str_Error;

@@ -38,10 +38,10 @@ namespace Welbeza.WebServices.ALSearchWS
             return StoreOf(Tenant(InputXML)).GetHierarchialData(InputXML, ref OutputSearchResult);
         }
 
-        /// <summary>Same request and answer as GetHierarchialData.</summary>
+        /// <summary>SEARCHCOLLECTION of SEARCH/TARGETENTITY requests; answer SEARCHOUTPUTXML/TCOLLECTION/T (one per SEARCH). Null on success.</summary>
         public string GetHierarchialDataEx(string InputXML, ref string OutputSearchResult)
         {
-            return StoreOf(Tenant(InputXML)).GetHierarchialData(InputXML, ref OutputSearchResult);
+            return StoreOf(Tenant(InputXML)).DoSearch(InputXML, ref OutputSearchResult);
         }
 
         /// <summary>

@@ -16,5 +16,8 @@ namespace FluorineFx.AMF3
         public uint Length { get { return (uint)m_Stream.Length; } }
 
         public byte[] ToArray() { return m_Stream.ToArray(); }
+
+        /// <summary>Writes Length bytes of Bytes from Offset at the current position.</summary>
+        public void WriteBytes(byte[] Bytes, int Offset, int Length) { m_Stream.Write(Bytes, Offset, Length); }
     }
 }

@@ -64,12 +64,17 @@ namespace Welbeza.Tests
             }
         }
 
-        /// <summary>Posts a page back: its hidden fields plus the given fields (e.g. the button pressed).</summary>
+        /// <summary>Posts a page back as a browser does: its hidden and text fields plus the given fields (e.g. the button pressed).</summary>
         public string PostBack(string str_Path, string str_Page, IDictionary<string, string> dctFields)
         {
             Dictionary<string, string> dctAll = new Dictionary<string, string>();
-            foreach (Match objMatch in Regex.Matches(str_Page, "<input type=\"hidden\" name=\"([^\"]*)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
-                dctAll[objMatch.Groups[1].Value] = WebUtility.HtmlDecode(objMatch.Groups[2].Value);
+            foreach (Match objInput in Regex.Matches(str_Page, "<input [^>]*>"))
+            {
+                string str_Type = Regex.Match(objInput.Value, "type=\"([^\"]*)\"").Groups[1].Value;
+                Match objName = Regex.Match(objInput.Value, "name=\"([^\"]*)\"");
+                if (objName.Success && (str_Type == "hidden" || str_Type == "text" || str_Type == "password"))
+                    dctAll[objName.Groups[1].Value] = WebUtility.HtmlDecode(Regex.Match(objInput.Value, "value=\"([^\"]*)\"").Groups[1].Value);
+            }
             foreach (KeyValuePair<string, string> objField in dctFields) dctAll[objField.Key] = objField.Value;
             return Post(str_Path, dctAll);
         }

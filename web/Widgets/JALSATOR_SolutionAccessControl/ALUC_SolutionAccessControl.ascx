@@ -64,6 +64,8 @@
         lblError.Text = Server.HtmlEncode(ErrorString ?? "");
         lblPasswordError.Text = Server.HtmlEncode(ChangePasswordError ?? "");
         pnlTerminate.Visible = ActiveSessionToTerminate != 0 && !ActiveSessionTerminated;
+        // The sign-in is retried with the same credentials once the active session is terminated.
+        if (pnlTerminate.Visible) txtPassword.Attributes["value"] = txtPassword.Text;
         lblLanguages.Text = DisplayLanguageList ? Server.HtmlEncode(LanguageListXml ?? "") : "";
     }
 </script>

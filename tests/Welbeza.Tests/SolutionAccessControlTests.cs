@@ -1,0 +1,84 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using Xunit;
+
+namespace Welbeza.Tests
+{
+    /// <summary>004 JALSATOR_SolutionAccessControl on web/SignInExample.aspx, served by the web host; users in install/DemoTenant/Store/AccessControl.xml.</summary>
+    [Collection("web")]
+    public class SolutionAccessControlTests
+    {
+        private const string Page = "SignInExample.aspx";
+        private readonly WebHost m_Host;
+        public SolutionAccessControlTests(WebHost objHost) { m_Host = objHost; }
+
+        private string SignIn(string str_Query, string str_Login, string str_Password)
+        {
+            return m_Host.PostBack(Page + str_Query, m_Host.Get(Page + str_Query), new Dictionary<string, string>
+            {
+                { "Access$LoginUC$txtUserName", str_Login }, { "Access$LoginUC$txtPassword", str_Password }, { "Access$LoginUC$btnSignIn", "Sign in" }
+            });
+        }
+
+        private string Press(string str_Page, string str_Button, string str_Field = null, string str_Value = null, string str_Field2 = null, string str_Value2 = null)
+        {
+            Dictionary<string, string> dctFields = new Dictionary<string, string> { { str_Button, "x" } };
+            if (str_Field != null) dctFields[str_Field] = str_Value;
+            if (str_Field2 != null) dctFields[str_Field2] = str_Value2;
+            return m_Host.PostBack(Page, str_Page, dctFields);
+        }
+
+        [Fact]
+        public void W1_W4_SignInWritesTheUserDataAndTheSessionValidates()
+        {
+            string str_Page = SignIn("", "jsmith", "Secret#1");
+            Assert.Matches("Signed in: SessionID=[1-9][0-9]* UserID=4101", str_Page);
+            Assert.Contains("<LOGINNAME>jsmith</LOGINNAME>", File.ReadAllText(Path.Combine(WebHost.RepoRoot, "install/DemoTenant/Data/4101/4101.xml")));
+            Assert.Contains("&lt;CODE&gt;en-US&lt;/CODE&gt;", str_Page);
+            Assert.Contains("Session valid: True", Press(str_Page, "btnValidate"));
+        }
+
+        [Fact]
+        public void W1_WrongPasswordIsRefusedAndThirdFailureLocksTheAccount()
+        {
+            Assert.Contains("Invalid login name or password.", SignIn("", "tlock", "wrong"));
+            SignIn("", "tlock", "wrong");
+            Assert.Contains("The account of &#39;tlock&#39; is locked.", SignIn("", "tlock", "wrong"));
+            Assert.Contains("is locked.", SignIn("", "tlock", "Secret#5"));
+        }
+
+        [Fact]
+        public void W1_EmailModeAdmitsOnlyListedUsersOrGroupMembers()
+        {
+            Assert.Contains("User jsmith is not allowed to sign in here.", SignIn("?mode=EMAIL&users=0106nobody", "jsmith", "Secret#1"));
+            Assert.Contains("User jsmith is not allowed to sign in here.", SignIn("?mode=EMAIL&groups=01044201", "jsmith", "Secret#1"));
+            Assert.Matches("Signed in: SessionID=[0-9]+ UserID=4102", SignIn("?mode=EMAIL&groups=01044201", "mjones", "Secret#2"));
+        }
+
+        [Fact]
+        public void W1_ImpersonationSignsInTheNamedUserWithoutPassword()
+        {
+            Assert.Matches("Signed in: SessionID=[0-9]+ UserID=4106", m_Host.Get(Page + "?mode=EMAIL&Imp=Y&user=rimp"));
+        }
+
+        [Fact]
+        public void W2_ChangePasswordChecksTheOldOneAndThePolicy()
+        {
+            string str_Page = SignIn("", "lpark", "Secret#4");
+            Assert.Contains("The old password is not correct.", Press(str_Page, "Access$LoginUC$btnSave", "Access$LoginUC$txtOldPassword", "bad", "Access$LoginUC$txtNewPassword", "Newer#44"));
+            Assert.Contains("at least 6 characters", Press(str_Page, "Access$LoginUC$btnSave", "Access$LoginUC$txtOldPassword", "Secret#4", "Access$LoginUC$txtNewPassword", "abc"));
+            Assert.Contains("Password changed", Press(str_Page, "Access$LoginUC$btnSave", "Access$LoginUC$txtOldPassword", "Secret#4", "Access$LoginUC$txtNewPassword", "Newer#44"));
+            Assert.Contains("The old password is not correct.", Press(str_Page, "Access$LoginUC$btnSave", "Access$LoginUC$txtOldPassword", "Secret#4", "Access$LoginUC$txtNewPassword", "Other#55"));
+        }
+
+        [Fact]
+        public void W3_SecondSignInIsRefusedUntilTheActiveSessionIsTerminated()
+        {
+            Assert.Contains("Signed in", SignIn("", "kdoe", "Secret#3"));
+            string str_Refused = SignIn("", "kdoe", "Secret#3");
+            Assert.Contains("already has an active session", str_Refused);
+            Assert.Matches("Signed in: SessionID=[0-9]+ UserID=4103", Press(str_Refused, "Access$LoginUC$btnTerminate"));
+        }
+    }
+}

@@ -1,0 +1,45 @@
+<%@ Page Language="C#" %>
+<%@ Register Assembly="Welbeza.Widgets.JALSATOR_SolutionAccessControl" Namespace="Welbeza.Widgets.JALSATOR_SolutionAccessControl" TagPrefix="wz" %>
+<script runat="server">
+    // Example page for the sign-in widget. Query: mode (default INTRASOLUTION; EMAIL restricts to users/groups),
+    // users / groups (the widget's length-prefixed lists), Imp=Y with user=<login> to impersonate, page=<PAGEID>,
+    // remember=Y to sign in again from the remembered session's cookie.
+    protected void Page_Init(object sender, EventArgs e)
+    {
+        Access.TenantName = "DemoTenant";
+        Access.Language = "en-US";
+        Access.Mode = Request.QueryString["mode"] ?? "INTRASOLUTION";
+        Access.UserNames = Request.QueryString["users"];
+        Access.Groups = Request.QueryString["groups"];
+        Access.Imp = Request.QueryString["Imp"];
+        Access.UserName = Request.QueryString["user"];
+        Access.PageID = Request.QueryString["page"];
+        Access.SolutionPage = Request.QueryString["solutionpage"];
+        Access.DisplayLanguageList = true;
+        Access.UseCookiesData = Request.QueryString["remember"] == "Y";
+        Access.SignIn_Click_Handler += Access_SignIn;
+        Access.Save_Click_Handler += Access_Save;
+    }
+    protected void Access_SignIn(object sender, EventArgs e)
+    {
+        lblResult.Text = string.IsNullOrEmpty(Access.OutputXML)
+            ? "Signed in: SessionID=" + Access.SessionID + " UserID=" + Access.UserID
+            : "Sign-in refused: " + Server.HtmlEncode(Access.OutputXML);
+        if (string.IsNullOrEmpty(Access.OutputXML)) Access.CreateCookieAndStoreData();
+    }
+    protected void Access_Save(object sender, EventArgs e)
+    {
+        lblResult.Text = Access.OutputXML == null ? "Password changed" : "Password not changed: " + Server.HtmlEncode(Access.OutputXML);
+    }
+    protected void Validate_Click(object sender, EventArgs e)
+    {
+        bool bValid = false;
+        Access.ValidateSession(ref bValid);
+        lblResult.Text = "Session valid: " + bValid + (bValid ? "" : " " + Server.HtmlEncode(Access.OutputXML ?? ""));
+    }
+</script>
+<html><body><form id="form1" runat="server">
+  <wz:JALSATOR_SolutionAccessControl ID="Access" runat="server" />
+  <asp:Button ID="btnValidate" runat="server" Text="Validate session" OnClick="Validate_Click" />
+  <p><asp:Label ID="lblResult" runat="server" /></p>
+</form></body></html>
