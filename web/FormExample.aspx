@@ -3,14 +3,15 @@
 <script runat="server">
     // Example page for the Form control: the sample form DemoForm of install/DemoTenant
     // (configuration MarketingWorkbench/Configuration/XML/FormBuilder/DemoForm_FormConfiguration.xml,
-    // data Forms/DemoForm_Input.xml) in ?mode=EDIT (default) or ?mode=READONLY.
-    // After a post back the page shows the form's InputXML with the edited values folded in.
+    // data Forms/DemoForm_Input.xml, or Forms/DemoForm_Filters.xml with ?input=DemoForm_Filters) in
+    // ?mode=EDIT (default) or ?mode=READONLY. After a post back the page shows the form's InputXML
+    // with the edited values folded in, and the filters visited.
     protected void Page_Load(object sender, EventArgs e)
     {
         if (!IsPostBack)
         {
             System.Xml.XmlDocument objInput = new System.Xml.XmlDocument();
-            objInput.Load(Welbeza.ALCommon.GetInstallationDir() + @"DemoTenant\Forms\DemoForm_Input.xml");
+            objInput.Load(Welbeza.ALCommon.GetInstallationDir() + @"DemoTenant\Forms\" + (Request.QueryString["input"] == "DemoForm_Filters" ? "DemoForm_Filters" : "DemoForm_Input") + ".xml");
             objInput.DocumentElement.SetAttribute("DisplayMode", (Request.QueryString["mode"] ?? "EDIT").ToUpper());
             DemoForm.InputXML = objInput.DocumentElement.OuterXml;
         }
@@ -25,6 +26,13 @@
         if (IsPostBack)
         {
             lblInputXML.Text = Server.HtmlEncode(DemoForm.InputXML);
+            System.Collections.Generic.List<Welbeza.CustomControls.FilterInfo> lstFilters;
+            DemoForm.GetFilterValues(false, out lstFilters);
+            lblFilters.Text = "";
+            foreach (Welbeza.CustomControls.FilterInfo objFilter in lstFilters)
+            {
+                lblFilters.Text += objFilter.FilterValue + ";";
+            }
         }
     }
 </script>
@@ -32,5 +40,6 @@
   <wc:Form ID="DemoForm" runat="server" TenantName="DemoTenant" SolutionName="MarketingWorkbench" SessionID="1" UserID="1" Language="en-US"
       InputXMLType="InnerXML" OnActionBarClick="DemoForm_ActionBarClick" />
   <p><asp:Label ID="lblEvent" runat="server" /></p>
+  <p>Visited filters: <asp:Label ID="lblFilters" runat="server" /></p>
   <pre id="InputXMLOut"><asp:Label ID="lblInputXML" runat="server" /></pre>
 </form></body></html>

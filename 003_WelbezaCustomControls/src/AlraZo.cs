@@ -988,7 +988,7 @@ Category("InitDataAction")
             //END - Client Script.................
             strLS = ALSpecialCharHandling.TrimAndReplaceSpecialChars(GetLocalizedStrings());
             strPayload = string.Format("SessionID={0}&UserID={1}&TenantName={2}&SolutionName={3}&UploadPath={4}&OutputFileName={5}&FieldName={6}&Language={7}&ThemeName={8}&ClientID={9}&OverWriteFile={10}" +
-                "&TargetFilePath={11}&FileUploadType={12},&UploadFileName={13}",
+                "&TargetFilePath={11}&FileUploadType={12}&UploadFileName={13}",
                                        SessionID, UserID, TenantName, SolutionName, UploadPath, OutputFileName, FieldName, Language, ThemeName, ClientID, OverWriteFile, TargetFilePath, FileUploadType.ToString(), UploadFileName);
             
             string strReturnURL = HttpContext.Current.Server.UrlEncode(objSolutionCommon.EncodeURLForResponseRedirects(ResolveUrl("Upload.axd") + "?" + strPayload));
