@@ -1368,7 +1368,7 @@ namespace Welbeza.Solutions.Facade.PredefinedSearchFacade
                         sNHID = iNode.Attributes.GetNamedItem(sNodeIDName).Value;
 
                         NHFacade oNHFacade = new NHFacade(base.SessionID.ToString(), base.UserID.ToString(), base.TenantName, base.CurrentLanguage);
-                        oNHFacade.GetChildvalues(sNHID, false, ref sOutputXml);
+                        sError = oNHFacade.GetChildvalues(sNHID, false, ref sOutputXml);
 
                         if (sError != "" && sError != null)
                         {
@@ -1981,9 +1981,8 @@ namespace Welbeza.Solutions.Facade.PredefinedSearchFacade
                             Value = Day + " " + Month + " " + Year;
                             break;
                         case "MULTISELECT":
-                            SearchResultChildElement.InnerText = GetFormatedStringForMultiselect(SearchResultChildElement.InnerText, ",");
-                            tempColumn.InnerText = SearchResultChildElement.InnerText;
-                            Value = SearchResultChildElement.InnerText;
+                            tempColumn.InnerText = GetFormatedStringForMultiselect(SearchResultChildElement.InnerText, ",");
+                            Value = tempColumn.InnerText;
                             break;
                         case "DROPDOWNLIST":
                             tempColumn.InnerText = SearchResultChildElement.InnerXml;
