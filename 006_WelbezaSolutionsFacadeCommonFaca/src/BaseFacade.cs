@@ -157,7 +157,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
 			{
 				// Tenant comes from this instance, while the solution name is the parameter, not
 				// the SolutionName property.
-				ConfigXMLFilePath = Welbeza.ALSolutionCommon.GetConfigurationXMLPath(TenantName , SolutionName,WidgetName,ConfigurationFile);
+				ConfigXMLFilePath = Welbeza.Solutions.ALSolutionCommon.GetConfigurationXMLPath(TenantName , SolutionName,WidgetName,ConfigurationFile);
 				return ConfigXMLFilePath;
 			}
 			catch(Exception Ex)

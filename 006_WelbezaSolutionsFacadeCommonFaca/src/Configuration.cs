@@ -92,7 +92,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
 				{
 					// When the URL is missing, this returns error XML instead of throwing, so
 					// callers can check one return value.
-					return Welbeza.ALSolutionCommon.PrepareErrorXML ("UtilityWebService dose not exists." );
+					return Welbeza.Solutions.ALSolutionCommon.PrepareErrorXML ("UtilityWebService dose not exists." );
 				}
 			}
 			catch(Exception Ex)

@@ -56,7 +56,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
 			{
 				// Failures come back as error XML instead of exceptions, and RenderedFilePath then
 				// stays null.
-				return Welbeza.ALSolutionCommon.PrepareErrorXML(Ex.Message);
+				return Welbeza.Solutions.ALSolutionCommon.PrepareErrorXML(Ex.Message);
 			}
 		}
 		#endregion

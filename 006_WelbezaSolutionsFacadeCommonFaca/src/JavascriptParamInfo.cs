@@ -21,13 +21,13 @@ namespace Welbeza.Solutions.Facade.CommonFacade
             set { m_ParamValue = value; }
         }
 
-        private Welbeza.ALCommon.DataType m_DataType;
-        public Welbeza.ALCommon.DataType ParamDataType
+        private DataType m_DataType;
+        public DataType ParamDataType
         {
             get { return m_DataType; }
             set { m_DataType = value; }
         }
-        public JavascriptParamInfo(string Name, string Value, Welbeza.ALCommon.DataType Type)
+        public JavascriptParamInfo(string Name, string Value, DataType Type)
         {
             this.m_ColumnName = Name;
             this.m_ParamValue = Value;

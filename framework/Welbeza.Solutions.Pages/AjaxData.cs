@@ -28,12 +28,6 @@ namespace Welbeza.Solutions.Pages
             sbExecuteJavaScript.Length = 0;
             AppendExecuteJavaScript(strJavaScript);
         }
-
-        /// <summary>The JavaScript statements collected for the client.</summary>
-        public string ExecuteJavaScript
-        {
-            get { return sbExecuteJavaScript.ToString(); }
-        }
         #endregion
 
         #region DoSubmitForAllControls
@@ -41,7 +35,7 @@ namespace Welbeza.Solutions.Pages
 
         /// <summary>
         /// True when the request submits the whole page (every control is rendered again);
-        /// false during a partial Ajax update, where scripts go through ExecuteJavaScript.
+        /// false during a partial Ajax update, where scripts go through the collected JavaScript.
         /// </summary>
         public bool DoSubmitForAllControls
         {

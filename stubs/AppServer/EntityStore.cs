@@ -41,7 +41,8 @@
 //   Every TCOLLECTION carries TotalRecordCount (rows found before MAXRESULTSIZE).
 //   No SELECTLIST / no FIELD: all fields; a FIELD named like the entity type (USER): all its fields.
 //   The key field is always returned.
-//   Filters: same field and path OR-ed, different ones AND-ed. Operators EQUALTO, NOTEQUALTO, LIKE
+//   Filters: same field and path OR-ed, different ones AND-ed; a FILTERCOMBINATION such as
+//   ((1)AND((2)OR(3))) combines them by FILTERID instead. Operators EQUALTO, NOTEQUALTO, LIKE
 //   (contains; % and * wildcards), GREATERTHAN[EQUALTO], LESSTHAN[EQUALTO], INRANGE (VALUE Order 1..2,
 //   inclusive), IN / NOTIN ('(1,2,3)' or '1,2,3'), ISNULL / ISNOTNULL. Values compare as dates
 //   (DAY/MONTH/YEAR parts), then numbers, then text (case-insensitive unless ISCASESENSITIVE=True).
@@ -96,6 +97,7 @@ namespace Welbeza.AppServer
         {
             SetKeyField("NAMEDHIERARCHYVALUE", "NAMEDHIERARCHYID");
             SetKeyField("PROCESSREVIEWDETAILS", "REVIEWFILEID");
+            SetKeyField("FILENOTIFICATION", "NOTIFICATIONID");
         }
 
         private static readonly Dictionary<string, EntityStore> m_Stores = new Dictionary<string, EntityStore>(StringComparer.OrdinalIgnoreCase);
@@ -423,7 +425,8 @@ namespace Welbeza.AppServer
 
             if (str_ID == "" || !m_ByID.TryGetValue(str_ID, out obj_Stored))
             {
-                if (str_ID == "")
+                // A key of 0 means "not stored yet", as in the designers' input (011).
+                if (str_ID == "" || str_ID == "0")
                 {
                     str_ID = (m_Counter++).ToString();
                 }
@@ -461,6 +464,13 @@ namespace Welbeza.AppServer
                         }
                         string str_RelatedID = CreateOrUpdate(obj_RelatedElement);
                         Associate(obj_Child.Name, str_ID, str_RelatedID);
+                    }
+                    // A relation holding only an ID as text links that stored entity
+                    // (<FROMACTIVITY TYPE='RELATION'>12</FROMACTIVITY>, 011).
+                    if (((XmlElement)obj_Child).IsEmpty == false && obj_Child.SelectSingleNode("*") == null
+                        && m_ByID.ContainsKey(obj_Child.InnerText.Trim()))
+                    {
+                        Associate(obj_Child.Name, str_ID, obj_Child.InnerText.Trim());
                     }
                     continue;
                 }
@@ -721,6 +731,22 @@ namespace Welbeza.AppServer
             if (lst_Order.Count == 0) return Rows;
 
             List<XmlElement> lst_Result = new List<XmlElement>();
+            XmlNode obj_Combination = Filters[0].ParentNode == null ? null : Filters[0].ParentNode.SelectSingleNode("FILTERCOMBINATION");
+            if (OnlyPath == null && obj_Combination != null && obj_Combination.InnerText.Trim() != "")
+            {
+                // FILTERCOMBINATION such as ((1)AND((2)OR(3))) combines the filters by FILTERID.
+                Dictionary<string, XmlNode> dic_ByID = new Dictionary<string, XmlNode>();
+                foreach (XmlNode obj_Filter in Filters)
+                {
+                    dic_ByID[Text(obj_Filter, "FILTERID")] = obj_Filter;
+                }
+                foreach (XmlElement obj_Row in Rows)
+                {
+                    int int_Position = 0;
+                    if (Combine(obj_Combination.InnerText.ToUpperInvariant(), ref int_Position, obj_Row, dic_ByID, FieldTag, ValueTag, Flat)) lst_Result.Add(obj_Row);
+                }
+                return lst_Result;
+            }
             foreach (XmlElement obj_Row in Rows)
             {
                 bool bln_All = true;
@@ -749,6 +775,82 @@ namespace Welbeza.AppServer
                 if (bln_All) lst_Result.Add(obj_Row);
             }
             return lst_Result;
+        }
+
+        /// <summary>True when the row passes the filter (on the row or an entity its relation path reaches).</summary>
+        private bool Passes(XmlElement Row, XmlNode Filter, string FieldTag, string ValueTag, bool Flat)
+        {
+            foreach (XmlElement obj_Reached in Walk(Row, RelationPathOf(Filter, Flat)))
+            {
+                if (Matches(obj_Reached, Text(Filter, FieldTag), Text(Filter, "OPERATOR"), Filter.SelectSingleNode(ValueTag), IsTrue(Text(Filter, "ISCASESENSITIVE"))))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        // Evaluates a filter combination: expression := term {OR term}; term := factor {AND factor};
+        // factor := NOT factor | ( expression ) | FILTERID. An unknown FILTERID passes.
+        private bool Combine(string Expression, ref int Position, XmlElement Row, Dictionary<string, XmlNode> Filters, string FieldTag, string ValueTag, bool Flat)
+        {
+            bool bln_Result = CombineTerm(Expression, ref Position, Row, Filters, FieldTag, ValueTag, Flat);
+            while (NextWord(Expression, ref Position, "OR"))
+            {
+                bool bln_Right = CombineTerm(Expression, ref Position, Row, Filters, FieldTag, ValueTag, Flat);
+                bln_Result = bln_Result || bln_Right;
+            }
+            return bln_Result;
+        }
+
+        private bool CombineTerm(string Expression, ref int Position, XmlElement Row, Dictionary<string, XmlNode> Filters, string FieldTag, string ValueTag, bool Flat)
+        {
+            bool bln_Result = CombineFactor(Expression, ref Position, Row, Filters, FieldTag, ValueTag, Flat);
+            while (NextWord(Expression, ref Position, "AND"))
+            {
+                bool bln_Right = CombineFactor(Expression, ref Position, Row, Filters, FieldTag, ValueTag, Flat);
+                bln_Result = bln_Result && bln_Right;
+            }
+            return bln_Result;
+        }
+
+        private bool CombineFactor(string Expression, ref int Position, XmlElement Row, Dictionary<string, XmlNode> Filters, string FieldTag, string ValueTag, bool Flat)
+        {
+            if (NextWord(Expression, ref Position, "NOT"))
+            {
+                return !CombineFactor(Expression, ref Position, Row, Filters, FieldTag, ValueTag, Flat);
+            }
+            if (NextWord(Expression, ref Position, "("))
+            {
+                bool bln_Result = Combine(Expression, ref Position, Row, Filters, FieldTag, ValueTag, Flat);
+                NextWord(Expression, ref Position, ")");
+                return bln_Result;
+            }
+            SkipSpaces(Expression, ref Position);
+            int int_Start = Position;
+            while (Position < Expression.Length && char.IsDigit(Expression[Position])) Position++;
+            if (Position == int_Start)
+            {
+                throw new FormatException("FILTERCOMBINATION: a filter ID is expected at " + Position + ".");
+            }
+            XmlNode obj_Filter;
+            return !Filters.TryGetValue(Expression.Substring(int_Start, Position - int_Start), out obj_Filter) || Passes(Row, obj_Filter, FieldTag, ValueTag, Flat);
+        }
+
+        private static void SkipSpaces(string Expression, ref int Position)
+        {
+            while (Position < Expression.Length && char.IsWhiteSpace(Expression[Position])) Position++;
+        }
+
+        private static bool NextWord(string Expression, ref int Position, string Word)
+        {
+            SkipSpaces(Expression, ref Position);
+            if (string.CompareOrdinal(Expression, Position, Word, 0, Word.Length) == 0)
+            {
+                Position += Word.Length;
+                return true;
+            }
+            return false;
         }
 
         private static string RelationPathOf(XmlNode Filter, bool Flat)

@@ -112,9 +112,10 @@ namespace Welbeza.WebServices.ALMarketingWorkBenchWS
         private long DurationDays(XmlNode Process, out double Minutes)
         {
             long lng_Minutes = 0, lng_Value, lng_DayMinutes = PMFacadeClass.WorkingHours(Tenant) * 60;
-            foreach (XmlNode xmlDuration in Process.SelectNodes("PROCESS_ACTIVITY/ACTIVITY/DURATION"))
+            foreach (XmlNode xmlStep in Process.SelectNodes("PROCESS_ACTIVITY/ACTIVITY"))
             {
-                if (long.TryParse(xmlDuration.InnerText.Trim(), out lng_Value))
+                XmlNode xmlDuration = xmlStep.SelectSingleNode("DURATION") ?? xmlStep.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION");
+                if (xmlDuration != null && long.TryParse(xmlDuration.InnerText.Trim(), out lng_Value))
                     lng_Minutes += lng_Value;
             }
             Minutes = lng_Minutes;
