@@ -63,6 +63,23 @@ namespace Welbeza.Tests
         }
 
         [Fact]
+        public void W1_RememberedSessionSignInChecksPasswordExpiry()
+        {
+            string str_Page = SignIn("?remember=Y", "pold", "Secret#7");
+            string str_SessionID = System.Text.RegularExpressions.Regex.Match(str_Page, "SessionID=([0-9]+)").Groups[1].Value;
+            Assert.NotEqual("", str_SessionID);
+            try
+            {
+                m_Host.Cookie = "WELBEZA_REMEMBER_ME_DemoTenant=" + str_SessionID;
+                Assert.Contains("The password has expired.", m_Host.PostBack(Page + "?remember=Y", str_Page, new Dictionary<string, string> { { "Access$LoginUC$btnSignIn", "Sign in" } }));
+            }
+            finally
+            {
+                m_Host.Cookie = null;
+            }
+        }
+
+        [Fact]
         public void W2_ChangePasswordChecksTheOldOneAndThePolicy()
         {
             string str_Page = SignIn("", "lpark", "Secret#4");

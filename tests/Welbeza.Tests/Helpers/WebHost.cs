@@ -17,6 +17,8 @@ namespace Welbeza.Tests
     {
         private readonly Process m_Process;
         public readonly string BaseUrl;
+        /// <summary>A Cookie header sent with each request while set.</summary>
+        public string Cookie;
 
         public static string RepoRoot
         {
@@ -49,7 +51,11 @@ namespace Welbeza.Tests
 
         public string Get(string str_Path)
         {
-            using (WebClient objClient = new WebClient()) return objClient.DownloadString(BaseUrl + str_Path);
+            using (WebClient objClient = new WebClient())
+            {
+                if (Cookie != null) objClient.Headers[HttpRequestHeader.Cookie] = Cookie;
+                return objClient.DownloadString(BaseUrl + str_Path);
+            }
         }
 
         public string Post(string str_Path, IDictionary<string, string> dctFields)
@@ -60,6 +66,7 @@ namespace Welbeza.Tests
             using (WebClient objClient = new WebClient())
             {
                 objClient.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+                if (Cookie != null) objClient.Headers[HttpRequestHeader.Cookie] = Cookie;
                 return objClient.UploadString(BaseUrl + str_Path, sbBody.ToString());
             }
         }
