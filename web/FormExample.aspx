@@ -21,6 +21,10 @@
     {
         lblEvent.Text = "Action: " + ((Control)sender).ID;
     }
+    protected void DemoForm_SpecialTypeClick(object sender, EventArgs e)
+    {
+        lblEvent.Text = "Special type: " + ((Welbeza.CustomControls.ALButton)sender).CommandName;
+    }
     protected void Page_PreRender(object sender, EventArgs e)
     {
         if (IsPostBack)
@@ -38,7 +42,8 @@
 </script>
 <html><head><title>Form example</title></head><body><form id="form1" runat="server">
   <wc:Form ID="DemoForm" runat="server" TenantName="DemoTenant" SolutionName="MarketingWorkbench" SessionID="1" UserID="1" Language="en-US"
-      InputXMLType="InnerXML" OnActionBarClick="DemoForm_ActionBarClick" />
+      InputXMLType="InnerXML" OnActionBarClick="DemoForm_ActionBarClick"
+      OnFormSpecialTypeClick="DemoForm_SpecialTypeClick" />
   <p><asp:Label ID="lblEvent" runat="server" /></p>
   <p>Visited filters: <asp:Label ID="lblFilters" runat="server" /></p>
   <pre id="InputXMLOut"><asp:Label ID="lblInputXML" runat="server" /></pre>

@@ -10,6 +10,7 @@ using System.Xml.Serialization;
 using System.Security.Cryptography;
 
 using Welbeza.Solutions;
+using Welbeza.CustomControls.HelperClasses;
 using Welbeza.CustomControls; 
 
 namespace Welbeza.CustomControls

@@ -11,7 +11,6 @@ namespace Welbeza.CustomControls
     using System.Web.UI.WebControls;
 
     using Welbeza.CustomControls.HelperClasses;
-    using Welbeza.AjaxPage;
     using System.Security.Permissions;
     using System.Security.Policy;
     using System.Security.Cryptography;
@@ -913,6 +912,7 @@ namespace Welbeza.CustomControls
         {
             XMLPath = 0,
             InnerXML = 1,
+            URL = 2,
         }
     }
 }

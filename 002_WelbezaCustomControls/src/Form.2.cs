@@ -589,7 +589,7 @@ namespace Welbeza.CustomControls
                         strValue = "";
                         if (!string.IsNullOrEmpty(UserNameSuggestionBox[j].SelectedValue))
                         {
-                            if (InputXMLType == Form.InputType.XML)
+                            if (InputXMLType == Form.InputType.XMLPath)
                             {
                                 // For file-path input, the tenant placeholder in the path is
                                 // replaced before loading, so each tenant reads its own file.
@@ -632,7 +632,7 @@ namespace Welbeza.CustomControls
                         strValue = "";
                         if (!string.IsNullOrEmpty(ALTimePickers[j].SelectedValue))
                         {
-                            if (InputXMLType == Form.InputType.XML)
+                            if (InputXMLType == Form.InputType.XMLPath)
                             {
                                 xpDOC_Value = new XPathDocument(((string)this.ViewState["InputXML"]).Replace("\\$ALTENANTNAME$\\", "\\" + base.TenantName + "\\"));
                             }
@@ -676,7 +676,7 @@ namespace Welbeza.CustomControls
                         strValue = "";
                         if (!string.IsNullOrEmpty(MultiEntitySuggestionBox[j].SelectedValue))
                         {
-                            if (InputXMLType == Form.InputType.XML)
+                            if (InputXMLType == Form.InputType.XMLPath)
                             {
                                 xpDOC_Value = new XPathDocument(((string)this.ViewState["InputXML"]).Replace("\\$ALTENANTNAME$\\", "\\" + base.TenantName + "\\"));
                             }

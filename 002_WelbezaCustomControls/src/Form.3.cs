@@ -10,6 +10,7 @@ using CKEditor.NET;
 using System.Configuration;
 using Welbeza;
 using Welbeza.Solutions;
+using Welbeza.CustomControls.HelperClasses;
 
 
 namespace Welbeza.CustomControls
@@ -55,7 +56,7 @@ namespace Welbeza.CustomControls
             // to ViewState["InputXML"] made after it is loaded are not seen by these reads.
             if (xpInputdoc == null)
             {
-                if (InputXMLType == InputType.FilePath)
+                if (InputXMLType == InputType.XMLPath)
                 {
                     // A file path may contain the $ALTENANTNAME$ folder placeholder, which is
                     // replaced with the current tenant's folder name before loading.
@@ -70,7 +71,7 @@ namespace Welbeza.CustomControls
 
             if (xpConfigdoc == null)
             {
-                if (ConfigurationXMLType == InputType.FilePath)
+                if (ConfigurationXMLType == InputType.XMLPath)
                 {
                     // When no configuration path has been set, it is built from FormName +
                     // "_FormConfiguration" and stored in ViewState, so later postbacks reuse it.
@@ -625,7 +626,7 @@ namespace Welbeza.CustomControls
                 XPathNavigator xpnavigate = null;
                 if (xpInputdoc == null)
                 {
-                    if (InputXMLType == InputType.FilePath)
+                    if (InputXMLType == InputType.XMLPath)
                     {
                         xpInputdoc = new XPathDocument((((string)ViewState["InputXML"]).Replace(@"\$ALTENANTNAME$\", @"\" + base.TenantName + @"\")));
                     }
@@ -870,7 +871,7 @@ namespace Welbeza.CustomControls
             xmlDoc = new XmlDocument();
             xmlDoc.XmlResolver = null;
 
-            if (InputXMLType == InputType.FilePath)
+            if (InputXMLType == InputType.XMLPath)
             {
                 xmlDoc.Load(((string)ViewState["InputXML"]).Replace(@"\$ALTENANTNAME$\", @"\" + base.TenantName + @"\"));
             }
@@ -895,7 +896,7 @@ namespace Welbeza.CustomControls
 
             // The changed document goes back where it came from: to the file when the input is a
             // path, or to ViewState when it is inline XML.
-            if (InputXMLType == InputType.FilePath)
+            if (InputXMLType == InputType.XMLPath)
             {
                 xmlDoc.Save(((string)ViewState["InputXML"]).Replace(@"\$ALTENANTNAME$\", @"\" + base.TenantName + @"\"));
             }
@@ -928,7 +929,7 @@ namespace Welbeza.CustomControls
                 xmlDoc = new XmlDocument();
                 xmlDoc.XmlResolver = null;
 
-                if (InputXMLType == InputType.FilePath)
+                if (InputXMLType == InputType.XMLPath)
                 {
                     xmlDoc.Load(((string)ViewState["InputXML"]).Replace(@"\$ALTENANTNAME$\", @"\" + TenantName + @"\"));
                 }
@@ -1049,7 +1050,7 @@ namespace Welbeza.CustomControls
 
                 xmlNode_FieldList = null;
 
-                if (InputXMLType == InputType.FilePath)
+                if (InputXMLType == InputType.XMLPath)
                 {
                     xmlDoc.Save(((string)ViewState["InputXML"]).Replace(@"\$ALTENANTNAME$\", @"\" + TenantName + @"\"));
                 }

@@ -6,8 +6,6 @@ using System.Globalization;
 using System.Web.UI.WebControls;
 using Welbeza.CustomControls.HelperClasses;
 using Welbeza.Solutions;
-using Welbeza.Utilities;
-using Login;
 using System.Reflection;
 using System.Security;
 using Welbeza.CustomControls;

@@ -167,15 +167,15 @@ namespace Welbeza.CustomControls
                                         {
                                             if (AddSectionImageAlignment == "DISABLE")
                                             {
-                                                Sections[SectionIndex].ImageAlignment = SquareBlankSection.m_ImageAlignment.NoImage;
+                                                Sections[SectionIndex].ImageAlignment = SquareBlankSection.m_ImageAlignment.IsImage;
                                             }
                                             else if (AddSectionImageAlignment == "LEFT")
                                             {
-                                                Sections[SectionIndex].ImageAlignment = SquareBlankSection.m_ImageAlignment.Right;
+                                                Sections[SectionIndex].ImageAlignment = SquareBlankSection.m_ImageAlignment.ImgAlignLeft;
                                             }
                                             else
                                             {
-                                                Sections[SectionIndex].ImageAlignment = SquareBlankSection.m_ImageAlignment.Left;
+                                                Sections[SectionIndex].ImageAlignment = SquareBlankSection.m_ImageAlignment.ImgAlignRight;
                                             }
                                         }
                                     }
@@ -1355,7 +1355,7 @@ namespace Welbeza.CustomControls
                                                     objHiddenButton = new ALButton();
                                                     objHiddenButton.Text = Welbeza.Localization.GetString("ALResource",
                         this.TenantName, "CC_FormControl_AddValues");
-                                                    objHiddenButton.UIType = ALButton.ALButtonType.bigbutton; 
+                                                    objHiddenButton.UIType = ALButton.ALButtonType.ALBigButton; 
                                                     objHiddenButton.ImageUrl = "/" + this.TenantName + "/App_Themes/" + this.ThemeName + "/images/icon_Large_Add_Values.gif";
                                                     objHiddenButton.ID = "Form_MS_Button_" + this.ClientID + "_" + MSIndex;
                                                     objHiddenButton.ButtonToolTip = Welbeza.Localization.GetString("ALResource",
@@ -1869,11 +1869,11 @@ namespace Welbeza.CustomControls
                                                             xpathitrfield.Current);
                                                         if (xpathitrfield.Current.GetAttribute("Type", "").ToUpper() == "ALBUTTON")
                                                         {
-                                                            oALButton.UIType = ALButton.ALButtonType.button;
+                                                            oALButton.UIType = ALButton.ALButtonType.ALButton;
                                                         }
                                                         else
                                                         {
-                                                            oALButton.UIType = ALButton.ALButtonType.smallbutton;
+                                                            oALButton.UIType = ALButton.ALButtonType.ALSmallButton;
                                                         }
                                                         oALButton.ID = this.ID + "_Form_SpecialType_Button_" + FormName.Replace(' ', '_') + "_" + fName.Replace(' ', '_');
                                                         oALButton.ButtonToolTip = xpathitrfield.Current.GetAttribute("ToolTip", "");

@@ -8,7 +8,7 @@ using System.Web.UI.WebControls;
 using System.IO;
 using Welbeza;
 using Welbeza.Solutions;
-using Welbeza.Solutions.WebControls;
+using Welbeza.CustomControls.HelperClasses;
 
 namespace Welbeza.CustomControls
 {

@@ -406,7 +406,7 @@ namespace Welbeza.CustomControls
 
             // When the configuration is a file path, the tenant placeholder folder in the path is
             // swapped for TenantName. Otherwise the string is parsed as XML text.
-            if (ConfigurationXMLType == InputType.XMLFILEPATH)
+            if (ConfigurationXMLType == InputType.XMLPath)
                 xpDocument = new XPathDocument(ConfigurationXML.Replace("\\$ALTENANTNAME$\\", "\\" + TenantName + "\\"));
             else
                 xpDocument = new XPathDocument(new StringReader(ConfigurationXML));

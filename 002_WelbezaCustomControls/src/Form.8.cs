@@ -10,6 +10,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Welbeza.CustomControls;
+using Welbeza.CustomControls.HelperClasses;
 
 
 namespace Welbeza.CustomControls
@@ -436,7 +437,7 @@ namespace Welbeza.CustomControls
             oXmlReaderSettings.DtdProcessing = DtdProcessing.Prohibit;
             oXmlReaderSettings.XmlResolver = null;
 
-            if (this.InputXMLType == InputType.File)
+            if (this.InputXMLType == InputType.XMLPath)
             {
                 // For file input the tenant placeholder directory in the path is replaced by the
                 // current tenant name before loading.

@@ -16,6 +16,7 @@ using System.Web.UI.HtmlControls;
 using Welbeza.CustomControls;
 using System.Web.UI.Design;
 using Welbeza.Solutions;
+using Welbeza.CustomControls.HelperClasses;
 
 namespace Welbeza.CustomControls
 {    
@@ -626,7 +627,7 @@ namespace Welbeza.CustomControls
             string EditFieldName = null;
 
 
-            if (ConfigurationXMLType == InputType.File)
+            if (ConfigurationXMLType == InputType.XMLPath)
             {
                 // File-based configuration paths may hold a tenant placeholder folder, which is
                 // swapped for the current tenant's folder before loading.

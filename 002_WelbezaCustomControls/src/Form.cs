@@ -463,9 +463,9 @@ namespace Welbeza.CustomControls
             }
             set
             {
-                // Only values between InputType.XMLString and InputType.XMLPath inclusive are
+                // Only values between InputType.XMLPath and InputType.InnerXML inclusive are
                 // accepted; any other cast enum value throws before ViewState is touched.
-                if (value < InputType.XMLString || value > InputType.XMLPath)
+                if (value < InputType.XMLPath || value > InputType.InnerXML)
                 {
                     throw new System.ArgumentOutOfRangeException("value");
                 }
@@ -526,7 +526,7 @@ namespace Welbeza.CustomControls
             }
             set
             {
-                if (value < InputType.XMLString || value > InputType.XMLPath)
+                if (value < InputType.XMLPath || value > InputType.InnerXML)
                 {
                     throw new System.ArgumentOutOfRangeException("value");
                 }

@@ -10,6 +10,7 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web;
 using CKEditor.NET;
 using Welbeza.Solutions;
+using Welbeza.CustomControls.HelperClasses;
 
 namespace Welbeza.CustomControls
 {
@@ -34,7 +35,7 @@ namespace Welbeza.CustomControls
                 StringBuilder strFormNameTag = null;
                 List<string> lstAdditionalFieldNames = null;
 
-                if (InputXMLType == InputType.Path)// if input xml is path type
+                if (InputXMLType == InputType.XMLPath)// if input xml is path type
                 {
                     // "$ALTENANTNAME$" is a path placeholder, swapped for the current tenant
                     // folder before the file is loaded.
@@ -111,7 +112,7 @@ namespace Welbeza.CustomControls
 
                 #region Config XML
 
-                if (this.ConfigurationXMLType == InputType.Path)
+                if (this.ConfigurationXMLType == InputType.XMLPath)
                 {
                     #region  File
                     // The configuration path is worked out from the form name only once; after

@@ -11,8 +11,8 @@ using System.Xml;
 using System.Xml.XPath;
 using Welbeza;
 using Welbeza.ALWebServiceInterface;
-using Welbeza.HelperClasses;
 using Welbeza.Solutions;
+using Welbeza.CustomControls.HelperClasses;
 using Welbeza.Solutions.Pages;
 namespace Welbeza.CustomControls
 {
@@ -242,7 +242,7 @@ namespace Welbeza.CustomControls
 			for (int uploadIndex = 0; uploadIndex < ALFileUploadComponent.Count; uploadIndex++)
 			{
 				if (ALFileUploadComponent[uploadIndex].ShowDescription &&
-					ALFileUploadComponent[uploadIndex].FileUploadType == FileUploadComponent.FileUploadTypes.Multiple &&
+					ALFileUploadComponent[uploadIndex].FileUploadType == FileUploadComponent.FileUploadTypes.MULTIPLE &&
 					dictionary.ContainsKey(FieldInfo[uploadIndex].FieldName))
 				{
 					AddUpdateDescription(sbFunction, ALFileUploadComponent[uploadIndex]);
@@ -484,7 +484,7 @@ namespace Welbeza.CustomControls
              pinfo = objFormFacetBusComp.GetType().GetProperty("CurrentLanguage");
              pinfo.SetValue(objFormFacetBusComp, Language, null);
 
-             if (ConfigurationXMLType == InputType.XmlPath)
+             if (ConfigurationXMLType == InputType.XMLPath)
              {
                  pinfo = objFormFacetBusComp.GetType().GetProperty("ConfigurationXMLType");
                  pinfo.SetValue(objFormFacetBusComp, "XMLPATH", null);
@@ -516,7 +516,7 @@ namespace Welbeza.CustomControls
 
              // ConfigurationXML is parsed either as a file path or as literal XML text, matching
              // the mode reported to the facade above.
-             if (ConfigurationXMLType == InputType.XmlPath)
+             if (ConfigurationXMLType == InputType.XMLPath)
                  xpathDoc = new XPathDocument(ConfigurationXML);
              else
                  xpathDoc = new XPathDocument(new StringReader(ConfigurationXML));

@@ -89,13 +89,16 @@ namespace Welbeza.Solutions.Facade.PMFacade
                 return EntityStore.ErrorXML("PROCESSDEFINITION_NOT_FOUND", "Process definition " + ProcessDefinitionID + " does not exist.");
             StringBuilder sb_Output = new StringBuilder();
             sb_Output.Append("<PACKAGEDEFINITION><PACKAGEDEFINITIONID>" + PackageDefinitionID + "</PACKAGEDEFINITIONID><PACKAGE><PACKAGE_PROCESS>");
-            sb_Output.Append("<WORKFLOWPROCESS><WORKFLOWPROCESSID>" + ProcessDefinitionID + "</WORKFLOWPROCESSID>" + xmlDefinition.InnerXml.Replace("<PROCESSDEFINITIONID>" + ProcessDefinitionID + "</PROCESSDEFINITIONID>", "") + "</WORKFLOWPROCESS>");
+            sb_Output.Append("<WORKFLOWPROCESS><WORKFLOWPROCESSID>" + ProcessDefinitionID + "</WORKFLOWPROCESSID>" + xmlDefinition.InnerXml.Replace("<PROCESSDEFINITIONID>" + ProcessDefinitionID + "</PROCESSDEFINITIONID>", "") + "<PROCESS_ACTIVITY>");
+            foreach (XmlElement xmlStep in Store.GetRelated(ProcessDefinitionID, "PROCESS_ACTIVITY"))
+                sb_Output.Append(xmlStep.OuterXml);
+            sb_Output.Append("</PROCESS_ACTIVITY></WORKFLOWPROCESS>");
             sb_Output.Append("</PACKAGE_PROCESS></PACKAGE></PACKAGEDEFINITION>");
             ProcessDefinitionXML = sb_Output.ToString();
             return null;
         }
 
-        /// <summary>The stored PACKAGEDEFINITION of that name with its process definitions.</summary>
+        /// <summary>The stored PACKAGEDEFINITION of that name with its process definitions (PACKAGE/PACKAGE_PROCESS/WORKFLOWPROCESS).</summary>
         public string GetPackageDefinitionByName(string PackageName, out string PackageDefinitionXML)
         {
             PackageDefinitionXML = null;
@@ -104,10 +107,10 @@ namespace Welbeza.Solutions.Facade.PMFacade
                 XmlNode xmlName = xmlPackage.SelectSingleNode("PACKAGENAME");
                 if (xmlName != null && string.Equals(xmlName.InnerText, PackageName, StringComparison.OrdinalIgnoreCase))
                 {
-                    StringBuilder sb_Output = new StringBuilder("<PACKAGEDEFINITION>" + xmlPackage.InnerXml);
+                    StringBuilder sb_Output = new StringBuilder("<PACKAGEDEFINITION>" + xmlPackage.InnerXml + "<PACKAGE><PACKAGE_PROCESS>");
                     foreach (XmlElement xmlProcess in Store.GetRelated(xmlPackage["PACKAGEDEFINITIONID"].InnerText, "PACKAGE_PROCESS"))
-                        sb_Output.Append("<PACKAGE_PROCESS>" + xmlProcess.OuterXml + "</PACKAGE_PROCESS>");
-                    sb_Output.Append("</PACKAGEDEFINITION>");
+                        sb_Output.Append("<WORKFLOWPROCESS><WORKFLOWPROCESSID>" + xmlProcess["PROCESSDEFINITIONID"].InnerText + "</WORKFLOWPROCESSID>" + xmlProcess.InnerXml + "</WORKFLOWPROCESS>");
+                    sb_Output.Append("</PACKAGE_PROCESS></PACKAGE></PACKAGEDEFINITION>");
                     PackageDefinitionXML = sb_Output.ToString();
                     return null;
                 }
@@ -137,7 +140,52 @@ namespace Welbeza.Solutions.Facade.PMFacade
             string str_Error = Store.ApplyWithIDRelations(xmlDoc.DocumentElement, false);
             if (str_Error == null)
                 ProcessXML = xmlDoc.OuterXml;
+            if (str_Error == null && CalculateTimeline)
+                str_Error = CalculateTimeLine(xmlDoc.DocumentElement["WORKFLOWPROCESSID"] == null ? null : xmlDoc.DocumentElement["WORKFLOWPROCESSID"].InnerText.Trim());
             return str_Error;
+        }
+
+        /// <summary>
+        /// The process's due date from its start date and its open steps' durations (DURATION, or their
+        /// ACTIVITYINFORMATION's, in minutes): the last of that many working days (Monday to Friday).
+        /// A process without a start date is left as it is.
+        /// </summary>
+        public string CalculateTimeLine(string ProcessID)
+        {
+            XmlElement xmlProcess = Store.GetEntity("WORKFLOWPROCESS", ProcessID);
+            long lng_Minutes = 0, lng_Value, lng_DayMinutes = WorkingHours(m_TenantName) * 60;
+            if (xmlProcess == null)
+                return EntityStore.ErrorXML("PROCESS_NOT_FOUND", "Process " + ProcessID + " does not exist.");
+            XmlNode xmlStart = xmlProcess.SelectSingleNode("STARTDATE");
+            if (xmlStart == null || xmlStart.SelectSingleNode("YEAR") == null)
+                return null;
+            foreach (XmlElement xmlStep in Store.GetRelated(ProcessID, "PROCESS_ACTIVITY"))
+            {
+                if (xmlStep["STATUS"] != null && xmlStep["STATUS"].InnerText == "Cancelled") continue;
+                XmlNode xmlDuration = xmlStep.SelectSingleNode("DURATION");
+                if (xmlDuration == null)
+                {
+                    foreach (XmlElement xmlInfo in Store.GetRelated(xmlStep["ACTIVITYID"].InnerText, "ACTIVITY_INFORMATION"))
+                        xmlDuration = xmlInfo.SelectSingleNode("DURATION");
+                }
+                if (xmlDuration != null && long.TryParse(xmlDuration.InnerText.Trim(), out lng_Value))
+                    lng_Minutes += lng_Value;
+            }
+            DateTime dt_Due = new DateTime(int.Parse(xmlStart.SelectSingleNode("YEAR").InnerText), int.Parse(xmlStart.SelectSingleNode("MONTH").InnerText), int.Parse(xmlStart.SelectSingleNode("DAY").InnerText));
+            long lng_Days = Math.Max(1, (lng_Minutes + lng_DayMinutes - 1) / lng_DayMinutes);
+            while (dt_Due.DayOfWeek == DayOfWeek.Saturday || dt_Due.DayOfWeek == DayOfWeek.Sunday)
+                dt_Due = dt_Due.AddDays(1);
+            for (long lng_Day = 1; lng_Day < lng_Days; lng_Day++)
+            {
+                dt_Due = dt_Due.AddDays(1);
+                while (dt_Due.DayOfWeek == DayOfWeek.Saturday || dt_Due.DayOfWeek == DayOfWeek.Sunday)
+                    dt_Due = dt_Due.AddDays(1);
+            }
+            XmlElement xmlDue = xmlProcess["DUEDATE"];
+            if (xmlDue == null)
+                xmlDue = (XmlElement)xmlProcess.AppendChild(xmlProcess.OwnerDocument.CreateElement("DUEDATE"));
+            xmlDue.InnerXml = "<DAY>" + dt_Due.Day + "</DAY><MONTH>" + dt_Due.Month + "</MONTH><YEAR>" + dt_Due.Year + "</YEAR>";
+            return Store.UpdateEntity(xmlProcess);
         }
         #endregion
 

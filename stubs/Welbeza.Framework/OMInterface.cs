@@ -42,12 +42,15 @@ namespace Welbeza.Framework
         }
 
         /// <summary>
-        /// Type data of the one operation in the queue, computed from the stored entities:
-        /// ENTITYTYPE/FACETTYPE READBYNAME (PARAM ENTITYTYPENAME/FACETTYPENAME) or READBYID answer
-        /// TYPE with TYPENAME and FIELDCOLLECTION/FIELD (FIELDNAME, ISPRIMARYKEY) from the fields the
-        /// stored entities of that type carry; RELATION READRELATIONSHIPBYNAME answers RELATIONSHIP
-        /// with RELATIONSHIPNAME, CONTAINERTYPENAME and CONTAINSTYPENAME from the stored links.
-        /// Null on success; error XML when the queue names no operation or the type is unknown.
+        /// Type data of the one operation in the queue, computed from the store:
+        /// ENTITYTYPE/FACETTYPE READBYNAME or READBYID (PARAM ENTITYTYPENAME/FACETTYPENAME/...ID; a
+        /// type's ID is its name) answer TYPE with TYPEID, TYPENAME and FIELDCOLLECTION/FIELD
+        /// (FIELDNAME, ISPRIMARYKEY): the key field &lt;TYPE&gt;ID and the fields the stored entities
+        /// of that type carry. RELATION READRELATIONSHIPBYNAME answers RELATIONSHIPTYPE
+        /// (RELATIONSHIPTYPEID, RELATIONSHIPNAME, CONTAINERTYPE, CONTAINERTYPEID, CONTAINSTYPE,
+        /// CONTAINSTYPEID) from the stored RELATIONSHIPTYPE entity of that name, else from a stored
+        /// link of it. Null on success; error XML when the queue names no operation or the
+        /// relationship is unknown.
         /// </summary>
         public string GetTypeData(string OperationQueueXml, ref string TypeDataXml)
         {
@@ -68,14 +71,10 @@ namespace Welbeza.Framework
                 return GetRelationData(objStore, str_Value, ref TypeDataXml);
             }
 
-            List<XmlElement> lst_Entities = objStore.GetEntities(str_Value);
-            if (lst_Entities.Count == 0)
-            {
-                return EntityStore.ErrorXML("TYPE_NOT_FOUND", "No type named " + str_Value + ".");
-            }
-            string str_Key = EntityStore.KeyFieldName(lst_Entities[0]);
+            string str_Key = str_Value + "ID";
             List<string> lst_Fields = new List<string>();
-            foreach (XmlElement objEntity in lst_Entities)
+            lst_Fields.Add(str_Key);
+            foreach (XmlElement objEntity in objStore.GetEntities(str_Value))
             {
                 foreach (XmlNode objField in objEntity.ChildNodes)
                 {
@@ -99,14 +98,23 @@ namespace Welbeza.Framework
 
         private string GetRelationData(EntityStore objStore, string RelationName, ref string TypeDataXml)
         {
+            foreach (XmlElement objType in objStore.GetEntities("RELATIONSHIPTYPE"))
+            {
+                if (objType["RELATIONSHIPNAME"] != null && objType["RELATIONSHIPNAME"].InnerText == RelationName)
+                {
+                    TypeDataXml = objType.OuterXml;
+                    return null;
+                }
+            }
             foreach (string[] arr_Link in objStore.GetLinks(RelationName))
             {
                 XmlElement objFrom = objStore.GetEntity(null, arr_Link[0]);
                 XmlElement objTo = objStore.GetEntity(null, arr_Link[1]);
                 if (objFrom != null && objTo != null)
                 {
-                    TypeDataXml = "<RELATIONSHIP><RELATIONSHIPNAME>" + RelationName + "</RELATIONSHIPNAME><CONTAINERTYPENAME>" + objFrom.Name
-                        + "</CONTAINERTYPENAME><CONTAINSTYPENAME>" + objTo.Name + "</CONTAINSTYPENAME></RELATIONSHIP>";
+                    TypeDataXml = "<RELATIONSHIPTYPE><RELATIONSHIPTYPEID>" + RelationName + "</RELATIONSHIPTYPEID><RELATIONSHIPNAME>" + RelationName
+                        + "</RELATIONSHIPNAME><CONTAINERTYPE>ENTITY</CONTAINERTYPE><CONTAINERTYPEID>" + objFrom.Name
+                        + "</CONTAINERTYPEID><CONTAINSTYPE>ENTITY</CONTAINSTYPE><CONTAINSTYPEID>" + objTo.Name + "</CONTAINSTYPEID></RELATIONSHIPTYPE>";
                     return null;
                 }
             }

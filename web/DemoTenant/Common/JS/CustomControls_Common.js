@@ -54,6 +54,9 @@ function Validate_Mandatory(ControlID, AlertMessageID, UIType, NotExpectedValue)
                 if (Inputs[i].checked) return AL_Passed(ControlID);
             }
             return AL_Failed(ControlID);
+        case 'CALENDAR':
+            if (AL_Element(ControlID + '_TxtDate') == null) return true;
+            return AL_Value(ControlID + '_TxtDate') != '' ? AL_Passed(ControlID + '_TxtDate') : AL_Failed(ControlID + '_TxtDate');
         case 'RANGECALENDAR':
             if (AL_Value(ControlID + '_From') && AL_Value(ControlID + '_To')) return AL_Passed(ControlID);
             return AL_Failed(ControlID + '_From');
@@ -142,7 +145,7 @@ function Validate_RangeCalendar_DateRange(ControlID) {
 }
 
 // Shows the characters left of MaxLength in the field's count label; false when the text is too long.
-function FRM_UpdateCharacterCount(Source, ControlID, MaxLength, ResourceKey) {
+function FRM_UpdateCharacterCount(Source, ControlID, AlertMessageID, MaxLength, ResourceKey) {
     var Value = AL_Value(ControlID);
     if (Value == null) return true;
     var Left = parseInt(MaxLength, 10) - Value.replace(/\r\n/g, '\n').length;
@@ -200,7 +203,7 @@ function GetChangeFieldDetails(Event, FieldNameInSchema, ObjectType, ObjectTypeN
 }
 
 function ClearCalendar(ControlID) {
-    var Element = AL_Element(ControlID);
+    var Element = AL_Element(ControlID + '_TxtDate');
     if (Element != null) Element.value = '';
     var Hidden = AL_Element(ControlID + '_Hidden');
     if (Hidden != null) Hidden.value = '';
@@ -221,4 +224,73 @@ function LoadScript(URL) {
     Script.type = 'text/javascript';
     Script.src = URL;
     document.getElementsByTagName('head')[0].appendChild(Script);
+}
+
+// Calendar dependencies (hidden fields written by the Form): <Calendar>_HiddenValue lists the
+// dependant date boxes ($AL$), <Dependant>_DependsOnFields the dates they follow (#AL# between
+// entries: source box $AL$ ADD|SUBTRACT $AL$ days $AL$ months $AL$ years $AL$ field name) and
+// <Dependant>_Formula the fields used (MIN(...) takes the earliest date, otherwise the latest).
+var AL_MonthNames = ['January', 'February', 'March', 'April', 'May', 'June', 'July', 'August', 'September', 'October', 'November', 'December'];
+
+function AL_ParseDate(Text, Format) {
+    var Tokens = (Format || 'MM/dd/yyyy').match(/(d+|M+|y+|[^dMy]+)/g), Day = 1, Month = 0, Year = 0, Rest = Text;
+    for (var i = 0; i < Tokens.length && Rest.length > 0; i++) {
+        var Token = Tokens[i], Part;
+        if (/^M{3,}$/.test(Token)) {
+            Part = /^[A-Za-z]+/.exec(Rest);
+            if (!Part) return null;
+            for (var m = 0; m < 12; m++) if (AL_MonthNames[m].toLowerCase().indexOf(Part[0].toLowerCase()) == 0) Month = m;
+        } else if (/^[dMy]/.test(Token)) {
+            Part = /^\d+/.exec(Rest);
+            if (!Part) return null;
+            if (Token.charAt(0) == 'd') Day = parseInt(Part[0], 10); else if (Token.charAt(0) == 'M') Month = parseInt(Part[0], 10) - 1; else Year = parseInt(Part[0], 10);
+        } else {
+            Part = [Rest.substr(0, Token.length)];
+        }
+        Rest = Rest.substr(Part[0].length);
+    }
+    return Year > 0 ? new Date(Year, Month, Day) : null;
+}
+
+function AL_FormatDate(Date_, Format) {
+    var Pad = function (n) { return n < 10 ? '0' + n : '' + n; };
+    return (Format || 'MM/dd/yyyy').replace(/(d+|M+|y+)/g, function (Token) {
+        switch (Token) {
+            case 'd': return '' + Date_.getDate();
+            case 'dd': return Pad(Date_.getDate());
+            case 'M': return '' + (Date_.getMonth() + 1);
+            case 'MM': return Pad(Date_.getMonth() + 1);
+            case 'MMM': return AL_MonthNames[Date_.getMonth()].substr(0, 3);
+            case 'MMMM': return AL_MonthNames[Date_.getMonth()];
+            default: return '' + Date_.getFullYear();
+        }
+    });
+}
+
+function UpdateDependantCalendars(ControlID) {
+    var List = AL_Element(ControlID + '_HiddenValue');
+    if (List == null || !List.value) return;
+    var Dependants = List.value.split('$AL$');
+    for (var i = 0; i < Dependants.length; i++) {
+        if (!Dependants[i]) continue;
+        var DependantID = Dependants[i].replace(/_TxtDate$/, '');
+        var DependsOn = AL_Element(DependantID + '_DependsOnFields'), Formula = AL_Element(DependantID + '_Formula');
+        var Target = AL_Element(Dependants[i]);
+        if (DependsOn == null || Target == null) continue;
+        var Result = null, UseMin = Formula != null && /^\s*MIN\s*\(/i.test(Formula.value);
+        var Entries = DependsOn.value.split('#AL#');
+        for (var j = 0; j < Entries.length; j++) {
+            var Parts = Entries[j].split('$AL$'), Source = AL_Element(Parts[0]);
+            if (Source == null || !Source.value || (Formula != null && Formula.value && Formula.value.indexOf(Parts[5]) < 0)) continue;
+            var Date_ = AL_ParseDate(Source.value, Source.getAttribute ? Source.getAttribute('data-dateformat') : null);
+            if (Date_ == null) continue;
+            var Sign = (Parts[1] || '').toUpperCase() == 'SUBTRACT' ? -1 : 1;
+            Date_ = new Date(Date_.getFullYear() + Sign * (parseInt(Parts[4], 10) || 0), Date_.getMonth() + Sign * (parseInt(Parts[3], 10) || 0), Date_.getDate() + Sign * (parseInt(Parts[2], 10) || 0));
+            if (Result == null || (UseMin ? Date_ < Result : Date_ > Result)) Result = Date_;
+        }
+        if (Result != null) {
+            Target.value = AL_FormatDate(Result, Target.getAttribute ? Target.getAttribute('data-dateformat') : null);
+            UpdateDependantCalendars(DependantID);
+        }
+    }
 }
