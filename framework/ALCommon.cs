@@ -452,8 +452,8 @@ namespace Welbeza
         #endregion
 
         #region Formats
-        // Formats file (<Installed Path><Tenant>\Formats\<FORMATCODE>.xml), root FORMAT with the children
-        // CULTUREINFO, DATEFORMAT, LONGDATEFORMAT, SHORTDATEFORMAT, DATETIMEFORMAT, LONGDATETIMEFORMAT,
+        // Formats file (<Installed Path><Tenant>\Formats\<FORMATCODE>.xml):
+        // Formats/LanguageList/Language[@CultureName]/SpecifiedFormat with the children DateField, LONGDATEFORMAT, SHORTDATEFORMAT, DATETIMEFORMAT, LONGDATETIMEFORMAT,
         // SHORTDATETIMEFORMAT, MONTHYEARFORMAT ({MONTH} {YEAR}), NUMBERDECIMALDIGITS, FLOATDECIMALDIGITS,
         // CURRENCYDECIMALDIGITS, DECIMALSEPARATOR, GROUPSEPARATOR, USERNAMEFORMAT ({FIRSTNAME} {LASTNAME}: tokens
         // are element names of the user XML).
@@ -470,11 +470,11 @@ namespace Welbeza
             return GetInstallationDir() + TenantName + @"\Formats\" + XmlNode_Code.InnerText.Trim() + ".xml";
         }
 
-        /// <summary>The formats file of the tenant; CultureInfo gets its culture name (FORMAT/CULTUREINFO).</summary>
+        /// <summary>The formats file of the tenant; CultureInfo gets its culture name (Language/@CultureName).</summary>
         public static string GetFormatDetails(string TenantName, out string CultureInfo)
         {
             string str_FormatXMLPath = GetFormatXMLPath(TenantName);
-            CultureInfo = GetFormatValue(str_FormatXMLPath, "CULTUREINFO");
+            CultureInfo = GetFormatValue(str_FormatXMLPath, "../../@CultureName");
             if (string.IsNullOrEmpty(CultureInfo))
             {
                 CultureInfo = System.Globalization.CultureInfo.InvariantCulture.Name;
@@ -484,7 +484,7 @@ namespace Welbeza
 
         private static readonly System.Collections.Generic.Dictionary<string, System.Xml.XmlDocument> m_FormatFiles = new System.Collections.Generic.Dictionary<string, System.Xml.XmlDocument>();
 
-        /// <summary>A child of FORMAT in a formats file; null when it is missing.</summary>
+        /// <summary>A child of SpecifiedFormat in a formats file; null when it is missing.</summary>
         internal static string GetFormatValue(string FormatXMLPath, string FormatName)
         {
             System.Xml.XmlDocument XmlDoc_Format = null;
@@ -497,7 +497,7 @@ namespace Welbeza
                     m_FormatFiles[FormatXMLPath] = XmlDoc_Format;
                 }
             }
-            System.Xml.XmlNode XmlNode_Value = XmlDoc_Format.SelectSingleNode("FORMAT/" + FormatName);
+            System.Xml.XmlNode XmlNode_Value = XmlDoc_Format.SelectSingleNode("Formats/LanguageList/Language/SpecifiedFormat/" + FormatName);
             return (XmlNode_Value == null) ? null : XmlNode_Value.InnerText;
         }
 
@@ -554,7 +554,7 @@ namespace Welbeza
 
         public static string FormatDateField(string FormatXMLPath, string Day, string Month, string Year, System.Globalization.CultureInfo Culture, string TenantName)
         {
-            return FormatDate(FormatXMLPath, Day, Month, Year, null, null, null, Culture, null, "DATEFORMAT");
+            return FormatDate(FormatXMLPath, Day, Month, Year, null, null, null, Culture, null, "DateField");
         }
 
         public static string FormatLongDateField(string FormatXMLPath, string Day, string Month, string Year, System.Globalization.CultureInfo Culture, string CustomDateFormat)

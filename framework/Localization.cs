@@ -73,15 +73,15 @@ namespace Welbeza
             return (str_Value == ResourceKey && DefaultValue != null) ? DefaultValue : str_Value;
         }
 
-        /// <summary>The tenant's month-year pattern (FORMAT/MONTHYEARFORMAT, e.g. "{MONTH} {YEAR}").</summary>
+        /// <summary>The tenant's month-year pattern (MONTHYEARFORMAT, e.g. "{MONTH} {YEAR}").</summary>
         public string MonthYearFormat
         {
             get { return ALCommon.GetFormatValue(ALCommon.GetFormatXMLPath(m_TenantName), "MONTHYEARFORMAT"); }
         }
 
         /// <summary>
-        /// The FORMAT XML of a culture: the tenant's Formats\&lt;SpecificCulture&gt;.xml, else the tenant's
-        /// own formats file (ALCommon.GetFormatXMLPath).
+        /// The SpecifiedFormat XML of a culture, from the tenant's Formats\&lt;SpecificCulture&gt;.xml, else from the
+        /// tenant's own formats file (ALCommon.GetFormatXMLPath).
         /// </summary>
         public string getCultureSpecicficFormats(string TenantName, string SpecificCulture)
         {
@@ -92,7 +92,9 @@ namespace Welbeza
             }
             System.Xml.XmlDocument XmlDoc_Format = new System.Xml.XmlDocument();
             XmlDoc_Format.Load(str_FormatXMLPath);
-            return XmlDoc_Format.DocumentElement.OuterXml;
+            System.Xml.XmlNode XmlNode_Format = XmlDoc_Format.SelectSingleNode("Formats/LanguageList/Language[@CultureName='" + SpecificCulture + "']/SpecifiedFormat")
+                ?? XmlDoc_Format.SelectSingleNode("Formats/LanguageList/Language/SpecifiedFormat");
+            return XmlNode_Format.OuterXml;
         }
 
         /// <summary>A float value written by the tenant's float format.</summary>

@@ -15,7 +15,8 @@ namespace Welbeza.Host
         public static void Main(string[] args)
         {
             int port = args.Length > 0 ? int.Parse(args[0]) : 8080;
-            string str_WebDir = Path.GetFullPath(args.Length > 1 ? args[1] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ".."));
+            // The application folder ends with a separator, so the application's BaseDirectory does too.
+            string str_WebDir = Path.GetFullPath(args.Length > 1 ? args[1] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..")).TrimEnd('/') + "/";
             AppHost objHost = (AppHost)ApplicationHost.CreateApplicationHost(typeof(AppHost), "/", str_WebDir);
             HttpListener objListener = new HttpListener();
             objListener.Prefixes.Add("http://127.0.0.1:" + port + "/");

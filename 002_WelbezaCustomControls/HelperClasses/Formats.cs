@@ -35,7 +35,7 @@ namespace Welbeza.CustomControls.HelperClasses
         {
             XmlDocument XmlDoc_Format = new XmlDocument();
             XmlDoc_Format.Load(FormatXMLPath);
-            ColumnDateFieldFormat = Value(XmlDoc_Format, "DATEFORMAT", "dd MMMM yyyy");
+            ColumnDateFieldFormat = Value(XmlDoc_Format, "DateField", "dd MMMM yyyy");
             ColumnDateTimeFieldFormat = Value(XmlDoc_Format, "DATETIMEFORMAT", ColumnDateFieldFormat + " HH:mm:ss");
             ColumnNumberDecimalDigits = Value(XmlDoc_Format, "NUMBERDECIMALDIGITS", "2");
             ColumnNumberDecimalSeparator = Value(XmlDoc_Format, "DECIMALSEPARATOR", ".");
@@ -60,7 +60,7 @@ namespace Welbeza.CustomControls.HelperClasses
 
         private static string Value(XmlDocument XmlDoc_Format, string Name, string Default)
         {
-            XmlNode XmlNode_Value = XmlDoc_Format.SelectSingleNode("FORMAT/" + Name);
+            XmlNode XmlNode_Value = XmlDoc_Format.SelectSingleNode("Formats/LanguageList/Language/SpecifiedFormat/" + Name);
             return (XmlNode_Value == null) ? Default : XmlNode_Value.InnerText;
         }
         #endregion

@@ -11,17 +11,11 @@ using System.IO;
 using Welbeza;
 using Welbeza.Solutions;
 using Welbeza.Solutions.Facade.InfrastructureFacade;
-using Welbeza.Solutions.Facade.DataAdminFacade;
 using Welbeza.Solutions.Facade.TMSFacade;
 using Welbeza.Solutions.Facade.CommonFacade;
-using welbeza.solutions.commonfacade.vdm;
-using Welbeza.Solutions.BusinessLogic;
-using Welbeza.Solutions.ObjectModelLayer;
-using Welbeza.Solutions.DataLayer;
 using FluorineFx;
 using FluorineFx.AMF3;
 using Welbeza.WebServices.ALDAMWS;
-using Welbeza.WebServices.ALPluginWS;
 namespace VeltaZa
 {
     [RemotingService]
@@ -50,8 +44,8 @@ namespace VeltaZa
             strSystemPWD = Welbeza.ALCommon.Encrypt(systempassword);
 
             iclass = new InfrastructureFacadeClass(null, "102", tenant, "English");
-            sessionid = iclass.SystemConnect(strSystemID, strSystemPWD, out XMLDocOut);
-            sessionid = iclass.Connect(loginname, password, Welbeza.ALCommon.GetLocalMachineIPAddress(), "DESKTOP", "VELTAZA", out sysid, out UserXML);
+            sessionid = iclass.SystemConnect(strSystemID, strSystemPWD, ref XMLDocOut);
+            sessionid = iclass.Connect(loginname, password, Welbeza.ALCommon.GetLocalMachineIPAddress(), "DESKTOP", "VELTAZA", ref sysid, ref UserXML);
 
             if (sessionid != null)
                 return null;
@@ -367,7 +361,7 @@ namespace VeltaZa
             tmsfacadeObj = new NHFacade(session.SessionID, session.UserID, session.Tenant, session.Language);
             string listConfigNH = GetNHIDFromListConfiguration(session.Tenant);
             string NHValuesXML = "";
-            tmsfacadeObj.GetNamedHierarchyValues(listConfigNH, false, out NHValuesXML);
+            tmsfacadeObj.GetNamedHierarchyValues(listConfigNH, false, ref NHValuesXML);
             AddNamedHierarchyLocalizedValues(session, Language, NHValuesXML, ref localizedLabels);
             #endregion
             localizedLabels.AppendFormat("<string id=\"MD_CATALOGER_JOBSTATUS_DRAFT\" value=\"{0}\"/>", ALCommon.TrimAndReplaceSpecialChars(Localization.GetStringByPath("ALResource", TenantName, Language, "MD_CATALOGER_JOBSTATUS_DRAFT")));
@@ -623,7 +617,7 @@ namespace VeltaZa
 
                 objSearchConfig = new SearchConfiguration(session.SessionID, session.UserID, session.Tenant, session.Language);
 
-                fileNotificationXML = objSearchConfig.GetHierarchialDataEx(searchXML.ToString(), out errorMessage);
+                fileNotificationXML = objSearchConfig.GetHierarchialDataEx(searchXML.ToString(), ref errorMessage);
 
                 if (string.IsNullOrEmpty(fileNotificationXML))
                 {
@@ -834,7 +828,7 @@ namespace VeltaZa
                         {
                             FacetNames = kNewXMLNode.SelectSingleNode("TYPENAME").InnerText;
                             NodeDataType = objDAMCommonFunctions.PrepareFormConfigXmlforFacetAssociation(kNewXMLNode, ActionforForm, mEntityName,
-                                UniqueIDFieldName, DisplayContext, MdnforForm, out assetCollectionXML, ref namedHeirarchyXML);
+                                UniqueIDFieldName, DisplayContext, MdnforForm, ref assetCollectionXML, ref namedHeirarchyXML);
 
                             FacetForm facetForm = new FacetForm();
                             facetForm.Name = FacetNames;
@@ -1210,7 +1204,7 @@ namespace VeltaZa
 
             string responseErrorMessage = null, outPutXML = null;
             SearchConfiguration objSearchConfiguration = new SearchConfiguration(session.SessionID, session.UserID, session.Tenant, session.Language);
-            outPutXML = objSearchConfiguration.GetHierarchialData(requestXML, out responseErrorMessage);
+            outPutXML = objSearchConfiguration.GetHierarchialData(requestXML, ref responseErrorMessage);
             if (outPutXML == null)
             {
                 string actualAccessRightXML = null;
@@ -1344,7 +1338,7 @@ namespace VeltaZa
 
             objnhfacade = new NHFacade(session.SessionID, session.UserID, session.Tenant, session.Language);
             NHID = GetNHIDFromListConfiguration(session.Tenant);
-            objnhfacade.GetNamedHierarchyValues(NHID, false, out NHValuesXML);
+            objnhfacade.GetNamedHierarchyValues(NHID, false, ref NHValuesXML);
             if (!string.IsNullOrEmpty(NHValuesXML))
             {
                 doc_NHValues = new XPathDocument(new StringReader(NHValuesXML));

@@ -8,7 +8,6 @@ using System.IO;
 
 using System.Web;
 
-using Welbeza.Alcc.HelperClasses;
 using Welbeza.Solutions.Facade.CommonFacade;
 #endregion
 

@@ -5,7 +5,6 @@ using System.Text;
 using System.Xml;
 using System.Xml.XPath;
 using Welbeza.Solutions.Facade.CommonFacade;
-using Welbeza.Solutions.Facade.SolutionCommon;
 using Welbeza.Solutions.Facade.UGMFacade;
 
 namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade

@@ -8,8 +8,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Collections.Specialized;
 
-using Welbeza.Infrastructure;
-using Welbeza.Automation.Process;
 using Welbeza;
 using Welbeza.Solutions.Facade.CommonFacade;
 
@@ -60,7 +58,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
 
                 //Process Level .. getting all related facets with relationship / output / secondary input attributes
                 objPMFacadeObject = new PMFacade.PMFacadeClass(base.SessionID, base.UserID, base.TenantName, base.CurrentLanguage);
-                str_XML = objPMFacadeObject.GetProcessDefinitionByID(str_PackageDefinitionID, str_ProcessDefinitionID, ref str_ProcessNode);
+                str_XML = objPMFacadeObject.GetProcessDefinitionByID(str_PackageDefinitionID, str_ProcessDefinitionID, out str_ProcessNode);
 
                 if (string.IsNullOrEmpty(str_XML) && !string.IsNullOrEmpty(str_ProcessNode))
                 {

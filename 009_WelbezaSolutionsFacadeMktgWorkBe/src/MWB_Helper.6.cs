@@ -13,9 +13,7 @@ using Welbeza;
 using Welbeza.Solutions.Facade.CommonFacade;
 using Welbeza.Solutions.Facade.TMSFacade;
 using Welbeza.Solutions.Facade.UGMFacade;
-using Welbeza.Solutions.Facade.Infrastructure;
 using Welbeza.Solutions.Facade.PMFacade;
-using AL_WSReferences;
 
 
 

@@ -3,7 +3,6 @@ using System.Text;
 using System.IO;
 using System.Xml;
 
-using Microsoft.Win32;
 using System.Xml.XPath;
 using Welbeza.Solutions.Facade.CommonFacade;
 using Welbeza.WebServices.ALSearchWS;

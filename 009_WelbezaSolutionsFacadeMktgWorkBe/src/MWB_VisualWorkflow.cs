@@ -12,17 +12,13 @@ using System.Resources;
 using Welbeza.Solutions.Facade.MktgWorkBenchFacade;
 using FluorineFx;
 using FluorineFx.AMF3;
-using FluorineFx.IO;
 using ALVisualEditor;
-using ALVisualEditor.Stencils;
-using ALVisualEditor.Diagram;
 using ALVisualWorkflow;
-using ALVisualEditor.Canvas;
 
 namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
 {
     [RemotingService()]
-    class MWB_VisualWorkflow
+    public class MWB_VisualWorkflow
     {
         private const string SharedDriveRoot = "SHAREDDRIVEROOT";
 

@@ -5,33 +5,13 @@ using System.Text;
 using System.Xml.XPath;
 using System.Security.Cryptography;
 
-using Welbeza.Solutions.Business.MktgWorkBenchBusiness;
-using Welbeza.Solutions.Business.InfrastructureBusiness;
-using Welbeza.Solutions.Business.SolutionCommonBusiness;
-using Welbeza.Solutions.Business.UserAttributeGroupBusiness;
-using Welbeza.Solutions.Business.ProjectManagementBusiness;
-using Welbeza.Solutions.Business.WorkflowInterfacesBusiness;
-using Welbeza.Solutions.Business.ResourceManagementBusiness;
-using Welbeza.Solutions.Business.AdvertisingResourceManagementBusiness;
-using Welbeza.Solutions.Business.RulesNotificationBusiness;
-using Welbeza.Solutions.Business.TypeMappingSchedulerBusiness;
-using Framework = Welbeza.Framework;
-using ALFrameworkAWARE = Welbeza.Framework.Business;
-using ALInfraBaseBusiness = Welbeza.BASE.InfrastructureBusiness;
-using Welbeza.Solutions.Business.TMSBusiness;
-using Welbeza.Solutions.Business.VisualWorkflowBusiness;
-using Welbeza.Solutions.Facade.Resources;
 using Welbeza.Solutions.Facade.CommonFacade;
 using Welbeza.Solutions.Facade.InfrastructureFacade;
-using Welbeza.Solutions.Facade.SolutionCommon;
 using Welbeza.Solutions.Facade.UGMFacade;
 using Welbeza.Solutions.Facade.PMFacade;
 using Welbeza.Solutions.Facade.ResourceManagementFacade;
 using Welbeza.Solutions.Facade.NotificationFacade;
 using Welbeza.Solutions.Facade.TMSFacade;
-using Welbeza.Solutions.Facade.ALVisualWorkflowFacade;
-using Microsoft.Win32;
-using Welbeza.BASE.ApplicationInvocationFramework;
 using System.Web;
 namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
 {

@@ -9,17 +9,12 @@ using System.Xml.XPath;
 using System.IO;
 using System.Data;
 
-using Welbeza.Solutions.ErrorHandling;
 using Welbeza.Solutions.Facade.CommonFacade;
 using ACT = System.Collections.Generic;
 
 using Welbeza.Solutions.Facade.TMSFacade;
 using System.Security.AccessControl;
-using Welbeza.Solutions.Facade.ALConstants;
 using Welbeza.Solutions.Facade.PMFacade;
-using Welbeza.ALGlobalization.ErrorHandling;
-using Welbeza.Solutions.Facade.Common;
-using Welbeza.Solutions.Facade.SolutionCommon;
 using Welbeza.Solutions.Facade.NotificationFacade;
 namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
 {

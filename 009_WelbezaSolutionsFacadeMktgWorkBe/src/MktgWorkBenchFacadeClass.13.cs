@@ -10,22 +10,11 @@ using FluorineFx;
 using System.Collections.Generic;
 
 using Welbeza;
-using Welbeza.WSReferences.AuthenticationServiceReference;
-using Welbeza.Solutions.WSReferences.AuthenticationServiceReference;
-using Welbeza.Common;
-using Welbeza.Solutions.Common;
-using Welbeza.ReusableComponents.ALCCHelperClasses;
-using Welbeza.ReusableComponents;
-using Welbeza.ReusableComponents.ALCommon.Exceptions;
-using Welbeza.ReusableComponents.ALVisualEditor;
-using Welbeza.ReusableComponents.Common;
 using Welbeza.Solutions.Facade.CommonFacade;
 using Welbeza.Solutions.Facade.UGMFacade;
 using Welbeza.Solutions.Facade.PMFacade;
 using Welbeza.Solutions.Facade.InfrastructureFacade;
 using Welbeza.Solutions.Facade.NotificationFacade;
-using Welbeza.Solutions.ReusableComponents;
-using Welbeza.ReusableComponents.ALCommon;
 using Welbeza.Solutions.Facade.TMSFacade;
 
 namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
@@ -305,16 +294,6 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
 
         }
 
-        private static string ToXPathLiteral(string value)
-        {
-            if (value == null)
-                value = string.Empty;
-            if (!value.Contains("'"))
-                return "'" + value + "'";
-            if (!value.Contains("\""))
-                return "\"" + value + "\"";
-            return "concat('" + value.Replace("'", "',\"'\",'") + "')";
-        }
         #endregion
 
         public string UpdateReaders(string str_ProcessID, string str_ProcessDefID, string str_ReaderUserGroupFilePath, string str_UserGroupIDs, string xml_ListSourceXML, bool bool_SendNotification, string str_UserGroupSelectedFor, string str_UserOrGroupSelected, out string xml_ProcessXML)

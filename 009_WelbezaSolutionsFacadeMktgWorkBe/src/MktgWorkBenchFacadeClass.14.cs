@@ -232,7 +232,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
 
                         //To Fetch Relationships
                         SearchConfiguration objSearchConfiguration = new SearchConfiguration(base.SessionID, base.UserID, base.TenantName, base.CurrentLanguage);
-                        str_ErrResponse = objSearchConfiguration.GetHierarchialData(sb_Search.ToString(), out xml_BriefXML);
+                        str_ErrResponse = objSearchConfiguration.GetHierarchialData(sb_Search.ToString(), ref xml_BriefXML);
 
                         if (String.IsNullOrEmpty(str_ErrResponse)) {
                             xml_BriefXML = xml_BriefXML.Replace("<BRIEFCOLLECTION>", string.Empty);
@@ -397,7 +397,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                 //Requires Readers and/or Reader groups to be Linked By ProcessID and ProcessDefinitionID
 
                 SearchConfiguration objSearchConfiguration = new SearchConfiguration(base.SessionID, base.UserID, base.TenantName, base.CurrentLanguage);
-                str_ErrResponse = objSearchConfiguration.GetHierarchialData(sb_Search.ToString(), out str_ProcessXML);
+                str_ErrResponse = objSearchConfiguration.GetHierarchialData(sb_Search.ToString(), ref str_ProcessXML);
 
                 // Error XML Check
                 if (String.IsNullOrEmpty(str_ErrResponse))
@@ -522,7 +522,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                             str_ErrResponse = objNotification.AddMessage(sbMessage.ToString());
 
                             //Get the notification XML from helper and stamp.
-                            str_ErrResponse = objNotification.GetNotificationXML(out strNotificationXML);
+                            str_ErrResponse = objNotification.GetNotificationXML(ref strNotificationXML);
 
                             if (str_ErrResponse == null && strNotificationXML != null)
                             {
@@ -569,7 +569,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                     else
                         str_OutputXML = str_TaskListXML.Replace("$FILTERCOMBINATION$", "");
                 }
-                _strERRResponse = objSearchConfiguration.GetHierarchialData(str_OutputXML, out str_TaskListXML);
+                _strERRResponse = objSearchConfiguration.GetHierarchialData(str_OutputXML, ref str_TaskListXML);
 
                 return _strERRResponse;
             }

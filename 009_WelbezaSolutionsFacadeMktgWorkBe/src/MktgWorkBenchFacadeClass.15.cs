@@ -1,5 +1,4 @@
 using System;
-using Welbeza.Infrastructure;
 using System.Data;
 using System.Data.SqlClient;
 using System.Xml.XPath;
@@ -13,11 +12,10 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
     /// <summary>
     /// Summary description for MktgWorkBenchFacadeClass.
     /// </summary>
-    public class MktgWorkBenchFacadeClass : BaseFacade
+    public partial class MktgWorkBenchFacadeClass : BaseFacade
     {
         #region Custom Ref. No - 19.05.2009
         // 19.05.2009 - Custom Ref. No.
-        private Welbeza.WebServices.ALMarketingWorkBenchWS.ALMarketingWorkBenchWS ALMktWorkbenchWSObj;
         #endregion
         #region X.ReInitiateRequired
         public bool ReInitiateRequired(string TaskXML, string TaskType)

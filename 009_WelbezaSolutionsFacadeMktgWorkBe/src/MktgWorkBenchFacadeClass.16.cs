@@ -5,15 +5,10 @@ using System.Xml.Linq;
 using System.Text;
 using System.Security;
 using Welbeza.Solutions.Facade.CommonFacade;
-using Welbeza.Solutions.Facade.PMFacade.DataStructures;
-using Welbeza.Solutions.Facade.PMFacade.Exceptions;
 using Welbeza.Solutions.Facade.PMFacade;
-using Welbeza.Solutions.Facade.PMFacade.CalendarDataStructures;
-using Welbeza.Solutions.Facade.MktgWorkBenchFacade.DataStructures;
 using System.Collections.Generic;
 using Welbeza.Solutions.Facade.NotificationFacade;
 using FluorineFx;
-using FluorineFx.Exceptions;
 using System.Web;
 
 namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade

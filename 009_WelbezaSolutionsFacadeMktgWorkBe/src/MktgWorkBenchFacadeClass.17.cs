@@ -21,14 +21,11 @@ using System.Web.Services;
 using System.IO;
 using System.Web.Security;
 
-using Microsoft.Win32;
 
 using System.Linq;
-using FluorineFx.Messaging.Api;
 
 // Welbeza References
 using Welbeza;
-using Welbeza.Services.Plugins.ManagedPlugInsWrapper;
 using Welbeza.Solutions.Facade.CommonFacade;
 
 
@@ -60,6 +57,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
             System.Xml.XPath.XPathNavigator oXPathNavGridState = null; //8
             System.Xml.XPath.XPathNavigator oXPathNavActivity = null; //9
             System.Xml.XPath.XPathNavigator oXPathNavPredecisor = null; //10
+            System.Xml.XPath.XPathNavigator oXPathNavDepLog = null;
             System.Xml.XPath.XPathNodeIterator oXPathNodeEnum = null; //11
             System.Xml.XPath.XPathNodeIterator oXPathNodeEnumGridState = null; //12
             String str_PerformerType = null; //13
@@ -354,7 +352,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                 if (DictNamedHierarchyValues != null && DictNamedHierarchyValues.Count > 0)
                 {
                     if (DictNamedHierarchyValues.ContainsKey(RequestStatus))
-                        localizedStatus = Localization.GetString("ALResource", TenantName, DictNamedHierarchyValues[RequestStatus], null).ToString();
+                        localizedStatus = Localization.GetString("ALResource", TenantName, DictNamedHierarchyValues[RequestStatus], (string)null).ToString();
 
                 }
                 return localizedStatus;

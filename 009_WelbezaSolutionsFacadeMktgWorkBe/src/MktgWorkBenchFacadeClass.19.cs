@@ -4,25 +4,12 @@ using System.Xml.XPath;
 using System.Text;
 using System.Collections;
 using Welbeza;
-using Welbeza.Solutions.Facade.WorkflowFacade;
 using Welbeza.Solutions.Facade.NotificationFacade;
-using Welbeza.Solutions.Facade.CharacteristicsFacade;
 using Welbeza.Solutions.Facade.CommonFacade;
 using Welbeza.Solutions.Facade.TMSFacade;
-using Welbeza.Solutions.Facade.AttachmentFacade;
-using Welbeza.Solutions.Facade.CommentsFacade;
-using Welbeza.Solutions.Facade.NavigationFacade.AssociateDocumentsToSolutionPackage;
-using Welbeza.Solutions.Facade.UIInfoFacade.RemindersUIInfoFacade;
-using Welbeza.Solutions.Facade.UIInfoFacade.NotificationUIInfoFacade;
 using System.Web.Services;
 using System.Web.Services.Protocols;
-using Welbeza.Solutions.Facade.ResourceManagementFacade.Contractor;
-using Welbeza.Solutions.Facade.SearchCriteriaFacade;
-using Welbeza.Solutions.Facade.CommonFacadeExtension;
-using Welbeza.Solutions.Facade.NavigationFacade.CopyLibraryItem;
-using Welbeza.Solutions.Facade.PresentationFacade.CommonPresentationFacade;
 using Welbeza.Solutions.Facade.ResourceManagementFacade;
-using ALCommon;
 
 namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
 {
@@ -31,7 +18,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
     /// sends e-mail notifications to contributors newly added to a task. It draws session, user,
     /// tenant and language from BaseFacade.
     /// </summary>
-    public class MktgWorkBenchFacadeClass : BaseFacade
+    public partial class MktgWorkBenchFacadeClass : BaseFacade
     {
         /// <summary>
         /// Builds the search XML that loads one activity by ACTIVITYID. The search also walks its

@@ -1,13 +1,9 @@
-using Welbeza.WebServices.ALResources;
 using Welbeza.WebServices.ALMarketingWorkBenchWS;
-using Welbeza.WebServices;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Text;
 using System.Xml;
-using Welbeza.CommonException;
-using Welbeza.RDBException;
 using Welbeza.Solutions.Facade.CommonFacade;
 using System;
 

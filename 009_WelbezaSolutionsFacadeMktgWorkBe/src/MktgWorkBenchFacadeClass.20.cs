@@ -6,15 +6,7 @@ using System.Xml.Xsl;
 using System.Web.Caching;
 using Welbeza.Solutions.Facade.CommonFacade;
 using Welbeza.Solutions.Facade.TMSFacade;
-using Welbeza.Solutions.Common.ExceptionDefs;
-using Welbeza.Solutions.Common.Constants;
-using Welbeza.Solutions.Common;
-using Welbeza.Solutions.Common.Collections;
-using Welbeza.Solutions.Common.Diagnostics;
-using Welbeza.Solutions.Common.ExceptionServices;
-using Welbeza.Solutions.Facade.SolutionCommon;
 using Welbeza.Solutions.Facade.UGMFacade;
-using Welbeza.Solutions.Controls.DataTypes;
 
 namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
 {

@@ -1,12 +1,5 @@
-using Welbeza.Solutions.Facade.MktgWorkBenchFacade.MktgWorkBenchLogic;
 using Welbeza.Solutions.Facade.CommonFacade;
-using AL_WSReferences.ApplinkEntityReferenceService;
-using AL_WSReferences.ApplinkSearchService;
-using ALACommon;
 using System.Text;
-using Welbeza.Solutions.Facade.SolutionCommonFacade;
-using ALACommon.Services.Collections.Generic;
-using AL_WSReferences.ApplinkFileManagerServices;
 
 namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
 {

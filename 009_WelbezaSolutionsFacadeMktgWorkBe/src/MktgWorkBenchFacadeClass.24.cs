@@ -5,20 +5,6 @@ using System.Text;
 using Welbeza.Solutions.Facade.CommonFacade;
 
 #region ALCommon NameSpaces
-using ALWebService = Welbeza.Client.ALWSReferences.ALWebService;
-using ALCommon;
-using ALDBConnection;
-using ALLanguageManager;
-using ALSessionManager;
-using ALApplicationObject;
-using ALUserCredentialsInfo;
-using ALSecurityManager;
-using ALEventManager;
-using ALUIMessage;
-using ALLanguageFontMgrAD;
-using UserSecurityProfileAD;
-using ALUGMRestriction;
-using ALLanguageFontManager;
 #endregion
 
 namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade

@@ -12,7 +12,7 @@ using Welbeza.Solutions.Facade.PMFacade;
 
 namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
 {
-    public class MktgWorkBenchFacadeClass : BaseFacade
+    public partial class MktgWorkBenchFacadeClass : BaseFacade
     {
         #region Stamp Notification for New Contributor
         private string stampNotificationForNewContributor(string str_TaskID, XmlNode xmlNode_Task, Hashtable obj_NewActivityHash)
@@ -87,7 +87,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                     obj_NotiHelper = new NotificationHelper(Convert.ToUInt64(UserID), Convert.ToUInt64(SessionID), CurrentLanguage, TenantName);
                     obj_NotiHelper.Init("5003", UserID);
 
-                    obj_EmailChannel = new EmailChannel(PriorityType.NORMAL, false);
+                    obj_EmailChannel = new EmailChannel(PriorityType.Normal, false);
                     obj_EmailChannel.AddRecipient("TO", str_UserList, false);
                     obj_NotiHelper.AddChannel(obj_EmailChannel);
 
@@ -120,14 +120,6 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
             }
         }
         #endregion
-
-        private static string ToXPathLiteral(string value)
-        {
-            if (value == null) return "''";
-            if (!value.Contains("'")) return "'" + value + "'";
-            if (!value.Contains("\"")) return "\"" + value + "\"";
-            return "concat('" + value.Replace("'", "',\"'\",'") + "')";
-        }
 
         #region Get Current Contributor XML
         private void GetContributorXML(string str_ActID, XPathNavigator CurrActNav, XPathNavigator TaskActNav, string str_TaskType, ref Hashtable ht_NotifyContr, out string UpdateActXML, out string DisplayContXML, out Boolean CalculateTimeline, out Boolean ActDeleted)

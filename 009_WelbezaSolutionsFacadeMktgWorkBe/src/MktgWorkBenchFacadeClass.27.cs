@@ -109,7 +109,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                                   </SEARCH>");
 
 			// The output XML is parsed only when no error message is returned.
-			ErrMessage    = sc.GetHierarchialData(sb_Query.ToString(), out str_OutputXml);
+			ErrMessage    = sc.GetHierarchialData(sb_Query.ToString(), ref str_OutputXml);
 
 			if (ErrMessage == null)
 			{
@@ -223,7 +223,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                                         </RELATIONSHIP>                                        
                                     </TARGETENTITY>
                                 </SEARCH>");
-			errMessage = sc.GetHierarchialData(sbQuery.ToString(), out GroupOutputXML);
+			errMessage = sc.GetHierarchialData(sbQuery.ToString(), ref GroupOutputXML);
 
 			return errMessage;
 		}
@@ -651,7 +651,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                                         </SEARCH>",this.SessionID,this.CurrentLanguage,this.TenantName,this.UserID,str_TaskID);
 
 			sc = new SearchConfiguration(this.SessionID, this.UserID, this.TenantName,this.CurrentLanguage);
-			errString = sc.GetHierarchialData(sbAddXML.ToString(),out str_OutputXML);
+			errString = sc.GetHierarchialData(sbAddXML.ToString(),ref str_OutputXML);
 
 			// Only the output text decides the result. The returned error string is not used here.
 			if (!string.IsNullOrEmpty(str_OutputXML))

@@ -6,15 +6,10 @@ using System.Xml;
 using System.Xml.XPath;
 using System.Web.Services.Protocols;
 
-using Welbeza.WebServices;
 using Welbeza.WebServices.ALMarketingWorkBenchWS;
-using Welbeza.WebServices.ALMarketingWorkBenchSearchWS;
-using Welbeza.WebServices.ALExternalInterfaceWS;
 
-using Welbeza.Solutions.Facade;
 using Welbeza.Solutions.Facade.CommonFacade;
 using Welbeza.Solutions.Facade.UGMFacade;
-using Welbeza.Solutions.Facade.MWB_ALCCFacade;
 using Welbeza.Solutions.Facade.NotificationFacade;
 
 
@@ -546,7 +541,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                                                     </RELATIONSHIP>
                                                 </TARGETENTITY>
                                             </SEARCH>");
-                str_Error = objSearch.GetHierarchialData(sbSearchInput.ToString(), out strSearchResultsXML);
+                str_Error = objSearch.GetHierarchialData(sbSearchInput.ToString(), ref strSearchResultsXML);
                 if (string.IsNullOrEmpty(str_Error) && !string.IsNullOrEmpty(strSearchResultsXML))
                 {
                     xpathDoc = new XPathDocument(new System.IO.StringReader(strSearchResultsXML));

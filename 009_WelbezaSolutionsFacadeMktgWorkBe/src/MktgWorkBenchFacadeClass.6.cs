@@ -12,11 +12,7 @@ using Welbeza.Solutions.Facade.CommonFacade;
 using Welbeza.Solutions.Facade.InfrastructureFacade;
 using Welbeza.Solutions.Facade.TMSFacade;
 using Welbeza.Solutions.Facade.ResourceManagementFacade;
-using Welbeza.Convergence.Datatype;
-using Welbeza.Convergence;
-using ALDocument;
 using Welbeza.CustomControls.HelperClasses;
-using Welbeza.Convergence.ALClientExtension;
 using Welbeza.Solutions.Facade.PMFacade;
 using Welbeza.Solutions.Facade.UGMFacade;
 

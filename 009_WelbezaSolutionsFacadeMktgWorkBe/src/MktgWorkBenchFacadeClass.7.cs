@@ -9,7 +9,6 @@ using System.Xml.Xsl;
 using Welbeza.CustomControls.HelperClasses;
 using System.Globalization;
 using Welbeza.WebServices.ALMarketingWorkBenchWS;
-using Welbeza.ALCC_CommonClasses;
 
 namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
 {

@@ -537,7 +537,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                                 str_DefinitionId = xnod_SubFlowActivity.SelectSingleNode("PROCESS_INFORMATION/WORKFLOWPROCESSINFO/PROCESSDEFINITIONID").InnerText;
                                 str_Package = xnod_SubFlowActivity.SelectSingleNode("PROCESS_INFORMATION/WORKFLOWPROCESSINFO/PACKAGEDEFINITIONID").InnerText;
 
-                                strErrorXml = objPM.GetProcessDefinitionByID(str_Package, str_DefinitionId, ref str_AttachmentFetch);
+                                strErrorXml = objPM.GetProcessDefinitionByID(str_Package, str_DefinitionId, out str_AttachmentFetch);
 
                                 if ((string.IsNullOrEmpty(strErrorXml)) && (!string.IsNullOrEmpty(str_AttachmentFetch)))
                                 {

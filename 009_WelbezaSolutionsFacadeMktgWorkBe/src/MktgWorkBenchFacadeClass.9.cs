@@ -98,7 +98,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
             XPathNodeIterator c_XmlNodeList3 = null;
             bool usrExists = false;
             Hashtable RIDAndResourceIDTableInLocale = null;
-            MktgWorkBenchFacadeClass.MWB_Helper c_objHelper = null;
+            MWB_Helper c_objHelper = null;
             string str_TaskResourceIDs_in = null;
             int count = 0;
             string str_TaskActorResource = null;
@@ -203,7 +203,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                                 }
 
                                 obj_StrBuild = new System.Text.StringBuilder(50);
-                                c_objHelper = new MktgWorkBenchFacadeClass.MWB_Helper(base.SessionID, base.UserID, base.TenantName, base.CurrentLanguage);
+                                c_objHelper = new MWB_Helper(base.SessionID, base.UserID, base.TenantName, base.CurrentLanguage);
                                 c_XmlDoc2 = new XPathDocument(new StringReader(str_OutputXml));
                                 c_XmlNodeList = c_XmlDoc2.CreateNavigator().Select(@"GROUPCOLLECTION/GROUP");
                                 while (c_XmlNodeList.MoveNext())
@@ -345,7 +345,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                             if (string.IsNullOrEmpty(str_ErrorXml))
                             {
                                 obj_StrBuild = new System.Text.StringBuilder(50);
-                                c_objHelper = new MktgWorkBenchFacadeClass.MWB_Helper(base.SessionID, base.UserID, base.TenantName, base.CurrentLanguage);
+                                c_objHelper = new MWB_Helper(base.SessionID, base.UserID, base.TenantName, base.CurrentLanguage);
                                 c_XmlDoc2 = new XPathDocument(new StringReader(str_OutputXml));
                                 c_XmlNodeList = c_XmlDoc2.CreateNavigator().Select(@"GROUPCOLLECTION/GROUP");
                                 while (c_XmlNodeList.MoveNext())
@@ -485,7 +485,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
             XPathNodeIterator c_XmlNodeList = null;
             XPathNodeIterator c_XmlNodeList2 = null;
             XPathNodeIterator c_XmlNodeList3 = null;
-            MktgWorkBenchFacadeClass.MWB_Helper c_objHelper = null;
+            MWB_Helper c_objHelper = null;
             ALErrorCommon objErrorCommon = new ALErrorCommon();
             try
             {
@@ -519,7 +519,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
 
 
                     obj_StrBuild = new System.Text.StringBuilder(50);
-                    c_objHelper = new MktgWorkBenchFacadeClass.MWB_Helper(base.SessionID, base.UserID, base.TenantName, base.CurrentLanguage);
+                    c_objHelper = new MWB_Helper(base.SessionID, base.UserID, base.TenantName, base.CurrentLanguage);
                     c_XmlDoc = new XPathDocument(new StringReader(str_OutputXml));
                     c_XmlNodeList = c_XmlDoc.CreateNavigator().Select(@"GROUPCOLLECTION/GROUP");
                     // Every group returned replaces obj_TreeNode, so the caller receives only the

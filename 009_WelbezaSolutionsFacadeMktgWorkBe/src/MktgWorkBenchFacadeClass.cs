@@ -13,7 +13,7 @@ using Welbeza.WebServices.ALSearchWS;
 
 namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
 {
-    public class MktgWorkBenchFacadeClass : Welbeza.Solutions.Facade.CommonFacade.BaseFacade
+    public partial class MktgWorkBenchFacadeClass : Welbeza.Solutions.Facade.CommonFacade.BaseFacade
     {
 
         #region Local Variable Declaration

@@ -10,7 +10,6 @@ using Welbeza.Solutions.Facade.NotificationFacade;
 using Welbeza.Solutions.Facade.UGMFacade;
 using Welbeza.Solutions.Facade.PMFacade;
 
-using Welbeza.CommonFacadeExtension;
 namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
 {
     public partial class MktgWorkBenchFacadeClass : BaseFacade
@@ -311,7 +310,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                             {
                                 HelperObject = new Welbeza.NotificationHelper(Convert.ToUInt64(UserID), Convert.ToUInt64(SessionID), CurrentLanguage, TenantName);
                                 HelperObject.Init("5003", UserID, Email_Id);
-                                x_EmailChannel = new Welbeza.EmailChannel(Welbeza.PriorityType.REGULAR, false);
+                                x_EmailChannel = new Welbeza.EmailChannel(Welbeza.PriorityType.Normal, false);
                                 x_EmailChannel.AddRecipient("TO", Email1, false);
 
                                 sXmlNode = xpDoc_TaskDetails.SelectSingleNode("WORKFLOWPROCESSCOLLECTION/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/PROJECT_DELIVERABLE/WORKFLOWPROCESS/PROJECTMANAGER");
@@ -363,7 +362,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                             {
                                 HelperObject = new Welbeza.NotificationHelper(Convert.ToUInt64(UserID), Convert.ToUInt64(SessionID), CurrentLanguage, TenantName);
                                 HelperObject.Init("5007", UserID, Email_Id);
-                                x_EmailChannel = new Welbeza.EmailChannel(Welbeza.PriorityType.REGULAR, false);
+                                x_EmailChannel = new Welbeza.EmailChannel(Welbeza.PriorityType.Normal, false);
                                 x_EmailChannel.AddRecipient("TO", Email, false);
                                 ActivityId = enmr_ResMs_Emails.Key.ToString();
                                 navi_ = navigator_Activities.SelectSingleNode("ACTIVITY[ACTIVITYID='" + ActivityId + "']");

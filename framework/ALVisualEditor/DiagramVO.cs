@@ -8,9 +8,8 @@ using System.Xml.Serialization;
 namespace ALVisualEditor
 {
     /// <summary>
-    /// The visual editor's diagram: Diagram (id, library) with SObjects/SObject (id, defid, ...) and
-    /// SConnections/SConnection (id, From, To, ...). Attributes and child elements the model does not name
-    /// are kept as they come, so a diagram goes back to XML unchanged.
+    /// The visual editor's diagram: Diagram (id, library, name) with SObjects/SObject (id, defid, name,
+    /// position, dates, duration, status) and SConnections/SConnection (id, From, To).
     /// </summary>
     [XmlRoot("Diagram")]
     public class DiagramVO
@@ -21,6 +20,9 @@ namespace ALVisualEditor
         [XmlAttribute("library")]
         public string library;
 
+        [XmlAttribute("name")]
+        public string name;
+
         [XmlArray("SObjects")]
         [XmlArrayItem("SObject")]
         public List<SObjectVO> SObjects = new List<SObjectVO>();
@@ -28,12 +30,6 @@ namespace ALVisualEditor
         [XmlArray("SConnections")]
         [XmlArrayItem("SConnection")]
         public List<SConnectionVO> SConnections = new List<SConnectionVO>();
-
-        [XmlAnyAttribute]
-        public XmlAttribute[] OtherAttributes;
-
-        [XmlAnyElement]
-        public XmlElement[] OtherElements;
     }
 
     /// <summary>A shape of the diagram: an instance of a library definition (defid).</summary>
@@ -45,11 +41,29 @@ namespace ALVisualEditor
         [XmlAttribute("defid")]
         public string defid;
 
-        [XmlAnyAttribute]
-        public XmlAttribute[] OtherAttributes;
+        [XmlAttribute("name")]
+        public string name;
 
-        [XmlAnyElement]
-        public XmlElement[] OtherElements;
+        [XmlAttribute("x")]
+        public string x;
+
+        [XmlAttribute("y")]
+        public string y;
+
+        /// <summary>year/month/day</summary>
+        [XmlAttribute("startdate")]
+        public string startdate;
+
+        /// <summary>year/month/day</summary>
+        [XmlAttribute("duedate")]
+        public string duedate;
+
+        /// <summary>minutes</summary>
+        [XmlAttribute("duration")]
+        public string duration;
+
+        [XmlAttribute("status")]
+        public string status;
     }
 
     /// <summary>A connection of the diagram from one shape to another.</summary>
@@ -63,11 +77,5 @@ namespace ALVisualEditor
 
         [XmlAttribute("To")]
         public string To;
-
-        [XmlAnyAttribute]
-        public XmlAttribute[] OtherAttributes;
-
-        [XmlAnyElement]
-        public XmlElement[] OtherElements;
     }
 }

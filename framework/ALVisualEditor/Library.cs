@@ -16,12 +16,6 @@ namespace ALVisualEditor
 
         [XmlElement("SODefinition")]
         public List<SODefinition> SODefinitions = new List<SODefinition>();
-
-        [XmlAnyAttribute]
-        public XmlAttribute[] OtherAttributes;
-
-        [XmlAnyElement]
-        public XmlElement[] OtherElements;
     }
 
     /// <summary>One stencil of the library.</summary>
@@ -35,11 +29,5 @@ namespace ALVisualEditor
 
         [XmlAttribute("displayvalue")]
         public string displayvalue;
-
-        [XmlAnyAttribute]
-        public XmlAttribute[] OtherAttributes;
-
-        [XmlAnyElement]
-        public XmlElement[] OtherElements;
     }
 }

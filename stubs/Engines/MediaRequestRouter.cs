@@ -79,10 +79,10 @@ namespace Welbeza
             return false;
         }
 
-        /// <summary>The job folder of a processor: &lt;Installed Path&gt;Jobs\&lt;processor&gt;\ (created when missing).</summary>
+        /// <summary>The job folder of a processor: &lt;Installed Path&gt;Temp\Jobs\&lt;processor&gt;\ (created when missing).</summary>
         public void GetJobPath(string MediaProcessor, ref string JobPath)
         {
-            JobPath = ALCommon.GetInstallationDir() + @"Jobs\" + MediaProcessor + @"\";
+            JobPath = ALCommon.GetTempPath() + @"Jobs\" + MediaProcessor + @"\";
             System.IO.Directory.CreateDirectory(JobPath);
         }
 

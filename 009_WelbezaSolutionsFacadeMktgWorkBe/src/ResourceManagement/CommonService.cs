@@ -9,7 +9,6 @@ using System.Collections;
 using System.IO;
 using Welbeza.Solutions.Facade.CommonFacade;
 using Welbeza.Solutions.Facade.TMSFacade;
-using Welbeza.Solutions.Facade.ApplicationFramework;
 using Welbeza.Solutions.Facade.InfrastructureFacade;
 
 namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
@@ -305,7 +304,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
                                     str_UptoDate);
             sgfct_SearchConfiguration = new SearchConfiguration(SessionID, UserID, TenantName, Language);
             //Perform Search
-            str_DataOutput = sgfct_SearchConfiguration.GetHierarchialData(sbr_Search.ToString(), out SearchResult);
+            str_DataOutput = sgfct_SearchConfiguration.GetHierarchialData(sbr_Search.ToString(), ref SearchResult);
             return str_DataOutput;
         }
         public string GetAllResourceCategories(string SelResCatIDList, bool isResCatHeadCheckReqd)
@@ -391,7 +390,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 
             sgfct_SearchConfiguration = new Welbeza.Solutions.Facade.CommonFacade.SearchConfiguration(SessionID, UserID, TenantName, Language);
 
-            str_TreeDataOutput = sgfct_SearchConfiguration.GetHierarchialData(stb_Search.ToString(), out stb_SearchOut);
+            str_TreeDataOutput = sgfct_SearchConfiguration.GetHierarchialData(stb_Search.ToString(), ref stb_SearchOut);
 
             if (string.IsNullOrEmpty(str_TreeDataOutput))
             {
@@ -457,7 +456,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
             NHXML = null;
             string tempStr = null;
             NHFacade ola_NHFacade = new NHFacade(SessionID, UserID, TenantName, Language);
-            tempStr = ola_NHFacade.GetNamedHierarchyValues(NHID, true, out NHXML);
+            tempStr = ola_NHFacade.GetNamedHierarchyValues(NHID, true, ref NHXML);
             if (string.IsNullOrEmpty(tempStr))
                 tempStr = ola_NHFacade.prepareTreeXMLFromNamedHierarchy(NHXML, "", true, out NHXML);
             return tempStr;
@@ -589,7 +588,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
             sbr_Search.Append("</SEARCHCOLLECTION>");
             sgfct_SearchConfiguration = new SearchConfiguration(SessionID, UserID, TenantName, Language);
             //Perform Search
-            str_DataOutput = sgfct_SearchConfiguration.GetHierarchialDataEx(sbr_Search.ToString(), out strHolidayOutput);
+            str_DataOutput = sgfct_SearchConfiguration.GetHierarchialDataEx(sbr_Search.ToString(), ref strHolidayOutput);
 
             if (string.IsNullOrEmpty(str_DataOutput))
             {
@@ -815,7 +814,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
             sbr_Search.Append("</SEARCHCOLLECTION>");
             sgfct_SearchConfiguration = new SearchConfiguration(SessionID, UserID, TenantName, Language);
             //Perform Search
-            str_DataOutput = sgfct_SearchConfiguration.GetHierarchialDataEx(sbr_Search.ToString(), out strHolidayOutput);
+            str_DataOutput = sgfct_SearchConfiguration.GetHierarchialDataEx(sbr_Search.ToString(), ref strHolidayOutput);
             return PrepareHolidayAndWeekEndXml(strHolidayOutput);
         }
 
@@ -919,7 +918,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
             sbr_Search.Append("</SEARCHCOLLECTION>");
             sgfct_SearchConfiguration = new SearchConfiguration(SessionID, UserID, TenantName, Language);
             //Perform Search
-            str_DataOutput = sgfct_SearchConfiguration.GetHierarchialDataEx(sbr_Search.ToString(), out strHolidayOutput);
+            str_DataOutput = sgfct_SearchConfiguration.GetHierarchialDataEx(sbr_Search.ToString(), ref strHolidayOutput);
             return PrepareHolidayAndWeekEndXml(strHolidayOutput);
 
         }

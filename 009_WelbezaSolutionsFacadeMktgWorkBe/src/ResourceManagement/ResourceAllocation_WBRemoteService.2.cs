@@ -15,8 +15,6 @@ using System.Security;
 using Welbeza;
 using FluorineFx;
 using Welbeza.Solutions.Facade.ResourceManagementFacade;
-using Welbeza.Solutions.Facade.PM;
-using Welbeza.Solutions.Facade.PM.Activity;
 
 namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 {

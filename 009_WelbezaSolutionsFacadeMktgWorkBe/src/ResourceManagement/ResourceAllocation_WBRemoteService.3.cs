@@ -8,12 +8,10 @@ using System.Text;
 using FluorineFx;
 
 using Welbeza.Solutions.Facade.CommonFacade;
-using Welbeza.Solutions.Facade.ALVisualEditor;
 using Welbeza.Solutions.Facade.ResourceManagementFacade;
 using Welbeza.Solutions.Facade.PMFacade;
 using Welbeza.Solutions.Facade.TMSFacade;
 using Welbeza.Solutions.Facade.UGMFacade;
-using Welbeza.Solutions.Facade.AL_WSFacade;
 
 using System.Data;
 using System.Collections.Generic;
@@ -542,7 +540,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 
             // The children are sorted by display name after the tree is built, so the order
             // returned by the stored procedure does not matter.
-            strXMLNew = MktgWorkBenchFacade.Helper.SortTree(strXMLNew, "NodeData");
+            strXMLNew = ResourceManagement.Helper.SortTree(strXMLNew, "NodeData");
             return strXMLNew;
         }
 
@@ -602,7 +600,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
             strTreeNodeNew.Append("</TreeNode></TreeNodes>");
 
             string strXMLNew = strTreeNodeNew.ToString();
-            strXMLNew = MktgWorkBenchFacade.Helper.SortTree(strXMLNew, "NodeData");
+            strXMLNew = ResourceManagement.Helper.SortTree(strXMLNew, "NodeData");
             return strXMLNew;
         }
         

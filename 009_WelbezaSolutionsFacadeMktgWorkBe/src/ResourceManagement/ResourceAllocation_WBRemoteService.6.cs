@@ -14,17 +14,9 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 
     using FluorineFx;
 
-    using ALCommon = Welbeza.Solutions.Facade.CommonFacade.ALCommon;
-    using ALSolutionCommon = Welbeza.Solutions.Facade.CommonFacade.ALCommon;
-    using ALDataAccess = Welbeza.Solutions.Facade.CommonFacade.ALCommon;
+    using ALCommon = Welbeza.ALCommon;
+    using ALSolutionCommon = Welbeza.Solutions.ALSolutionCommon;
     using SearchConfiguration = Welbeza.Solutions.Facade.CommonFacade.SearchConfiguration;
-    using ALModuleCommonFacadeExtension = Welbeza.Solutions.Facade.CommonFacadeExtension.ALModuleCommonFacadeExtension;
-    using ALActivityFacade = Welbeza.Solutions.Facade.InfrastructureFacade.ALActivityFacade;
-    using ALCurrentActivityFacade = Welbeza.Solutions.Facade.InfrastructureFacade.ALCurrentActivityFacade;
-    using ALUserProfileFacade = Welbeza.Solutions.Facade.InfrastructureFacade.ALUserProfileFacade;
-    using ALProcessFlowFacade = Welbeza.Solutions.Facade.InfrastructureFacade.ALProcessFlowFacade;
-    using ALWorkflowProcessFacade = Welbeza.Solutions.Facade.InfrastructureFacade.ALWorkflowProcessFacade;
-    using ALResourceAllocationFacade = Welbeza.Solutions.Facade.ResourceManagementFacade.ALResourceAllocationFacade;
 
         
     #endregion Import NameSpace

@@ -9,9 +9,7 @@ using System.Xml.XPath;
 using System.Xml.Linq;
 using System.Security;
 
-using Welbeza.Solutions.Facade.SolutionCommon;
 using Welbeza.Solutions.Facade.ResourceManagementFacade;
-using Welbeza.Solutions.Facade.Common;
 using Welbeza.Solutions.Facade.CommonFacade;
 using Welbeza.Solutions.Facade.InfrastructureFacade;
 using FluorineFx;
@@ -46,8 +44,8 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
                 string ownerName = "";
                 string ParentID = "0";
 
-                Welbeza.Solutions.Facade.SolutionCommon.ALSolutionCommon.EncodeSpecialCharacters(ref ProcessName);
-                Welbeza.Solutions.Facade.SolutionCommon.ALSolutionCommon.EncodeSpecialCharacters(ref Status);
+                Welbeza.Solutions.ALSolutionCommon.EncodeSpecialCharacters(ref ProcessName);
+                Welbeza.Solutions.ALSolutionCommon.EncodeSpecialCharacters(ref Status);
 
                 XPathNavigator ParentActivityNode = null;
                 string ParentActivityType = "";

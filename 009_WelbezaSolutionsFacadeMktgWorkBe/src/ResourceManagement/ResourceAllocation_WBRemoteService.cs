@@ -13,21 +13,8 @@ using System.Text;
 using System.Web;
 using System.Web.Security;
 using System.Web.SessionState;
-using fdch = FluorineFx.Configuration;
-using messaging = FluorineFx.Messaging;
 using FluorineFx;
-using Welbeza.Utilities;
 using Welbeza;
-using Welbeza.Solutions.Facade.Common;
-using Welbeza.Solutions.Facade.TMS.TMSWebServices;
-using Welbeza.Solutions.Facade.PM.PMWebServices;
-using Welbeza.Solutions.Facade.UGM.UGMWebServices;
-using Welbeza.PMS.PMComponents.ALPM;
-using Welbeza.ALCom.PMComponents;
-using Welbeza.ALCom.COMComponents;
-using Welbeza.SysMgt.DBComponents;
-using Welbeza.Solutions.Common;
-using dataaccess = Welbeza.SysMgt.DBComponents;
 
 namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 {
@@ -140,8 +127,8 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 		{
 			// Culture is set before any localized strings or formats are produced.
 			Localization.SetCultureForPage(session.Language, session.Tenant);
-			Welbeza.Solutions.Facade.Common.CommonService objCommonService = null;
-			objCommonService = new Welbeza.Solutions.Facade.Common.CommonService(session);
+			CommonService objCommonService = null;
+			objCommonService = new CommonService(session);
 
 			Localization.SetCultureForPage(session.Language, session.Tenant);
 
@@ -178,14 +165,14 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 
 		public string GetProjectList(string startYear, string projectStatuses, string ProjectTypeIDs, string ProjectPMAPMIDs, Session session)
 		{
-			Welbeza.Solutions.Facade.Common.CommonService objCommonService = null;
+			CommonService objCommonService = null;
 
 			string errXML = null;
 			string resultAllProjects = null;
 			string projAttributes = null;
 			string ProjectList = null;
 
-			objCommonService = new Welbeza.Solutions.Facade.Common.CommonService(session);
+			objCommonService = new CommonService(session);
 
 			string strPersXml = session.PersonalizationXML;		// Bug 252382 - Use session and do not get template again veriy time list is loaded. If the resource screen is reloaded then this is needed.
 
@@ -354,7 +341,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 
 			#region "variable declarations"
 
-			Welbeza.Solutions.Facade.Common.CommonService objCommonService = new Welbeza.Solutions.Facade.Common.CommonService(session);
+			CommonService objCommonService = new CommonService(session);
 
 			string strResourceXml = null;
 

@@ -1,0 +1,409 @@
+using System;
+using System.Linq;
+using System.Xml;
+using Welbeza.Solutions.Facade.MktgWorkBenchFacade;
+using Xunit;
+
+namespace Welbeza.Tests
+{
+    /// <summary>
+    /// 009 MktgWorkBenchFacade (jobs M1-M13) against install/DemoTenant: seed entities in
+    /// Store/MktgWorkBench.xml (project 9401 with deliverable 9402 and task 9403, types 9301-9303,
+    /// users 9101-9103, groups 9201-9202, brief 9501).
+    /// </summary>
+    public class MktgWorkBenchTests
+    {
+        private const string Tenant = "DemoTenant";
+        private const string User = "9101";
+
+        private static MktgWorkBenchFacadeClass Facade()
+        {
+            return new MktgWorkBenchFacadeClass("901", User, Tenant, "en-US");
+        }
+
+        private static XmlDocument Xml(string str_Xml)
+        {
+            XmlDocument objDoc = new XmlDocument();
+            objDoc.LoadXml(str_Xml);
+            return objDoc;
+        }
+
+        private const string ProjectSearch = @"<SEARCH><TARGETOBJECT>WORKFLOWPROCESS</TARGETOBJECT><TARGETENTITY>
+            <SELECTLIST><EXPRESSION><FIELDNAME>PROCESSNAME</FIELDNAME><ALIAS>PROCESSNAME</ALIAS></EXPRESSION></SELECTLIST>
+            <FILTERLIST><FILTER><EXPRESSION>PROCESSTYPE</EXPRESSION><OPERATOR>EQUALTO</OPERATOR><EXPRESSIONVALUE>PROJECT</EXPRESSIONVALUE></FILTER></FILTERLIST>
+            $FILTERCOMBINATION$</TARGETENTITY></SEARCH>";
+
+        #region Jobs
+        [Fact]
+        public void M1_CreateProjectAndDeliverableThenReadThemBack()
+        {
+            MktgWorkBenchFacadeClass objFacade = Facade();
+            string str_Project = "<WORKFLOWPROCESS><PROCESSNAME>Launch M1</PROCESSNAME></WORKFLOWPROCESS>";
+            Assert.Null(objFacade.CreateProject("9300", "9301", false, ref str_Project));
+            string str_ProjectID = Xml(str_Project).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
+
+            string str_Output = null;
+            Assert.Null(objFacade.CreateDeliverable("<WORKFLOWPROCESS><PROCESSNAME>Flyer M1</PROCESSNAME></WORKFLOWPROCESS>", "9300", "9302", str_ProjectID, null, null, ref str_Output));
+            string str_DeliverableID = Xml(str_Output).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
+
+            string str_Read;
+            Assert.Null(objFacade.GetProject(str_ProjectID, null, null, out str_Read));
+            XmlDocument objProject = Xml(str_Read);
+            Assert.Equal("Launch M1", objProject.SelectSingleNode("WORKFLOWPROCESS/PROCESSNAME").InnerText);
+            Assert.Equal(str_DeliverableID, objProject.SelectSingleNode("WORKFLOWPROCESS/PROJECT_DELIVERABLE/WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText);
+
+            // The deliverable got the steps of its type.
+            Assert.Null(objFacade.GetDeliverable(str_DeliverableID, null, "<ASSOCIATION><PROCESS_ACTIVITY Type='RELATION'/></ASSOCIATION>", out str_Read));
+            Assert.Equal(new[] { "Start", "Design", "Review", "End" }, Names(Xml(str_Read), "WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY/ACTIVITYNAME"));
+
+            Assert.Null(objFacade.DeleteProject(str_ProjectID));
+            Assert.NotNull(objFacade.GetProject(str_ProjectID, null, null, out str_Read));
+            Assert.NotNull(objFacade.GetDeliverable(str_DeliverableID, null, null, out str_Read));
+        }
+
+        [Fact]
+        public void M2_ReadsTypesAndTheSeededDeliverable()
+        {
+            MktgWorkBenchFacadeClass objFacade = Facade();
+            string str_Types;
+            Assert.Null(objFacade.GetDeliverableTypes(out str_Types));
+            Assert.Equal(new[] { "Brochure" }, Names(Xml(str_Types), "PROCESSDEFINITIONCOLLECTION/PROCESSDEFINITION/PROCESSNAME"));
+            Assert.NotNull(objFacade.GetProjectType("9300", "9302", out str_Types));
+
+            string str_Deliverable;
+            Assert.Null(objFacade.GetDeliverable("9402", null, null, out str_Deliverable));
+            Assert.Equal("9401", Xml(str_Deliverable).SelectSingleNode("WORKFLOWPROCESS/PROJECT_DELIVERABLE/WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText);
+            Assert.Equal("Write copy", Xml(str_Deliverable).SelectSingleNode("WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/PROCESSNAME").InnerText);
+        }
+
+        [Fact]
+        public void M3_GetAllProjectsListsTheProjects()
+        {
+            string str_List = ProjectSearch;
+            Assert.True(string.IsNullOrEmpty(Facade().GetAllProjects(null, ref str_List)));
+            Assert.Contains("Spring Campaign", Names(Xml(str_List), "WORKFLOWPROCESSCOLLECTION/WORKFLOWPROCESS/PROCESSNAME"));
+        }
+
+        [Fact]
+        public void M4_GridEditOfStepInstructionsIsStored()
+        {
+            Assert.Null(Facade().UpdateStepInstructionsFromGrid("9403PA9421", "Use the new logo"));
+            Assert.Equal("Use the new logo", Xml(Search(StepSearch("9421"))).SelectSingleNode("ACTIVITYCOLLECTION/ACTIVITY/INSTRUCTIONS").InnerText);
+        }
+
+        [Fact]
+        public void M5_RoleContributorsComeFromThePickedGroup()
+        {
+            System.Collections.Generic.List<string> lst_Roles = new System.Collections.Generic.List<string> { "9201" };
+            string str_Groups, str_Rows;
+            Assert.Null(Facade().GetGroupsAndUsersForRoles(lst_Roles, new System.Collections.Generic.List<string> { "9202" }, out str_Groups, out str_Rows));
+            Assert.Equal(1, Xml(str_Rows).SelectNodes("SEARCHOUTPUTXML/GROUPCOLLECTION/GROUP").Count);
+
+            // The role Designers is filled from the picked group Reviewers, whose only member is Ray Vega.
+            XmlDocument objGroups = Xml(str_Groups);
+            XmlElement objRole = (XmlElement)objGroups.SelectSingleNode("SEARCHOUTPUTXML/GROUPCOLLECTION/GROUP[GROUPID='9201']");
+            objRole.SetAttribute("SelectedGroupID", "9202");
+            objRole.SetAttribute("SelectedUserID", "9103");
+            string str_List;
+            Facade().AddUsersForRoles(RoleList, objGroups.OuterXml, "btnRoles", out str_List);
+            XmlNode objColumn = Xml(str_List).SelectSingleNode("List/Data/Group/Row/Column[@Name='CONTRIBUTOR']");
+            Assert.Equal(new[] { "NONE", "9103" }, Names(objColumn.OwnerDocument, "List/Data/Group/Row/Column[@Name='CONTRIBUTOR']/Option/@Value"));
+            Assert.Equal("Ray Vega", objColumn.SelectSingleNode("Option[@Value='9103']/@Text").Value);
+            Assert.Equal("9103", objColumn.Attributes["SelectedValue"].Value);
+        }
+
+        [Fact]
+        public void M6_StepDurationChangeRecalculatesTheTaskTimeline()
+        {
+            bool bln_Alert = true;
+            Assert.Null(Facade().UpdateStepDuration(TaskNavigator(), "2", ref bln_Alert));
+            Assert.False(bln_Alert);
+            // Two steps of two days from Monday 2 March 2026: due Thursday 5 March.
+            XmlDocument objTask = Xml(Search(ProcessSearch("9403")));
+            Assert.Equal("5", objTask.SelectSingleNode("WORKFLOWPROCESSCOLLECTION/WORKFLOWPROCESS/DUEDATE/DAY").InnerText);
+        }
+
+        [Fact]
+        public void M7_PredecessorsAreSavedForANewDeliverable()
+        {
+            string[] arr_Steps;
+            string str_DeliverableID = NewDeliverable(out arr_Steps);
+            string str_Activity = null;
+            XmlNode objProcess = null;
+            string str_Files = PredecessorFiles(str_DeliverableID, arr_Steps, arr_Steps[0] + ">" + arr_Steps[1]);
+            Assert.Null(new MWB_Helper("901", User, Tenant, "en-US").SelectPredecessor_OK_Click(str_Files + "T.xml", str_Files + "RO.xml", str_DeliverableID, ref str_Activity, ref objProcess));
+            string str_Read;
+            Assert.Null(Facade().GetDeliverable(str_DeliverableID, null, "<ASSOCIATION><PROCESS_TRANSITION Type='RELATION'><FROMACTIVITY Type='RELATION'/></PROCESS_TRANSITION></ASSOCIATION>", out str_Read));
+            Assert.Equal(arr_Steps[0], Xml(str_Read).SelectSingleNode("WORKFLOWPROCESS/PROCESS_TRANSITION/TRANSITION/FROMACTIVITY/ACTIVITY/ACTIVITYID").InnerText);
+        }
+
+        [Fact]
+        public void M8_ManagersAndCompleteAccessOfAProject()
+        {
+            string str_PM, str_APM, str_DM;
+            bool bln_CompleteAccess;
+            new MWB_Helper("901", "9103", Tenant, "en-US").GetPM_APM_and_DM("9401", "9402", out str_PM, out str_APM, out str_DM, out bln_CompleteAccess);
+            Assert.Equal(new[] { "9101", "9102", "9101" }, new[] { str_PM, str_APM, str_DM });
+            // Ray Vega is in Reviewers, the project's complete-access group.
+            Assert.True(bln_CompleteAccess);
+        }
+
+        [Fact]
+        public void M9_ExportBriefTypesWritesTheZip()
+        {
+            string str_Zip;
+            Assert.True(string.IsNullOrEmpty(Facade().ExportBriefTypes("9502", out str_Zip)));
+            string str_Path = Welbeza.ALCommon.GetDownloadFilePath(Tenant, "901") + str_Zip;
+            Assert.True(System.IO.File.Exists(str_Path));
+            using (Ionic.Zip.ZipFile objZip = Ionic.Zip.ZipFile.Read(str_Path))
+                Assert.Contains(objZip.EntryFileNames, n => n.EndsWith("BriefTypes.xml"));
+        }
+
+        [Fact]
+        public void M10_DigitalAssetDataIsTransferredFromTheDeliverable()
+        {
+            MktgWorkBenchFacadeClass objFacade = Facade();
+            objFacade.SolutionName = "MarketingWorkbench";
+            string str_Asset, str_BUInfo;
+            Assert.Null(objFacade.GetDigitalAssetTransferredDataXml("9402", "9302", out str_Asset, out str_BUInfo));
+            Assert.Equal("<TITLE>Spring Brochure</TITLE>", str_Asset);
+        }
+
+        [Fact]
+        public void M11_EmailLinkToATaskScreen()
+        {
+            string str_URL = new MWB_Helper("901", User, Tenant, "en-US").GetEmailScreenURL("MarketingWorkbench", "9403", "READONLY", null);
+            Assert.StartsWith("http://127.0.0.1/DemoTenant/default.aspx?Language=en-US%26Mode=EMAIL%26SolutionPage=http://127.0.0.1/DemoTenant/MarketingWorkbench/ASPX/WorkBenchLinkHandler.ashx%26Param=", str_URL);
+        }
+
+        [Fact]
+        public void M12_VisualWorkflowDiagramOfTheSeededDeliverable()
+        {
+            MWB_VisualWorkflow objDesigner = new MWB_VisualWorkflow();
+            PrepareDesignerFiles("912", "9402");
+            System.Collections.Generic.List<object> lst_Diagram = objDesigner.GetDiagram("9402", Tenant, "ProcessDesigner", "912", User, "en-US", "");
+            ALVisualEditor.DiagramVO objDiagram = (ALVisualEditor.DiagramVO)lst_Diagram[0];
+            Assert.Equal(new[] { "StartActivity", "Activity", "EndActivity" }, objDiagram.SObjects.ConvertAll(o => o.defid).ToArray());
+            Assert.Equal(new[] { "9416", "9417" }, objDiagram.SConnections.ConvertAll(c => c.id).ToArray());
+            Assert.Equal(4, ((ALVisualEditor.Library)lst_Diagram[1]).SODefinitions.Count);
+
+            // A second path from the start to the end: the diagram is saved and the deliverable gets the transition.
+            objDiagram.SConnections.Add(new ALVisualEditor.SConnectionVO { id = "C1", From = "9411", To = "9413" });
+            string str_Result = objDesigner.SaveDiagram(objDiagram, null, Tenant, "912", User, "");
+            Assert.StartsWith("<WORKFLOWPROCESS>", str_Result);
+            string str_Deliverable;
+            Assert.Null(Facade().GetDeliverable("9402", null, "<ASSOCIATION><PROCESS_TRANSITION Type='RELATION'/></ASSOCIATION>", out str_Deliverable));
+            Assert.Equal(3, Xml(str_Deliverable).SelectNodes("WORKFLOWPROCESS/PROCESS_TRANSITION/TRANSITION").Count);
+        }
+
+        [Fact]
+        public void M13_ResourceAllocationServiceRequestsAResourceForAStep()
+        {
+            Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement.ResourceAllocation_WBRemoteService objService =
+                new Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement.ResourceAllocation_WBRemoteService { SessionID = "913", UserID = User, TenantName = Tenant, Language = "en-US" };
+            Assert.Null(objService.CreatActitvityResourceRequest("9412", "9603", "2026/03/02", "2026/03/06", "16"));
+            string str_Requests = Search(@"<SEARCH><TARGETOBJECT>ACTIVITY</TARGETOBJECT><TARGETENTITY>
+                <FILTERLIST><FILTER><EXPRESSION>ACTIVITYID</EXPRESSION><OPERATOR>EQUALTO</OPERATOR><EXPRESSIONVALUE>9412</EXPRESSIONVALUE></FILTER></FILTERLIST>
+                <RELATIONSHIP NAME='ACTIVITY_RESOURCEREQUEST'><FILTERLIST><FILTER><EXPRESSION>ALLOCATION</EXPRESSION><OPERATOR>EQUALTO</OPERATOR><EXPRESSIONVALUE>16</EXPRESSIONVALUE></FILTER></FILTERLIST>
+                <RELATIONSHIP NAME='RESCAT_RESREQUEST'/></RELATIONSHIP></TARGETENTITY></SEARCH>");
+            XmlNode objRequest = Xml(str_Requests).SelectSingleNode("ACTIVITYCOLLECTION/ACTIVITY/ACTIVITY_RESOURCEREQUEST/RESOURCEREQUEST");
+            Assert.Equal("REQUESTED", objRequest.SelectSingleNode("STATUS").InnerText);
+            Assert.Equal("9603", objRequest.SelectSingleNode("RESCAT_RESREQUEST/RESOURCECATEGORY/RESOURCECATEGORYID").InnerText);
+        }
+
+        private static string Search(string SearchXML)
+        {
+            string str_Output = null;
+            Assert.True(string.IsNullOrEmpty(new Welbeza.Solutions.Facade.CommonFacade.SearchConfiguration("901", User, Tenant, "en-US").GetHierarchialData(SearchXML, ref str_Output)));
+            return str_Output;
+        }
+
+        private const string RoleList = "<List><Data><Group><Row><Column Name='GROUPID'>9201</Column><Column Name='CONTRIBUTOR'/></Row></Group></Data></List>";
+
+        private static string StepSearch(string ActivityID)
+        {
+            return "<SEARCH><TARGETOBJECT>ACTIVITY</TARGETOBJECT><TARGETENTITY><FILTERLIST><FILTER><EXPRESSION>ACTIVITYID</EXPRESSION><OPERATOR>EQUALTO</OPERATOR><EXPRESSIONVALUE>"
+                + ActivityID + "</EXPRESSIONVALUE></FILTER></FILTERLIST></TARGETENTITY></SEARCH>";
+        }
+
+        private static string ProcessSearch(string ProcessID)
+        {
+            return "<SEARCH><TARGETOBJECT>WORKFLOWPROCESS</TARGETOBJECT><TARGETENTITY><FILTERLIST><FILTER><EXPRESSION>WORKFLOWPROCESSID</EXPRESSION><OPERATOR>EQUALTO</OPERATOR><EXPRESSIONVALUE>"
+                + ProcessID + "</EXPRESSIONVALUE></FILTER></FILTERLIST></TARGETENTITY></SEARCH>";
+        }
+
+        /// <summary>The seeded task with its steps and its deliverable, as the task screen holds it.</summary>
+        private static System.Xml.XPath.XPathNavigator TaskNavigator()
+        {
+            string str_Task;
+            Assert.Null(Facade().GetTaskActivities("9403", null, "<ASSOCIATION><PROCESS_ACTIVITY Type='RELATION'><ACTIVITY_INFORMATION Type='RELATION'/></PROCESS_ACTIVITY><DELIVERABLE_TASK Type='RELATION'/></ASSOCIATION>", out str_Task));
+            return new System.Xml.XPath.XPathDocument(new System.IO.StringReader(str_Task)).CreateNavigator();
+        }
+
+        /// <summary>A new deliverable of type Brochure in the seeded project; its step IDs in type order.</summary>
+        private static string NewDeliverable(out string[] Steps)
+        {
+            string str_Output = null, str_Read;
+            Assert.Null(Facade().CreateDeliverable("<WORKFLOWPROCESS><PROCESSNAME>Poster</PROCESSNAME></WORKFLOWPROCESS>", "9300", "9302", "9401", null, null, ref str_Output));
+            string str_ID = Xml(str_Output).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
+            Assert.Null(Facade().GetDeliverable(str_ID, null, "<ASSOCIATION><PROCESS_ACTIVITY Type='RELATION'/></ASSOCIATION>", out str_Read));
+            Steps = Names(Xml(str_Read), "WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY/ACTIVITYID");
+            return str_ID;
+        }
+
+        /// <summary>
+        /// The predecessor screen's files for the deliverable: RO.xml the process, T.xml its transitions with the
+        /// new ones ("from>to", comma separated) marked Operation='New'. Returns the folder (ending in a separator).
+        /// </summary>
+        private static string PredecessorFiles(string DeliverableID, string[] Steps, string NewTransitions)
+        {
+            string str_Folder = Welbeza.ALCommon.GetTempPath() + "901\\";
+            System.Text.StringBuilder sb_Transitions = new System.Text.StringBuilder("<PROCESS_TRANSITION>");
+            foreach (string str_Pair in NewTransitions.Split(','))
+            {
+                string[] arr_Ends = str_Pair.Split('>');
+                sb_Transitions.Append("<TRANSITION Operation='New'><FROMACTIVITY><ACTIVITY><ACTIVITYID>" + arr_Ends[0] + "</ACTIVITYID></ACTIVITY></FROMACTIVITY><TOACTIVITY><ACTIVITY><ACTIVITYID>"
+                    + arr_Ends[1] + "</ACTIVITYID></ACTIVITY></TOACTIVITY></TRANSITION>");
+            }
+            System.IO.Directory.CreateDirectory(str_Folder);
+            System.IO.File.WriteAllText(str_Folder + "T.xml", sb_Transitions.Append("</PROCESS_TRANSITION>").ToString());
+            System.IO.File.WriteAllText(str_Folder + "RO.xml", "<WORKFLOWPROCESS><WORKFLOWPROCESSID>" + DeliverableID + "</WORKFLOWPROCESSID><PROCESS_TRANSITION/></WORKFLOWPROCESS>");
+            return str_Folder;
+        }
+
+        /// <summary>The files the deliverable page writes for the designer: the process and its details, read from the store.</summary>
+        private static void PrepareDesignerFiles(string Session, string DeliverableID)
+        {
+            string str_Deliverable;
+            Assert.Null(Facade().GetDeliverable(DeliverableID, null, @"<ASSOCIATION><PROCESS_ACTIVITY Type='RELATION'><ACTIVITY_INFORMATION Type='RELATION'/></PROCESS_ACTIVITY><SUBFLOWACTIVITY Type='RELATION'/>
+                <PROCESS_TRANSITION Type='RELATION'><FROMACTIVITY Type='RELATION'/><TOACTIVITY Type='RELATION'/></PROCESS_TRANSITION></ASSOCIATION>", out str_Deliverable));
+            string str_Folder = Welbeza.ALCommon.GetTempPath() + Session + "\\";
+            System.IO.Directory.CreateDirectory(str_Folder);
+            System.IO.File.WriteAllText(str_Folder + DeliverableID + "_Pack_ProcessDef.xml", "<PACKAGEDEFINITION><PACKAGE><PACKAGE_PROCESS>" + str_Deliverable + "</PACKAGE_PROCESS></PACKAGE></PACKAGEDEFINITION>");
+            System.IO.File.WriteAllText(str_Folder + DeliverableID + "_WorkflowProcessDtls.xml", "<WORKFLOWPROCESSCOLLECTION>" + str_Deliverable + "</WORKFLOWPROCESSCOLLECTION>");
+        }
+        #endregion
+
+        #region Rules
+        [Fact]
+        public void Timeline_StepDurationBeyondTheDeliverableDueDateAlertsAndChangesNothing()
+        {
+            XmlDocument objBefore = Xml(Search(StepSearch("9461")));
+            bool bln_Alert = false;
+            // Two steps of 10 working days from 2 March end after the deliverable's due date (13 March).
+            Assert.Null(Facade().UpdateStepDuration(TaskNavigator(), "10", ref bln_Alert));
+            Assert.True(bln_Alert);
+            bln_Alert = false;
+            Assert.Null(Facade().UpdateStepDuration(TaskNavigator(), "0", ref bln_Alert));
+            Assert.True(bln_Alert);
+            Assert.Equal(objBefore.OuterXml, Xml(Search(StepSearch("9461"))).OuterXml);
+        }
+
+        [Fact]
+        public void Timeline_DueDateCheckCountsWorkingDaysOnly()
+        {
+            // Two steps started on Monday 2 March 2026, the deliverable due Friday 13 March: ten working
+            // days fit, eleven end on Monday 16 March.
+            MWB_Helper objHelper = new MWB_Helper("901", User, Tenant, "en-US");
+            System.Xml.XPath.XPathNavigator objTask = new System.Xml.XPath.XPathDocument(new System.IO.StringReader(
+                @"<WORKFLOWPROCESS><ORGSTARTDATE><DAY>2</DAY><MONTH>3</MONTH><YEAR>2026</YEAR></ORGSTARTDATE>
+                  <PROCESS_ACTIVITY><ACTIVITY><STARTACTIVITY>False</STARTACTIVITY><ENDACTIVITY>False</ENDACTIVITY></ACTIVITY><ACTIVITY><STARTACTIVITY>False</STARTACTIVITY><ENDACTIVITY>False</ENDACTIVITY></ACTIVITY></PROCESS_ACTIVITY>
+                  <DELIVERABLE_TASK><WORKFLOWPROCESS><DUEDATE><DAY>13</DAY><MONTH>3</MONTH><YEAR>2026</YEAR></DUEDATE></WORKFLOWPROCESS></DELIVERABLE_TASK></WORKFLOWPROCESS>")).CreateNavigator();
+            bool bln_Alert;
+            long lng_Minutes;
+            objHelper.ValidateDueDate(objTask, "5", out bln_Alert, out lng_Minutes, "ORGSTARTDATE");
+            Assert.False(bln_Alert);
+            Assert.Equal(2400, lng_Minutes);
+            objHelper.ValidateDueDate(objTask, "5.5", out bln_Alert, out lng_Minutes, "ORGSTARTDATE");
+            Assert.True(bln_Alert);
+        }
+
+        [Fact]
+        public void Predecessors_ACycleIsRefusedAndNothingIsSaved()
+        {
+            string[] arr_Steps;
+            string str_DeliverableID = NewDeliverable(out arr_Steps);
+            string str_Activity = null;
+            XmlNode objProcess = null;
+            string str_Files = PredecessorFiles(str_DeliverableID, arr_Steps, arr_Steps[1] + ">" + arr_Steps[2] + "," + arr_Steps[2] + ">" + arr_Steps[1]);
+            string str_Error = new MWB_Helper("901", User, Tenant, "en-US").SelectPredecessor_OK_Click(str_Files + "T.xml", str_Files + "RO.xml", str_DeliverableID, ref str_Activity, ref objProcess);
+            Assert.Contains("MWB_PREDECESSOR_CYCLE", str_Error);
+            string str_Read;
+            Assert.Null(Facade().GetDeliverable(str_DeliverableID, null, "<ASSOCIATION><PROCESS_TRANSITION Type='RELATION'/></ASSOCIATION>", out str_Read));
+            Assert.Null(Xml(str_Read).SelectSingleNode("WORKFLOWPROCESS/PROCESS_TRANSITION/TRANSITION"));
+        }
+
+        [Fact]
+        public void Access_AGroupAboveTheCompleteAccessGroupGivesNoCompleteAccess()
+        {
+            string str_PM, str_APM, str_DM;
+            bool bln_CompleteAccess;
+            // Dana Lane is only in Designers, the group above the complete-access group Reviewers.
+            new MWB_Helper("901", "9102", Tenant, "en-US").GetPM_APM_and_DM("9401", null, out str_PM, out str_APM, out str_DM, out bln_CompleteAccess);
+            Assert.False(bln_CompleteAccess);
+            Assert.Equal("0", str_DM);
+        }
+
+        [Fact]
+        public void Access_MarketingActivityOpensToItsOwnerAndReaderGroupsOnly()
+        {
+            Assert.True(ActivityAccess("9101"));
+            // Reviewers reads the activity; Ray Vega is in it, Dana Lane only in the group above it.
+            Assert.True(ActivityAccess("9103"));
+            Assert.False(ActivityAccess("9102"));
+        }
+
+        private static bool ActivityAccess(string UserID)
+        {
+            string str_Path = "Spring$ALP$Launch";
+            bool bln_Access = false;
+            Assert.Equal("Program", new MWB_Helper("901", UserID, Tenant, "en-US").GetMarketingActivityInfo("1", "9701", ref str_Path, ref bln_Access));
+            Assert.Equal("Spring > Launch", str_Path);
+            return bln_Access;
+        }
+
+        [Fact]
+        public void Roles_WithoutAPickTheRoleGroupsMembersAreOfferedAndNoneIsSelected()
+        {
+            string str_Groups, str_Rows, str_List;
+            Assert.Null(Facade().GetGroupsAndUsersForRoles(new System.Collections.Generic.List<string> { "9201" }, new System.Collections.Generic.List<string>(), out str_Groups, out str_Rows));
+            XmlDocument objGroups = Xml(str_Groups);
+            // A user picked before who is not in the group is not kept.
+            ((XmlElement)objGroups.SelectSingleNode("SEARCHOUTPUTXML/GROUPCOLLECTION/GROUP")).SetAttribute("SelectedUserID", "9101");
+            Facade().AddUsersForRoles(RoleList, objGroups.OuterXml, "btnRoles", out str_List);
+            Assert.Equal(new[] { "NONE", "9102", "9103" }, Names(Xml(str_List), "List/Data/Group/Row/Column[@Name='CONTRIBUTOR']/Option/@Value"));
+            Assert.Equal("NONE", Xml(str_List).SelectSingleNode("List/Data/Group/Row/Column[@Name='CONTRIBUTOR']/@SelectedValue").Value);
+        }
+
+        [Fact]
+        public void Diagram_CyclesAndUnconnectedShapesAreRejected()
+        {
+            MWB_VisualWorkflow objDesigner = new MWB_VisualWorkflow();
+            ALVisualEditor.DiagramVO objCycle = Diagram("S>A,A>B,B>A,B>E");
+            Assert.EndsWith("CYCLECONN", objDesigner.SaveDiagram(objCycle, null, Tenant, "912", User, ""));
+            // A has neither an incoming nor an outgoing connection: it is named for each.
+            Assert.Equal("A,AEMPTYOBJECTS", objDesigner.SaveDiagram(Diagram("S>B,B>E"), null, Tenant, "912", User, ""));
+        }
+
+        /// <summary>A diagram of start S, steps A and B and end E with the connections ("from>to", comma separated).</summary>
+        private static ALVisualEditor.DiagramVO Diagram(string Connections)
+        {
+            ALVisualEditor.DiagramVO objDiagram = new ALVisualEditor.DiagramVO { id = "9402", library = "WorkbenchStencil" };
+            foreach (string str_Shape in new[] { "S:StartActivity", "A:Activity", "B:Activity", "E:EndActivity" })
+                objDiagram.SObjects.Add(new ALVisualEditor.SObjectVO { id = str_Shape.Split(':')[0], defid = str_Shape.Split(':')[1] });
+            int int_ID = 0;
+            foreach (string str_Pair in Connections.Split(','))
+                objDiagram.SConnections.Add(new ALVisualEditor.SConnectionVO { id = "C" + (++int_ID), From = str_Pair.Split('>')[0], To = str_Pair.Split('>')[1] });
+            return objDiagram;
+        }
+        #endregion
+
+        private static string[] Names(XmlDocument Doc, string XPath)
+        {
+            XmlNodeList objNodes = Doc.SelectNodes(XPath);
+            string[] arr_Texts = new string[objNodes.Count];
+            for (int i = 0; i < objNodes.Count; i++) arr_Texts[i] = objNodes[i].InnerText;
+            return arr_Texts;
+        }
+    }
+}
