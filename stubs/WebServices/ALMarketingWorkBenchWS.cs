@@ -391,7 +391,18 @@ namespace Welbeza.WebServices.ALMarketingWorkBenchWS
             return ReadProcess(TaskID, "TASK", AttributesXML, AssociationXML, "<ASSOCIATION><PROCESS_ACTIVITY Type='RELATION'/></ASSOCIATION>", out ReturnTaskXML);
         }
 
-        public string GetProjectTypes(out string ProjectTypeList) { return ListDefinitions("PROJECT", out ProjectTypeList); }
+        /// <summary>The project types in the package shape their reader takes: PACKAGEDEFINITION/PACKAGE/PACKAGE_PROCESS/WORKFLOWPROCESS (WORKFLOWPROCESSID = type ID).</summary>
+        public string GetProjectTypes(out string ProjectTypeList)
+        {
+            StringBuilder sb_Output = new StringBuilder("<PACKAGEDEFINITION><PACKAGE><PACKAGE_PROCESS>");
+            foreach (XmlElement xmlDefinition in Store.GetEntities("PROCESSDEFINITION"))
+            {
+                if (string.Equals(Field(xmlDefinition, "PROCESSTYPE"), "PROJECT", StringComparison.OrdinalIgnoreCase))
+                    sb_Output.Append("<WORKFLOWPROCESS><WORKFLOWPROCESSID>" + Field(xmlDefinition, "PROCESSDEFINITIONID") + "</WORKFLOWPROCESSID>" + xmlDefinition.InnerXml + "</WORKFLOWPROCESS>");
+            }
+            ProjectTypeList = sb_Output.Append("</PACKAGE_PROCESS></PACKAGE></PACKAGEDEFINITION>").ToString();
+            return null;
+        }
         public string GetDeliverableTypes(out string DeliverableTypeList) { return ListDefinitions("DELIVERABLE", out DeliverableTypeList); }
         public string GetAllTaskTypes(out string TaskTypeList) { return ListDefinitions("TASK", out TaskTypeList); }
 

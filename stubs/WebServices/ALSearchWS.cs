@@ -60,6 +60,10 @@ namespace Welbeza.WebServices.ALSearchWS
             {
                 return EntityStore.ErrorXML("STOREDPROCEDURE_INVALIDINPUT", exc.Message);
             }
+            if (StoredProcedureName == "GET_ALL_PROJECT_PMAPM")
+            {
+                return ProjectManagers(StoreOf(Tenant(ParameterCollectionXML)), obj_Input, ref ObjectCollectionXML);
+            }
             string str_Type = StoredProcedureName ?? "";
             foreach (string str_Prefix in new string[] { "usp_Get", "usp_get", "usp_", "Get" })
             {
@@ -86,6 +90,38 @@ namespace Welbeza.WebServices.ALSearchWS
             }
             sb_Search.Append("</FILTERLIST></TARGETENTITY></SEARCH>");
             return StoreOf(Tenant(ParameterCollectionXML)).GetHierarchialData(sb_Search.ToString(), ref ObjectCollectionXML);
+        }
+
+        /// <summary>
+        /// GET_ALL_PROJECT_PMAPM: the managers and acting managers (PROJECTMANAGER, ACTINGPROJECTMANAGER) of the
+        /// stored projects, each once, whose fields match every PARAMETER (e.g. USERSTATUS). Answer: USERCOLLECTION/USER.
+        /// </summary>
+        private static string ProjectManagers(EntityStore Store, XmlDocument Parameters, ref string ObjectCollectionXML)
+        {
+            StringBuilder sb_Output = new StringBuilder("<USERCOLLECTION>");
+            List<string> lst_Seen = new List<string>();
+            foreach (XmlElement obj_Project in Store.GetEntities("WORKFLOWPROCESS"))
+            {
+                if (obj_Project["PROCESSTYPE"] == null || obj_Project["PROCESSTYPE"].InnerText != "PROJECT") continue;
+                List<XmlElement> lst_Users = Store.GetRelated(obj_Project["WORKFLOWPROCESSID"].InnerText, "PROJECTMANAGER");
+                lst_Users.AddRange(Store.GetRelated(obj_Project["WORKFLOWPROCESSID"].InnerText, "ACTINGPROJECTMANAGER"));
+                foreach (XmlElement obj_User in lst_Users)
+                {
+                    bool bln_Match = !lst_Seen.Contains(obj_User["USERID"].InnerText);
+                    foreach (XmlNode obj_Parameter in Parameters.SelectNodes("//PARAMETER[NAME][VALUE]"))
+                    {
+                        XmlElement obj_Field = obj_User[obj_Parameter["NAME"].InnerText.Trim()];
+                        bln_Match = bln_Match && obj_Field != null && string.Equals(obj_Field.InnerText.Trim(), obj_Parameter["VALUE"].InnerText.Trim(), StringComparison.OrdinalIgnoreCase);
+                    }
+                    if (bln_Match)
+                    {
+                        lst_Seen.Add(obj_User["USERID"].InnerText);
+                        sb_Output.Append(obj_User.OuterXml);
+                    }
+                }
+            }
+            ObjectCollectionXML = sb_Output.Append("</USERCOLLECTION>").ToString();
+            return null;
         }
     }
 }

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
+using Newtonsoft.Json.Linq;
 using Welbeza.Solutions.Facade.MktgWorkBenchFacade;
 using Xunit;
 
@@ -21,7 +23,7 @@ namespace Welbeza.Tests
             return new MktgWorkBenchFacadeClass("901", User, Tenant, "en-US");
         }
 
-        private static XmlDocument Xml(string str_Xml)
+        internal static XmlDocument Xml(string str_Xml)
         {
             XmlDocument objDoc = new XmlDocument();
             objDoc.LoadXml(str_Xml);
@@ -208,7 +210,7 @@ namespace Welbeza.Tests
                 <RELATIONSHIP NAME='RESCAT_RESREQUEST'/></RELATIONSHIP></TARGETENTITY></SEARCH>");
             XmlNode objRequest = Xml(str_Requests).SelectSingleNode("ACTIVITYCOLLECTION/ACTIVITY/ACTIVITY_RESOURCEREQUEST/RESOURCEREQUEST");
             Assert.Equal("REQUESTED", objRequest.SelectSingleNode("STATUS").InnerText);
-            Assert.Equal("9603", objRequest.SelectSingleNode("RESCAT_RESREQUEST/RESOURCECATEGORY/RESOURCECATEGORYID").InnerText);
+            Assert.Equal("9603", objRequest.SelectSingleNode("RESCAT_RESREQUEST/RESOURCECAT/RESOURCECATID").InnerText);
         }
 
         private static string Search(string SearchXML)
@@ -272,7 +274,7 @@ namespace Welbeza.Tests
         }
 
         /// <summary>The files the deliverable page writes for the designer: the process and its details, read from the store.</summary>
-        private static void PrepareDesignerFiles(string Session, string DeliverableID)
+        internal static void PrepareDesignerFiles(string Session, string DeliverableID)
         {
             string str_Deliverable;
             Assert.Null(Facade().GetDeliverable(DeliverableID, null, @"<ASSOCIATION><PROCESS_ACTIVITY Type='RELATION'><ACTIVITY_INFORMATION Type='RELATION'/></PROCESS_ACTIVITY><SUBFLOWACTIVITY Type='RELATION'/>
@@ -398,12 +400,59 @@ namespace Welbeza.Tests
         }
         #endregion
 
-        private static string[] Names(XmlDocument Doc, string XPath)
+        internal static string[] Names(XmlDocument Doc, string XPath)
         {
             XmlNodeList objNodes = Doc.SelectNodes(XPath);
             string[] arr_Texts = new string[objNodes.Count];
             for (int i = 0; i < objNodes.Count; i++) arr_Texts[i] = objNodes[i].InnerText;
             return arr_Texts;
+        }
+    }
+
+    /// <summary>009's two remoting services through the web host's gateway (Gateway.aspx): M12, M13.</summary>
+    [Collection("web")]
+    public class MktgWorkBenchGatewayTests
+    {
+        private readonly WebHost m_Host;
+
+        public MktgWorkBenchGatewayTests(WebHost Host)
+        {
+            m_Host = Host;
+        }
+
+        private JToken Call(string str_Service, string str_Method, params object[] arrArgs)
+        {
+            Dictionary<string, string> dctFields = new Dictionary<string, string>();
+            dctFields["service"] = "Welbeza.Solutions.Facade.MktgWorkBenchFacade." + str_Service;
+            dctFields["method"] = str_Method;
+            dctFields["args"] = JArray.FromObject(arrArgs).ToString();
+            return JObject.Parse(m_Host.Post("Gateway.aspx", dctFields))["result"];
+        }
+
+        [Fact]
+        public void M13_GetInitialData_FiltersYearsStatusesTypesManagersAndCategoriesFromTheStore()
+        {
+            XmlDocument objData = MktgWorkBenchTests.Xml((string)Call("ResourceManagement.ResourceAllocation_WBRemoteService", "GetInitialData",
+                JObject.FromObject(new { SessionID = "914", UserID = "9101", Tenant = "DemoTenant", Language = "en-US" })));
+            Assert.Equal(new[] { "2026", "2027" }, MktgWorkBenchTests.Names(objData, "ROOT/ProjectYears/TreeNodes/TreeNode/TreeNode/@NodeData"));
+            // The default filter selects the statuses Draft, New and Active.
+            Assert.Equal(new[] { "Active", "Draft", "New" }, MktgWorkBenchTests.Names(objData, "ROOT/ProjectStatusList/TreeNodes/TreeNode/TreeNode[@selected='true']/@NodeData"));
+            Assert.Equal(new[] { "Completed" }, MktgWorkBenchTests.Names(objData, "ROOT/ProjectStatusList/TreeNodes/TreeNode/TreeNode[@selected='false']/@NodeData"));
+            Assert.Equal(new[] { "9301" }, MktgWorkBenchTests.Names(objData, "ROOT/PROJECTTYPES/TreeNodes/TreeNode/TreeNode/@Value"));
+            Assert.Equal(new[] { "Dana Lane", "Pat Morgan" }, MktgWorkBenchTests.Names(objData, "ROOT/PROJECTMANAGERS/TreeNodes/TreeNode/TreeNode/@NodeData"));
+            Assert.Equal("Designer", objData.SelectSingleNode("ROOT/ResourceCategories/ResourceCategoryList/ResourceCategory[@id='9603']/@objectname").Value);
+        }
+
+        [Fact]
+        public void M12_GetDiagramOfTheSeededDeliverableThenSaveDiagramRejectsACycle()
+        {
+            MktgWorkBenchTests.PrepareDesignerFiles("915", "9402");
+            JToken objDiagram = Call("MWB_VisualWorkflow", "GetDiagram", "9402", "DemoTenant", "ProcessDesigner", "915", "9101", "en-US", "")[0];
+            Assert.Equal(new[] { "StartActivity", "Activity", "EndActivity" }, objDiagram["SObjects"].Select(o => (string)o["defid"]).ToArray());
+            Assert.Contains("9416", objDiagram["SConnections"].Select(c => (string)c["id"]));
+            // A connection back from the end to the design step closes a cycle.
+            ((JArray)objDiagram["SConnections"]).Add(JObject.FromObject(new { id = "C1", From = "9413", To = "9412" }));
+            Assert.EndsWith("CYCLECONN", (string)Call("MWB_VisualWorkflow", "SaveDiagram", objDiagram, null, "DemoTenant", "915", "9101", ""));
         }
     }
 }
