@@ -1,7 +1,4 @@
 using System;
-using Welbeza.Common;
-using Welbeza.EngineCommon;
-using Welbeza.BusinessObjectEngine;
 namespace Welbeza.ProcessManager
 {
 	/// <summary>

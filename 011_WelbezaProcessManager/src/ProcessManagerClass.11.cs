@@ -1,17 +1,10 @@
 using System;
 using System.Xml;
 using System.Xml.XPath;
-using Welbeza.Engine.ObjectManager;
-using Welbeza.Enterprise.Framework.ALCommon;
 using Welbeza.Diagnostic;
-using Welbeza.ALWebServiceInterface.WSReferences;
 using System.IO;
 using System.Text;
-using Welbeza.Enterprise.Framework;
 using System.Security;
-using Welbeza.Enterprise.Framework.ALCommonExtension;
-using Welbeza.Utilities.Cryptography;
-using Welbeza.Enterprise.MessageBoardEngine;
 
 
 namespace Welbeza.ProcessManager

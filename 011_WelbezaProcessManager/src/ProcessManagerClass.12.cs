@@ -1,16 +1,9 @@
 using System;
 using System.Xml;
-using Welbeza.Framework.Util;
 using Welbeza.Diagnostic;
 using Welbeza.Framework;
 using System.Text;
 using System.Collections.Generic;
-using ALWebServiceInterface.MyWelbezaService;
-using Welbeza.Services.Common;
-using Welbeza.Security.ALSecurityClientInterface;
-using Welbeza.ds.ALExportImportServices;
-using Welbeza.Services.Interfaces;
-using WelbeZa.DAM.EngineInterface;
 
 namespace Welbeza.ProcessManager
 {
@@ -129,11 +122,11 @@ namespace Welbeza.ProcessManager
                                     }
                                     else
                                     {
-                                        objError = new ALError(Welbeza.Services.ErrorCodes.PROCESS_MODIFICATION_FAILED,
+                                        objError = new ALError(ErrorCodes.PROCESS_MODIFICATION_FAILED,
                                                "SubProcess can not be created while updating Activity.",
-                                               Welbeza.Services.ErrorObjectType.TYP_ENTITY,
+                                               ErrorObjectType.TYP_ENTITY,
                                                "Entity",
-                                               Welbeza.Services.ErrorType.TYP_SYSTEM,
+                                               ErrorType.TYP_SYSTEM,
                                                null,
                                                InputXML);
                                         ReturnXML = objError.Serialize();
@@ -762,11 +755,11 @@ namespace Welbeza.ProcessManager
                                                 // in Convert.ToUInt64 above.
                                                 if (iActualCompletedDuration > Convert.ToDouble(actualDuration))
                                                 {
-                                                    objError = new ALError(Welbeza.Services.ErrorCodes.PROCESS_MODIFICATION_FAILED,
+                                                    objError = new ALError(ErrorCodes.PROCESS_MODIFICATION_FAILED,
                                                        "Completed Duration is grater than Activity Duration.",
-                                                       Welbeza.Services.ErrorObjectType.TYP_ENTITY,
+                                                       ErrorObjectType.TYP_ENTITY,
                                                        "Entity",
-                                                       Welbeza.Services.ErrorType.TYP_SYSTEM,
+                                                       ErrorType.TYP_SYSTEM,
                                                        null,
                                                        InputXML);
                                                     ReturnXML = objError.Serialize();
@@ -833,11 +826,11 @@ namespace Welbeza.ProcessManager
                                     else
                                     {
                                         //Raise Error if Activity could not be fetched
-                                        objError = new ALError(Welbeza.Services.ErrorCodes.PROCESS_MODIFICATION_FAILED,
+                                        objError = new ALError(ErrorCodes.PROCESS_MODIFICATION_FAILED,
                                            "Error while getting Activity.",
-                                           Welbeza.Services.ErrorObjectType.TYP_ENTITY,
+                                           ErrorObjectType.TYP_ENTITY,
                                            "Entity",
-                                           Welbeza.Services.ErrorType.TYP_SYSTEM,
+                                           ErrorType.TYP_SYSTEM,
                                            null,
                                            InputXML);
 
@@ -986,11 +979,11 @@ namespace Welbeza.ProcessManager
                                         // GetOperationXML returns null on success.
                                         if (ReturnXML != null)
                                         {
-                                            objError = new ALError(Welbeza.Services.ErrorCodes.PROCESS_MODIFICATION_FAILED,
+                                            objError = new ALError(ErrorCodes.PROCESS_MODIFICATION_FAILED,
                                                        "Error while updating Activity.",
-                                                       Welbeza.Services.ErrorObjectType.TYP_ENTITY,
+                                                       ErrorObjectType.TYP_ENTITY,
                                                        "Entity",
-                                                       Welbeza.Services.ErrorType.TYP_SYSTEM,
+                                                       ErrorType.TYP_SYSTEM,
                                                        null,
                                                        InputXML);
 
@@ -1004,18 +997,18 @@ namespace Welbeza.ProcessManager
                                         // InputXML is set to null for the caller.
                                         if (ReturnXML != null)
                                         {
-                                            ReturnXML = PrepareErrorXML(ReturnXML, Welbeza.Services.ErrorCodes.PROCESS_MODIFICATION_FAILED, Welbeza.Services.ErrorObjectType.TYP_ENTITY);
+                                            ReturnXML = PrepareErrorXML(ReturnXML, ErrorCodes.PROCESS_MODIFICATION_FAILED, ErrorObjectType.TYP_ENTITY);
                                             InputXML = null;
                                             return ReturnXML;
                                         }
                                     }
                                     else
                                     {
-                                        objError = new ALError(Welbeza.Services.ErrorCodes.PROCESS_MODIFICATION_FAILED,
+                                        objError = new ALError(ErrorCodes.PROCESS_MODIFICATION_FAILED,
                                                       "Error while updating Activity.",
-                                                      Welbeza.Services.ErrorObjectType.TYP_ENTITY,
+                                                      ErrorObjectType.TYP_ENTITY,
                                                       "Entity",
-                                                      Welbeza.Services.ErrorType.TYP_SYSTEM,
+                                                      ErrorType.TYP_SYSTEM,
                                                       null,
                                                       InputXML);
 
@@ -1053,11 +1046,11 @@ namespace Welbeza.ProcessManager
                                     ReturnXML = UpdateProcess(false, true, ref inlineProcessXML);
                                     if (ReturnXML != null)
                                     {
-                                        objError = new ALError(Welbeza.Services.ErrorCodes.PROCESS_MODIFICATION_FAILED,
+                                        objError = new ALError(ErrorCodes.PROCESS_MODIFICATION_FAILED,
                                                      "Error while updating Activity SubProcess.",
-                                                     Welbeza.Services.ErrorObjectType.TYP_ENTITY,
+                                                     ErrorObjectType.TYP_ENTITY,
                                                      "Entity",
-                                                     Welbeza.Services.ErrorType.TYP_SYSTEM,
+                                                     ErrorType.TYP_SYSTEM,
                                                      null,
                                                      InputXML);
 
@@ -1077,11 +1070,11 @@ namespace Welbeza.ProcessManager
                                         ReturnXML = CalculatePercentDoneForParent(parentProcessIdForActivity, true);
                                         if (ReturnXML != null)
                                         {
-                                            objError = new ALError(Welbeza.Services.ErrorCodes.PROCESS_CALCULATION_FAILED,
+                                            objError = new ALError(ErrorCodes.PROCESS_CALCULATION_FAILED,
                                                       "Error while updating Process PercentDone.",
-                                                      Welbeza.Services.ErrorObjectType.TYP_PROCESS,
+                                                      ErrorObjectType.TYP_PROCESS,
                                                       "Entity",
-                                                      Welbeza.Services.ErrorType.TYP_APPLICATION,
+                                                      ErrorType.TYP_APPLICATION,
                                                       null,
                                                       ReturnXML);
 
@@ -1098,11 +1091,11 @@ namespace Welbeza.ProcessManager
                                     ReturnXML = CalculateTimeLineForParent(parentProcessIdForActivity, ref lstTimeLineInfo);
                                     if (ReturnXML != null)
                                     {
-                                        objError = new ALError(Welbeza.Services.ErrorCodes.PROCESS_CALCULATION_FAILED,
+                                        objError = new ALError(ErrorCodes.PROCESS_CALCULATION_FAILED,
                                                   "Error while calculating time line for the process.",
-                                                  Welbeza.Services.ErrorObjectType.TYP_PROCESS,
+                                                  ErrorObjectType.TYP_PROCESS,
                                                   "Entity",
-                                                  Welbeza.Services.ErrorType.TYP_SYSTEM,
+                                                  ErrorType.TYP_SYSTEM,
                                                   null,
                                                   ReturnXML);
 
@@ -1113,11 +1106,11 @@ namespace Welbeza.ProcessManager
                             }
                             else
                             {
-                                objError = new ALError(Welbeza.Services.ErrorCodes.PROCESS_MODIFICATION_FAILED,
+                                objError = new ALError(ErrorCodes.PROCESS_MODIFICATION_FAILED,
                                           "Activity id not provided.",
-                                          Welbeza.Services.ErrorObjectType.TYP_ENTITY,
+                                          ErrorObjectType.TYP_ENTITY,
                                           "Entity",
-                                          Welbeza.Services.ErrorType.TYP_SYSTEM,
+                                          ErrorType.TYP_SYSTEM,
                                           null,
                                           InputXML);
 
@@ -1127,11 +1120,11 @@ namespace Welbeza.ProcessManager
                         }
                         else
                         {
-                            objError = new ALError(Welbeza.Services.ErrorCodes.PROCESS_MODIFICATION_FAILED,
+                            objError = new ALError(ErrorCodes.PROCESS_MODIFICATION_FAILED,
                                       "Activity id not provided.",
-                                      Welbeza.Services.ErrorObjectType.TYP_ENTITY,
+                                      ErrorObjectType.TYP_ENTITY,
                                       "Entity",
-                                      Welbeza.Services.ErrorType.TYP_SYSTEM,
+                                      ErrorType.TYP_SYSTEM,
                                       null,
                                       InputXML);
 
@@ -1141,11 +1134,11 @@ namespace Welbeza.ProcessManager
                     }
                     else
                     {
-                        objError = new ALError(Welbeza.Services.ErrorCodes.PROCESS_MODIFICATION_FAILED,
+                        objError = new ALError(ErrorCodes.PROCESS_MODIFICATION_FAILED,
                                   "Activity node not provided.",
-                                  Welbeza.Services.ErrorObjectType.TYP_ENTITY,
+                                  ErrorObjectType.TYP_ENTITY,
                                   "Entity",
-                                  Welbeza.Services.ErrorType.TYP_SYSTEM,
+                                  ErrorType.TYP_SYSTEM,
                                   null,
                                   InputXML);
 
@@ -1155,11 +1148,11 @@ namespace Welbeza.ProcessManager
                 }
                 else
                 {
-                    objError = new ALError(Welbeza.Services.ErrorCodes.PROCESS_MODIFICATION_FAILED,
+                    objError = new ALError(ErrorCodes.PROCESS_MODIFICATION_FAILED,
                               "InputXML is empty.",
-                              Welbeza.Services.ErrorObjectType.TYP_ENTITY,
+                              ErrorObjectType.TYP_ENTITY,
                               "Entity",
-                              Welbeza.Services.ErrorType.TYP_SYSTEM,
+                              ErrorType.TYP_SYSTEM,
                               null,
                               InputXML);
 
@@ -1172,10 +1165,10 @@ namespace Welbeza.ProcessManager
 
             catch (Exception ex)
             {
-                objError = new ALError(Welbeza.Services.ErrorCodes.PROCESS_MODIFICATION_FAILED,
+                objError = new ALError(ErrorCodes.PROCESS_MODIFICATION_FAILED,
                                         "Exception while modifing activity",
-                                        Welbeza.Services.ErrorObjectType.TYP_ENTITY, "Entity",
-                                        Welbeza.Services.ErrorType.TYP_APPLICATION,
+                                        ErrorObjectType.TYP_ENTITY, "Entity",
+                                        ErrorType.TYP_APPLICATION,
                                         ex,
                                         InputXML);
 

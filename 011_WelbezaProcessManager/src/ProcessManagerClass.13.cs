@@ -9,7 +9,6 @@ using System.Xml;
 using System.Xml.Xsl ;
 using System.Xml.XPath;
 using System.Collections.Specialized;
-using ALXS = Welbeza.XmlSchemas;
 using Diagnostic = Welbeza.Diagnostic;
 using iTextSharp.text;
 using iTextSharp.text.pdf;

@@ -330,7 +330,7 @@ namespace Welbeza.ProcessManager
                         // is returned.
                         error = new ALError(ErrorCodes.ConnectFailed,
                                             "Error while getting process",
-                                            ErrorObjectType.Entity, "Entity", ErrorType.Otheres, null, errorResult);
+                                            ErrorObjectType.Entity, "Entity", ErrorType.Other, null, errorResult);
                         errorResult = error.Serialize();
 
                     }
@@ -397,7 +397,7 @@ namespace Welbeza.ProcessManager
                 // callers never see half-computed values.
                 error = new ALError(ErrorCodes.DBExecuteError,
                                     "Exception while Calculating PercentDone for process .",
-                                    ErrorObjectType.Entity, "Entity", ErrorType.Otheres, e, WFProcessNode.ToString());
+                                    ErrorObjectType.Entity, "Entity", ErrorType.Other, e, WFProcessNode.ToString());
                 errorResult = error.Serialize();
 
                 ExceptionTracing.LogError(base.TenantName, errorResult);
@@ -607,7 +607,7 @@ namespace Welbeza.ProcessManager
 
                 error = new ALError(ErrorCodes.DBExecuteError,
                                     "Exception in IsSubmitValid().",
-                                    ErrorObjectType.Entity, "Entity", ErrorType.Otheres, e, errorMsg.ToString());
+                                    ErrorObjectType.Entity, "Entity", ErrorType.Other, e, errorMsg.ToString());
                 errorResult = error.Serialize();
 
                 ExceptionTracing.LogError(base.TenantName, errorResult);

@@ -7,6 +7,7 @@ using System.Text;
 using System.Xml;
 using System.Xml.XPath;
 using Welbeza.Diagnostic;
+using Welbeza.Framework;
 using Welbeza.Services.Engines;
 
 namespace Welbeza.ProcessManager

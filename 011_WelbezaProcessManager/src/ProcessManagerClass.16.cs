@@ -12,11 +12,7 @@ using log4net;
 
 using Welbeza.Framework;
 using Welbeza.Services.Engines;
-using Welbeza.Services.DataAccess;
-using Welbeza.Services.Administration;
 
-using Welbeza.Services.Workflows;
-using Welbeza.Services.FormHandling;
 
 using Diagnostic = System.Diagnostics;
 

@@ -9,13 +9,8 @@ using Welbeza;
 using Welbeza.Services;
 using Welbeza.Services.Engines;
 using log4net;
-using Welbeza.Services.Utility;
 using Welbeza.Services.Engines;
-using Welbeza.Services.ObjectFactories;
-using Welbeza.Services.Commn;
 using System.Collections.Specialized;
-using ALWebService;
-using ALWebService_PM;
 
 namespace Welbeza.ProcessManager
 {

@@ -6,7 +6,6 @@ using System.Web.Services;
 using System.Xml.XPath;
 using System.Collections.Generic;
 using Welbeza.Services.Engines;
-using Welbeza.ProcessManager.Entities;
 using Welbeza.Framework;
 using Welbeza.Diagnostic;
 using log4net;
@@ -364,7 +363,7 @@ namespace Welbeza.ProcessManager
                                                     </SEARCH>", m_ProcessID);
 
                         ALCommon.WriteLog(TenantName, "Process Manager", "ProcessManager", SessionID.ToString(), "Process Manager (UpdateProcess):- Before GetProcess() function.");
-                        m_strOutput = ObjOM.GetHierarchialData(stb.ToString(), out r_RetrievedProcessDetailsXML);
+                        m_strOutput = ObjOM.GetHierarchialData(stb.ToString(), ref r_RetrievedProcessDetailsXML);
                         ALCommon.WriteLog(TenantName, "Process Manager", "ProcessManager", SessionID.ToString(), "Process Manager (UpdateProcess):- After GetProcess() function.");
                         // A null return means the search succeeded. Any other value is treated as
                         // a failure to read the process.
@@ -859,7 +858,7 @@ namespace Welbeza.ProcessManager
                     if (CalculateTimeLineFlag)
                     {
 
-                        m_strOutput = CalculateTimeLineForParent(m_ProcessID, out c_Processes);
+                        m_strOutput = CalculateTimeLineForParent(m_ProcessID, ref c_Processes);
 
                         if (m_strOutput != null)
                         {
@@ -891,7 +890,7 @@ namespace Welbeza.ProcessManager
                         // recalculation runs.
                         if ((r_ProcessStatus.ToUpper() == "COMPLETED" || r_ProcessStatus.ToUpper() == "CANCELLED") && m_ProcessActivityDueDate != DateTime.Today)
                         {
-                            m_strOutput = CalculateTimeLineForParent(m_ProcessID, out c_Processes);
+                            m_strOutput = CalculateTimeLineForParent(m_ProcessID, ref c_Processes);
                         }
 
                     }

@@ -6,7 +6,6 @@ using System.Xml.XPath;
 using System.Text;
 using System.Security;
 using log4net;
-using Diagnostics;
 using System.IO ; 
 using System.Messaging;
 using System.Web.Services ;

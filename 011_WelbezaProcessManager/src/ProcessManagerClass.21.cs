@@ -665,23 +665,6 @@ namespace Welbeza.ProcessManager
             return ServerErrorMessage;
         }
 
-        /// <summary>
-        /// Wraps a value as an XPath 1.0 string literal, which has no escape character. For
-        /// example, abc becomes 'abc' and O'Neil becomes "O'Neil". A value containing both quote
-        /// kinds, such as a'b"c, becomes concat('a',"'",'b"c'). The value must not be null.
-        /// </summary>
-        private static string ToXPathLiteral(string value)
-        {
-            if (value.IndexOf('\'') < 0)
-            {
-                return "'" + value + "'";
-            }
-            if (value.IndexOf('"') < 0)
-            {
-                return "\"" + value + "\"";
-            }
-            return "concat('" + value.Replace("'", "',\"'\",'") + "')";
-        }
     }
 
     #endregion ALProcessManager Class

@@ -5,16 +5,11 @@ using System.IO;
 using System.Xml;
 using System.Xml.XPath;
 using Welbeza.Services.Engines;
-using Welbeza.ErrorInformation;
-using Welbeza.ALEnumerations;
 using System.Net.Mail;
 using System.Diagnostics;
 using System.Security.Cryptography;
-using Erwin.Enumerations;
-using Welbeza.WelbezaWebservices;
 using System.Web;
 using System.Xml.Xsl;
-using Welbeza.SToEPut;
 namespace Welbeza.ProcessManager
 {
     public partial class ProcessManagerClass : WelbezaBase

@@ -2,13 +2,8 @@ using System;
 using System.Xml;
 using System.Collections;
 using System.Text;
-using Welbeza.EntityManager;
-using Welbeza.InformationManager;
-using Welbeza.ProcessManager.EngineRuntimeManager;
 using System.Collections.Generic;
 using System.Linq;
-using Welbeza.PropertyManager;
-using Welbeza.SystemManager;
 
 namespace Welbeza.ProcessManager
 {

@@ -4,16 +4,9 @@ using System.Linq;
 using System.Text;
 using System.Xml;
 using Welbeza.Framework;
-using Welbeza.Services.Common;
 using System.Xml.XPath;
 using System.IO;
 using System.Messaging;
-using Welbeza.ALCommon;
-using APP_RESTRICT_FILESSummaryQuery;
-using Welbeza.ALCommonExtension;
-using Welbeza.Media;
-using Welbeza.DataAccessLayer;
-using Welbeza.Repositories.Version61.BusinessObjects;
 
 namespace Welbeza.ProcessManager
 {

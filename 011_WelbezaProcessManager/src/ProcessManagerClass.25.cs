@@ -12,17 +12,9 @@ namespace Welbeza.ProcessManager
     using System.Xml.XPath;
     using System.Text;
 
-    using Welbeza.FrameworkEngine;
     using Welbeza.Services.Engines;
-    using Welbeza.Services.Core;
     using Welbeza.Services;
     using Welbeza.Framework;
-    using Welbeza.FrameworkExtension;
-    using Welbeza.Services.Utilities;
-    using Welbeza.Services.DataEngine;
-    using Welbeza.DS.Core;
-    using Welbeza.DS;
-    using Welbeza.Utility;
     
     #endregion Using Directives
 

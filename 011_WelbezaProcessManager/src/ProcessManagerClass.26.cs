@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Web;
-using BO;
-using BusinessObjectEngine;
 using System.Xml;
 using System.Xml.XPath;
 using System.Xml.Xsl;
@@ -14,9 +12,6 @@ using System.IO;
 using System.Xml.Serialization;
 using Welbeza.Framework;
 using Welbeza.Diagnostic;
-using Welbeza.Folders;
-using Welbeza.AttachmentHandlerService;
-using Welbeza.Message;
 namespace Welbeza.ProcessManager
 {
     public partial class ProcessManagerClass : WelbezaBase
@@ -227,7 +222,7 @@ namespace Welbeza.ProcessManager
                 // Everything before the first line break of the transform output is dropped, which
                 // removes the leading line, usually the XML declaration. If the output has no line
                 // break, IndexOf returns -1 and Substring throws.
-                int nStart = str_Association.IndexOf("\r\n", 0);
+                int nStart = str_Association.IndexOf(Environment.NewLine, 0);
                 str_Association = str_Association.Substring(nStart);
             }
 
@@ -274,7 +269,7 @@ namespace Welbeza.ProcessManager
                         // The leading line of the filter output is removed the same way as for the
                         // association, and the same rule applies: with no line break present, this
                         // throws.
-                        int nStart = str_Filter.IndexOf("\r\n", 0);
+                        int nStart = str_Filter.IndexOf(Environment.NewLine, 0);
                         str_Filter = str_Filter.Substring(nStart);
                     }
                     if (str_Filter != null)

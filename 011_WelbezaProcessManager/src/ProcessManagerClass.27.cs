@@ -9,12 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using Welbeza.Diagnostic;
-using Autodesk.WelbeZa.Common;
-using Autodesk.WelbeZa.ALWebserviceInterface;
-using Welbeza.Common.ALCommonExtension;
 using Welbeza.Framework;
-using Autodesk.WelbeZa.AuditLog;
-using MessageBoardClass;
 
 namespace Welbeza.ProcessManager
 {

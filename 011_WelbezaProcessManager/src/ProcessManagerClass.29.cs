@@ -8,9 +8,7 @@ using System.Xml.XPath;
 using System.Collections.Generic;
 using Welbeza.Diagnostic;
 using Welbeza.Framework;
-using Welbeza.Services.Base;
 using Welbeza.Services.Engines;
-using Welbeza.Services.Routing;
 
 namespace Welbeza.ProcessManager
 {

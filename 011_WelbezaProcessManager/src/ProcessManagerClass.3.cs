@@ -252,9 +252,9 @@ namespace Welbeza.ProcessManager
                 strInputXML = PrepareXMLForGetProcess( ProcessInstanceID );
                 TotalProcessDuration = null;
                 UpdatedProcessDueDate = new DateTime();
-                // ProcessInstanceID must be UInt64 text. Anything else makes Convert throw, and
-                // the catch returns error XML.
-                strResult = GetProcess( System.Convert.ToUInt64( ProcessInstanceID ), strInputXML, null, out strProcessXML );
+                // The process is read with the search above; its WORKFLOWPROCESS is taken out of
+                // the collection below.
+                strResult = objOMInterface.GetHierarchialData( strInputXML, ref strProcessXML );
                 if( strResult == null )
                 {
                     // This running total uses the unit GetDueDate takes for durations. It is
@@ -267,6 +267,7 @@ namespace Welbeza.ProcessManager
 
                     // loading process xml to XmlDOcument
                     objXmlDocument_Activities.LoadXml( strProcessXML );
+                    objXmlDocument_Activities.LoadXml( objXmlDocument_Activities.SelectSingleNode( "WORKFLOWPROCESSCOLLECTION/WORKFLOWPROCESS" ).OuterXml );
 
                     objXmlNode_Process = objXmlDocument_Activities.SelectSingleNode( "WORKFLOWPROCESS" );
                     objXmlNode_ProcessActivity = objXmlNode_Process.SelectSingleNode( "PROCESS_ACTIVITY" );

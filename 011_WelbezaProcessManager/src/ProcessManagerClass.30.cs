@@ -4,27 +4,11 @@ using System.Text;
 using System.Runtime.Remoting;
 
 // Type definitions related to application
-using ProcessManager.DataService;
-using Common;
-using ALDataManager;
 using System.Resources;
-using ALWS.Helper;
-using AL_WSReferences.BPClasses;
-using ALCBC.BPClasses;
-using ALCommon;
-using WSBase =Common.WSBase;
 
-using ProcessManager.Exceptions;
-using ProcessManager.LogManager;
 using System.Messaging;
 using log4net;
-using MessageBoardEngine;
-using ALBizCustomEventHandlerFW;
-using ALCommonExtension;
 
-using ProcessManager.EngineEmails;
-using Diagnostic;
-using ALWebServiceInterface;
 
 namespace Welbeza.ProcessManager
 {

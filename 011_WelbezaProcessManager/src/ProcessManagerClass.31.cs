@@ -5,10 +5,7 @@ using System.Xml.XPath;
 
 using Welbeza.Services.Engines;
 using Welbeza.Framework;
-using Welbeza.Data;
-using Welbeza.Common;
 using System.Collections ;
-using Welbeza.MessageBoardEngine;
 using System.Collections.Generic;
 
 namespace Welbeza.ProcessManager

@@ -1,11 +1,8 @@
 #region Using Directives
 using System;
 using System.Data;
-using ALConstants;
-using ALException;
 using System.Xml.XPath;
 using Welbeza.Framework;
-using Welbeza.Log;
 using System.Collections.Generic;
 using System.Text;
 #endregion

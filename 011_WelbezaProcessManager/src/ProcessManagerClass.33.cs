@@ -11,13 +11,10 @@ using System.Web.Services;
 using System.Web.Services.Protocols;
 
 using Welbeza.Diagnostic;
-using Welbeza.DAMEngine;
 using Welbeza.Services.Engines;
-using Welbeza.WebServices.ALMSOfficeProcessorWS;
-using Welbeza.WebServices.EnterpriseWorkflowWS;
 using Welbeza.IOProxy;
+using Welbeza.WebServices.ALMSOfficeProcessorWS;
 using Welbeza.Framework;
-using Welbeza.ActiveData;
 
 namespace Welbeza.ProcessManager
 {

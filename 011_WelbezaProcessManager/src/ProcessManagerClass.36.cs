@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Data;
 using System.Data.SqlClient;
-using Microsoft.Win32;
 using System.Net.Sockets;
 
 using System.Messaging;
@@ -19,22 +18,10 @@ using System.Web.Services.Protocols;
 using log4net;
 using log4net.Config;
 
-using Common;
-using Welbeza.Services.ALDataEngine;
-using Common.XMLClass;
-using Common.ConDatabase;
 using Welbeza.Diagnostic;
 
-using Welbeza.Services.Engines.ASPExt;
-using Welbeza.Services.Engines.ASPExt.Implementation;
-using Welbeza.Services.Misc;
 
 
-using Welbeza.Engines.Workflow.Callbacks;
-using Welbeza.Engines.Workflow.Callbacks.Interfaces;
-using Welbeza.PortalCore.Entities.Interfaces;
-using Welbeza.PortalCore.Entities;
-using Welbeza.Data.PortalCore;
 using System.Xml.Linq;
 using System.Collections.Specialized;
 using Welbeza.Services.Engines;
@@ -125,7 +112,7 @@ namespace Welbeza.ProcessManager
                 }
 
                 //get the mediaprocessor required
-                objMediaRouter_ZBroker.IsMediaProcessorRequired(str_AdobeTypeReporterError, out str_RequestType, out str_Extention, out str_GroupPath);
+                objMediaRouter_ZBroker.IsMediaProcessorRequired(str_AdobeTypeReporterError, ref str_RequestType, ref str_Extention, ref str_GroupPath);
                 // For PDF, the request type is forced to pdf2swf whatever the router returned.
                 // This must happen before GetJobPath so the PDF job folder is resolved for
                 // pdf2swf.
@@ -135,11 +122,11 @@ namespace Welbeza.ProcessManager
                 }
 
                 //get the job path
-                objMediaRouter_ZBroker.GetJobPath(str_RequestType, out str_GroupPath);
+                objMediaRouter_ZBroker.GetJobPath(str_RequestType, ref str_GroupPath);
 
                 //create a unique number
                
-                ALCommon.GenerateUniqueID(out ui64_LocalJobID);
+                ALCommon.GenerateUniqueID(ref ui64_LocalJobID);
 
                 // Job folder layout is <group path>\<SessionID>_<UserID>\<local job ID>. For
                 // example, session 7, user 12 and job 900 give "...\7_12\900". The folder is
@@ -272,7 +259,7 @@ namespace Welbeza.ProcessManager
 
 
                 //assign unique request id
-                ALCommon.GenerateUniqueID(out ui64_JobID);
+                ALCommon.GenerateUniqueID(ref ui64_JobID);
 
                 // The message is sent at High priority. A non-null return is an error string from
                 // the router and is passed through unchanged.

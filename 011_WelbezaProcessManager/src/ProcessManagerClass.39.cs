@@ -9,7 +9,6 @@ using System.Text;
 using System.Web.Services.Description;
 using log4net.Config;
 using log4net;
-using ALConnector;
 namespace Welbeza.ProcessManager
 {
 	public partial class ProcessManagerClass : Welbeza.WelbezaBase

@@ -1,8 +1,3 @@
-using Welbeza.ApplicationSoftware.WFE.Common.EngineCommon;
-using Welbeza.ApplicationSoftware.WFE.Common.ExceptionMgrALCommon;
-using Welbeza.ApplicationSoftware.WFE.DataAccessEngine.BusinessLogicLayer;
-using Welbeza.ApplicationSoftware.WFE.DataAccessEngine.BusinessLogicLayer.ExtensionModule;
-using Welbeza.ApplicationSoftware.WFE.DataAccessEngine.DataAccessLayer.QueryGenerator;
 using System;
 using System.Collections;
 using System.Data;
@@ -12,7 +7,6 @@ using System.Xml;
 using System.Xml.XPath;
 using System.Messaging;
 using Welbeza.Framework;
-using Welbeza.MessageBoardEngine;
 using System.Text;
 using iTextSharp.text.pdf;
 using Welbeza.Diagnostic;

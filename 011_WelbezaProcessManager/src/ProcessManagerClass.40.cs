@@ -11,11 +11,6 @@ using System.Xml.Serialization;
 using System.Xml.XPath;
 using System.Linq;
 
-using ALCommon;
-using AssemblyResolver;
-using Engines;
-using MessageBoardEngine;
-using MessageBoardObjects;
 
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;

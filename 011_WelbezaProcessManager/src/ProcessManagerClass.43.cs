@@ -9,7 +9,6 @@ using System.Text;
 using Welbeza.Framework;
 using Welbeza.Diagnostic;
 using Welbeza.Services.Engines;
-using ObjectManagerInterface;
 
 #endregion Namespaces
 
@@ -416,24 +415,6 @@ namespace Welbeza.ProcessManager
                 return strReturnResult;
             }
         }//End of DeleteActivitiesFromProcess Function
-        /// <summary>
-        /// Builds an XPath string literal for the given value.
-        /// </summary>
-        /// <param name="value"></param>
-        /// <returns></returns>
-        private static string ToXPathLiteral(string value)
-        {
-            // Values without a single quote are wrapped in single quotes, and values without a
-            // double quote in double quotes. A null value throws here.
-            if (!value.Contains("'"))
-                return "'" + value + "'";
-            if (!value.Contains("\""))
-                return "\"" + value + "\"";
-            // Neither quote type can be escaped inside an XPath 1.0 literal, so a value holding
-            // both is split at each single quote and rejoined with concat; a'b"c becomes
-            // concat('a',"'",'b"c').
-            return "concat('" + value.Replace("'", "',\"'\",'") + "')";
-        }
         /// <summary>
         /// This function moves the start date to the next working day if the Start day falls on Weekend.
         /// </summary>

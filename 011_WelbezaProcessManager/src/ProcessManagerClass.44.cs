@@ -1,8 +1,5 @@
 using System.Text;
 
-using ALNotification = Welbeza.ALNotification;
-using Welbeza.ALNotification;
-using ProcessEngine;
 namespace Welbeza.ProcessManager
 {
 	public partial class ProcessManagerClass : WelbezaBase

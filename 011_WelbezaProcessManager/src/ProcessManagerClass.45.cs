@@ -15,12 +15,8 @@ using log4net;
 
 using Welbeza.Services.Engines;
 using Welbeza.Services;
-using Diag = Diagnostic;
 using Welbeza.Framework;
-using ALCommon;
-using ALCommonExtension; // for Exception Management
 
-using Welbeza.AL_Common;
 using System.Linq;
 #endregion
 

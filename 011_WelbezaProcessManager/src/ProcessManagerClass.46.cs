@@ -6,13 +6,7 @@ using System.Xml;
 using System.Text;
 using System.Xml.XPath;
 using IO = System.IO;  
-using Welbeza.Data;
-using Production.Excel;
-using ALEntities;
 using Welbeza.Diagnostic;
-using Welbeza.Message;
-using Welbeza.MessageBoardEngine;
-using Welbeza.Messages;
 
 namespace Welbeza.ProcessManager
 {

@@ -8,10 +8,8 @@ using System.Xml;
 using System.Xml.XPath;
 
 using Welbeza.Framework;
-using Welbeza.Security;
-using Welbeza.IOProxy;
 using Welbeza.Services.Engines; 
-using Welbeza.Common;
+using Welbeza.IOProxy;
 using Welbeza.Diagnostic;
 using System.Messaging;
 

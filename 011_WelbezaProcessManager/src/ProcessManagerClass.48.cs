@@ -8,22 +8,14 @@ using System.Runtime.Remoting.Channels;
 using System.Web.Services;
 using System.Text;
 using Welbeza.Framework;
-using Welbeza.Framework.Core;
 using Welbeza.Services.Engines;
-using Welbeza.CommonBFCS;
-using Diagnostics;
-using MB = Welbeza.Services.Engines.MessageBoard;
-using NotificationEngineWS;
-using Welbeza.MessageBoard.WebServices.Helpers;
 using System.IO;
-using com.artinsoft.AL;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO.Compression;
 using System.Messaging;
-using Welbeza.CommonBFCS.Generics;
 using System.Web;
 
 
@@ -398,7 +390,7 @@ namespace Welbeza.ProcessManager
                             // content is JPEG whatever the source format.
                             using (FileStream FS = new FileStream(strTempFilePath, FileMode.Open))
                             {
-                                iTextSharp.text.Image jpg = iTextSharp.text.Image.GetInstance(System.Drawing.Image.FromStream(FS), ImageFormat.Jpeg);
+                                MemoryStream MS_Jpeg = new MemoryStream(); System.Drawing.Image.FromStream(FS).Save(MS_Jpeg, ImageFormat.Jpeg); iTextSharp.text.Image jpg = iTextSharp.text.Image.GetInstance(MS_Jpeg.ToArray());
                                 jpg.BorderWidth = 0.0f;
                                 document.Add(jpg);
                             }
@@ -470,7 +462,7 @@ namespace Welbeza.ProcessManager
 
                                 if (pageDict != null)
                                 {
-                                    PdfArray annots = pageDict.GetAsArray(PdfName.ANNOTS);
+                                    PdfArray annots = pageDict.GetAsArray(PdfName.Annots);
                                     if (annots != null)
                                     {
                                         for (int j = 0; j < annots.Size; ++j)

@@ -11,8 +11,6 @@ using System.Xml.XPath;
 using log4net;
 using Welbeza.Framework;
 using Welbeza.Services.Engines; 
-using Welbeza.Services.Engines.Dispatch;
-using Welbeza.ALIntegrationAdapters;
 
 namespace Welbeza.ProcessManager
 {

@@ -5,20 +5,6 @@ using System.Text;
 
 using System.Collections;
 using System.Xml;
-using Welbeza.Logger;
-using ALConstants;
-using ALEngine.Schedule;
-using ALEngine.Definition.Process;
-using ALWebServiceEngine.ALWebServices;
-using ALCommonUtilities;
-using ALEngine;
-using ALEngine.ALExceptionHandling;
-using ALEngine.Definition.Serializer;
-using ALEngine.Definition.OriginalValue;
-using ALEngine.QueryObject;
-using ALEngine.QueryObject.ALXmlDoc;
-using ALEngine.BPM;
-using ALDal.xmlgen;
 namespace Welbeza.ProcessManager
 {
     /// <summary>

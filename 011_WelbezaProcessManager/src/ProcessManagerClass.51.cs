@@ -9,7 +9,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
 using System.Data;
-using ALCommon = Welbeza.Framework.Common.ApplicationCommon;
 using System.Diagnostics;
 using Procurios.Public;
 using log4net;
@@ -19,7 +18,6 @@ using System.Collections.Specialized;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using iTextSharp.text.pdf.annotations;
-using iTextSharp.text.pdf.parser;
 using System.IO;
 #endregion
 
@@ -57,7 +55,7 @@ namespace Welbeza.ProcessManager
 
             // GetPageSize reads the unrotated page box. Page rotation is not applied to the width
             // and height handed to getBounds.
-            Rectangle PageSize = reader.GetPageSize(reader.GetPageNRelease(pageNo));
+            Rectangle PageSize = PdfReader.GetPageSize(reader.GetPageNRelease(pageNo));
 
             float PageWidth = PageSize.Width;
             float PageHeight = PageSize.Height;
@@ -112,7 +110,7 @@ namespace Welbeza.ProcessManager
                  PdfShading.SimpleRadial
             (
                  stamper.Writer, x1, y1,
-                  halfwidth1 - 2, x2, y2, halfwidth1 + 1, BaseColor.LIGHT_GRAY, BaseColor.WHITE)
+                  halfwidth1 - 2, x2, y2, halfwidth1 + 1, BaseColor.LightGray, BaseColor.White)
             );
 
             tpl.SetShadingFill(gradi);
@@ -129,7 +127,7 @@ namespace Welbeza.ProcessManager
             tpl.Circle(x1, y1, halfwidth1);
             tpl.FillStroke();
 
-            annot.SetAppearance(PdfAnnotation.APPEARANCE_NORMAL, tpl);
+            annot.SetAppearance(PdfAnnotation.AppearanceNormal, tpl);
 
             stamper.AddAnnotation(annot, pageNo);
 
@@ -149,7 +147,7 @@ namespace Welbeza.ProcessManager
         {
             int pageNo = Convert.ToInt16(o["PageNo"]);
 
-            Rectangle PageSize = reader.GetPageSize(reader.GetPageNRelease(pageNo));
+            Rectangle PageSize = PdfReader.GetPageSize(reader.GetPageNRelease(pageNo));
 
             float PageWidth = PageSize.Width;
             float PageHeight = PageSize.Height;
@@ -204,7 +202,7 @@ namespace Welbeza.ProcessManager
         {
             int pageNo = Convert.ToInt16(o["PageNo"]);
 
-            Rectangle PageSize = reader.GetPageSize(reader.GetPageNRelease(pageNo));
+            Rectangle PageSize = PdfReader.GetPageSize(reader.GetPageNRelease(pageNo));
 
             float PageWidth = PageSize.Width;
             float PageHeight = PageSize.Height;
@@ -257,7 +255,7 @@ namespace Welbeza.ProcessManager
 
                 annot.DateTime = DateTime.ParseExact(strDateTime, "ddd MMM dd HH:mm:ss zzzz yyyy", null);
 
-                annot.Put(PdfName.QUADPOINTS, quadArr);
+                annot.Put(PdfName.Quadpoints, quadArr);
 
                 stamper.AddAnnotation(annot, pageNo);
 
@@ -277,7 +275,7 @@ namespace Welbeza.ProcessManager
         private void AddStrikeoutAnnotation(Hashtable o, Hashtable comments, PdfStamper stamper, PdfReader reader)
         {
             int pageNo = Convert.ToInt16(o["PageNo"]);
-            Rectangle PageSize = reader.GetPageSize(reader.GetPageNRelease(pageNo));
+            Rectangle PageSize = PdfReader.GetPageSize(reader.GetPageNRelease(pageNo));
 
             float PageWidth = PageSize.Width;
             float PageHeight = PageSize.Height;
@@ -330,7 +328,7 @@ namespace Welbeza.ProcessManager
                 annot.DateTime = DateTime.ParseExact(strDateTime, "ddd MMM dd HH:mm:ss zzzz yyyy", null);
 
 
-                annot.Put(PdfName.QUADPOINTS, quadArr);
+                annot.Put(PdfName.Quadpoints, quadArr);
 
                 stamper.AddAnnotation(annot, pageNo);
 

@@ -5,10 +5,6 @@ using System.Text;
 using System.Xml;
 using System.Xml.XPath;
 using Welbeza.Framework;
-using Welbeza.Framework.OM;
-using Welbeza.Framework.ALDatabase;
-using Welbeza.Services.Handlers;
-using Welbeza.Reports.SSRS;
 using System.Diagnostics;
 
 namespace Welbeza.ProcessManager

@@ -11,24 +11,14 @@ using System.Text;
 using System.IO;
 
 
-using Welbeza.Services.AssetManager;
 using Welbeza.Diagnostic;
-using Welbeza.Services.WorkflowEngine;
 using Welbeza.Services.Engines;
-using Welbeza.ObjectManager;
-using WelbeZa_EngineCommon;
-using Welbeza.Services.Security;
-using Welbeza.Services.AutomatedExecutionManager;
-using Welbeza.Services.Common;
-using Welbeza.Services.MessageBoard;
-using Welbeza.Services.ReportingService;
 using System.Web.Services.Protocols;
 
-using Welbeza.Services.DAM;
 
 namespace Welbeza.ProcessManager
 {
-    public class ProcessManagerClass : WelbezaBase
+    public partial class ProcessManagerClass : WelbezaBase
     {
         /// <summary>
         /// Builds the update document for one process instance: a WORKFLOWPROCESS element with its
@@ -343,7 +333,7 @@ namespace Welbeza.ProcessManager
                             // TIMELINE_CALC_FAILED error.
                             objALError = new ALError(ErrorCodes.TIMELINE_CALC_FAILED,
                                 "Error while calculating time line for the given process.",
-                                ErrorObjectType.PROCESS,
+                                ErrorObjectType.Process,
                                 "ENTITY", ErrorType.Internal, null, strMessageBoard);
 
                             strMessageBoard = objALError.Serialize();
@@ -675,7 +665,7 @@ namespace Welbeza.ProcessManager
 
                         objALError = new ALError(ErrorCodes.XML_ELEMENT_MISSING,
                             "There is no package node in the given XPDL file.",
-                            ErrorObjectType.ENTITY,
+                            ErrorObjectType.Entity,
                             "Entity", ErrorType.Internal, null, (sbXPDLContentForMsgBoard.ToString()));
 
                         MessageBoard = objALError.Serialize();
@@ -691,7 +681,7 @@ namespace Welbeza.ProcessManager
 
                         objALError = new ALError(ErrorCodes.XPDL_FILE_NOT_FOUND,
                         "XPDL file for the given package definition name not found.",
-                        ErrorObjectType.ENTITY,
+                        ErrorObjectType.Entity,
                         "Entity", ErrorType.Internal, null, (sbXPDLContentForMsgBoard.ToString()));
                         MessageBoard = objALError.Serialize();
                     }
@@ -708,7 +698,7 @@ namespace Welbeza.ProcessManager
 
                 objALError = new ALError(ErrorCodes.XML_ELEMENT_MISSING,
                     "Package definition with the given package definition name read failed.",
-                    ErrorObjectType.ENTITY,
+                    ErrorObjectType.Entity,
                 "Entity", ErrorType.Unhandled, Ex, (sbXPDLContentForMsgBoard.ToString()));
                 MessageBoard = objALError.Serialize();
 

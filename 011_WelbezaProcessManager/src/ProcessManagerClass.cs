@@ -6,14 +6,9 @@ using System.Xml;
 using System.Xml.XPath;
 using System.Xml.Serialization;
 using System.IO;
-using Welbeza.AssetManager.LifeCycle;
 using System.Diagnostics;
 using Welbeza.Diagnostic;
 using Welbeza.Framework;
-using Welbeza.Engines.DAMEngine;
-using Welbeza.Engines.MessageBoardEngine;
-using Welbeza.ALCommonExtension;
-using AL_WSReferences;
 using Welbeza.ALWebServiceInterface;
 using Framework = Welbeza.Framework;
 namespace Welbeza.ProcessManager
@@ -166,7 +161,7 @@ namespace Welbeza.ProcessManager
                 }
                 if (error != null)
                 {
-                    errorMsg = PrepareErrorXML(error, ErrorCodes.RetrieveProcessFailed, ErrorObjectType.WorkFlowProcess);
+                    errorMsg = PrepareErrorXML(error, ErrorCodes.RetrieveProcessFailed, ErrorObjectType.WorkflowProcess);
                     ReturnProcessXML = null;
                     return GetProcessXML = errorMsg;
                 }
@@ -190,7 +185,7 @@ namespace Welbeza.ProcessManager
                     //Prepare a new XML for error when the Processcollection does not contain the the process
                     str = new StringBuilder();
                     str.AppendFormat("ProcessId {0}", ProcessID);
-                    ALErr = new ALError(ErrorCodes.ProcessDoesNotExist, "Process does not exist", ErrorObjectType.WorkFlowProcess, "", ErrorType.ApplicationError, null, str.ToString());
+                    ALErr = new ALError(ErrorCodes.ProcessDoesNotExist, "Process does not exist", ErrorObjectType.WorkflowProcess, "", ErrorType.ApplicationError, null, str.ToString());
                     ReturnProcessXML = null;
                     errorMsg = ALErr.Serialize();
                     return GetProcessXML = errorMsg;
@@ -201,7 +196,7 @@ namespace Welbeza.ProcessManager
             {
                 str = new StringBuilder();
                 str.AppendFormat("Process ID = {0} , Association XML = {1}", ProcessID.ToString(), AssociationXML);
-                ALErr = new ALError(ErrorCodes.RetrieveProcessFailed, "Exception Occured", ErrorObjectType.WorkFlowProcess, "ENTITY", ErrorType.SystemError, ex, str.ToString());
+                ALErr = new ALError(ErrorCodes.RetrieveProcessFailed, "Exception Occured", ErrorObjectType.WorkflowProcess, "ENTITY", ErrorType.SystemError, ex, str.ToString());
                 ReturnProcessXML = null;
                 GetProcessXML = ALErr.Serialize();
                 return GetProcessXML;
@@ -306,7 +301,7 @@ namespace Welbeza.ProcessManager
                     str = new StringBuilder();
                     str.AppendFormat("ProcessId {0}", ActivitySetID);
 
-                    ALErr = new ALError(ErrorCodes.ProcessDoesNotExist, "Process does not exist", ErrorObjectType.WorkFlowProcess, "PROCESS", ErrorType.ApplicationError, null, str.ToString());
+                    ALErr = new ALError(ErrorCodes.ProcessDoesNotExist, "Process does not exist", ErrorObjectType.WorkflowProcess, "PROCESS", ErrorType.ApplicationError, null, str.ToString());
                     ReturnActivitySetXML = null;
                     ActivitySetXML = ALErr.Serialize();
                     errorMsg = ActivitySetXML;
@@ -717,7 +712,7 @@ namespace Welbeza.ProcessManager
                         strBuild = new StringBuilder();
                         strBuild.AppendFormat("ProcessId {0}", ProcessDefinitionID);
 
-                        ALErr = new ALError(ErrorCodes.ProcessDoesNotExist, "Process Definition does not exist", ErrorObjectType.WorkFlowProcess, "", ErrorType.ApplicationError, null, strBuild.ToString());
+                        ALErr = new ALError(ErrorCodes.ProcessDoesNotExist, "Process Definition does not exist", ErrorObjectType.WorkflowProcess, "", ErrorType.ApplicationError, null, strBuild.ToString());
                         Child_Process_XML_String = ALErr.Serialize();
                         return Child_Process_XML_String;
                     }
@@ -935,7 +930,7 @@ namespace Welbeza.ProcessManager
                     strBuild = new StringBuilder();
                     strBuild.AppendFormat("ProcessId {0}", ProcessDefinitionID);
 
-                    ALErr = new ALError(ErrorCodes.ProcessDoesNotExist, "Process Definition not found.", ErrorObjectType.WorkFlowProcess, "", ErrorType.ApplicationError, null, strBuild.ToString());
+                    ALErr = new ALError(ErrorCodes.ProcessDoesNotExist, "Process Definition not found.", ErrorObjectType.WorkflowProcess, "", ErrorType.ApplicationError, null, strBuild.ToString());
                     Child_Process_XML_String = ALErr.Serialize();
                     return Child_Process_XML_String;
                 }
@@ -950,7 +945,7 @@ namespace Welbeza.ProcessManager
                 StringBuilder str1 = new StringBuilder(10);
                 str1.Append("InputXML = " + InputXML);
 
-                ALErr = new ALError(ErrorCodes.CreateProcessFailed, "Exception while creating Process.", ErrorObjectType.WorkFlowProcess, "Entity", ErrorType.SystemError, ex, str1.ToString());
+                ALErr = new ALError(ErrorCodes.CreateProcessFailed, "Exception while creating Process.", ErrorObjectType.WorkflowProcess, "Entity", ErrorType.SystemError, ex, str1.ToString());
                 strError = ALErr.Serialize();
                 ExceptionTracing.LogError(base.TenantName, strError);
                 return strError;

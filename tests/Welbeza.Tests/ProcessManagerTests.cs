@@ -1,0 +1,429 @@
+using System;
+using System.IO;
+using System.Messaging;
+using System.Xml;
+using System.Xml.XPath;
+using Welbeza.Framework;
+using Welbeza.ProcessManager;
+using Xunit;
+
+namespace Welbeza.Tests
+{
+    /// <summary>
+    /// 011 ProcessManager (jobs PM1-PM10) against the application-server store of install/DemoTenant.
+    /// The state machine tests need rabbitmq-server and MONO_MESSAGING_PROVIDER (test.sh): the
+    /// PROCESSMANAGER queue is drained here into ProcessManagerQueueComponent, as the listener does.
+    /// </summary>
+    public class ProcessManagerTests
+    {
+        private const string Tenant = "DemoTenant";
+
+        #region Helpers
+        private static ProcessManagerClass Manager() { return new ProcessManagerClass(99, 7, "en-US", Tenant); }
+
+        private static string Data(string Name)
+        {
+            return File.ReadAllText(Path.Combine(ALCommon.GetInstallationDir(), "..", "tests", "Welbeza.Tests", "ProcessManager", Name));
+        }
+
+        private static XmlDocument Xml(string Text) { XmlDocument objDoc = new XmlDocument(); objDoc.LoadXml(Text); return objDoc; }
+
+        /// <summary>Creates the designer package of BriefPackage.xml under a new name; returns its PACKAGEDEFINITIONID.</summary>
+        private static string CreatePackage(string Name)
+        {
+            string str_Input = Data("BriefPackage.xml").Replace("BriefPackage", Name);
+            Assert.Null(Manager().CreatePackageDefinition(ref str_Input));
+            return Xml(str_Input).SelectSingleNode("PACKAGEDEFINITION/PACKAGEDEFINITIONID").InnerText;
+        }
+
+        /// <summary>Instantiates process REVIEW of the seeded ReviewPackage (11100) starting StartDate and stores it.</summary>
+        private static ulong CreateProcess(DateTime StartDate)
+        {
+            return CreateProcess("11100", "REVIEW", StartDate);
+        }
+
+        /// <summary>Instantiates a process definition of a package starting StartDate and stores it.</summary>
+        private static ulong CreateProcess(string PackageID, string DefinitionID, DateTime StartDate)
+        {
+            string str_Process = "<WORKFLOWPROCESS ProcessDefinitionID='" + DefinitionID + "'><PROCESSNAME>Spring brochure</PROCESSNAME><STARTDATE><DAY>" + StartDate.Day
+                + "</DAY><MONTH>" + StartDate.Month + "</MONTH><YEAR>" + StartDate.Year + "</YEAR></STARTDATE></WORKFLOWPROCESS>";
+            Assert.Null(Manager().CreateProcess(PackageID, DefinitionID, true, false, "MARKETING WORKBENCH", ref str_Process));
+            string str_Queue = "<INPUTXML><OPERATION><OBJECTNAME>ENTITY</OBJECTNAME><METHOD>CREATEDATA</METHOD><PARAM Name='INPUTXML'>" + str_Process
+                + "</PARAM></OPERATION><TRANSACTION>TRUE</TRANSACTION></INPUTXML>";
+            Assert.Null(new OMInterface(7, "en-US", Tenant).Execute(ref str_Queue));
+            return Convert.ToUInt64(Xml(str_Process).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText);
+        }
+
+        /// <summary>The process with its activities (and their information) and transitions.</summary>
+        private static XmlDocument ReadProcess(ulong ProcessID)
+        {
+            string str_Process;
+            Assert.Null(Manager().GetProcess(ProcessID, "<ASSOCIATION GetAllFacets='FALSE'><PROCESS_ACTIVITY Type='RELATION'><ACTIVITY><ACTIVITYID/><ACTIVITYNAME/><STATUS/>"
+                + "<STARTDATE/><DUEDATE/><ACTIVITY_INFORMATION Type='RELATION'/></ACTIVITY></PROCESS_ACTIVITY><PROCESS_TRANSITION Type='RELATION'><TRANSITION><TRANSITIONID/>"
+                + "<FROMACTIVITY Type='RELATION'><ACTIVITY><ACTIVITYID/></ACTIVITY></FROMACTIVITY><TOACTIVITY Type='RELATION'><ACTIVITY><ACTIVITYID/></ACTIVITY></TOACTIVITY>"
+                + "</TRANSITION></PROCESS_TRANSITION></ASSOCIATION>", null, out str_Process));
+            return Xml(str_Process);
+        }
+
+        private static string ActivityID(XmlDocument Process, string Name)
+        {
+            return Process.SelectSingleNode("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY[ACTIVITYNAME='" + Name + "']/ACTIVITYID").InnerText;
+        }
+
+        private static string Status(XmlDocument Process, string Name)
+        {
+            return Process.SelectSingleNode("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY[ACTIVITYNAME='" + Name + "']/STATUS").InnerText;
+        }
+
+        private static DateTime Date(XmlNode Node)
+        {
+            return new DateTime(int.Parse(Node.SelectSingleNode("YEAR").InnerText), int.Parse(Node.SelectSingleNode("MONTH").InnerText), int.Parse(Node.SelectSingleNode("DAY").InnerText));
+        }
+
+        /// <summary>Hands every message waiting in the PROCESSMANAGER queue to the queue component (the listener's work).</summary>
+        private static void Pump()
+        {
+            MessageQueue objQueue = new MessageQueue(@".\private$\PROCESSMANAGER");
+            objQueue.Formatter = new XmlMessageFormatter(new Type[] { typeof(string) });
+            ProcessManagerQueueComponent objComponent = new ProcessManagerQueueComponent();
+            while (true)
+            {
+                Message objMessage;
+                try { objMessage = objQueue.Receive(TimeSpan.FromSeconds(2)); }
+                catch (MessageQueueException) { return; }
+                objComponent.ProcessMessage((string)objMessage.Body);
+            }
+        }
+        #endregion
+
+        [Fact]
+        public void PM1_PackageDefinitionIsStoredAndReadBackAsXPDL()
+        {
+            string str_ID = CreatePackage("BriefPackage1");
+            ProcessManagerClass objPM = Manager();
+            Assert.True(objPM.IsPackageExists("BriefPackage1", "0"));
+
+            XmlNode objXPDL;
+            Assert.Null(objPM.GetXPDL(str_ID, "ID", out objXPDL));
+            Assert.Equal("Yes", objXPDL.SelectSingleNode("Package/WorkflowProcesses/WorkflowProcess[@Id='REVIEW']/@CurrentVersion").Value);
+
+            string str_Definition;
+            Assert.Null(objPM.GetProcessDefinitionByID(Convert.ToUInt64(str_ID), "REVIEW", out str_Definition));
+            Assert.Equal(4, Xml(str_Definition).SelectNodes("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY").Count);
+
+            string str_List;
+            Assert.Null(objPM.GetPackageDefinitionList(false, out str_List));
+            Assert.Contains("BriefPackage1", str_List);
+
+            Assert.Null(objPM.DeletePackageDefinitionByID(Convert.ToUInt64(str_ID)));
+            Assert.False(objPM.IsPackageExists("BriefPackage1", "0"));
+        }
+
+        [Fact]
+        public void PM1_PackageNameMustBeUnique()
+        {
+            CreatePackage("BriefPackage2");
+            string str_Input = Data("BriefPackage.xml").Replace("BriefPackage", "BriefPackage2");
+            string str_Error = Manager().CreatePackageDefinition(ref str_Input);
+            Assert.Contains("PACKAGENAME_ALREADY_EXISTS", str_Error);
+        }
+
+        [Fact]
+        public void PM2_CreateProcessInstantiatesActivitiesAndTransitionsInOrder()
+        {
+            XmlDocument objProcess = ReadProcess(CreateProcess(new DateTime(2027, 1, 4)));
+            Assert.Equal("New", objProcess.SelectSingleNode("WORKFLOWPROCESS/STATUS").InnerText);
+            Assert.Equal(4, objProcess.SelectNodes("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY").Count);
+            string[] arr_Names = { "Start", "Draft", "Approve", "End" };
+            for (int i = 0; i < 3; i++)
+            {
+                XmlNode objTransition = objProcess.SelectSingleNode("WORKFLOWPROCESS/PROCESS_TRANSITION/TRANSITION[FROMACTIVITY/ACTIVITY/ACTIVITYID='" + ActivityID(objProcess, arr_Names[i]) + "']");
+                Assert.Equal(ActivityID(objProcess, arr_Names[i + 1]), objTransition.SelectSingleNode("TOACTIVITY/ACTIVITY/ACTIVITYID").InnerText);
+            }
+        }
+
+        [Fact]
+        public void PM3_ProcessAndActivityAreReadAndDeleted()
+        {
+            ulong ul_ID = CreateProcess(new DateTime(2027, 1, 4));
+            ProcessManagerClass objPM = Manager();
+            string str_Activity;
+            Assert.Null(objPM.GetActivity(Convert.ToUInt64(ActivityID(ReadProcess(ul_ID), "Draft")), null, null, out str_Activity));
+            Assert.Equal("Draft", Xml(str_Activity).SelectSingleNode("ACTIVITY/ACTIVITYNAME").InnerText);
+
+            Assert.Null(objPM.DeleteProcess(ul_ID, null));
+            string str_Process;
+            Assert.Contains("ProcessDoesNotExist", objPM.GetProcess(ul_ID, null, null, out str_Process));
+        }
+
+        [Fact]
+        public void PM4_ProcessRunsThroughItsActivitiesToCompleted()
+        {
+            ulong ul_ID = CreateProcess(new DateTime(2027, 1, 4));
+            ProcessManagerClass objPM = Manager();
+            Pump();
+            Assert.Null(objPM.ChangeProcessState(ul_ID, "Active", false, false));
+            Pump();
+            XmlDocument objProcess = ReadProcess(ul_ID);
+            Assert.Equal(new[] { "Completed", "Active", "New", "New" },
+                new[] { Status(objProcess, "Start"), Status(objProcess, "Draft"), Status(objProcess, "Approve"), Status(objProcess, "End") });
+
+            Assert.Null(objPM.ChangeActivityState(Convert.ToUInt64(ActivityID(objProcess, "Draft")), "Completed", false, false));
+            Pump();
+            objProcess = ReadProcess(ul_ID);
+            Assert.Equal("Active", Status(objProcess, "Approve"));
+            Assert.Equal("100", objProcess.SelectSingleNode("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY[ACTIVITYNAME='Draft']/ACTIVITY_INFORMATION/ACTIVITYINFORMATION/PERCENTDONE").InnerText);
+
+            Assert.Null(objPM.ChangeActivityState(Convert.ToUInt64(ActivityID(objProcess, "Approve")), "Completed", false, false));
+            Pump();
+            objProcess = ReadProcess(ul_ID);
+            Assert.Equal("Completed", Status(objProcess, "End"));
+            Assert.Equal("Completed", objProcess.SelectSingleNode("WORKFLOWPROCESS/STATUS").InnerText);
+        }
+
+        [Fact]
+        public void PM4_ActivityStateChangesOutsideTheAllowedMovesAreRefused()
+        {
+            ulong ul_ID = CreateProcess(new DateTime(2027, 1, 4));
+            XmlDocument objProcess = ReadProcess(ul_ID);
+            ulong ul_Draft = Convert.ToUInt64(ActivityID(objProcess, "Draft"));
+            ProcessManagerClass objPM = Manager();
+            Assert.Contains("ACTIVITY_MODIFICATION_FAILED", objPM.ChangeActivityState(ul_Draft, "Completed", false, false));
+            Assert.Contains("ACTIVITY_MODIFICATION_FAILED", objPM.ChangeActivityState(ul_Draft, "OnHold", false, false));
+            Assert.Equal("New", Status(ReadProcess(ul_ID), "Draft"));
+
+            Assert.Null(objPM.ChangeActivityState(ul_Draft, "Cancelled", false, false));
+            Assert.Contains("ACTIVITY_MODIFICATION_FAILED", objPM.ChangeActivityState(ul_Draft, "Active", false, false));
+            Assert.Equal("Cancelled", Status(ReadProcess(ul_ID), "Draft"));
+            Pump();
+        }
+
+        [Fact]
+        public void PM4_AndJoinStartsOnlyWhenEveryIncomingActivityIsDone()
+        {
+            string str_Input = Data("JoinPackage.xml");
+            Assert.Null(Manager().CreatePackageDefinition(ref str_Input));
+            ulong ul_ID = CreateProcess(Xml(str_Input).SelectSingleNode("PACKAGEDEFINITION/PACKAGEDEFINITIONID").InnerText, "LAUNCH", new DateTime(2027, 1, 4));
+            ProcessManagerClass objPM = Manager();
+            Pump();
+            Assert.Null(objPM.ChangeProcessState(ul_ID, "Active", false, false));
+            Pump();
+            XmlDocument objProcess = ReadProcess(ul_ID);
+            Assert.Equal(new[] { "Active", "Active", "New" }, new[] { Status(objProcess, "Write"), Status(objProcess, "Design"), Status(objProcess, "Merge") });
+
+            Assert.Null(objPM.ChangeActivityState(Convert.ToUInt64(ActivityID(objProcess, "Write")), "Completed", false, false));
+            Pump();
+            Assert.Equal("New", Status(ReadProcess(ul_ID), "Merge"));
+
+            Assert.Null(objPM.ChangeActivityState(Convert.ToUInt64(ActivityID(objProcess, "Design")), "Completed", false, false));
+            Pump();
+            Assert.Equal("Active", Status(ReadProcess(ul_ID), "Merge"));
+        }
+
+        [Fact]
+        public void ZZExplorePercent()
+        {
+            ulong ul_ID = CreateProcess(new DateTime(2027, 1, 4));
+            ProcessManagerClass objPM = Manager();
+            Pump();
+            objPM.ChangeProcessState(ul_ID, "Active", false, false);
+            Pump();
+            XmlDocument objProcess = ReadProcess(ul_ID);
+            objPM.ChangeActivityState(Convert.ToUInt64(ActivityID(objProcess, "Draft")), "Completed", false, false);
+            Pump();
+            double pd; ulong cd, d;
+            string e = objPM.CalculatePercentDone(Xml("<WORKFLOWPROCESS><WORKFLOWPROCESSID>" + ul_ID + "</WORKFLOWPROCESSID></WORKFLOWPROCESS>").DocumentElement, 0, 0, true, out pd, out cd, out d);
+            Console.WriteLine("DBG " + e + " pd=" + pd + " cd=" + cd + " d=" + d);
+            Console.WriteLine("DBG2 " + objPM.CalculatePercentDoneForParent(ul_ID.ToString(), true));
+            Console.WriteLine("DBG3 " + Welbeza.AppServer.EntityStore.ForTenant(Tenant).GetRelated(ul_ID.ToString(), "PROCESS_INFORMATION")[0].OuterXml);
+        }
+
+        [Fact]
+        public void PM5_TimelineCountsWorkingDaysOnly()
+        {
+            // Start Friday 8 Jan 2027: Draft (2 days) Fri-Mon, Approve (2 days) Tue-Wed.
+            ulong ul_ID = CreateProcess(new DateTime(2027, 1, 8));
+            string str_Timeline, str_Duration;
+            DateTime dt_Due;
+            Assert.Null(Manager().CalculateTimeLine(ul_ID.ToString(), new DateTime(2027, 1, 8), out str_Timeline, out str_Duration, out dt_Due));
+            Assert.Equal(new DateTime(2027, 1, 13), dt_Due);
+            XmlDocument objProcess = ReadProcess(ul_ID);
+            XmlNode objDraft = objProcess.SelectSingleNode("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY[ACTIVITYNAME='Draft']");
+            Assert.Equal(new DateTime(2027, 1, 11), Date(objDraft.SelectSingleNode("DUEDATE")));
+            Assert.Equal(new DateTime(2027, 1, 12), Date(objProcess.SelectSingleNode("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY[ACTIVITYNAME='Approve']/STARTDATE")));
+        }
+
+        [Fact]
+        public void PM5_DueAndStartDatesSkipWeekendsBothWays()
+        {
+            ProcessManagerClass objPM = Manager();
+            DateTime dt_Result;
+            objPM.GetDueDate(new DateTime(2027, 1, 8), "3", out dt_Result);    // Fri + 3 working days (Fri counts)
+            Assert.Equal(new DateTime(2027, 1, 12), dt_Result);
+            objPM.GetDueDate(new DateTime(2027, 1, 8), "1", out dt_Result);
+            Assert.Equal(new DateTime(2027, 1, 8), dt_Result);
+            objPM.GetStartDate("3", new DateTime(2027, 1, 12), out dt_Result);  // the reverse
+            Assert.Equal(new DateTime(2027, 1, 8), dt_Result);
+        }
+
+        [Fact]
+        public void PM5_ReverseTimelinePlansBackFromTheDueDate()
+        {
+            // Due Wednesday 13 Jan 2027: End on the 13th, Approve (2) Tue 12-Wed 13, two buffer days
+            // before it, so Draft (3) ends Mon 11 and starts Thu 7 over the weekend; Start on the 7th.
+            string str_Process = Data("ReverseTimeline.xml");
+            double dbl_Duration;
+            DateTime dt_Start;
+            string str_Updated;
+            Assert.Null(Manager().CalculateReverseTimeLine(ref str_Process, "Create", new DateTime(2027, 1, 13), out dbl_Duration, out dt_Start, out str_Updated));
+            XmlDocument objPlanned = Xml(str_Process);
+            Func<string, string, DateTime> Planned = (ID, Field) => Date(objPlanned.SelectSingleNode("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY[@ActivityDefinitionID='" + ID + "']/" + Field));
+            Assert.Equal(new DateTime(2027, 1, 12), Planned("APPROVE", "STARTDATE"));
+            Assert.Equal(new DateTime(2027, 1, 11), Planned("DRAFT", "DUEDATE"));
+            Assert.Equal(new DateTime(2027, 1, 7), Planned("DRAFT", "STARTDATE"));
+            Assert.Equal(new DateTime(2027, 1, 7), dt_Start);
+            Assert.Equal(5, dbl_Duration);
+
+            Assert.Null(Manager().CalculateReverseTimeLine(ref str_Process, "Edit", new DateTime(2027, 1, 20), out dbl_Duration, out dt_Start, out str_Updated));
+            Assert.Equal(new DateTime(2027, 1, 14), dt_Start);
+            Assert.Contains("<DAY>20</DAY>", str_Updated);
+        }
+
+        [Fact]
+        public void PM6_SubProcessReceivesTheParentsDataFieldOnInitialisation()
+        {
+            ulong ul_Parent = 0, ul_Activity = 0, ul_Sub = 0;
+            UniqueID.Read(ref ul_Parent); UniqueID.Read(ref ul_Activity); UniqueID.Read(ref ul_Sub);
+            string str_Field = "<DATAFIELD><DATAFIELDID>{0}</DATAFIELDID><DATAFIELDNAME>BUDGET</DATAFIELDNAME><DATATYPE><BASICTYPE>STRING</BASICTYPE></DATATYPE>"
+                + "<STORAGE><INDATABASE>True</INDATABASE><NAVIGATIONPATH><WORKFLOWPROCESS PrimaryKeyName='WORKFLOWPROCESSID' PrimaryKeyValue='{1}' Type='ENTITY'/></NAVIGATIONPATH></STORAGE></DATAFIELD>";
+            string str_Queue = "<INPUTXML><OPERATION><OBJECTNAME>ENTITY</OBJECTNAME><METHOD>CREATEDATA</METHOD><PARAM Name='INPUTXML'>"
+                + "<WORKFLOWPROCESS><WORKFLOWPROCESSID>" + ul_Parent + "</WORKFLOWPROCESSID><STATUS>Active</STATUS><BUDGET>5000</BUDGET>"
+                + "<PROCESS_INFORMATION TYPE='RELATION'><WORKFLOWPROCESSINFO><RELEVANTDATAFIELDS><PROCESS_DATAFIELDS>" + string.Format(str_Field, "DF1", ul_Parent)
+                + "</PROCESS_DATAFIELDS></RELEVANTDATAFIELDS></WORKFLOWPROCESSINFO></PROCESS_INFORMATION>"
+                + "<PROCESS_ACTIVITY TYPE='RELATION'><ACTIVITY><ACTIVITYID>" + ul_Activity + "</ACTIVITYID><IMPLEMENTATIONTYPE>Subflow</IMPLEMENTATIONTYPE><STATUS>New</STATUS>"
+                + "<ACTIVITY_INFORMATION TYPE='RELATION'><ACTIVITYINFORMATION><ACTUALPARAMETERS><ACTUALPARAMETERS><ACTUALPARAMETER><ACTUALPARAMETERID>DF1</ACTUALPARAMETERID>"
+                + "<SEQUENCENUMBER>1</SEQUENCENUMBER></ACTUALPARAMETER></ACTUALPARAMETERS></ACTUALPARAMETERS></ACTIVITYINFORMATION></ACTIVITY_INFORMATION>"
+                + "<SUBFLOWACTIVITY TYPE='RELATION'><WORKFLOWPROCESS><WORKFLOWPROCESSID>" + ul_Sub + "</WORKFLOWPROCESSID><STATUS>New</STATUS><BUDGET>0</BUDGET>"
+                + "<WORKFLOWPROCESS_WORKFLOWINFORMATION TYPE='RELATION'><WORKFLOWINFORMATION><WORKFLOWSUBCATEGORY>Generic</WORKFLOWSUBCATEGORY></WORKFLOWINFORMATION></WORKFLOWPROCESS_WORKFLOWINFORMATION>"
+                + "<PROCESS_INFORMATION TYPE='RELATION'><WORKFLOWPROCESSINFO><FORMALPARAMETERS><PROCESS_FORMALPARAMETERS><FORMALPARAMETER><FORMALPARAMETERID>DF2</FORMALPARAMETERID>"
+                + "<FORMALPARAMETERNAME>BUDGET</FORMALPARAMETERNAME><SEQUENCENUMBER>1</SEQUENCENUMBER><MODE>IN</MODE></FORMALPARAMETER></PROCESS_FORMALPARAMETERS></FORMALPARAMETERS>"
+                + "<RELEVANTDATAFIELDS><PROCESS_DATAFIELDS>" + string.Format(str_Field, "DF2", ul_Sub) + "</PROCESS_DATAFIELDS></RELEVANTDATAFIELDS></WORKFLOWPROCESSINFO></PROCESS_INFORMATION>"
+                + "</WORKFLOWPROCESS></SUBFLOWACTIVITY></ACTIVITY></PROCESS_ACTIVITY></WORKFLOWPROCESS></PARAM></OPERATION></INPUTXML>";
+            Assert.Null(new OMInterface(7, "en-US", Tenant).Execute(ref str_Queue));
+
+            Assert.Null(Manager().TransferDataOnProcessInitialisation(ul_Activity.ToString(), "Active"));
+            string str_Sub;
+            Assert.Null(Manager().GetProcess(ul_Sub, null, null, out str_Sub));
+            Assert.Equal("5000", Xml(str_Sub).SelectSingleNode("WORKFLOWPROCESS/BUDGET").InnerText);
+        }
+
+        [Fact]
+        public void PM7_WsdlRegistryCreateUpdateDelete()
+        {
+            ProcessManagerClass objPM = Manager();
+            string str_Wsdl = "<REGISTEREDWSDL><REGISTEREDWSDLID>0</REGISTEREDWSDLID><WSDLNAME>Pricing</WSDLNAME><WEBSERVICEPROTOCOL>SOAP</WEBSERVICEPROTOCOL></REGISTEREDWSDL>";
+            Assert.Null(objPM.CreateWSDL(ref str_Wsdl));
+            string str_ID = Xml(str_Wsdl).SelectSingleNode("REGISTEREDWSDL/REGISTEREDWSDLID").InnerText;
+            Assert.NotEqual("0", str_ID);
+
+            string str_Update = "<REGISTEREDWSDL MODIFIED='TRUE'><REGISTEREDWSDLID>" + str_ID + "</REGISTEREDWSDLID><WSDLNAME>Pricing v2</WSDLNAME></REGISTEREDWSDL>";
+            Assert.Null(objPM.UpdateWSDL(ref str_Update));
+            Assert.Equal("Pricing v2", Welbeza.AppServer.EntityStore.ForTenant(Tenant).GetEntity("REGISTEREDWSDL", str_ID)["WSDLNAME"].InnerText);
+
+            Assert.Null(objPM.DeleteWSDL(Convert.ToUInt64(str_ID)));
+            Assert.Null(Welbeza.AppServer.EntityStore.ForTenant(Tenant).GetEntity("REGISTEREDWSDL", str_ID));
+        }
+
+        [Fact]
+        public void PM7_ServiceTaskCallsItsWebServiceAndCompletes()
+        {
+            System.Net.HttpListener objListener = new System.Net.HttpListener();
+            int int_Port = 18000 + new Random().Next(1000);
+            objListener.Prefixes.Add("http://127.0.0.1:" + int_Port + "/");
+            objListener.Start();
+            string str_Received = null;
+            System.Threading.Tasks.Task objServer = System.Threading.Tasks.Task.Run(() =>
+            {
+                System.Net.HttpListenerContext objContext = objListener.GetContext();
+                str_Received = new StreamReader(objContext.Request.InputStream).ReadToEnd();
+                byte[] arr_Body = System.Text.Encoding.UTF8.GetBytes("<soap:Envelope xmlns:soap='http://schemas.xmlsoap.org/soap/envelope/'><soap:Body>"
+                    + "<GetPriceResponse xmlns='urn:pricing'><Price>12</Price></GetPriceResponse></soap:Body></soap:Envelope>");
+                objContext.Response.ContentType = "text/xml";
+                objContext.Response.OutputStream.Write(arr_Body, 0, arr_Body.Length);
+                objContext.Response.Close();
+            });
+            try
+            {
+                string str_Queue = "<INPUTXML><OPERATION><OBJECTNAME>ENTITY</OBJECTNAME><METHOD>CREATEDATA</METHOD><PARAM Name='INPUTXML'>"
+                    + "<ACTIVITY><ACTIVITYID>0</ACTIVITYID><ACTIVITYNAME>Price</ACTIVITYNAME><STATUS>New</STATUS><TASKTYPE>TaskService</TASKTYPE>"
+                    + "<STARTACTIVITY>False</STARTACTIVITY><ENDACTIVITY>False</ENDACTIVITY>"
+                    + "<ACTIVITY_INFORMATION TYPE='RELATION'><ACTIVITYINFORMATION><DURATION>1</DURATION></ACTIVITYINFORMATION></ACTIVITY_INFORMATION>"
+                    + "<ACTIVITY_WEBSERVICE TYPE='RELATION'><WEBSERVICEINFO><PATH>http://127.0.0.1:" + int_Port + "/Pricing</PATH><OPERATIONNAME>GetPrice</OPERATIONNAME>"
+                    + "<NAMESPACEURI>urn:pricing</NAMESPACEURI><SOAPACTION>urn:pricing/GetPrice</SOAPACTION>"
+                    + "<OPERATIONPARAMETERS><GetPrice><INPUTPARAMETERS><Item Type='Complex' SequenceNumber='1'><Code SequenceNumber='1'>BR-1</Code></Item></INPUTPARAMETERS><OUTPUTPARAMETERS/></GetPrice></OPERATIONPARAMETERS></WEBSERVICEINFO></ACTIVITY_WEBSERVICE>"
+                    + "<ACTIVITY_WSDL TYPE='RELATION'><REGISTEREDWSDL><WSDLNAME>Pricing</WSDLNAME><WEBSERVICEPROTOCOL>SOAP</WEBSERVICEPROTOCOL></REGISTEREDWSDL></ACTIVITY_WSDL>"
+                    + "</ACTIVITY></PARAM></OPERATION></INPUTXML>";
+                Assert.Null(new OMInterface(7, "en-US", Tenant).Execute(ref str_Queue));
+                string str_ID = Xml(str_Queue).SelectSingleNode("INPUTXML/OPERATION/PARAM/ACTIVITY/ACTIVITYID").InnerText;
+
+                Assert.Null(Manager().ChangeActivityState(Convert.ToUInt64(str_ID), "Active", false, false));
+                Assert.True(objServer.Wait(10000));
+                Assert.Contains("GetPrice", str_Received);
+                Assert.Equal("Completed", Welbeza.AppServer.EntityStore.ForTenant(Tenant).GetEntity("ACTIVITY", str_ID)["STATUS"].InnerText);
+            }
+            finally
+            {
+                objListener.Stop();
+                Pump();
+            }
+        }
+
+        [Fact]
+        public void PM8_MediaProcessorJobCopiesTheProcessFileAndQueuesTheConversion()
+        {
+            string str_Source = Path.Combine(ALCommon.GetTempPath().Replace('\\', '/'), "cover_" + Guid.NewGuid().ToString("N") + ".jpg");
+            File.WriteAllBytes(str_Source, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+            string str_Queue = "<INPUTXML><OPERATION><OBJECTNAME>ENTITY</OBJECTNAME><METHOD>CREATEDATA</METHOD><PARAM Name='INPUTXML'>"
+                + "<WORKFLOWPROCESS><WORKFLOWPROCESSID>0</WORKFLOWPROCESSID><STATUS>New</STATUS><FILESYSTEM><FILE><FIELDNAME>PROCESSFILE</FIELDNAME><NAME>cover.jpg</NAME>"
+                + "<DISPLAYNAME>Cover</DISPLAYNAME><PATH>" + str_Source + "</PATH></FILE></FILESYSTEM></WORKFLOWPROCESS></PARAM></OPERATION></INPUTXML>";
+            Assert.Null(new OMInterface(7, "en-US", Tenant).Execute(ref str_Queue));
+            string str_ID = Xml(str_Queue).SelectSingleNode("INPUTXML/OPERATION/PARAM/WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
+
+            MessageQueue objQueue = new MessageQueue(@".\private$\IMAGEPROCESSOR");
+            objQueue.Formatter = new XmlMessageFormatter(new Type[] { typeof(string) });
+            Assert.Null(Manager().CreateMediaProcessorJob(str_ID));
+
+            string str_Request = null;
+            while (str_Request == null || !str_Request.Contains(str_ID + ".JPEG"))
+            {
+                str_Request = (string)objQueue.Receive(TimeSpan.FromSeconds(5)).Body;
+            }
+            XmlDocument objRequest = Xml(str_Request);
+            string str_JobFile = objRequest.SelectSingleNode("//INPUT/@FILENAME").Value;
+            Assert.Equal("GENERATEPREVIEWFILE", objRequest.SelectSingleNode("//INPUT/@EVENT").Value);
+            Assert.True(File.Exists(str_JobFile.Replace('\\', '/')));
+        }
+
+        [Fact]
+        public void PM9_DesignerNodesGetTheDefaultSizesAndConnectors()
+        {
+            ProcessManagerClass objPM = Manager();
+            XPathNavigator objEmpty = new XPathDocument(new StringReader("<ACTIVITY/>")).CreateNavigator().SelectSingleNode("ACTIVITY");
+            XmlDocument objTask = Xml(objPM.GetActivityGraphicInformationNode(objEmpty, false, false));
+            XmlDocument objStart = Xml(objPM.GetActivityGraphicInformationNode(objEmpty, true, false));
+            Assert.Equal("150", objTask.SelectSingleNode("//NodeGraphicsInfo/@Width").Value);
+            Assert.Equal("80", objTask.SelectSingleNode("//NodeGraphicsInfo/@Height").Value);
+            Assert.Equal("30", objStart.SelectSingleNode("//NodeGraphicsInfo/@Width").Value);
+        }
+
+        [Fact]
+        public void PM10_TypeInfoComesFromTheObjectManager()
+        {
+            string str_Info = null;
+            Assert.Null(Manager().GetTypeInfobyName("ACTIVITY", null, "PROCESS_ACTIVITY", ref str_Info));
+            XmlDocument objInfo = Xml(str_Info);
+            Assert.Equal("TRUE", objInfo.SelectSingleNode("TYPEINFOCOLLECTION/TYPE[TYPENAME='ACTIVITY']/FIELDCOLLECTION/FIELD[FIELDNAME='ACTIVITYID']/ISPRIMARYKEY").InnerText);
+            Assert.Equal("WORKFLOWPROCESS", objInfo.SelectSingleNode("TYPEINFOCOLLECTION/RELATIONSHIPTYPE[RELATIONSHIPNAME='PROCESS_ACTIVITY']/CONTAINERTYPEID").InnerText);
+        }
+    }
+}
