@@ -451,7 +451,7 @@ namespace Welbeza.AppServer
                 {
                     continue;
                 }
-                if (IsRelation(obj_Child))
+                if (IsRelation(obj_Child) || IsKnownRelation(obj_Child))
                 {
                     foreach (XmlNode obj_Related in obj_Child.ChildNodes)
                     {
@@ -476,10 +476,11 @@ namespace Welbeza.AppServer
                 }
                 if (obj_Child.Name == "FILESYSTEM")
                 {
-                    foreach (XmlNode obj_File in obj_Child.SelectNodes("FILE"))
+                    // A file field is a FILE, a binder field a BINDER of FILEs (011); one per field name.
+                    foreach (XmlNode obj_File in obj_Child.SelectNodes("FILE|BINDER"))
                     {
                         string str_Field = obj_File.SelectSingleNode("FIELDNAME") == null ? "" : obj_File.SelectSingleNode("FIELDNAME").InnerText;
-                        XmlNode obj_Old = obj_Stored.SelectSingleNode("FILESYSTEM[FILE/FIELDNAME='" + str_Field.Replace("'", "") + "']");
+                        XmlNode obj_Old = obj_Stored.SelectSingleNode("FILESYSTEM[" + obj_File.Name + "/FIELDNAME='" + str_Field.Replace("'", "") + "']");
                         if (obj_Old != null) obj_Stored.RemoveChild(obj_Old);
                         XmlElement obj_FileSystem = m_Doc.CreateElement("FILESYSTEM");
                         obj_FileSystem.AppendChild(m_Doc.ImportNode(obj_File, true));
@@ -1077,7 +1078,7 @@ namespace Welbeza.AppServer
                 }
                 return;
             }
-            XmlNode obj_File = Entity.SelectSingleNode("FILESYSTEM[FILE/FIELDNAME='" + FieldName.Replace("'", "") + "']");
+            XmlNode obj_File = Entity.SelectSingleNode("FILESYSTEM[FILE/FIELDNAME='" + FieldName.Replace("'", "") + "' or BINDER/FIELDNAME='" + FieldName.Replace("'", "") + "']");
             if (obj_File != null)
             {
                 Target.AppendChild(Out.ImportNode(obj_File, true));
@@ -1096,6 +1097,24 @@ namespace Welbeza.AppServer
                     Target.AppendChild(obj_Field);
                 }
             }
+        }
+
+        /// <summary>
+        /// True for an element without TYPE='RELATION' that names a relationship the store knows (a
+        /// stored link or RELATIONSHIPTYPE of that name) and holds entity elements: read answers fed
+        /// back into an update carry their relations without the TYPE attribute (011).
+        /// </summary>
+        private bool IsKnownRelation(XmlNode Node)
+        {
+            if (Node.SelectSingleNode("*/*") == null) return false;
+            string str_Name = Node.Name;
+            if (m_Links.Exists(delegate (Link l) { return l.Name == str_Name; })) return true;
+            foreach (XmlNode obj_Node in m_Doc.DocumentElement.ChildNodes)
+            {
+                if (obj_Node.Name == "RELATIONSHIPTYPE" && ((XmlElement)obj_Node)["RELATIONSHIPNAME"] != null
+                    && ((XmlElement)obj_Node)["RELATIONSHIPNAME"].InnerText == str_Name) return true;
+            }
+            return false;
         }
 
         /// <summary>True when some stored entity of the type holds the field as plain text (a column of the type).</summary>

@@ -46,7 +46,8 @@ namespace Welbeza.Tests
         private static ulong CreateProcess(string PackageID, string DefinitionID, DateTime StartDate)
         {
             string str_Process = "<WORKFLOWPROCESS ProcessDefinitionID='" + DefinitionID + "'><PROCESSNAME>Spring brochure</PROCESSNAME><STARTDATE><DAY>" + StartDate.Day
-                + "</DAY><MONTH>" + StartDate.Month + "</MONTH><YEAR>" + StartDate.Year + "</YEAR></STARTDATE></WORKFLOWPROCESS>";
+                + "</DAY><MONTH>" + StartDate.Month + "</MONTH><YEAR>" + StartDate.Year + "</YEAR></STARTDATE>"
+                + "<WORKFLOWPROCESS_WORKFLOWINFORMATION TYPE='RELATION'><WORKFLOWINFORMATION><WORKFLOWSUBCATEGORY>Generic</WORKFLOWSUBCATEGORY></WORKFLOWINFORMATION></WORKFLOWPROCESS_WORKFLOWINFORMATION></WORKFLOWPROCESS>";
             Assert.Null(Manager().CreateProcess(PackageID, DefinitionID, true, false, "MARKETING WORKBENCH", ref str_Process));
             string str_Queue = "<INPUTXML><OPERATION><OBJECTNAME>ENTITY</OBJECTNAME><METHOD>CREATEDATA</METHOD><PARAM Name='INPUTXML'>" + str_Process
                 + "</PARAM></OPERATION><TRANSACTION>TRUE</TRANSACTION></INPUTXML>";
@@ -221,21 +222,22 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void ZZExplorePercent()
+        public void PM5_PercentDoneIsTheCompletedShareOfTheTaskDurations()
         {
+            // Draft (2 days) completed, Approve (2 days) open; Start and End do not count.
             ulong ul_ID = CreateProcess(new DateTime(2027, 1, 4));
             ProcessManagerClass objPM = Manager();
             Pump();
-            objPM.ChangeProcessState(ul_ID, "Active", false, false);
+            Assert.Null(objPM.ChangeProcessState(ul_ID, "Active", false, false));
             Pump();
-            XmlDocument objProcess = ReadProcess(ul_ID);
-            objPM.ChangeActivityState(Convert.ToUInt64(ActivityID(objProcess, "Draft")), "Completed", false, false);
+            Assert.Null(objPM.ChangeActivityState(Convert.ToUInt64(ActivityID(ReadProcess(ul_ID), "Draft")), "Completed", false, false));
             Pump();
-            double pd; ulong cd, d;
-            string e = objPM.CalculatePercentDone(Xml("<WORKFLOWPROCESS><WORKFLOWPROCESSID>" + ul_ID + "</WORKFLOWPROCESSID></WORKFLOWPROCESS>").DocumentElement, 0, 0, true, out pd, out cd, out d);
-            Console.WriteLine("DBG " + e + " pd=" + pd + " cd=" + cd + " d=" + d);
-            Console.WriteLine("DBG2 " + objPM.CalculatePercentDoneForParent(ul_ID.ToString(), true));
-            Console.WriteLine("DBG3 " + Welbeza.AppServer.EntityStore.ForTenant(Tenant).GetRelated(ul_ID.ToString(), "PROCESS_INFORMATION")[0].OuterXml);
+            double dbl_Percent;
+            ulong ul_Completed, ul_Duration;
+            Assert.Null(objPM.CalculatePercentDone(ReadProcess(ul_ID).DocumentElement, 0, 0, true, out dbl_Percent, out ul_Completed, out ul_Duration));
+            Assert.Equal(new double[] { 50, 2, 4 }, new double[] { dbl_Percent, ul_Completed, ul_Duration });
+            Assert.Null(objPM.CalculatePercentDoneForParent(ul_ID.ToString(), true));
+            Assert.Equal("50", ReadProcess(ul_ID).SelectSingleNode("WORKFLOWPROCESS/PROCESS_INFORMATION/WORKFLOWPROCESSINFO/PERCENTDONE").InnerText);
         }
 
         [Fact]
@@ -402,6 +404,49 @@ namespace Welbeza.Tests
             string str_JobFile = objRequest.SelectSingleNode("//INPUT/@FILENAME").Value;
             Assert.Equal("GENERATEPREVIEWFILE", objRequest.SelectSingleNode("//INPUT/@EVENT").Value);
             Assert.True(File.Exists(str_JobFile.Replace('\\', '/')));
+        }
+
+        [Fact]
+        public void PM8_ReviewAnnotationsAndTheirCommentsAreBurntIntoThePdf()
+        {
+            string str_Folder = Path.Combine(ALCommon.GetTempPath().Replace('\\', '/'), "pm8_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(str_Folder);
+            string str_Pdf = Path.Combine(str_Folder, "brochure.pdf"), str_Post = Path.Combine(str_Folder, "post.xml"), str_Out = Path.Combine(str_Folder, "reviewed.pdf");
+            iTextSharp.text.Document objDocument = new iTextSharp.text.Document(iTextSharp.text.PageSize.A4);
+            using (FileStream objStream = new FileStream(str_Pdf, FileMode.Create))
+            {
+                iTextSharp.text.pdf.PdfWriter.GetInstance(objDocument, objStream);
+                objDocument.Open();
+                objDocument.Add(new iTextSharp.text.Paragraph("Spring brochure"));
+                objDocument.Close();
+            }
+            Func<string, string> B64 = Json => Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(Json));
+            File.WriteAllText(str_Post, "<POST w='595' h='842'><annotations><anchor hashcode='h1' data='"
+                + B64("{\"guid\":\"a1\",\"PageNo\":1,\"x\":100,\"y\":100,\"width\":20,\"height\":20,\"color\":16711680}") + "'/></annotations><comments>"
+                + "<comment data='" + B64("{\"annoId\":\"a1\",\"orderIndex\":0,\"guid\":\"c1\",\"authorName\":\"Kim\",\"content\":\"Bigger headline\",\"lastModified\":\"Mon Jan 04 10:00:00 GMT+01:00 2027\"}") + "'/>"
+                + "<comment data='" + B64("{\"annoId\":\"a1\",\"orderIndex\":1,\"guid\":\"c2\",\"authorName\":\"Lee\",\"content\":\"Agreed\",\"lastModified\":\"Mon Jan 04 11:00:00 GMT+01:00 2027\"}") + "'/>"
+                + "</comments></POST>");
+            string str_Queue = "<INPUTXML><OPERATION><OBJECTNAME>ENTITY</OBJECTNAME><METHOD>CREATEDATA</METHOD><PARAM Name='INPUTXML'><TOPIC><TOPICID>0</TOPICID>"
+                + "<TOPICPOST TYPE='RELATION'><POST><FILESYSTEM><BINDER><FIELDNAME>POSTATTACHMENTS</FIELDNAME><FILE><NAME>post.xml</NAME><PATH>" + str_Post
+                + "</PATH></FILE></BINDER></FILESYSTEM></POST></TOPICPOST></TOPIC></PARAM></OPERATION></INPUTXML>";
+            Assert.Null(new OMInterface(7, "en-US", Tenant).Execute(ref str_Queue));
+            string str_Topic = Xml(str_Queue).SelectSingleNode("INPUTXML/OPERATION/PARAM/TOPIC/TOPICID").InnerText;
+
+            bool bln_PostAdded = false;
+            XPathNavigator objFile = new XPathDocument(new StringReader("<FILE><PATH>" + str_Pdf + "</PATH></FILE>")).CreateNavigator().SelectSingleNode("FILE");
+            Assert.True(string.IsNullOrEmpty(Manager().GetMediaConsolidatedDocument(str_Topic, objFile, "DOCUMENT", ref str_Out, ref bln_PostAdded)));
+            Assert.True(bln_PostAdded);
+
+            iTextSharp.text.pdf.PdfReader objReader = new iTextSharp.text.pdf.PdfReader(str_Out);
+            iTextSharp.text.pdf.PdfArray objAnnots = objReader.GetPageN(1).GetAsArray(iTextSharp.text.pdf.PdfName.Annots);
+            System.Collections.Generic.List<string> lst_Texts = new System.Collections.Generic.List<string>();
+            for (int i = 0; i < objAnnots.Size; i++)
+            {
+                iTextSharp.text.pdf.PdfDictionary objAnnot = objAnnots.GetAsDict(i);
+                lst_Texts.Add(objAnnot.GetAsName(iTextSharp.text.pdf.PdfName.Subtype) + ":" + objAnnot.GetAsString(iTextSharp.text.pdf.PdfName.Contents));
+            }
+            Assert.Contains("/Circle:Bigger headline", lst_Texts);
+            Assert.Contains("/Text:Agreed", lst_Texts);
         }
 
         [Fact]
