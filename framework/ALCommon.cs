@@ -46,10 +46,8 @@ namespace Welbeza
         /// </summary>
         public static string GetWebServiceURL(string ServiceName)
         {
-            string str_Protocol = ReadRegistryValue(@"SOFTWARE\WELBEZA", "Communication Protocol");
             string str_Server = ReadRegistryValue(@"SOFTWARE\WELBEZA", "Web Server");
-            return (string.IsNullOrEmpty(str_Protocol) ? "http" : str_Protocol) + "://"
-                + (string.IsNullOrEmpty(str_Server) ? "127.0.0.1" : str_Server) + "/WebServices/" + ServiceName + ".asmx";
+            return GetCommunicationProtocol() + (string.IsNullOrEmpty(str_Server) ? "127.0.0.1" : str_Server) + "/WebServices/" + ServiceName + ".asmx";
         }
 
         /// <summary>
@@ -88,15 +86,7 @@ namespace Welbeza
         /// <summary>The installation folder: registry SOFTWARE\WELBEZA "Installed Path" (with its trailing separator), or "".</summary>
         public static string GetInstallationDir()
         {
-            string strInstallationDir = null;
-            using (Microsoft.Win32.RegistryKey objKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\WELBEZA"))
-            {
-                if (objKey != null)
-                {
-                    strInstallationDir = objKey.GetValue("Installed Path") as string;
-                }
-            }
-            return strInstallationDir ?? "";
+            return ReadRegistryValue(@"SOFTWARE\WELBEZA", "Installed Path") ?? "";
         }
 
         /// <summary>The protocol of the product's URLs with its separator: registry SOFTWARE\WELBEZA "Communication Protocol" (http when missing) + "://".</summary>
@@ -360,14 +350,7 @@ namespace Welbeza
             {
                 return System.Web.HttpContext.Current.Request.UserHostAddress;
             }
-            foreach (System.Net.IPAddress objAddress in System.Net.Dns.GetHostAddresses(System.Net.Dns.GetHostName()))
-            {
-                if (objAddress.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
-                {
-                    return objAddress.ToString();
-                }
-            }
-            return System.Net.IPAddress.Loopback.ToString();
+            return GetLocalMachineIPAddress();
         }
 
         /// <summary>This machine's first IPv4 address (loopback when it has none).</summary>
@@ -484,8 +467,8 @@ namespace Welbeza
 
         private static readonly System.Collections.Generic.Dictionary<string, System.Xml.XmlDocument> m_FormatFiles = new System.Collections.Generic.Dictionary<string, System.Xml.XmlDocument>();
 
-        /// <summary>A child of SpecifiedFormat in a formats file; null when it is missing.</summary>
-        internal static string GetFormatValue(string FormatXMLPath, string FormatName)
+        /// <summary>A formats file, loaded once per path.</summary>
+        internal static System.Xml.XmlDocument GetFormatDocument(string FormatXMLPath)
         {
             System.Xml.XmlDocument XmlDoc_Format = null;
             lock (m_FormatFiles)
@@ -497,6 +480,13 @@ namespace Welbeza
                     m_FormatFiles[FormatXMLPath] = XmlDoc_Format;
                 }
             }
+            return XmlDoc_Format;
+        }
+
+        /// <summary>A child of SpecifiedFormat in a formats file; null when it is missing.</summary>
+        internal static string GetFormatValue(string FormatXMLPath, string FormatName)
+        {
+            System.Xml.XmlDocument XmlDoc_Format = GetFormatDocument(FormatXMLPath);
             System.Xml.XmlNode XmlNode_Value = XmlDoc_Format.SelectSingleNode("Formats/LanguageList/Language/SpecifiedFormat/" + FormatName);
             return (XmlNode_Value == null) ? null : XmlNode_Value.InnerText;
         }

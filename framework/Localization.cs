@@ -90,8 +90,7 @@ namespace Welbeza
             {
                 str_FormatXMLPath = ALCommon.GetFormatXMLPath(TenantName);
             }
-            System.Xml.XmlDocument XmlDoc_Format = new System.Xml.XmlDocument();
-            XmlDoc_Format.Load(str_FormatXMLPath);
+            System.Xml.XmlDocument XmlDoc_Format = ALCommon.GetFormatDocument(str_FormatXMLPath);
             System.Xml.XmlNode XmlNode_Format = XmlDoc_Format.SelectSingleNode("Formats/LanguageList/Language[@CultureName='" + SpecificCulture + "']/SpecifiedFormat")
                 ?? XmlDoc_Format.SelectSingleNode("Formats/LanguageList/Language/SpecifiedFormat");
             return XmlNode_Format.OuterXml;

@@ -4,7 +4,6 @@ namespace Welbeza
     public enum PriorityType
     {
         Low,
-        Normal,
-        High
+        Normal
     }
 }

@@ -171,11 +171,11 @@ namespace Welbeza.CustomControls
                                             }
                                             else if (AddSectionImageAlignment == "LEFT")
                                             {
-                                                Sections[SectionIndex].ImageAlignment = SquareBlankSection.m_ImageAlignment.ImgAlignLeft;
+                                                Sections[SectionIndex].ImageAlignment = SquareBlankSection.m_ImageAlignment.ImgAlignRight;
                                             }
                                             else
                                             {
-                                                Sections[SectionIndex].ImageAlignment = SquareBlankSection.m_ImageAlignment.ImgAlignRight;
+                                                Sections[SectionIndex].ImageAlignment = SquareBlankSection.m_ImageAlignment.ImgAlignLeft;
                                             }
                                         }
                                     }

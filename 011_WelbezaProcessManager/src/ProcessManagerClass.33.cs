@@ -12,8 +12,8 @@ using System.Web.Services.Protocols;
 
 using Welbeza.Diagnostic;
 using Welbeza.Services.Engines;
-using Welbeza.IOProxy;
 using Welbeza.WebServices.ALMSOfficeProcessorWS;
+using Welbeza.IOProxy;
 using Welbeza.Framework;
 
 namespace Welbeza.ProcessManager

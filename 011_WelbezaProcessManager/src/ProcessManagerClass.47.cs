@@ -8,8 +8,8 @@ using System.Xml;
 using System.Xml.XPath;
 
 using Welbeza.Framework;
-using Welbeza.Services.Engines; 
 using Welbeza.IOProxy;
+using Welbeza.Services.Engines; 
 using Welbeza.Diagnostic;
 using System.Messaging;
 

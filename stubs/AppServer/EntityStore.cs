@@ -57,7 +57,6 @@
 //
 // API (all return null on success or error XML <ERRORCOLLECTION><ERROR>...</ERROR></ERRORCOLLECTION>)
 //   EntityStore.ForTenant(tenant)            the tenant's store, seeded at first use
-//   EntityStore.Reset(tenant)                drop it (next ForTenant re-seeds)
 //   store.DoSearch(inputXml, ref output)     flat or hierarchical request, SEARCHOUTPUTXML answer
 //   store.GetHierarchialData(inputXml, ref output)   TCOLLECTION answer of the first SEARCH
 //   store.Search(XmlNode searchNode, out XmlElement collection)  one SEARCH element
@@ -75,7 +74,6 @@ using System.IO;
 using System.Security;
 using System.Text;
 using System.Xml;
-using Microsoft.Win32;
 
 namespace Welbeza.AppServer
 {
@@ -132,26 +130,10 @@ namespace Welbeza.AppServer
             }
         }
 
-        /// <summary>Drops the tenant's store; the next ForTenant seeds it again.</summary>
-        public static void Reset(string TenantName)
-        {
-            lock (m_StoresLock)
-            {
-                m_Stores.Remove(TenantName ?? "DemoTenant");
-            }
-        }
-
         /// <summary>install/&lt;tenant&gt;/ from the registry value SOFTWARE\WELBEZA "Installed Path".</summary>
         public static string TenantFolder(string TenantName)
         {
-            string str_Install = null;
-            using (RegistryKey obj_Key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\WELBEZA"))
-            {
-                if (obj_Key != null)
-                {
-                    str_Install = obj_Key.GetValue("Installed Path") as string;
-                }
-            }
+            string str_Install = ALCommon.GetInstallationDir();
             if (string.IsNullOrEmpty(str_Install))
             {
                 str_Install = AppDomain.CurrentDomain.BaseDirectory;
@@ -279,7 +261,7 @@ namespace Welbeza.AppServer
             return obj_Key == null ? "" : obj_Key.InnerText.Trim();
         }
 
-        private static bool IsRelation(XmlNode Node)
+        internal static bool IsRelation(XmlNode Node)
         {
             XmlElement obj_Element = Node as XmlElement;
             return obj_Element != null && (string.Equals(obj_Element.GetAttribute("TYPE"), "RELATION", StringComparison.OrdinalIgnoreCase)

@@ -95,6 +95,18 @@ namespace Welbeza.AppServer
             return obj_Out.OuterXml;
         }
 
+        /// <summary>GetXml into NamedHierarchyXML; null on success, error XML when ID names nothing.</summary>
+        public static string Read(EntityStore Store, string ID, bool IncludeObsolete, bool AllLevels, ref string NamedHierarchyXML)
+        {
+            string str_Xml = GetXml(Store, ID, IncludeObsolete, AllLevels);
+            if (str_Xml == null)
+            {
+                return EntityStore.ErrorXML("NAMEDHIERARCHY_NOTFOUND", "Named hierarchy " + ID + " does not exist.");
+            }
+            NamedHierarchyXML = str_Xml;
+            return null;
+        }
+
         private static void EnsureField(XmlElement Element, string Name)
         {
             if (Element[Name] == null)

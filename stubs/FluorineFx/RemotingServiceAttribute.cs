@@ -8,7 +8,5 @@ namespace FluorineFx
     public class RemotingServiceAttribute : Attribute
     {
         public RemotingServiceAttribute() { }
-
-        public RemotingServiceAttribute(string Description) { }
     }
 }

@@ -7,8 +7,8 @@ using System.Text;
 
 namespace Microsoft.Office.Interop.Excel
 {
-    public enum XlFileFormat { xlExcel8 = 56, xlWorkbookNormal = -4143 }
-    public enum XlSaveAsAccessMode { xlNoChange = 1, xlShared = 2, xlExclusive = 3 }
+    public enum XlFileFormat { xlExcel8 = 56 }
+    public enum XlSaveAsAccessMode { xlNoChange = 1 }
 
     public class Range
     {

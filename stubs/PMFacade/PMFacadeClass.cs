@@ -5,7 +5,6 @@
 #region Using
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Text;
 using System.Xml;
 using Welbeza.AppServer;
@@ -41,18 +40,12 @@ namespace Welbeza.Solutions.Facade.PMFacade
         /// <summary>The tenant's working hours per day (CONFIGURATION/DATECALCULATION/WORKINGHOURS), 8 by default.</summary>
         public static long WorkingHours(string TenantName)
         {
-            long lng_Hours = 8;
-            string str_File = Path.Combine(EntityStore.TenantFolder(TenantName ?? "DemoTenant"), Path.Combine("Configuration", "TenantSettings.xml"));
-            if (File.Exists(str_File))
-            {
-                XmlDocument xmlDoc = new XmlDocument();
-                xmlDoc.Load(str_File);
-                XmlNode xmlNode = xmlDoc.SelectSingleNode("CONFIGURATION/DATECALCULATION/WORKINGHOURS");
-                if (xmlNode != null && long.TryParse(xmlNode.InnerText.Trim(), out lng_Hours) && lng_Hours > 0)
-                    return lng_Hours;
-                lng_Hours = 8;
-            }
-            return lng_Hours;
+            long lng_Hours;
+            XmlNode xmlNode;
+            ALCommon.GetTenantSettingNode(TenantName ?? "DemoTenant", "CONFIGURATION/DATECALCULATION/WORKINGHOURS", out xmlNode);
+            if (xmlNode != null && long.TryParse(xmlNode.InnerText.Trim(), out lng_Hours) && lng_Hours > 0)
+                return lng_Hours;
+            return 8;
         }
 
         /// <summary>Working days as minutes (days x working hours x 60).</summary>
@@ -205,31 +198,7 @@ namespace Welbeza.Solutions.Facade.PMFacade
         /// <summary>Creates the SECTIONs of the backslash-separated path that are not stored yet; the last one's ID.</summary>
         public string CreateSectionOnPath(string SectionPath, out ulong SectionID)
         {
-            SectionID = 0;
-            string str_ParentID = "";
-            if (string.IsNullOrEmpty(SectionPath))
-                return EntityStore.ErrorXML("SECTIONPATH_EMPTY", "Section path is empty.");
-            foreach (string str_Name in SectionPath.Split(new char[] { '\\' }, StringSplitOptions.RemoveEmptyEntries))
-            {
-                string str_Found = null;
-                foreach (XmlElement xmlSection in Store.GetEntities("SECTION"))
-                {
-                    if (xmlSection["SECTIONNAME"] != null && xmlSection["SECTIONNAME"].InnerText == str_Name
-                        && (xmlSection["PARENTSECTIONID"] == null ? "" : xmlSection["PARENTSECTIONID"].InnerText) == str_ParentID)
-                        str_Found = xmlSection["SECTIONID"].InnerText;
-                }
-                if (str_Found == null)
-                {
-                    XmlDocument xmlDoc = new XmlDocument();
-                    xmlDoc.LoadXml("<SECTION><SECTIONID/><SECTIONNAME/><PARENTSECTIONID/></SECTION>");
-                    xmlDoc.DocumentElement["SECTIONNAME"].InnerText = str_Name;
-                    xmlDoc.DocumentElement["PARENTSECTIONID"].InnerText = str_ParentID;
-                    str_Found = Store.CreateEntity(xmlDoc.DocumentElement);
-                }
-                str_ParentID = str_Found;
-            }
-            SectionID = Convert.ToUInt64(str_ParentID);
-            return null;
+            return new Welbeza.Services.Engines.DAMEngine.Section(0, m_Language, m_TenantName).CreateSectionsOnPath(SectionPath ?? "", out SectionID);
         }
         #endregion
     }

@@ -22,13 +22,7 @@ namespace Welbeza.Solutions.Facade.TMSFacade
         /// <summary>ROOT XML of the hierarchy (or value) with all values below it. Null or error XML.</summary>
         public string GetNamedHierarchyValues(string NamedHierarchyID, bool GetObsoleteValues, ref string NamedHierarchyXML)
         {
-            string str_Xml = NamedHierarchies.GetXml(EntityStore.ForTenant(m_TenantName), NamedHierarchyID, GetObsoleteValues, true);
-            if (str_Xml == null)
-            {
-                return EntityStore.ErrorXML("NAMEDHIERARCHY_NOTFOUND", "Named hierarchy " + NamedHierarchyID + " does not exist.");
-            }
-            NamedHierarchyXML = str_Xml;
-            return null;
+            return NamedHierarchies.Read(EntityStore.ForTenant(m_TenantName), NamedHierarchyID, GetObsoleteValues, true, ref NamedHierarchyXML);
         }
 
         /// <summary>
@@ -107,13 +101,7 @@ namespace Welbeza.Solutions.Facade.TMSFacade
         /// <summary>ROOT XML of the node with its direct children. Null or error XML.</summary>
         public string GetChildvalues(string NamedHierarchyID, bool GetObsoleteValues, ref string NamedHierarchyXML)
         {
-            string str_Xml = NamedHierarchies.GetXml(EntityStore.ForTenant(m_TenantName), NamedHierarchyID, GetObsoleteValues, false);
-            if (str_Xml == null)
-            {
-                return EntityStore.ErrorXML("NAMEDHIERARCHY_NOTFOUND", "Named hierarchy " + NamedHierarchyID + " does not exist.");
-            }
-            NamedHierarchyXML = str_Xml;
-            return null;
+            return NamedHierarchies.Read(EntityStore.ForTenant(m_TenantName), NamedHierarchyID, GetObsoleteValues, false, ref NamedHierarchyXML);
         }
     }
 }

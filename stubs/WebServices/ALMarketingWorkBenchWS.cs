@@ -151,7 +151,7 @@ namespace Welbeza.WebServices.ALMarketingWorkBenchWS
             if (Attributes != null)
             {
                 foreach (XmlNode xmlField in Attributes.ChildNodes)
-                    if (xmlField.NodeType == XmlNodeType.Element && !IsRelation(xmlField)) lst_Fields.Add(xmlField.Name);
+                    if (xmlField.NodeType == XmlNodeType.Element && !EntityStore.IsRelation(xmlField)) lst_Fields.Add(xmlField.Name);
             }
             Output.Append("<" + Entity.Name + ">");
             foreach (XmlNode xmlChild in Entity.ChildNodes)
@@ -163,7 +163,7 @@ namespace Welbeza.WebServices.ALMarketingWorkBenchWS
             {
                 foreach (XmlNode xmlRelation in Association.ChildNodes)
                 {
-                    if (!IsRelation(xmlRelation)) continue;
+                    if (!EntityStore.IsRelation(xmlRelation)) continue;
                     Output.Append("<" + xmlRelation.Name + ">");
                     foreach (XmlElement xmlRelated in Store.GetRelated(Field(Entity, str_Key), xmlRelation.Name))
                         AppendEntity(Output, xmlRelated, xmlRelation, xmlRelation, Depth + 1);
@@ -171,13 +171,6 @@ namespace Welbeza.WebServices.ALMarketingWorkBenchWS
                 }
             }
             Output.Append("</" + Entity.Name + ">");
-        }
-
-        private static bool IsRelation(XmlNode Node)
-        {
-            XmlElement xmlElement = Node as XmlElement;
-            return xmlElement != null && (string.Equals(xmlElement.GetAttribute("Type"), "RELATION", StringComparison.OrdinalIgnoreCase)
-                || string.Equals(xmlElement.GetAttribute("TYPE"), "RELATION", StringComparison.OrdinalIgnoreCase));
         }
 
         private string ReadProcess(string ProcessID, string ProcessType, string AttributesXML, string AssociationXML, string DefaultAssociation, out string ReturnXML)

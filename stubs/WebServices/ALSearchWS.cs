@@ -8,22 +8,12 @@ using Welbeza.AppServer;
 
 namespace Welbeza.WebServices.ALSearchWS
 {
-    public class ALServiceHeader
-    {
-        public ulong SessionID;
-        public ulong UserID;
-        public string Language;
-        public string TenantName;
-    }
-
     /// <summary>Search service: flat and hierarchical searches and stored-procedure reads.</summary>
     public class Search : ALWebServiceClient
     {
-        public ALServiceHeader ALServiceHeaderValue;
-
         private string Tenant(string InputXml)
         {
-            return TenantOf(InputXml, ALServiceHeaderValue != null ? ALServiceHeaderValue.TenantName : null);
+            return TenantOf(InputXml, null);
         }
 
         /// <summary>SEARCHCOLLECTION request; answer SEARCHOUTPUTXML/TCOLLECTION/T. Null on success.</summary>

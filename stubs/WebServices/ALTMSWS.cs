@@ -25,25 +25,13 @@ namespace Welbeza.WebServices.ALTMSWS
         /// <summary>ROOT XML of the node with its direct children. Null or error XML.</summary>
         public string getChildvalues(string NamedHierarchyID, bool IsObsolete, ref string NamedHierarchyXML)
         {
-            string str_Xml = NamedHierarchies.GetXml(Store, NamedHierarchyID, IsObsolete, false);
-            if (str_Xml == null)
-            {
-                return EntityStore.ErrorXML("NAMEDHIERARCHY_NOTFOUND", "Named hierarchy " + NamedHierarchyID + " does not exist.");
-            }
-            NamedHierarchyXML = str_Xml;
-            return null;
+            return NamedHierarchies.Read(Store, NamedHierarchyID, IsObsolete, false, ref NamedHierarchyXML);
         }
 
         /// <summary>ROOT XML of the node with all values below it. Null or error XML.</summary>
         public string getNamedHierarchyValues(string NamedHierarchyID, bool GetObsoleteValues, ref string NamedHierarchyXML)
         {
-            string str_Xml = NamedHierarchies.GetXml(Store, NamedHierarchyID, GetObsoleteValues, true);
-            if (str_Xml == null)
-            {
-                return EntityStore.ErrorXML("NAMEDHIERARCHY_NOTFOUND", "Named hierarchy " + NamedHierarchyID + " does not exist.");
-            }
-            NamedHierarchyXML = str_Xml;
-            return null;
+            return NamedHierarchies.Read(Store, NamedHierarchyID, GetObsoleteValues, true, ref NamedHierarchyXML);
         }
     }
 }

@@ -2,7 +2,6 @@
 // a named hierarchy is a NAMEDHIERARCHY entity of the one in-memory entity store (stubs/AppServer).
 #region Using
 using System;
-using System.Xml;
 using Welbeza.AppServer;
 #endregion
 
@@ -21,14 +20,12 @@ namespace Welbeza.Services.Engines
         public string GetLookupData(string NamedHierarchyName, out string NamedHierarchyXML)
         {
             NamedHierarchyXML = null;
-            foreach (XmlElement objHierarchy in EntityStore.ForTenant(m_TenantName).GetEntities("NAMEDHIERARCHY"))
+            EntityStore objStore = EntityStore.ForTenant(m_TenantName);
+            string str_ID = NamedHierarchies.FindByName(objStore, NamedHierarchyName);
+            if (str_ID != null)
             {
-                XmlElement objName = objHierarchy["NAME"];
-                if (objName != null && string.Equals(objName.InnerText, NamedHierarchyName, StringComparison.OrdinalIgnoreCase))
-                {
-                    NamedHierarchyXML = objHierarchy.OuterXml;
-                    return null;
-                }
+                NamedHierarchyXML = objStore.GetEntity("NAMEDHIERARCHY", str_ID).OuterXml;
+                return null;
             }
             return EntityStore.ErrorXML("NAMEDHIERARCHY_NOT_FOUND", "No named hierarchy " + NamedHierarchyName + ".");
         }

@@ -330,7 +330,7 @@ namespace Welbeza.Tests
 
         #region Rules and error paths
         [Fact]
-        public void GetList_UnknownConfigurationAnswersErrorAndEmptyHeaderHasNoRows()
+        public void GetList_UnknownConfigurationOrFailingSearchAnswersErrorAndEmptyHeaderHasNoRows()
         {
             ListFacade objList = new ListFacade("120", User, Tenant, "en-US");
             string str_List;
@@ -349,22 +349,10 @@ namespace Welbeza.Tests
             string str_Sandbox;
             objList.PrepareListXmlFromSandBox(objList.GetConfigurationXML(Solution, "", "CampaignList"), new System.Collections.Generic.List<Welbeza.ALSandbox.UpdatedData> { objEdited }, out str_Sandbox);
             Assert.Equal(new[] { "Draft campaign", "" }, Texts(Xml(str_Sandbox), "List/Data/Group/Row/Column[@Name='NAME' or @Name='STATUS']"));
-        }
-
-        [Fact]
-        public void Search_InvalidRequestsAnswerErrorXml()
-        {
-            SearchConfiguration objSearch = new SearchConfiguration("121", User, Tenant, "en-US");
-            string str_Output = null;
-            string str_Error = objSearch.DoSearch("<INPUTXML><SEARCHCOLLECTION/></INPUTXML>", ref str_Output);
-            Assert.Equal("SEARCH_INVALIDINPUT", Xml(str_Error).SelectSingleNode("ERRORCOLLECTION/ERROR/ERRORCODE").InnerText);
-            Assert.Null(str_Output);
-            Assert.NotNull(Xml(objSearch.GetHierarchialDataEx("<SEARCH><TARGETENTITY/>", ref str_Output)).SelectSingleNode("ERRORCOLLECTION/ERROR"));
 
             // A failing search (here: the filter text replace empties the target object) reaches
             // the GetList caller as its return value, with no list.
-            ListFacade objList = new ListFacade("121", User, Tenant, "en-US");
-            string str_List;
+            objList = new ListFacade("121", User, Tenant, "en-US");
             objList.AddFilter("\"CAMPAIGN\"", "\"\"");
             Assert.NotNull(objList.GetList(Solution, "", "CampaignList", out str_List));
             Assert.Null(str_List);

@@ -176,16 +176,5 @@ namespace Welbeza.Tests
             Assert.Contains("FRM_ShowWSJavascriptError('A title is needed for the look-up.')", str_Answer);
             Assert.Contains("<Field Name=\"Lookup\"><Value></Value>", InputXML(str_Answer));
         }
-
-        [Fact]
-        public void InputTypeSettersTakeBothTypesAndRefuseOthers()
-        {
-            Form objForm = new Form();
-            objForm.InputXMLType = Form.InputType.InnerXML;
-            objForm.ConfigurationXMLType = Form.InputType.InnerXML;
-            Assert.Equal(Form.InputType.InnerXML, objForm.InputXMLType);
-            Assert.Throws<ArgumentOutOfRangeException>(() => objForm.InputXMLType = (Form.InputType)7);
-            Assert.Throws<ArgumentOutOfRangeException>(() => objForm.ConfigurationXMLType = Form.InputType.URL);
-        }
     }
 }

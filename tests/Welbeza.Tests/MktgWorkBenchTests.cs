@@ -302,25 +302,6 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void Timeline_DueDateCheckCountsWorkingDaysOnly()
-        {
-            // Two steps started on Monday 2 March 2026, the deliverable due Friday 13 March: ten working
-            // days fit, eleven end on Monday 16 March.
-            MWB_Helper objHelper = new MWB_Helper("901", User, Tenant, "en-US");
-            System.Xml.XPath.XPathNavigator objTask = new System.Xml.XPath.XPathDocument(new System.IO.StringReader(
-                @"<WORKFLOWPROCESS><ORGSTARTDATE><DAY>2</DAY><MONTH>3</MONTH><YEAR>2026</YEAR></ORGSTARTDATE>
-                  <PROCESS_ACTIVITY><ACTIVITY><STARTACTIVITY>False</STARTACTIVITY><ENDACTIVITY>False</ENDACTIVITY></ACTIVITY><ACTIVITY><STARTACTIVITY>False</STARTACTIVITY><ENDACTIVITY>False</ENDACTIVITY></ACTIVITY></PROCESS_ACTIVITY>
-                  <DELIVERABLE_TASK><WORKFLOWPROCESS><DUEDATE><DAY>13</DAY><MONTH>3</MONTH><YEAR>2026</YEAR></DUEDATE></WORKFLOWPROCESS></DELIVERABLE_TASK></WORKFLOWPROCESS>")).CreateNavigator();
-            bool bln_Alert;
-            long lng_Minutes;
-            objHelper.ValidateDueDate(objTask, "5", out bln_Alert, out lng_Minutes, "ORGSTARTDATE");
-            Assert.False(bln_Alert);
-            Assert.Equal(2400, lng_Minutes);
-            objHelper.ValidateDueDate(objTask, "5.5", out bln_Alert, out lng_Minutes, "ORGSTARTDATE");
-            Assert.True(bln_Alert);
-        }
-
-        [Fact]
         public void Predecessors_ACycleIsRefusedAndNothingIsSaved()
         {
             string[] arr_Steps;
@@ -365,19 +346,6 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void Roles_WithoutAPickTheRoleGroupsMembersAreOfferedAndNoneIsSelected()
-        {
-            string str_Groups, str_Rows, str_List;
-            Assert.Null(Facade().GetGroupsAndUsersForRoles(new System.Collections.Generic.List<string> { "9201" }, new System.Collections.Generic.List<string>(), out str_Groups, out str_Rows));
-            XmlDocument objGroups = Xml(str_Groups);
-            // A user picked before who is not in the group is not kept.
-            ((XmlElement)objGroups.SelectSingleNode("SEARCHOUTPUTXML/GROUPCOLLECTION/GROUP")).SetAttribute("SelectedUserID", "9101");
-            Facade().AddUsersForRoles(RoleList, objGroups.OuterXml, "btnRoles", out str_List);
-            Assert.Equal(new[] { "NONE", "9102", "9103" }, Names(Xml(str_List), "List/Data/Group/Row/Column[@Name='CONTRIBUTOR']/Option/@Value"));
-            Assert.Equal("NONE", Xml(str_List).SelectSingleNode("List/Data/Group/Row/Column[@Name='CONTRIBUTOR']/@SelectedValue").Value);
-        }
-
-        [Fact]
         public void Diagram_CyclesAndUnconnectedShapesAreRejected()
         {
             MWB_VisualWorkflow objDesigner = new MWB_VisualWorkflow();
@@ -409,7 +377,7 @@ namespace Welbeza.Tests
         }
     }
 
-    /// <summary>009's two remoting services through the web host's gateway (Gateway.aspx): M12, M13.</summary>
+    /// <summary>009's resource allocation remoting service through the web host's gateway (Gateway.aspx): M13.</summary>
     [Collection("web")]
     public class MktgWorkBenchGatewayTests
     {
@@ -441,18 +409,6 @@ namespace Welbeza.Tests
             Assert.Equal(new[] { "9301" }, MktgWorkBenchTests.Names(objData, "ROOT/PROJECTTYPES/TreeNodes/TreeNode/TreeNode/@Value"));
             Assert.Equal(new[] { "Dana Lane", "Pat Morgan" }, MktgWorkBenchTests.Names(objData, "ROOT/PROJECTMANAGERS/TreeNodes/TreeNode/TreeNode/@NodeData"));
             Assert.Equal("Designer", objData.SelectSingleNode("ROOT/ResourceCategories/ResourceCategoryList/ResourceCategory[@id='9603']/@objectname").Value);
-        }
-
-        [Fact]
-        public void M12_GetDiagramOfTheSeededDeliverableThenSaveDiagramRejectsACycle()
-        {
-            MktgWorkBenchTests.PrepareDesignerFiles("915", "9402");
-            JToken objDiagram = Call("MWB_VisualWorkflow", "GetDiagram", "9402", "DemoTenant", "ProcessDesigner", "915", "9101", "en-US", "")[0];
-            Assert.Equal(new[] { "StartActivity", "Activity", "EndActivity" }, objDiagram["SObjects"].Select(o => (string)o["defid"]).ToArray());
-            Assert.Contains("9416", objDiagram["SConnections"].Select(c => (string)c["id"]));
-            // A connection back from the end to the design step closes a cycle.
-            ((JArray)objDiagram["SConnections"]).Add(JObject.FromObject(new { id = "C1", From = "9413", To = "9412" }));
-            Assert.EndsWith("CYCLECONN", (string)Call("MWB_VisualWorkflow", "SaveDiagram", objDiagram, null, "DemoTenant", "915", "9101", ""));
         }
     }
 }

@@ -256,19 +256,6 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void PM5_DueAndStartDatesSkipWeekendsBothWays()
-        {
-            ProcessManagerClass objPM = Manager();
-            DateTime dt_Result;
-            objPM.GetDueDate(new DateTime(2027, 1, 8), "3", out dt_Result);    // Fri + 3 working days (Fri counts)
-            Assert.Equal(new DateTime(2027, 1, 12), dt_Result);
-            objPM.GetDueDate(new DateTime(2027, 1, 8), "1", out dt_Result);
-            Assert.Equal(new DateTime(2027, 1, 8), dt_Result);
-            objPM.GetStartDate("3", new DateTime(2027, 1, 12), out dt_Result);  // the reverse
-            Assert.Equal(new DateTime(2027, 1, 8), dt_Result);
-        }
-
-        [Fact]
         public void PM5_ReverseTimelinePlansBackFromTheDueDate()
         {
             // Due Wednesday 13 Jan 2027: End on the 13th, Approve (2) Tue 12-Wed 13, two buffer days

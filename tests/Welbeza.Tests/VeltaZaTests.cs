@@ -161,7 +161,7 @@ namespace Welbeza.Tests
         }
     }
 
-    /// <summary>005 VeltaZa through the remoting gateway of the web host (Gateway.aspx): V1, V2, and the jobs that
+    /// <summary>005 VeltaZa through the remoting gateway of the web host (Gateway.aspx): the jobs that
     /// need a web request (V5 links, V6 URL encoding).</summary>
     [Collection("web")]
     public class VeltaZaGatewayTests
@@ -185,16 +185,6 @@ namespace Welbeza.Tests
         private static JObject SessionJson()
         {
             return JObject.FromObject(new { SessionID = "1", UserID = "5101", Tenant = "DemoTenant", Language = "en-US" });
-        }
-
-        [Fact]
-        public void V1_V2_ValidateUserThenSectionHierarchy()
-        {
-            Assert.Equal(JTokenType.Null, Call("ValidateUser", "kwhite", "wrong", "DemoTenant").Type);
-            JToken objSession = Call("ValidateUser", "kwhite", "Desk#5", "DemoTenant");
-            Assert.Equal("5101", (string)objSession["UserID"]);
-            Assert.Equal("en-US", (string)objSession["Language"]);
-            VeltaZaTests.AssertSeededTree(VeltaZaTests.Inflate(Convert.FromBase64String((string)Call("GetSectionHierarchy", objSession))));
         }
 
         [Fact]

@@ -11,10 +11,6 @@ namespace FluorineFx.AMF3
 
         public ByteArray() { m_Stream = new MemoryStream(); }
 
-        public ByteArray(byte[] Bytes) { m_Stream = new MemoryStream(); m_Stream.Write(Bytes, 0, Bytes.Length); m_Stream.Position = 0; }
-
-        public uint Length { get { return (uint)m_Stream.Length; } }
-
         public byte[] ToArray() { return m_Stream.ToArray(); }
 
         /// <summary>Writes Length bytes of Bytes from Offset at the current position.</summary>
