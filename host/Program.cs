@@ -106,6 +106,10 @@ namespace Welbeza.Host
 
         public override string GetHttpVerbName() { return m_Verb; }
         public override string GetUriPath() { return m_Path; }
+        // The whole path is the file path (SimpleWorkerRequest would keep only its first segment).
+        public override string GetFilePath() { return m_Path; }
+        public override string GetPathInfo() { return ""; }
+        public override string GetFilePathTranslated() { return Path.Combine(HttpRuntime.AppDomainAppPath, m_Path.TrimStart('/')); }
         public override string GetRawUrl() { return m_Query.Length > 0 ? m_Path + "?" + m_Query : m_Path; }
         public override string GetRemoteAddress() { return m_RemoteAddress; }
         public override string GetLocalAddress() { return "127.0.0.1"; }

@@ -326,16 +326,23 @@ namespace Welbeza.CustomControls
                     sb.Append(GetHTMLforURL(HttpUtility.HtmlDecode(strValue)));
                     break;
                 case "MULTISELECT":
+                    {
+                        // Value is "ID:Text$AL$ID:Text..."; the texts of all selected values are shown.
+                        List<string> lst_Texts = new List<string>();
+                        foreach (string strPart in HttpUtility.HtmlDecode(strValue).Split(arr_MultiselectDelimiter, StringSplitOptions.RemoveEmptyEntries))
+                        {
+                            lst_Texts.Add(strPart.Substring(strPart.IndexOf(':') + 1));
+                        }
+                        sb.Append(HttpUtility.HtmlEncode(string.Join(", ", lst_Texts.ToArray())));
+                        break;
+                    }
                 case "USERNAMESUGGESTIONBOX":
                 case "MULTIENTITYSUGGESTIONBOX":
                     {
-                        string[] arr_Values = HttpUtility.HtmlDecode(strValue).Split(arr_MultiselectDelimiter, StringSplitOptions.None);
-                        sb.Append(HttpUtility.HtmlEncode(arr_Values[arr_Values.Length - 1]));
-                        if (xpInputField != null && xpInputField.SelectSingleNode("DisplayValue") != null)
-                        {
-                            sb.Remove(sb.Length - HttpUtility.HtmlEncode(arr_Values[arr_Values.Length - 1]).Length, HttpUtility.HtmlEncode(arr_Values[arr_Values.Length - 1]).Length);
-                            sb.Append(HttpUtility.HtmlEncode(xpInputField.SelectSingleNode("DisplayValue").Value));
-                        }
+                        // The selected Item's DisplayValue, else the Field's DisplayValue, else its Value.
+                        XPathNavigator xpDisplay = xpInputField == null ? null : xpInputField.SelectSingleNode("Item[translate(@Selected,'yes','YES')='YES']/DisplayValue");
+                        if (xpDisplay == null && xpInputField != null) xpDisplay = xpInputField.SelectSingleNode("DisplayValue");
+                        sb.Append(HttpUtility.HtmlEncode(xpDisplay == null ? HttpUtility.HtmlDecode(strValue) : xpDisplay.Value));
                         break;
                     }
                 case "SELECTEDITOPTION":
@@ -359,6 +366,9 @@ namespace Welbeza.CustomControls
                     }
                 case "SUBFORM":
                     RenderSubForm(xpConfigField, xpInputField, fName, strCtrlName, ref sb, ref SectionIndex);
+                    break;
+                case "LISTCONTROL":
+                    AddFieldMarkup(ref sb, CreateListComponent(xpInputField, strCtrlName, false), SectionIndex);
                     break;
                 default:
                     if (strValue != "" && OrgFormatsObj != null && xpConfigField.GetAttribute("FormattingRequired", "").ToUpper() == "YES" && (strDataType == "FLOAT" || strDataType == "NUMERIC" || strDataType == "INTEGER"))
@@ -739,11 +749,21 @@ namespace Welbeza.CustomControls
                         break;
                     }
                 case "MULTISELECT":
-                    RenderMultiSelect(xpConfigField, xpInputField, fName, strCtrlName, ref sb, ref SectionIndex);
+                    RenderMultiSelect(xpConfigField, xpInputField, fName, strCtrlName, bDisabled, ref sb, ref SectionIndex);
                     break;
                 case "SUBFORM":
                     RenderSubForm(xpConfigField, xpInputField, fName, strCtrlName, ref sb, ref SectionIndex);
                     break;
+                case "LISTCONTROL":
+                    {
+                        ListComponent objList = CreateListComponent(xpInputField, strCtrlName, !bDisabled);
+                        ListComponentList.Insert(ListComponentIndex, objList);
+                        FieldInfo.Add(new Field(fName, "LISTCONTROL", ListComponentIndex, objList.SearchResultXmlDocPath));
+                        AddValidationInfo(xpConfigField, ListComponentIndex);
+                        AddFieldMarkup(ref sb, objList, SectionIndex);
+                        ListComponentIndex++;
+                        break;
+                    }
                 default:
                     RenderFieldText(xpConfigField, xpInputField, xpItemsNav, fName, strUIType, strDataType, strCtrlName, strValue, ref sb, ref SectionIndex, objCulture);
                     break;
@@ -834,17 +854,16 @@ namespace Welbeza.CustomControls
 
         /// <summary>
         /// A MULTISELECT field: the chosen values (ValueList/Value with Data and Text) kept in a
-        /// selected-values file that GetValues reads, shown in a div, with the button that opens
-        /// the selection page (HandleMultiSelect) and posts back through MultiselectSelect_Click.
+        /// selected-values file that GetValues reads, rendered as the additional fields render it.
         /// </summary>
-        private void RenderMultiSelect(XPathNavigator xpConfigField, XPathNavigator xpInputField, string fName, string strCtrlName, ref StringBuilder sb, ref int SectionIndex)
+        private void RenderMultiSelect(XPathNavigator xpConfigField, XPathNavigator xpInputField, string fName, string strCtrlName, bool bDisabled, ref StringBuilder sb, ref int SectionIndex)
         {
             string strListPath = DownloadFilePath + this.ID + "_" + strCtrlName + "_SelectedValues.xml";
             if (xpInputField != null && File.Exists(xpInputField.GetAttribute("SelectedValueListXML", "")))
             {
                 strListPath = xpInputField.GetAttribute("SelectedValueListXML", "");
             }
-            else
+            else if (!Page.IsPostBack || !File.Exists(strListPath))
             {
                 StringBuilder sbList = new StringBuilder("<ValueList>");
                 if (xpInputField != null && xpInputField.SelectSingleNode("Value") != null && xpInputField.SelectSingleNode("Value").Value != "")
@@ -858,17 +877,29 @@ namespace Welbeza.CustomControls
                 sbList.Append("</ValueList>");
                 File.WriteAllText(strListPath, sbList.ToString());
             }
-            XPathNodeIterator xpIter_Values = new XPathDocument(strListPath).CreateNavigator().Select("ValueList/Value");
-            List<string> lst_Texts = new List<string>();
-            while (xpIter_Values.MoveNext())
+            RenderMultiSelectControl(xpConfigField, fName, strListPath, bDisabled ? "YES" : "", ref sb, SectionIndex);
+        }
+
+        /// <summary>
+        /// The list component of a LISTCONTROL field over a rows file: the file the Field's Source names
+        /// (written back on post back), else the Field's Value written out when the page is first shown.
+        /// </summary>
+        private ListComponent CreateListComponent(XPathNavigator xpInputField, string strCtrlName, bool Editable)
+        {
+            ListComponent objList = new ListComponent();
+            objList.ID = this.ID + "_LCMP_" + strCtrlName;
+            objList.Editable = Editable;
+            objList.SearchResultXmlDocPath = DownloadFilePath + objList.ID + "_Rows.xml";
+            if (xpInputField != null && File.Exists(xpInputField.GetAttribute("Source", "")))
             {
-                lst_Texts.Add(xpIter_Values.Current.GetAttribute("Text", ""));
+                objList.SearchResultXmlDocPath = xpInputField.GetAttribute("Source", "");
             }
-            sb.Append("<div id=\"" + this.ID + "_Form_MS_Div_" + strCtrlName + "\" class=\"Text\">" + HttpUtility.HtmlEncode(string.Join(", ", lst_Texts.ToArray())) + "</div>");
-            sb.Append("<input type=\"hidden\" class=\"MultiSelectValidation\" id=\"" + this.ID + "_LCMP_" + strCtrlName + "_ListRows\" value=\"" + lst_Texts.Count + "\"/>");
-            FieldInfo.Add(new Field(fName, "MULTISELECT", MSIndex, strListPath));
-            AddValidationInfo(xpConfigField, MSIndex);
-            MSIndex++;
+            else if (!Page.IsPostBack || !File.Exists(objList.SearchResultXmlDocPath))
+            {
+                XPathNavigator xpRows = xpInputField == null ? null : xpInputField.SelectSingleNode("Value/*");
+                File.WriteAllText(objList.SearchResultXmlDocPath, xpRows == null ? "<ROWS/>" : xpRows.OuterXml);
+            }
+            return objList;
         }
 
         /// <summary>A SUBFORM field: a nested form of the same configuration showing the Field's own FieldList.</summary>

@@ -543,11 +543,9 @@ namespace Welbeza.CustomControls
 
                     break;
                 case "TIMEPICKER":
-                    // An existing Value is left untouched. The picker's selection is written only
-                    // when the field has no Value yet.
-                    prevVal = (XmlElement)Field.SelectSingleNode("Value");
-                    if (prevVal != null)
-                        break;
+                    // The picker's selection replaces any earlier DisplayValue and Value.
+                    foreach (XmlNode OldNode in Field.SelectNodes("DisplayValue|Value"))
+                        Field.RemoveChild(OldNode);
 
                     DispElement = Inputdoc.CreateElement("DisplayValue");
                     prevVal = Inputdoc.CreateElement("Value");

@@ -1280,174 +1280,8 @@ namespace Welbeza.CustomControls
                                                 break;
                                             }
                                         case "MULTISELECT":
-                                            {
-                                                sb.Append("<table cellpadding=\"0\" cellspacing=\"0\"><tr>");
-                                                sb.Append("<td valign=\"top\"><div id=\"" + this.ID + "_Form_MS_Div_" + FormName.Replace(' ', '_') + "_" + fName.Replace(' ', '_') + "\" class=\"Text\">");
-                                                StringBuilder hiddenValue = new StringBuilder();
-
-                                                if (xpathitrfield.Current.GetAttribute("SelectedValueListXML", "") != "")
-                                                {
-                                                    if (File.Exists(xpathitrfield.Current.GetAttribute("SelectedValueListXML", "")))
-                                                    {
-
-                                                        XPathDocument xpSelectionvalDoc = new XPathDocument(xpathitrfield.Current.GetAttribute("SelectedValueListXML", ""));
-                                                        XPathNavigator xnavSelectionvalNavigator = xpSelectionvalDoc.CreateNavigator();
-                                                        XPathNodeIterator xniterSelectionvalNodeIterator = xnavSelectionvalNavigator.Select("ValueList/Value");
-                                                        if (xniterSelectionvalNodeIterator.Count >= 1)
-                                                        {
-                                                            strselectionValueDisplayLayout = xpathitrfield.Current.GetAttribute("SelectedValueDisplayLayout", "").ToUpper();
-                                                            if (strselectionValueDisplayLayout == "LIST")
-                                                            {
-                                                                sb.Append("<table class=\"CalendarDateBK\" cellspacing=\"1\" cellpadding=\"0\">");
-                                                            }
-                                                            while (xniterSelectionvalNodeIterator.MoveNext())
-                                                            {
-                                                                if (strselectionValueDisplayLayout == "LIST")
-                                                                {
-                                                                    sb.Append("<tr class=\"SectionBK\"><td class=\"Text\">");
-                                                                    sb.Append(HttpUtility.HtmlEncode(xniterSelectionvalNodeIterator.Current.GetAttribute("Text", "")));
-                                                                    sb.Append("</td></tr>");
-                                                                }
-                                                                else
-                                                                {
-                                                                    if (xniterSelectionvalNodeIterator.CurrentPosition == 1)
-                                                                    {
-                                                                        sb.Append(HttpUtility.HtmlEncode(xniterSelectionvalNodeIterator.Current.GetAttribute("Text", "")));
-                                                                    }
-                                                                    else
-                                                                    {
-                                                                        sb.Append(", " + HttpUtility.HtmlEncode(xniterSelectionvalNodeIterator.Current.GetAttribute("Text", "")));
-                                                                    }
-                                                                }
-                                                                if (xniterSelectionvalNodeIterator.CurrentPosition == 1)
-                                                                {
-                                                                    hiddenValue.Append(xniterSelectionvalNodeIterator.Current.GetAttribute("ID", "") + Constants.COLON + HttpUtility.HtmlEncode(xniterSelectionvalNodeIterator.Current.GetAttribute("Text", "")));
-                                                                }
-                                                                else
-                                                                {
-                                                                    hiddenValue.Append(arr_MultiselectDelimiter[0] + xniterSelectionvalNodeIterator.Current.GetAttribute("ID", "") + Constants.COLON + HttpUtility.HtmlEncode(xniterSelectionvalNodeIterator.Current.GetAttribute("Text", "")));
-                                                                }
-                                                            }
-                                                            if (xniterSelectionvalNodeIterator.Count > 0)
-                                                            {
-                                                                if (strselectionValueDisplayLayout != "LIST")
-                                                                {
-                                                                    sb.Append("&nbsp;");
-                                                                }
-                                                            }
-                                                            if (strselectionValueDisplayLayout == "LIST")
-                                                            {
-                                                                sb.Append("</table>");
-                                                            }
-                                                        }
-                                                        xniterSelectionvalNodeIterator = null;
-                                                        xnavSelectionvalNavigator = null;
-                                                        xpSelectionvalDoc = null;
-                                                    }
-                                                }
-                                                sb.Append("</div>");
-                                                sb.Append("<input type=\"hidden\" id=\"" + this.ID + "_Form_MS_Hidden_" + FormName.Replace(' ', '_') + "_" + fName.Replace(' ', '_') + "\" value=\"" + hiddenValue.ToString() + "\"></input></td>");
-                                                sb.Append("<td valign=\"top\">");
-
-                                                ALButton objHiddenButton = null;
-                                                if (strDisableCtrl != "YES")
-                                                {
-                                                    objHiddenButton = new ALButton();
-                                                    objHiddenButton.Text = Welbeza.Localization.GetString("ALResource",
-                        this.TenantName, "CC_FormControl_AddValues");
-                                                    objHiddenButton.UIType = ALButton.ALButtonType.ALBigButton; 
-                                                    objHiddenButton.ImageUrl = "/" + this.TenantName + "/App_Themes/" + this.ThemeName + "/images/icon_Large_Add_Values.gif";
-                                                    objHiddenButton.ID = "Form_MS_Button_" + this.ClientID + "_" + MSIndex;
-                                                    objHiddenButton.ButtonToolTip = Welbeza.Localization.GetString("ALResource",
-                        this.TenantName, "CC_FormControl_ClickToSelValues");
-                                                    string strURLParams = null;
-                                                    if (xpathitrfield.Current.GetAttribute("NamedHierarchyURL", "") == "")
-                                                    {
-                                                        strURLParams = "/" + this.TenantName + "/Common/Aspx/Tree.aspx?"
-                                                            + "SelectedValueListXML=" + xpathitrfield.Current.GetAttribute("SelectedValueListXML", "")
-                                                            + "&TreeXML=" + xpathitrfield.Current.GetAttribute("NamedHierarchyXML", "")
-                                                            + "&HTMLContainer=" + this.ID + "_Form_MS_Div_" + FormName.Replace(' ', '_') + "_" + fName.Replace(' ', '_')
-                                                            + "&Hiddenip=" + this.ID + "_Form_MS_Hidden_" + FormName.Replace(' ', '_') + "_" + fName.Replace(' ', '_')
-                                                            + "&SelectedValueDisplayLayout=" + xpathitrfield.Current.GetAttribute("SelectedValueDisplayLayout", "")
-                                                            + "&TenantName=" + this.TenantName
-                                                            + "&Language=" + this.Language
-                                                            + "&NamedHierarchyID=" + xpathitrfield.Current.GetAttribute("NAMEDHIERARCHYID", "")
-                                                            + "&SelectionMode=" + xpathitrfield.Current.GetAttribute("SELECTIONMODE", "")
-                                                            + "&ShowDataonDemand=" + xpathitrfield.Current.GetAttribute("ShowDataonDemand", "")
-                                                            + "&ShowSelectedValuePath=" + xpathitrfield.Current.GetAttribute("ShowSelectedValuePath", "")
-                                                            + "&ObjectType=" + xpathitrfield.Current.GetAttribute("ObjectType", "")
-                                                            + "&ObjectName=" + xpathitrfield.Current.GetAttribute("ObjectName", "")
-                                                            + "&FieldName=" + xpathitrfield.Current.GetAttribute("FieldName", "")
-                                                            + "&ApplySort=" + xpathitrfield.Current.GetAttribute("ApplySort", "")
-                                                            + "&SortOrder=" + xpathitrfield.Current.GetAttribute("SortOrder", "")
-                                                            + "&ThemeName=" + this.ThemeName;
-
-                                                    }
-                                                    else
-                                                    {
-                                                        strURLParams = xpathitrfield.Current.GetAttribute("NamedHierarchyURL", "")
-                                                            + "&SelectedValueListXML=" + xpathitrfield.Current.GetAttribute("SelectedValueListXML", "")
-                                                            + "&TreeXML=" + xpathitrfield.Current.GetAttribute("NamedHierarchyXML", "")
-                                                            + "&HTMLContainer=" + this.ID + "_Form_MS_Div_" + FormName.Replace(' ', '_') + "_" + fName.Replace(' ', '_')
-                                                            + "&Hiddenip=" + this.ID + "_Form_MS_Hidden_" + FormName.Replace(' ', '_') + "_" + fName.Replace(' ', '_')
-                                                            + "&SelectedValueDisplayLayout=" + xpathitrfield.Current.GetAttribute("SelectedValueDisplayLayout", "")
-                                                            + "&TenantName=" + this.TenantName
-                                                            + "&Language=" + this.Language
-                                                            + "&NamedHierarchyID=" + xpathitrfield.Current.GetAttribute("NAMEDHIERARCHYID", "")
-                                                            + "&SelectionMode=" + xpathitrfield.Current.GetAttribute("SELECTIONMODE", "")
-                                                            + "&ShowDataonDemand=" + xpathitrfield.Current.GetAttribute("ShowDataonDemand", "")
-                                                            + "&ShowSelectedValuePath=" + xpathitrfield.Current.GetAttribute("ShowSelectedValuePath", "")
-                                                            + "&ObjectType=" + xpathitrfield.Current.GetAttribute("ObjectType", "")
-                                                            + "&ObjectName=" + xpathitrfield.Current.GetAttribute("ObjectName", "")
-                                                            + "&FieldName=" + xpathitrfield.Current.GetAttribute("FieldName", "")
-                                                            + "&ApplySort=" + xpathitrfield.Current.GetAttribute("ApplySort", "")
-                                                            + "&SortOrder=" + xpathitrfield.Current.GetAttribute("SortOrder", "")
-                                                            + "&ThemeName=" + this.ThemeName;
-                                                    }
-
-
-                                                    strURLParams = objALSol.EncodeURLForResponseRedirects(strURLParams);
-                                                    objHiddenButton.Attributes.Add("href", "javascript:HandleMultiSelect(\"" + strURLParams.Replace(Constants.ALTenantName, this.TenantName) + "\");");
-
-                                                }
-                                                FieldInfo.Add(new Field(fName, "MULTISELECT", MSIndex, xpathitrfield.Current.GetAttribute("SelectedValueListXML", "")));
-                                                AddValidationInfo(xpathitrfield.Current, MSIndex);
-                                                if (SectionIndex == -1)
-                                                {
-                                                    ItemContainer.Controls.Add(new LiteralControl(sb.ToString()));
-                                                    if (strDisableCtrl != "YES")
-                                                    {
-                                                        ItemContainer.Controls.Add(objHiddenButton);
-                                                    }
-                                                }
-                                                else
-                                                {
-                                                    Sections[SectionIndex].ItemContainer.Controls.Add(new LiteralControl(sb.ToString()));
-                                                    if (strDisableCtrl != "YES")
-                                                    {
-                                                        Sections[SectionIndex].ItemContainer.Controls.Add(objHiddenButton);
-                                                    }
-                                                }
-                                                sb.Remove(0, sb.Length);
-                                                sb.Append("</td></tr></table>");
-                                                if (SectionIndex == -1)
-                                                {
-                                                    ItemContainer.Controls.Add(new LiteralControl(sb.ToString()));
-                                                }
-                                                else
-                                                {
-                                                    Sections[SectionIndex].ItemContainer.Controls.Add(new LiteralControl(sb.ToString()));
-                                                }
-                                                sb.Remove(0, sb.Length);
-                                                if ((SetFocus) && (strDisableCtrl != "YES"))
-                                                {
-                                                    SetFocus = false;
-                                                    SetFocusUIType = "MULTISELECT";
-                                                    SetFocusIndex = MSIndex;
-                                                }
-                                                MSIndex++;
+                                                RenderMultiSelectControl(xpathitrfield.Current, fName, xpathitrfield.Current.GetAttribute("SelectedValueListXML", ""), strDisableCtrl, ref sb, SectionIndex);
                                                 break;
-                                            }
                                         case "CURRENCY":
                                             {
                                                 CurrencyList.Add(new Welbeza.CustomControls.Currency());
@@ -2534,6 +2368,182 @@ namespace Welbeza.CustomControls
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// A MULTISELECT field in EDIT mode: the selected values of the list file strListXML in a div and in the
+        /// hidden field {ID}_Form_MS_Hidden_{Form}_{Field} ("ID:Text" joined by $AL$), with the "Add values" button
+        /// that opens the selection page. XpNav_Field holds the field's settings.
+        /// </summary>
+        private void RenderMultiSelectControl(XPathNavigator XpNav_Field, string fName, string strListXML, string strDisableCtrl, ref StringBuilder sb, int SectionIndex)
+        {
+            ALSolutionCommon objALSol = new ALSolutionCommon();
+            string strselectionValueDisplayLayout = null;
+            sb.Append("<table cellpadding=\"0\" cellspacing=\"0\"><tr>");
+            sb.Append("<td valign=\"top\"><div id=\"" + this.ID + "_Form_MS_Div_" + FormName.Replace(' ', '_') + "_" + fName.Replace(' ', '_') + "\" class=\"Text\">");
+            StringBuilder hiddenValue = new StringBuilder();
+
+            if (strListXML != "")
+            {
+                if (File.Exists(strListXML))
+                {
+
+                    XPathDocument xpSelectionvalDoc = new XPathDocument(strListXML);
+                    XPathNavigator xnavSelectionvalNavigator = xpSelectionvalDoc.CreateNavigator();
+                    XPathNodeIterator xniterSelectionvalNodeIterator = xnavSelectionvalNavigator.Select("ValueList/Value");
+                    if (xniterSelectionvalNodeIterator.Count >= 1)
+                    {
+                        strselectionValueDisplayLayout = XpNav_Field.GetAttribute("SelectedValueDisplayLayout", "").ToUpper();
+                        if (strselectionValueDisplayLayout == "LIST")
+                        {
+                            sb.Append("<table class=\"CalendarDateBK\" cellspacing=\"1\" cellpadding=\"0\">");
+                        }
+                        while (xniterSelectionvalNodeIterator.MoveNext())
+                        {
+                            if (strselectionValueDisplayLayout == "LIST")
+                            {
+                                sb.Append("<tr class=\"SectionBK\"><td class=\"Text\">");
+                                sb.Append(HttpUtility.HtmlEncode(xniterSelectionvalNodeIterator.Current.GetAttribute("Text", "")));
+                                sb.Append("</td></tr>");
+                            }
+                            else
+                            {
+                                if (xniterSelectionvalNodeIterator.CurrentPosition == 1)
+                                {
+                                    sb.Append(HttpUtility.HtmlEncode(xniterSelectionvalNodeIterator.Current.GetAttribute("Text", "")));
+                                }
+                                else
+                                {
+                                    sb.Append(", " + HttpUtility.HtmlEncode(xniterSelectionvalNodeIterator.Current.GetAttribute("Text", "")));
+                                }
+                            }
+                            if (xniterSelectionvalNodeIterator.CurrentPosition == 1)
+                            {
+                                hiddenValue.Append(xniterSelectionvalNodeIterator.Current.GetAttribute("ID", "") + Constants.COLON + HttpUtility.HtmlEncode(xniterSelectionvalNodeIterator.Current.GetAttribute("Text", "")));
+                            }
+                            else
+                            {
+                                hiddenValue.Append(arr_MultiselectDelimiter[0] + xniterSelectionvalNodeIterator.Current.GetAttribute("ID", "") + Constants.COLON + HttpUtility.HtmlEncode(xniterSelectionvalNodeIterator.Current.GetAttribute("Text", "")));
+                            }
+                        }
+                        if (xniterSelectionvalNodeIterator.Count > 0)
+                        {
+                            if (strselectionValueDisplayLayout != "LIST")
+                            {
+                                sb.Append("&nbsp;");
+                            }
+                        }
+                        if (strselectionValueDisplayLayout == "LIST")
+                        {
+                            sb.Append("</table>");
+                        }
+                    }
+                    xniterSelectionvalNodeIterator = null;
+                    xnavSelectionvalNavigator = null;
+                    xpSelectionvalDoc = null;
+                }
+            }
+            sb.Append("</div>");
+            sb.Append("<input type=\"hidden\" id=\"" + this.ID + "_Form_MS_Hidden_" + FormName.Replace(' ', '_') + "_" + fName.Replace(' ', '_') + "\" value=\"" + hiddenValue.ToString() + "\"></input></td>");
+            sb.Append("<td valign=\"top\">");
+
+            ALButton objHiddenButton = null;
+            if (strDisableCtrl != "YES")
+            {
+                objHiddenButton = new ALButton();
+                objHiddenButton.Text = Welbeza.Localization.GetString("ALResource",
+                        this.TenantName, "CC_FormControl_AddValues");
+                objHiddenButton.UIType = ALButton.ALButtonType.ALBigButton; 
+                objHiddenButton.ImageUrl = "/" + this.TenantName + "/App_Themes/" + this.ThemeName + "/images/icon_Large_Add_Values.gif";
+                objHiddenButton.ID = "Form_MS_Button_" + this.ClientID + "_" + MSIndex;
+                objHiddenButton.ButtonToolTip = Welbeza.Localization.GetString("ALResource",
+                        this.TenantName, "CC_FormControl_ClickToSelValues");
+                string strURLParams = null;
+                if (XpNav_Field.GetAttribute("NamedHierarchyURL", "") == "")
+                {
+                    strURLParams = "/" + this.TenantName + "/Common/Aspx/Tree.aspx?"
+                        + "SelectedValueListXML=" + strListXML
+                        + "&TreeXML=" + XpNav_Field.GetAttribute("NamedHierarchyXML", "")
+                        + "&HTMLContainer=" + this.ID + "_Form_MS_Div_" + FormName.Replace(' ', '_') + "_" + fName.Replace(' ', '_')
+                        + "&Hiddenip=" + this.ID + "_Form_MS_Hidden_" + FormName.Replace(' ', '_') + "_" + fName.Replace(' ', '_')
+                        + "&SelectedValueDisplayLayout=" + XpNav_Field.GetAttribute("SelectedValueDisplayLayout", "")
+                        + "&TenantName=" + this.TenantName
+                        + "&Language=" + this.Language
+                        + "&NamedHierarchyID=" + XpNav_Field.GetAttribute("NAMEDHIERARCHYID", "")
+                        + "&SelectionMode=" + XpNav_Field.GetAttribute("SELECTIONMODE", "")
+                        + "&ShowDataonDemand=" + XpNav_Field.GetAttribute("ShowDataonDemand", "")
+                        + "&ShowSelectedValuePath=" + XpNav_Field.GetAttribute("ShowSelectedValuePath", "")
+                        + "&ObjectType=" + XpNav_Field.GetAttribute("ObjectType", "")
+                        + "&ObjectName=" + XpNav_Field.GetAttribute("ObjectName", "")
+                        + "&FieldName=" + XpNav_Field.GetAttribute("FieldName", "")
+                        + "&ApplySort=" + XpNav_Field.GetAttribute("ApplySort", "")
+                        + "&SortOrder=" + XpNav_Field.GetAttribute("SortOrder", "")
+                        + "&ThemeName=" + this.ThemeName;
+
+                }
+                else
+                {
+                    strURLParams = XpNav_Field.GetAttribute("NamedHierarchyURL", "")
+                        + "&SelectedValueListXML=" + strListXML
+                        + "&TreeXML=" + XpNav_Field.GetAttribute("NamedHierarchyXML", "")
+                        + "&HTMLContainer=" + this.ID + "_Form_MS_Div_" + FormName.Replace(' ', '_') + "_" + fName.Replace(' ', '_')
+                        + "&Hiddenip=" + this.ID + "_Form_MS_Hidden_" + FormName.Replace(' ', '_') + "_" + fName.Replace(' ', '_')
+                        + "&SelectedValueDisplayLayout=" + XpNav_Field.GetAttribute("SelectedValueDisplayLayout", "")
+                        + "&TenantName=" + this.TenantName
+                        + "&Language=" + this.Language
+                        + "&NamedHierarchyID=" + XpNav_Field.GetAttribute("NAMEDHIERARCHYID", "")
+                        + "&SelectionMode=" + XpNav_Field.GetAttribute("SELECTIONMODE", "")
+                        + "&ShowDataonDemand=" + XpNav_Field.GetAttribute("ShowDataonDemand", "")
+                        + "&ShowSelectedValuePath=" + XpNav_Field.GetAttribute("ShowSelectedValuePath", "")
+                        + "&ObjectType=" + XpNav_Field.GetAttribute("ObjectType", "")
+                        + "&ObjectName=" + XpNav_Field.GetAttribute("ObjectName", "")
+                        + "&FieldName=" + XpNav_Field.GetAttribute("FieldName", "")
+                        + "&ApplySort=" + XpNav_Field.GetAttribute("ApplySort", "")
+                        + "&SortOrder=" + XpNav_Field.GetAttribute("SortOrder", "")
+                        + "&ThemeName=" + this.ThemeName;
+                }
+
+
+                strURLParams = objALSol.EncodeURLForResponseRedirects(strURLParams);
+                objHiddenButton.Attributes.Add("href", "javascript:HandleMultiSelect(\"" + strURLParams.Replace(Constants.ALTenantName, this.TenantName) + "\");");
+
+            }
+            FieldInfo.Add(new Field(fName, "MULTISELECT", MSIndex, strListXML));
+            AddValidationInfo(XpNav_Field, MSIndex);
+            if (SectionIndex == -1)
+            {
+                ItemContainer.Controls.Add(new LiteralControl(sb.ToString()));
+                if (strDisableCtrl != "YES")
+                {
+                    ItemContainer.Controls.Add(objHiddenButton);
+                }
+            }
+            else
+            {
+                Sections[SectionIndex].ItemContainer.Controls.Add(new LiteralControl(sb.ToString()));
+                if (strDisableCtrl != "YES")
+                {
+                    Sections[SectionIndex].ItemContainer.Controls.Add(objHiddenButton);
+                }
+            }
+            sb.Remove(0, sb.Length);
+            sb.Append("</td></tr></table>");
+            if (SectionIndex == -1)
+            {
+                ItemContainer.Controls.Add(new LiteralControl(sb.ToString()));
+            }
+            else
+            {
+                Sections[SectionIndex].ItemContainer.Controls.Add(new LiteralControl(sb.ToString()));
+            }
+            sb.Remove(0, sb.Length);
+            if ((SetFocus) && (strDisableCtrl != "YES"))
+            {
+                SetFocus = false;
+                SetFocusUIType = "MULTISELECT";
+                SetFocusIndex = MSIndex;
+            }
+            MSIndex++;
         }
        
     }

@@ -34,10 +34,10 @@ namespace Welbeza.Tests
         {
             string str_Elements = "";
             foreach (KeyValuePair<string, string> objValue in dctValues)
-                str_Elements += "'" + objValue.Key + "':{value:'" + objValue.Value + "',className:'',focus:function(){}},";
+                str_Elements += "'" + objValue.Key + "':{id:'" + objValue.Key + "',value:'" + objValue.Value + "',className:'',focus:function(){},getElementsByTagName:function(){return [];}},";
             string str_File = Path.GetTempFileName();
             File.WriteAllText(str_File, "var Elements={" + str_Elements + "};var Alerts=[];" +
-                "var document={getElementById:function(i){return Elements[i]||null;},querySelector:function(){return null;}};" +
+                "var document={getElementById:function(i){return Elements[i]||null;},querySelector:function(s){var k=/'(.*)'/.exec(s)[1];for(var i in Elements)if(i.slice(-k.length)==k)return Elements[i];return null;}};" +
                 "function alert(t){Alerts.push(t);}\n" +
                 File.ReadAllText(Path.Combine(WebHost.RepoRoot, "web/DemoTenant/Common/JS/Localization.js")) + "\n" +
                 File.ReadAllText(Path.Combine(WebHost.RepoRoot, "web/DemoTenant/Common/JS/CustomControls_Common.js")) + "\n" +
@@ -64,12 +64,15 @@ namespace Welbeza.Tests
                 "(Short name of the campaign)", "Total spend in the chosen currency.", "<span class=\"SectionHeadingTitle\">MORE</span>", "value=\"Agreed with sales\"" })
                 Assert.Contains(str_Part, str_Edit);
             Assert.DoesNotContain("Web channel", str_Edit);
+            Assert.Equal(File.ReadAllText(Path.Combine(WebHost.RepoRoot, "web/DemoTenant/Common/JS/CustomControls_Common.js")), m_Host.Get("DemoTenant/Common/JS/CustomControls_Common.js"));
             Assert.DoesNotContain("C-42", str_Edit);
 
             string str_ReadOnly = m_Host.Get("FormExample.aspx?mode=READONLY&SessionID=1&UserID=1&TenantName=DemoTenant&Language=en-US");
             foreach (string str_Part in new[] { ">View history</a>", "MoreChanges.gif", "<span class=\"Text\">Agreed with sales</span>", "<span class=\"Text\">High</span>", "<span class=\"Text\">North, East</span>", "<span class=\"Text\">USD 5,000.00</span>",
                 "<span class=\"Text\">04/01/2027&nbsp;to&nbsp;04/30/2027</span>", "title=\"http://127.0.0.1/campaign\" target='_blank'>Campaign site</a>" })
                 Assert.Contains(str_Part, str_ReadOnly);
+            Assert.Contains("<span class=\"Text\">Spring, Launch</span>", str_ReadOnly);
+            Assert.Contains("<span class=\"Text\">Ann Lee</span>", str_ReadOnly);
             Assert.DoesNotContain("type=\"text\"", str_ReadOnly);
             Assert.DoesNotContain("function ValidateForm_DemoForm", str_ReadOnly);
         }
@@ -87,6 +90,24 @@ namespace Welbeza.Tests
                 "<Item Selected=\"No\"><DisplayValue>North</DisplayValue>", "<Field Name=\"StartDate\" Day=\"20\" Month=\"04\" Year=\"2027\"><Value>20 April 2027</Value>",
                 "<Value>EUR$AL$7000.25</Value>", "<DisplayValue>Bob Roe</DisplayValue>", "<Field Name=\"Code\" FieldVisible=\"FALSE\"><Value>C-42</Value>" })
                 Assert.Contains(str_Part, str_Xml);
+        }
+
+        [Fact]
+        public void C2_MultiSelectListControlAndTimeArePostedBack()
+        {
+            string str_Page = m_Host.Get("FormExample.aspx");
+            Assert.Contains("id=\"DemoForm_Form_MS_Hidden_DemoForm_Tags\" value=\"1:Spring$AL$2:Launch\"", str_Page);
+            // Two values added, as the selection page writes them.
+            File.WriteAllText(Welbeza.ALCommon.GetDownloadFilePath("DemoTenant", "1") + "DemoForm_DemoForm_Tags_SelectedValues.xml",
+                "<ValueList><Value Data=\"3\" ID=\"3\" Text=\"Summer\"/><Value Data=\"4\" ID=\"4\" Text=\"Web\"/></ValueList>");
+            string str_Xml = InputXML(m_Host.PostBack("FormExample.aspx", str_Page, new Dictionary<string, string> {
+                { "__EVENTTARGET", "DemoForm$DemoForm_Section_2$DemoForm_LCMP_DemoForm_Contacts" }, { "__EVENTARGUMENT", "DELETE:0" },
+                { Section1 + "DDL_DemoForm_Priority", "H" }, { Section1 + "TP_DemoForm_MeetingTime", "15:30:00" } }));
+            Assert.Contains("<Field Name=\"MeetingTime\"><DisplayValue>", str_Xml);
+            Assert.Contains("<Value>15:30:00</Value>", str_Xml);
+            Assert.DoesNotContain("09:30:00", str_Xml);
+            Assert.Contains("Text=\"Summer\"/><Value Data=\"4\"", File.ReadAllText(Regex.Match(str_Xml, "Name=\"Tags\" SelectedValueListXML=\"([^\"]*)\"").Groups[1].Value));
+            Assert.Contains("<CONTACT Operation=\"DELETE\"><CONTACTID>31</CONTACTID>", File.ReadAllText(Regex.Match(str_Xml, "Name=\"Contacts\" Source=\"([^\"]*)\"").Groups[1].Value));
         }
 
         [Fact]
@@ -125,7 +146,8 @@ namespace Welbeza.Tests
             string str_Id = "DemoForm_DemoForm_Section_1_DemoForm_";
             Dictionary<string, string> dctValid = new Dictionary<string, string> {
                 { "IsButtonSubmitClick_DemoForm", "NO" }, { "ShowAlert_DemoForm", "YES" }, { str_Id + "EB_DemoForm_Title", "T" },
-                { str_Id + "DDL_DemoForm_Priority", "H" }, { str_Id + "EB_DemoForm_Email", "a@b.org" }, { str_Id + "EB_DemoForm_Quantity", "100" } };
+                { str_Id + "DDL_DemoForm_Priority", "H" }, { str_Id + "EB_DemoForm_Email", "a@b.org" }, { str_Id + "EB_DemoForm_Quantity", "100" },
+                { "DemoForm_Form_MS_Hidden_DemoForm_Tags", "1:Spring" } };
             Assert.Equal("true []", RunScript(str_Script, dctValid, "ValidateForm_DemoForm(), JSON.stringify(Alerts)"));
             foreach (string[] arrCase in new[] { new[] { "EB_DemoForm_Title", "  " }, new[] { "DDL_DemoForm_Priority", "" },
                 new[] { "EB_DemoForm_Email", "a@b" }, new[] { "EB_DemoForm_Quantity", "101" }, new[] { "EB_DemoForm_Quantity", "1x" }, new[] { "TA_DemoForm_Description", new string('x', 201) } })
@@ -135,6 +157,11 @@ namespace Welbeza.Tests
                 Assert.Equal("false [\"Alert_Frm_ValidationMsg\"] YES " + str_Id + arrCase[0], RunScript(str_Script, dctCase, "ValidateForm_DemoForm(), JSON.stringify(Alerts), " +
                     "Elements['IsButtonSubmitClick_DemoForm'].value, Object.keys(Elements).filter(function(k){return Elements[k].className.indexOf('ValidationError')>=0;}).join(',')"));
             }
+            // An empty mandatory check box list (found by its server id) and MULTISELECT fail, and the first gets the focus.
+            Dictionary<string, string> dctEmpty = new Dictionary<string, string>(dctValid) { { str_Id + "CB_DemoForm_Regions", "" } };
+            dctEmpty["DemoForm_Form_MS_Hidden_DemoForm_Tags"] = "";
+            Assert.Equal("false [\"Alert_Frm_ValidationMsg\"] DemoForm_Form_MS_Hidden_DemoForm_Tags," + str_Id + "CB_DemoForm_Regions", RunScript(str_Script, dctEmpty,
+                "ValidateForm_DemoForm(), JSON.stringify(Alerts), Object.keys(Elements).filter(function(k){return Elements[k].className.indexOf('ValidationError')>=0;}).join(',')"));
         }
 
         [Fact]

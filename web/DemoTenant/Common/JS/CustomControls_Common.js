@@ -18,10 +18,11 @@ function AL_Value(ControlID) {
 }
 
 function AL_Failed(ControlID) {
-    if (GlobalVariableControlIDFormValidation == null || GlobalVariableControlIDFormValidation == '') {
-        GlobalVariableControlIDFormValidation = ControlID;
-    }
     var Element = AL_Element(ControlID);
+    if (GlobalVariableControlIDFormValidation == null || GlobalVariableControlIDFormValidation == '') {
+        // The element's client id: a list found by its server id must be found again by getElementById.
+        GlobalVariableControlIDFormValidation = Element != null ? Element.id : ControlID;
+    }
     if (Element != null && Element.className.indexOf('ValidationError') < 0) {
         Element.className += ' ValidationError';
     }
