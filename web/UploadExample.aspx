@@ -5,6 +5,28 @@
     {
         UploadSingle.OnUploadComplete += Single_UploadComplete;
         UploadMultiple.OnUploadComplete_Multiple += Multiple_UploadComplete;
+        foreach (AlraZo objUpload in new AlraZo[] { UploadSingle, UploadMultiple })
+        {
+            objUpload.OnRemoveAll += Upload_RemoveAll;
+            objUpload.OnUpdateDesc += Upload_UpdateDesc;
+        }
+    }
+
+    // Remove all: the files uploaded in this session are dropped; the control answers with its empty list.
+    void Upload_RemoveAll(object sender, string e)
+    {
+        AlraZo objUpload = (AlraZo)sender;
+        string str_Folder = Welbeza.Solutions.ALSolutionCommon.GetUploadFilePath(objUpload.TenantName, objUpload.SessionID);
+        if (System.IO.Directory.Exists(str_Folder)) System.IO.Directory.Delete(str_Folder, true);
+    }
+
+    // The descriptions kept go back to the client script as "number:description;".
+    void Upload_UpdateDesc(object sender, System.Collections.Generic.List<FileDescription> lstDesc)
+    {
+        foreach (FileDescription objDesc in lstDesc)
+        {
+            ((AlraZo)sender).CallbackArgs += objDesc.FileNumber + ":" + objDesc.FileDesc + ";";
+        }
     }
 
     // The saved names go back to the client script as the callback result.

@@ -162,4 +162,26 @@ namespace Welbeza.Tests
             }
         }
     }
+
+    /// <summary>003 AlraZo (C4) on web/UploadExample.aspx through the web host: the page's client callbacks.</summary>
+    [Collection("web")]
+    public class UploadPageTests
+    {
+        private readonly WebHost m_Host;
+        public UploadPageTests(WebHost objHost) { m_Host = objHost; }
+
+        [Fact]
+        public void C4_ExamplePageAnswersRemoveAllAndDescriptions()
+        {
+            string str_Page = m_Host.Get("UploadExample.aspx");
+            string str_Folder = ALSolutionCommon.GetUploadFilePath("DemoTenant", "DemoSession");
+            Directory.CreateDirectory(str_Folder);
+            File.WriteAllText(Path.Combine(str_Folder, "a.txt"), "x");
+            Assert.Equal("0|<span class='Text'>No files selected</span>", m_Host.PostBack("UploadExample.aspx", str_Page,
+                new Dictionary<string, string> { { "__CALLBACKID", "UploadMultiple" }, { "__CALLBACKPARAM", "REMOVEALL" } }));
+            Assert.False(Directory.Exists(str_Folder));
+            Assert.Equal("0|1:first;2:second;", m_Host.PostBack("UploadExample.aspx", str_Page,
+                new Dictionary<string, string> { { "__CALLBACKID", "UploadMultiple" }, { "__CALLBACKPARAM", "$UPDATEDESC$$DESCSEP$1$AL$first$DESCSEP$2$AL$second" } }));
+        }
+    }
 }
