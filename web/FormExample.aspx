@@ -5,7 +5,7 @@
     // (configuration MarketingWorkbench/Configuration/XML/FormBuilder/DemoForm_FormConfiguration.xml,
     // data Forms/DemoForm_Input.xml, or Forms/DemoForm_Filters.xml with ?input=DemoForm_Filters) in
     // ?mode=EDIT (default) or ?mode=READONLY. After a post back the page shows the form's InputXML
-    // with the edited values folded in, and the filters visited.
+    // with the edited values folded in, the filters visited and the list field's pending operations.
     protected void Page_Load(object sender, EventArgs e)
     {
         if (!IsPostBack)
@@ -30,6 +30,7 @@
         if (IsPostBack)
         {
             lblInputXML.Text = Server.HtmlEncode(DemoForm.InputXML);
+            lblList.Text = Server.HtmlEncode(DemoForm.GetValues("Contacts") + " deleted: " + DemoForm.GetDeletedValuesOfList("Contacts"));
             System.Collections.Generic.List<Welbeza.CustomControls.FilterInfo> lstFilters;
             DemoForm.GetFilterValues(false, out lstFilters);
             lblFilters.Text = "";
@@ -46,5 +47,6 @@
       OnFormSpecialTypeClick="DemoForm_SpecialTypeClick" />
   <p><asp:Label ID="lblEvent" runat="server" /></p>
   <p>Visited filters: <asp:Label ID="lblFilters" runat="server" /></p>
+  <p>Contacts: <asp:Label ID="lblList" runat="server" /></p>
   <pre id="InputXMLOut"><asp:Label ID="lblInputXML" runat="server" /></pre>
 </form></body></html>

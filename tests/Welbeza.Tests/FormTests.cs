@@ -100,9 +100,11 @@ namespace Welbeza.Tests
             // Two values added, as the selection page writes them.
             File.WriteAllText(Welbeza.ALCommon.GetDownloadFilePath("DemoTenant", "1") + "DemoForm_DemoForm_Tags_SelectedValues.xml",
                 "<ValueList><Value Data=\"3\" ID=\"3\" Text=\"Summer\"/><Value Data=\"4\" ID=\"4\" Text=\"Web\"/></ValueList>");
-            string str_Xml = InputXML(m_Host.PostBack("FormExample.aspx", str_Page, new Dictionary<string, string> {
+            str_Page = m_Host.PostBack("FormExample.aspx", str_Page, new Dictionary<string, string> {
                 { "__EVENTTARGET", "DemoForm$DemoForm_Section_2$DemoForm_LCMP_DemoForm_Contacts" }, { "__EVENTARGUMENT", "DELETE:0" },
-                { Section1 + "DDL_DemoForm_Priority", "H" }, { Section1 + "TP_DemoForm_MeetingTime", "15:30:00" } }));
+                { Section1 + "DDL_DemoForm_Priority", "H" }, { Section1 + "TP_DemoForm_MeetingTime", "15:30:00" } });
+            Assert.Contains("Contacts: <span id=\"lblList\">&lt;CONTACT Operation=&quot;DELETE&quot;&gt;&lt;CONTACTID&gt;31&lt;/CONTACTID&gt;&lt;NAME&gt;Bea Cole&lt;/NAME&gt;&lt;/CONTACT&gt; deleted: 31</span>", str_Page);
+            string str_Xml = InputXML(str_Page);
             Assert.Contains("<Field Name=\"MeetingTime\"><DisplayValue>", str_Xml);
             Assert.Contains("<Value>15:30:00</Value>", str_Xml);
             Assert.DoesNotContain("09:30:00", str_Xml);
