@@ -17,6 +17,9 @@
         Access.SolutionPage = Request.QueryString["solutionpage"];
         Access.DisplayLanguageList = true;
         Access.UseCookiesData = Request.QueryString["remember"] == "Y";
+        // The host page's part of remember-me: the widget signs in from the cookie's session.
+        HttpCookie objRemembered = Request.Cookies["WELBEZA_REMEMBER_ME_" + Access.TenantName];
+        if (Access.UseCookiesData && objRemembered != null) Access.SessionID = objRemembered.Value;
         Access.SignIn_Click_Handler += Access_SignIn;
         Access.Save_Click_Handler += Access_Save;
     }

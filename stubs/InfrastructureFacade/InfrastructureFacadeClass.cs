@@ -149,7 +149,7 @@ namespace Welbeza.Solutions.Facade.InfrastructureFacade
             return null;
         }
 
-        /// <summary>Opens a session for the user named (or, with no name, the user of this facade's session) under a system connection.</summary>
+        /// <summary>Opens a session for the user named (or, with no name, the user of this facade's session, ended or not) under a system connection.</summary>
         public string ImpersonateUser(string UserName, string TenantName, string TenantSetting, string IPAddress, string Mode, string CallerIdentity, ref ulong SessionID, ref string UserXMLOut)
         {
             string str_System = TenantSetting == null ? "" : ALCommon.GetInnerValue(ref TenantSetting, "<SYSTEMSESSIONID>", "</SYSTEMSESSIONID>");
@@ -159,8 +159,8 @@ namespace Welbeza.Solutions.Facade.InfrastructureFacade
             XmlElement xmlUser = null;
             if (!string.IsNullOrEmpty(UserName))
                 xmlUser = FindUser(UserName);
-            else if (ActiveSession(m_SessionID) != null)
-                xmlUser = Store.GetEntity("USER", Field(ActiveSession(m_SessionID), "USERID"));
+            else if (!string.IsNullOrEmpty(m_SessionID) && Store.GetEntity("SESSION", m_SessionID) != null)
+                xmlUser = Store.GetEntity("USER", Field(Store.GetEntity("SESSION", m_SessionID), "USERID"));
             else if (!string.IsNullOrEmpty(m_UserID))
                 xmlUser = Store.GetEntity("USER", m_UserID);
             if (xmlUser == null)
@@ -208,13 +208,15 @@ namespace Welbeza.Solutions.Facade.InfrastructureFacade
             return Store.UpdateEntity(xmlUser);
         }
 
-        /// <summary>Whether the password of this session's user is older than the policy allows; UserXML gets the user.</summary>
+        /// <summary>Whether the password of the user of the UserXML handed (with none, of this session's user) is older
+        /// than the policy allows; UserXML gets the user.</summary>
         public string IsUserPasswordExpired(ref string UserXMLOut, ref bool IsExpired)
         {
             XmlElement xmlSession = ActiveSession(m_SessionID);
-            if (xmlSession == null)
+            if (string.IsNullOrEmpty(UserXMLOut) && xmlSession == null)
                 return Error("INVALID_SESSION", "Session " + m_SessionID + " is not active.");
-            XmlElement xmlUser = Store.GetEntity("USER", Field(xmlSession, "USERID"));
+            XmlElement xmlUser = Store.GetEntity("USER", string.IsNullOrEmpty(UserXMLOut) ? Field(xmlSession, "USERID")
+                : ALCommon.GetInnerValue(ref UserXMLOut, "<USERID>", "</USERID>"));
             if (xmlUser == null)
                 return Error("USER_NOT_FOUND", "The session's user does not exist.");
             UserXMLOut = UserXML(xmlUser);

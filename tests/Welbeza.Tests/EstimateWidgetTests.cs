@@ -34,13 +34,14 @@ namespace Welbeza.Tests
         [Fact]
         public void E2_E3_ViewEventIsReRaisedByTheWidgetAndTheViewRefreshes()
         {
-            foreach (string[] arrCase in new[] { new[] { "LISTVIEW", "ESTIMATELIST_SELECT" }, new[] { "EDITVIEW", "ESTIMATE_SAVE" }, new[] { "JOBLISTVIEW", "ESTIMATEJOB_APPROVE" } })
+            foreach (string[] arrCase in new[] { new[] { "listview", "ESTIMATELIST_SELECT" }, new[] { "EditView", "ESTIMATE_SAVE" }, new[] { "JOBLISTVIEW", "ESTIMATEJOB_APPROVE" } })
             {
                 string str_Path = "EstimateExample.aspx?screen=" + arrCase[0];
                 string str_Page = m_Host.Get(str_Path);
                 string str_After = m_Host.PostBack(str_Path, str_Page, new Dictionary<string, string> { { Button(str_Page), "x" } });
                 Assert.Contains("Event " + arrCase[1] + " from EstimateWidget", str_After);
                 Assert.Contains("Refreshed=1", str_After);
+                Assert.Contains("JS files: 0", str_After);
             }
             Assert.Contains("<h1><span id=\"lblTitle\">Estimate 7</span></h1>", m_Host.Get("EstimateExample.aspx?screen=EDITVIEW&estimate=7"));
             Assert.Contains("Form control: Estimate_SP_EstimateWidget_pnlForm", m_Host.Get("EstimateExample.aspx?screen=EDITVIEW"));

@@ -29,13 +29,27 @@ namespace Welbeza.Tests
             return m_Host.PostBack(Page, str_Page, dctFields);
         }
 
+        private static string SessionIDOf(string str_Page)
+        {
+            return System.Text.RegularExpressions.Regex.Match(str_Page, "Signed in: SessionID=([0-9]+)").Groups[1].Value;
+        }
+
+        /// <summary>A new visit holding only the remember-me cookie of the session, signing in.</summary>
+        private string NewVisit(string str_SessionID)
+        {
+            m_Host.Cookie = "WELBEZA_REMEMBER_ME_DemoTenant=" + str_SessionID;
+            try { return m_Host.PostBack(Page + "?remember=Y", m_Host.Get(Page + "?remember=Y"), new Dictionary<string, string> { { "Access$LoginUC$btnSignIn", "Sign in" } }); }
+            finally { m_Host.Cookie = null; }
+        }
+
         [Fact]
         public void W1_W4_SignInWritesTheUserDataAndTheSessionValidates()
         {
             string str_Page = SignIn("", "jsmith", "Secret#1");
             Assert.Matches("Signed in: SessionID=[1-9][0-9]* UserID=4101", str_Page);
             Assert.Contains("<LOGINNAME>jsmith</LOGINNAME>", File.ReadAllText(Path.Combine(WebHost.RepoRoot, "install/DemoTenant/Data/4101/4101.xml")));
-            Assert.Contains("&lt;CODE&gt;en-US&lt;/CODE&gt;", str_Page);
+            Assert.Contains("<option selected=\"selected\" value=\"en-US\">English</option>", str_Page);
+            Assert.Contains("<option value=\"de-DE\">German</option>", str_Page);
             Assert.Contains("Session valid: True", Press(str_Page, "btnValidate"));
         }
 
@@ -65,18 +79,11 @@ namespace Welbeza.Tests
         [Fact]
         public void W1_RememberedSessionSignInChecksPasswordExpiry()
         {
-            string str_Page = SignIn("?remember=Y", "pold", "Secret#7");
-            string str_SessionID = System.Text.RegularExpressions.Regex.Match(str_Page, "SessionID=([0-9]+)").Groups[1].Value;
-            Assert.NotEqual("", str_SessionID);
-            try
-            {
-                m_Host.Cookie = "WELBEZA_REMEMBER_ME_DemoTenant=" + str_SessionID;
-                Assert.Contains("The password has expired.", m_Host.PostBack(Page + "?remember=Y", str_Page, new Dictionary<string, string> { { "Access$LoginUC$btnSignIn", "Sign in" } }));
-            }
-            finally
-            {
-                m_Host.Cookie = null;
-            }
+            string str_SessionID = SessionIDOf(SignIn("?remember=Y", "pold", "Secret#7"));
+            Assert.Contains("Signed in", Press(SignIn("", "pold", "Secret#7"), "Access$LoginUC$btnTerminate", "Access$LoginUC$txtPassword", "Secret#7"));
+            string str_Expired = NewVisit(str_SessionID);
+            Assert.Contains("The password has expired.", str_Expired);
+            Assert.DoesNotContain("btnTerminate", str_Expired);
         }
 
         [Fact]
@@ -90,12 +97,18 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void W3_SecondSignInIsRefusedUntilTheActiveSessionIsTerminated()
+        public void W1_W3_RememberedUserSignsInOnANewVisitAlsoAfterItsSessionWasTerminated()
         {
-            Assert.Contains("Signed in", SignIn("", "kdoe", "Secret#3"));
+            string str_SessionID = SessionIDOf(SignIn("?remember=Y", "kdoe", "Secret#3"));
+            Assert.Contains("Signed in: SessionID=" + str_SessionID + " UserID=4103", NewVisit(str_SessionID));
             string str_Refused = SignIn("", "kdoe", "Secret#3");
             Assert.Contains("already has an active session", str_Refused);
-            Assert.Matches("Signed in: SessionID=[0-9]+ UserID=4103", Press(str_Refused, "Access$LoginUC$btnTerminate"));
+            string str_Retried = Press(str_Refused, "Access$LoginUC$btnTerminate", "Access$LoginUC$txtPassword", "Secret#3");
+            Assert.Matches("Signed in: SessionID=[0-9]+ UserID=4103", str_Retried);
+            string str_Later = Press(str_Retried, "btnValidate");
+            Assert.DoesNotContain("btnTerminate", str_Later);
+            Assert.DoesNotContain("Secret#3", str_Refused + str_Retried + str_Later);
+            Assert.Matches("Signed in: SessionID=[0-9]+ UserID=4103", NewVisit(str_SessionID));
         }
     }
 }

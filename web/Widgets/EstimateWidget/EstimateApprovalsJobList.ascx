@@ -12,6 +12,7 @@
     public string BackURLForErrorPage { get; set; }
     public Control EstimateJobSearchControl { get { return pnlSearch; } }
     public string PredefineWidgetControlID { get { return pnlSearch.ClientID; } }
+    public string[] JSFilePath { get { return new string[0]; } }
     public int Refreshed { get; private set; }
     public void RefreshApprovalsJobList() { Refreshed++; }
     protected void Approve_Click(object sender, EventArgs e)

@@ -25,6 +25,7 @@
     public Control CopyWorkItemPopup { get { return pnlCopy; } }
     public Control EstimateCoordinatorControl { get { return pnlCoordinator; } }
     public Control EstimateReviewListControl { get { return pnlReview; } }
+    public string[] JSFilePath { get { return new string[0]; } }
     public int Refreshed { get; private set; }
     public void RefreshWorkItemGrid() { Refreshed++; }
     public string GetEstimateTitle() { return "Estimate " + EstimateID; }

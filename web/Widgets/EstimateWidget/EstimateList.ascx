@@ -15,6 +15,7 @@
     public string AdditionalURLParams { get; set; }
     public string BackURLForErrorPage { get; set; }
     public Control WorkItemListGridControl { get { return gvEstimates; } }
+    public string[] JSFilePath { get { return new string[0]; } }
     public int Refreshed { get; private set; }
     public void RefreshEstimateList() { Refreshed++; }
     public string GetEstimateTitle() { return "Estimate list"; }

@@ -1,5 +1,6 @@
 <%@ Control Language="C#" ClassName="ALUC_SolutionAccessControl" %>
 <%@ Import Namespace="Welbeza.Widgets.Base" %>
+<%@ Import Namespace="System.Xml" %>
 <script runat="server">
     // The view of JALSATOR_SolutionAccessControl: sign in, change password and terminate an active session.
     public event EventHandler SignInClick;
@@ -63,10 +64,19 @@
         btnSignIn.Text = SignInButtonText ?? "Sign in";
         lblError.Text = Server.HtmlEncode(ErrorString ?? "");
         lblPasswordError.Text = Server.HtmlEncode(ChangePasswordError ?? "");
-        pnlTerminate.Visible = ActiveSessionToTerminate != 0 && !ActiveSessionTerminated;
-        // The sign-in is retried with the same credentials once the active session is terminated.
-        if (pnlTerminate.Visible) txtPassword.Attributes["value"] = txtPassword.Text;
-        lblLanguages.Text = DisplayLanguageList ? Server.HtmlEncode(LanguageListXml ?? "") : "";
+        // The terminate panel is offered only with the error that named an active session: cleared once it is
+        // terminated, the sign-in succeeded (no error) or the password has expired. The password is typed again.
+        if (ActiveSessionTerminated || ErrorXML == null || ErrorXML.Contains("PASSWORD_EXPIRED")) ActiveSessionToTerminate = 0;
+        pnlTerminate.Visible = ActiveSessionToTerminate != 0;
+        ddlLanguage.Visible = DisplayLanguageList;
+        if (DisplayLanguageList && ddlLanguage.Items.Count == 0 && !string.IsNullOrEmpty(LanguageListXml))
+        {
+            XmlDocument xmlLanguages = new XmlDocument();
+            xmlLanguages.LoadXml(LanguageListXml);
+            foreach (XmlNode xmlLanguage in xmlLanguages.SelectNodes("LANGUAGELIST/LANGUAGE"))
+                ddlLanguage.Items.Add(new ListItem(xmlLanguage["NAME"].InnerText, xmlLanguage["CODE"].InnerText));
+            if (ddlLanguage.Items.FindByValue(Language ?? "") != null) ddlLanguage.SelectedValue = Language;
+        }
     }
 </script>
 <div class="SolutionAccessControl">
@@ -75,9 +85,9 @@
   <asp:Label ID="lblPassword" runat="server" AssociatedControlID="txtPassword" /> <asp:TextBox ID="txtPassword" runat="server" TextMode="Password" />
   <asp:CheckBox ID="chkRememberMe" runat="server" Text="Remember me" />
   <asp:Button ID="btnSignIn" runat="server" OnClick="SignIn_Click" />
-  <span class="Languages"><asp:Label ID="lblLanguages" runat="server" /></span>
+  <span class="Languages"><asp:DropDownList ID="ddlLanguage" runat="server" /></span>
   <span class="Error"><asp:Label ID="lblError" runat="server" /></span>
-  <asp:Panel ID="pnlTerminate" runat="server"><asp:Button ID="btnTerminate" runat="server" Text="Terminate the active session and sign in" OnClick="Terminate_Click" /></asp:Panel>
+  <asp:Panel ID="pnlTerminate" runat="server"><asp:Button ID="btnTerminate" runat="server" Text="Terminate the active session and sign in (type the password again)" OnClick="Terminate_Click" /></asp:Panel>
   <fieldset><legend>Change password</legend>
     <asp:TextBox ID="txtOldPassword" runat="server" TextMode="Password" />
     <asp:TextBox ID="txtNewPassword" runat="server" TextMode="Password" />
