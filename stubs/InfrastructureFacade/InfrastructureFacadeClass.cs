@@ -218,7 +218,7 @@ namespace Welbeza.Solutions.Facade.InfrastructureFacade
             XmlElement xmlUser = Store.GetEntity("USER", string.IsNullOrEmpty(UserXMLOut) ? Field(xmlSession, "USERID")
                 : ALCommon.GetInnerValue(ref UserXMLOut, "<USERID>", "</USERID>"));
             if (xmlUser == null)
-                return Error("USER_NOT_FOUND", "The session's user does not exist.");
+                return Error("USER_NOT_FOUND", "The user does not exist.");
             UserXMLOut = UserXML(xmlUser);
             int nDays = 0;
             DateTime dtChanged;
