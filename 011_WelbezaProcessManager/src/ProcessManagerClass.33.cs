@@ -49,8 +49,6 @@ namespace Welbeza.ProcessManager
              * CREATE OPERATION QUEUE
              ******************************************************************************/
 
-            olOperationQueue = new OperationQueue(false);
-
             strXml = new StringBuilder(400);
             strXml.Append("<TYPEINFOCOLLECTION>");
 
@@ -61,6 +59,7 @@ namespace Welbeza.ProcessManager
                 foreach (string sEntityName in EntityTypeXML.Split(','))
                 {
                     sEntityTypeName = sEntityName;
+                    olOperationQueue = new OperationQueue(false);
 
                     /******************************************************************************
                      * CREATE THE OPERATION AND ADD PARAMETERS
@@ -111,6 +110,7 @@ namespace Welbeza.ProcessManager
                 foreach (string sFacetName in FacetTypeXML.Split(','))
                 {
                     sFacetTypeName = sFacetName;
+                    olOperationQueue = new OperationQueue(false);
 
                     /******************************************************************************
                      * CREATE THE OPERATION AND ADD PARAMETERS

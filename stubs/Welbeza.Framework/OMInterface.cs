@@ -29,9 +29,20 @@ namespace Welbeza.Framework
         #endregion
 
         #region Methods
-        /// <summary>Applies an operation queue; the new IDs are written back into the queue XML. Null on success.</summary>
+        /// <summary>
+        /// Applies an operation queue; the new IDs are written back into the queue XML. Null on success.
+        /// A date is stored whole, as the engine keeps it: a DAY/MONTH/YEAR date gets HOUR, MINUTE and SECOND 0.
+        /// </summary>
         public string Execute(ref string OperationQueueXml)
         {
+            XmlDocument objQueue = new XmlDocument();
+            try { objQueue.LoadXml(OperationQueueXml); }
+            catch (XmlException) { return EntityStore.ForTenant(m_TenantName).Execute(ref OperationQueueXml); }
+            foreach (XmlElement objDate in objQueue.SelectNodes("//PARAM//*[DAY and MONTH and YEAR and not(HOUR)]"))
+            {
+                objDate.InnerXml += "<HOUR>0</HOUR><MINUTE>0</MINUTE><SECOND>0</SECOND>";
+            }
+            OperationQueueXml = objQueue.OuterXml;
             return EntityStore.ForTenant(m_TenantName).Execute(ref OperationQueueXml);
         }
 
@@ -42,39 +53,55 @@ namespace Welbeza.Framework
         }
 
         /// <summary>
-        /// Type data of the one operation in the queue, computed from the store:
+        /// Type data of every operation in the queue, one after the other, computed from the store:
         /// ENTITYTYPE/FACETTYPE READBYNAME or READBYID (PARAM ENTITYTYPENAME/FACETTYPENAME/...ID; a
         /// type's ID is its name) answer TYPE with TYPEID, TYPENAME and FIELDCOLLECTION/FIELD
         /// (FIELDNAME, ISPRIMARYKEY): the key field &lt;TYPE&gt;ID and the fields the stored entities
         /// of that type carry. RELATION READRELATIONSHIPBYNAME answers RELATIONSHIPTYPE
         /// (RELATIONSHIPTYPEID, RELATIONSHIPNAME, CONTAINERTYPE, CONTAINERTYPEID, CONTAINSTYPE,
         /// CONTAINSTYPEID) from the stored RELATIONSHIPTYPE entity of that name, else from a stored
-        /// link of it. Null on success; error XML when the queue names no operation or the
-        /// relationship is unknown.
+        /// link of it. Null on success; error XML when the queue names no operation, or a type (no
+        /// stored entity of it, no stored RELATIONSHIPTYPE naming it) or relationship is unknown.
         /// </summary>
         public string GetTypeData(string OperationQueueXml, ref string TypeDataXml)
         {
             XmlDocument objQueue = new XmlDocument();
             objQueue.LoadXml(OperationQueueXml);
-            XmlNode objOperation = objQueue.SelectSingleNode("INPUTXML/OPERATION");
-            if (objOperation == null)
+            XmlNodeList objOperations = objQueue.SelectNodes("INPUTXML/OPERATION");
+            if (objOperations.Count == 0)
             {
                 return EntityStore.ErrorXML("INVALID_OPERATIONQUEUE", "The operation queue holds no operation.");
             }
             EntityStore objStore = EntityStore.ForTenant(m_TenantName);
-            string str_Object = objOperation.SelectSingleNode("OBJECTNAME").InnerText.ToUpper();
-            XmlNode objParam = objOperation.SelectSingleNode("PARAM");
-            string str_Value = objParam == null ? "" : objParam.InnerText.Trim();
-
-            if (str_Object == "RELATION")
+            StringBuilder sb_Types = new StringBuilder(256);
+            foreach (XmlNode objOperation in objOperations)
             {
-                return GetRelationData(objStore, str_Value, ref TypeDataXml);
+                XmlNode objParam = objOperation.SelectSingleNode("PARAM");
+                string str_Value = objParam == null ? "" : objParam.InnerText.Trim(), str_Data = null;
+                string str_Error = objOperation.SelectSingleNode("OBJECTNAME").InnerText.ToUpper() == "RELATION"
+                    ? GetRelationData(objStore, str_Value, ref str_Data) : GetTypeFields(objStore, str_Value, ref str_Data);
+                if (str_Error != null)
+                {
+                    return str_Error;
+                }
+                sb_Types.Append(str_Data);
             }
+            TypeDataXml = sb_Types.ToString();
+            return null;
+        }
 
+        private string GetTypeFields(EntityStore objStore, string str_Value, ref string TypeDataXml)
+        {
             string str_Key = str_Value + "ID";
             List<string> lst_Fields = new List<string>();
             lst_Fields.Add(str_Key);
-            foreach (XmlElement objEntity in objStore.GetEntities(str_Value))
+            List<XmlElement> lst_Entities = objStore.GetEntities(str_Value);
+            if (lst_Entities.Count == 0 && !objStore.GetEntities("RELATIONSHIPTYPE").Exists(objType =>
+                objType["CONTAINERTYPEID"] != null && objType["CONTAINERTYPEID"].InnerText == str_Value || objType["CONTAINSTYPEID"] != null && objType["CONTAINSTYPEID"].InnerText == str_Value))
+            {
+                return EntityStore.ErrorXML("TYPE_NOT_FOUND", "No type named " + str_Value + ".");
+            }
+            foreach (XmlElement objEntity in lst_Entities)
             {
                 foreach (XmlNode objField in objEntity.ChildNodes)
                 {
