@@ -25,3 +25,4 @@ Console.WriteLine("activate: " + (pm.ChangeProcessState(id, "Active", false, fal
 foreach (var name in new[] { "Draft", "Approve" }) {
   string act = read().SelectSingleNode("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY[ACTIVITYNAME='" + name + "']/ACTIVITYID").InnerText;
   Console.WriteLine("complete " + name + ": " + (pm.ChangeActivityState(Convert.ToUInt64(act), "Completed", false, false) ?? "ok")); pump(); show(); }
+Environment.Exit(0); // the RabbitMQ connection of the queue keeps csharp running otherwise

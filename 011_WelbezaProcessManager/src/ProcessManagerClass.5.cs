@@ -15,7 +15,6 @@ public partial class ProcessManagerClass: WelbezaBase
 
     private void ReplaceActivityIds(ref CreateActivityOnThread TestActivityObj)
 		{
-			string tempXMLString = null;
 			XmlNode processTransitionNode = null;
 			XmlDocument tempDocument;
 
@@ -26,13 +25,13 @@ public partial class ProcessManagerClass: WelbezaBase
 				processTransitionNode = (XmlNode)TestActivityObj.XPDLTransitionDocument.SelectSingleNode("PROCESS_TRANSITION");
 				if (processTransitionNode != null)
 				{
-					tempXMLString = processTransitionNode.InnerXml;
-					// Plain text replace over the whole transition XML: every occurrence of the
-					// definition ID, including ones inside longer IDs or other values, becomes the
-					// instance ID. For example, definition "12" with instance "907" also turns
-					// "123" into "9073".
-					tempXMLString = tempXMLString.Replace(TestActivityObj.ActivityDefinitionID, TestActivityObj.ActivityInstanceID);
-					processTransitionNode.InnerXml = tempXMLString;
+					// Each FROMACTIVITY/TOACTIVITY ACTIVITYID equal to the definition ID becomes the
+					// instance ID; other text and longer IDs stay as they are.
+					foreach (XmlNode objActivityID in processTransitionNode.SelectNodes("TRANSITION/*[self::FROMACTIVITY or self::TOACTIVITY]/ACTIVITYID"))
+					{
+						if (objActivityID.InnerText == TestActivityObj.ActivityDefinitionID)
+							objActivityID.InnerText = TestActivityObj.ActivityInstanceID;
+					}
 				}
 
 
