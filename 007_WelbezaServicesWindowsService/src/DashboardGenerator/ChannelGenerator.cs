@@ -354,9 +354,10 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator
                 }
                 else
                 {
-                    // Only logs and traces; it does not set ErrorMessage, so ErrorXML is not set
-                    // and ChannelContents becomes null.
-                    PrepareError(TD, new Exception("Channel Information returned is null"), null, "Invoke");
+                    // An unknown channel (or one the user may not read) fails like the others:
+                    // ErrorXML is set and ChannelContents gets the configured failure HTML.
+                    ErrorMessage = PrepareError(TD, new Exception("Channel Information returned is null"), null, "Invoke");
+                    return;
                 }
                 // Add throws on a duplicate key; the early returns above exist so these entries
                 // are only added once per request.
@@ -390,7 +391,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator
                     // and uses the configured error HTML only when nothing was set.
                     if (!TD.OutputData.ContainsKey("ChannelContents"))
                     {
-                        TD.OutputData.Add("ChannelContents", ErrorMessageHTML);
+                        TD.OutputData.Add("ChannelContents", new StringBuilder(ErrorMessageHTML));
                     }
                     TD.OutputData.ErrorXML = AllErrorString.ToString();
                 }

@@ -307,7 +307,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator
                     // The configured failure message is used only when no dashboard HTML was
                     // produced. Partial page errors keep the real contents.
                     if (!MyThreadContextData.OutputData.ContainsKey("DashboardContents"))
-                        MyThreadContextData.OutputData.Add("DashboardContents", ErrorMessageHTML);
+                        MyThreadContextData.OutputData.Add("DashboardContents", new StringBuilder(ErrorMessageHTML));
                     (MyThreadContextData.OutputData).ErrorXML = CacheManagerErrorXml.ToString();
                 }
             }

@@ -171,11 +171,9 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator
                         ErrorXmlDoc.Append("<CHANNELCOLLECTION>" + ChannelErrorXml + "</CHANNELCOLLECTION>");
                     }
                     ErrorXmlDoc.Append("</DASHBOARDPAGE>");
-                    // The fallback HTML is a string while normal PageContents is a StringBuilder.
-                    // Callers casting to StringBuilder will fail on the fallback value.
                     if (!MyThreadContextData.OutputData.ContainsKey("PageContents"))
                     {
-                        MyThreadContextData.OutputData.Add("PageContents", ErrorMessageHTML);
+                        MyThreadContextData.OutputData.Add("PageContents", new StringBuilder(ErrorMessageHTML));
                     }
                     // MyThreadContextData is null only if the cast of Context failed. In that case
                     // this line itself would throw from the finally block.
