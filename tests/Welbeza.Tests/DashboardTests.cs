@@ -148,6 +148,24 @@ namespace Welbeza.Tests
         }
 
         [Fact]
+        public void D3_FailingChannel_AnswersTheConfiguredFailureHtmlWithItsError()
+        {
+            StringBuilder obj_Html;
+            string str_Name;
+            // AdditionalInfo must come encrypted; plain XML fails to decrypt.
+            string str_Error = m_Fixture.Server.GenerateDashboardChannel("7001", "7011", "7021", out obj_Html, out str_Name, "S1", "1", "DemoTenant", "en-US", "<AdditionalInfo/>", false);
+            Assert.Contains("DASHBOARDGENERATOR_CHANNELGENERATOR_FAILED", str_Error);
+            Assert.Contains("The channel could not be generated.", obj_Html.ToString());
+        }
+
+        [Fact]
+        public void D3_UnknownChannel_AnswersAnError()
+        {
+            StringBuilder obj_Html;
+            Assert.Contains("Channel Information returned is null", Channel("7011", "8888", false, out obj_Html));
+        }
+
+        [Fact]
         public void D4_DoInvalidateCache_NextChannelCallRegenerates()
         {
             StringBuilder obj_Html;

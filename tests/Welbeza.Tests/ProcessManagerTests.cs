@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Messaging;
 using System.Xml;
 using System.Xml.XPath;
@@ -121,6 +122,23 @@ namespace Welbeza.Tests
         }
 
         [Fact]
+        public void PM1_PackageListWithXPDLAnswersWhichPackagesAreReferenced()
+        {
+            string str_Input = Data("BriefPackage.xml").Replace("BriefPackage", "BriefPackage3").Replace("<ACTIVITYNAME>Draft</ACTIVITYNAME>",
+                "<ACTIVITYNAME>Draft</ACTIVITYNAME><ACTIVITY_SUBFLOWINFORMATION><SUBFLOWINFORMATION><PACKAGEREFID>11100</PACKAGEREFID></SUBFLOWINFORMATION></ACTIVITY_SUBFLOWINFORMATION>");
+            ProcessManagerClass objPM = Manager();
+            Assert.Null(objPM.CreatePackageDefinition(ref str_Input));
+            string str_ID = Xml(str_Input).SelectSingleNode("PACKAGEDEFINITION/PACKAGEDEFINITIONID").InnerText, str_List;
+            Assert.Null(objPM.GetPackageDefinitionList(true, out str_List));
+            Assert.NotNull(Xml(str_List).SelectSingleNode("//PACKAGEDEFINITION[PACKAGEDEFINITIONID='" + str_ID + "']/XPDLFILE/PACKAGE/WORKFLOWPROCESSES/WORKFLOWPROCESS"));
+            bool bln_Used, bln_Unused;
+            Assert.Null(objPM.IsObjectReferenced("11100", "PACKAGEDEFINITION", out bln_Used));
+            Assert.Null(objPM.IsObjectReferenced(str_ID, "PACKAGEDEFINITION", out bln_Unused));
+            Assert.True(bln_Used);
+            Assert.False(bln_Unused);
+        }
+
+        [Fact]
         public void PM1_PackageNameMustBeUnique()
         {
             CreatePackage("BriefPackage2");
@@ -132,7 +150,10 @@ namespace Welbeza.Tests
         [Fact]
         public void PM2_CreateProcessInstantiatesActivitiesAndTransitionsInOrder()
         {
-            XmlDocument objProcess = ReadProcess(CreateProcess(new DateTime(2027, 1, 4)));
+            // One-letter activity IDs (S, W, P, E): each letter also occurs in the transitions' element names.
+            string str_Input = Data("BriefPackage.xml").Replace("BriefPackage", "LetterPackage").Replace(">START<", ">S<").Replace(">DRAFT<", ">W<").Replace(">APPROVE<", ">P<").Replace(">END<", ">E<");
+            Assert.Null(Manager().CreatePackageDefinition(ref str_Input));
+            XmlDocument objProcess = ReadProcess(CreateProcess(Xml(str_Input).SelectSingleNode("PACKAGEDEFINITION/PACKAGEDEFINITIONID").InnerText, "REVIEW", new DateTime(2027, 1, 4)));
             Assert.Equal("New", objProcess.SelectSingleNode("WORKFLOWPROCESS/STATUS").InnerText);
             Assert.Equal(4, objProcess.SelectNodes("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY").Count);
             string[] arr_Names = { "Start", "Draft", "Approve", "End" };
@@ -155,6 +176,19 @@ namespace Welbeza.Tests
             Assert.Null(objPM.DeleteProcess(ul_ID, null));
             string str_Process;
             Assert.Contains("ProcessDoesNotExist", objPM.GetProcess(ul_ID, null, null, out str_Process));
+        }
+
+        [Fact]
+        public void PM3_ActivityOfACreatedProcessIsUpdated()
+        {
+            XmlNode objDraft = ReadProcess(CreateProcess(new DateTime(2027, 1, 8))).SelectSingleNode("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY[ACTIVITYNAME='Draft']");
+            string str_ID = objDraft["ACTIVITYID"].InnerText, str_Activity = "<ACTIVITY><ACTIVITYID>" + str_ID + "</ACTIVITYID><DESCRIPTION>Write it again</DESCRIPTION>"
+                + "<ACTIVITY_INFORMATION TYPE='RELATION'><ACTIVITYINFORMATION MODIFIED='TRUE'><ACTIVITYINFORMATIONID>" + objDraft.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/ACTIVITYINFORMATIONID").InnerText
+                + "</ACTIVITYINFORMATIONID><DURATION>5</DURATION></ACTIVITYINFORMATION></ACTIVITY_INFORMATION></ACTIVITY>";
+            Assert.Null(Manager().UpdateActivity(ref str_Activity, false, false, false, false));
+            Assert.Null(Manager().GetActivity(Convert.ToUInt64(str_ID), null, null, out str_Activity));
+            Assert.Equal("Write it again", Xml(str_Activity).SelectSingleNode("ACTIVITY/DESCRIPTION").InnerText);
+            Assert.Equal("5", Xml(str_Activity).SelectSingleNode("ACTIVITY/ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION").InnerText);
         }
 
         [Fact]
@@ -452,8 +486,10 @@ namespace Welbeza.Tests
         public void PM10_TypeInfoComesFromTheObjectManager()
         {
             string str_Info = null;
-            Assert.Null(Manager().GetTypeInfobyName("ACTIVITY", null, "PROCESS_ACTIVITY", ref str_Info));
+            Assert.Null(Manager().GetTypeInfobyName("ACTIVITY,TRANSITION", "ACTIVITYINFORMATION", "PROCESS_ACTIVITY", ref str_Info));
             XmlDocument objInfo = Xml(str_Info);
+            Assert.Equal(new[] { 1, 1, 1 }, new[] { "ACTIVITY", "TRANSITION", "ACTIVITYINFORMATION" }.Select(Name => objInfo.SelectNodes("TYPEINFOCOLLECTION/TYPE[TYPENAME='" + Name + "']").Count));
+            Assert.Contains("TYPE_NOT_FOUND", Manager().GetTypeInfobyName("ACTIVITY,NOSUCHTYPE", null, null, ref str_Info));
             Assert.Equal("TRUE", objInfo.SelectSingleNode("TYPEINFOCOLLECTION/TYPE[TYPENAME='ACTIVITY']/FIELDCOLLECTION/FIELD[FIELDNAME='ACTIVITYID']/ISPRIMARYKEY").InnerText);
             Assert.Equal("WORKFLOWPROCESS", objInfo.SelectSingleNode("TYPEINFOCOLLECTION/RELATIONSHIPTYPE[RELATIONSHIPNAME='PROCESS_ACTIVITY']/CONTAINERTYPEID").InnerText);
         }
