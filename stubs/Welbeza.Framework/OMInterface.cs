@@ -90,16 +90,16 @@ namespace Welbeza.Framework
             return null;
         }
 
-        private string GetTypeFields(EntityStore objStore, string str_Value, ref string TypeDataXml)
+        private string GetTypeFields(EntityStore objStore, string TypeName, ref string TypeDataXml)
         {
-            string str_Key = str_Value + "ID";
+            string str_Key = TypeName + "ID";
             List<string> lst_Fields = new List<string>();
             lst_Fields.Add(str_Key);
-            List<XmlElement> lst_Entities = objStore.GetEntities(str_Value);
+            List<XmlElement> lst_Entities = objStore.GetEntities(TypeName);
             if (lst_Entities.Count == 0 && !objStore.GetEntities("RELATIONSHIPTYPE").Exists(objType =>
-                objType["CONTAINERTYPEID"] != null && objType["CONTAINERTYPEID"].InnerText == str_Value || objType["CONTAINSTYPEID"] != null && objType["CONTAINSTYPEID"].InnerText == str_Value))
+                objType["CONTAINERTYPEID"] != null && objType["CONTAINERTYPEID"].InnerText == TypeName || objType["CONTAINSTYPEID"] != null && objType["CONTAINSTYPEID"].InnerText == TypeName))
             {
-                return EntityStore.ErrorXML("TYPE_NOT_FOUND", "No type named " + str_Value + ".");
+                return EntityStore.ErrorXML("TYPE_NOT_FOUND", "No type named " + TypeName + ".");
             }
             foreach (XmlElement objEntity in lst_Entities)
             {
@@ -113,7 +113,7 @@ namespace Welbeza.Framework
                 }
             }
             StringBuilder sb_Type = new StringBuilder(256);
-            sb_Type.Append("<TYPE><TYPEID>" + str_Value + "</TYPEID><TYPENAME>" + str_Value + "</TYPENAME><FIELDCOLLECTION>");
+            sb_Type.Append("<TYPE><TYPEID>" + TypeName + "</TYPEID><TYPENAME>" + TypeName + "</TYPENAME><FIELDCOLLECTION>");
             foreach (string str_Field in lst_Fields)
             {
                 sb_Type.Append("<FIELD><FIELDNAME>" + str_Field + "</FIELDNAME><ISPRIMARYKEY>" + (str_Field == str_Key ? "TRUE" : "FALSE") + "</ISPRIMARYKEY></FIELD>");
