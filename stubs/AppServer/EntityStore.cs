@@ -38,7 +38,7 @@
 //      'REL[.REL2]' to filter on related entities), SORTLIST/SORTEXPRESSION(COLUMNNAME, SORTORDER),
 //      nested RELATIONSHIP[@NAME] with the same children (its filters restrict the related rows).
 //      Answer: <TCOLLECTION><T>ALIAS-named fields<REL><U>...</U></REL></T></TCOLLECTION>.
-//   Every TCOLLECTION carries TotalRecordCount (rows found before MAXRESULTSIZE).
+//   A TCOLLECTION of a SEARCH with MAXRESULTSIZE carries TotalRecordCount (rows found before the limit).
 //   No SELECTLIST / no FIELD: all fields; a FIELD named like the entity type (USER): all its fields.
 //   The key field is always returned.
 //   Filters: same field and path OR-ed, different ones AND-ed; a FILTERCOMBINATION such as
@@ -614,7 +614,7 @@ namespace Welbeza.AppServer
                     {
                         lst_Rows = ApplyFilters(lst_Rows, obj_TargetEntity.SelectNodes("FILTERLIST/FILTER"), "EXPRESSION", "EXPRESSIONVALUE", false, null);
                         Sort(lst_Rows, obj_TargetEntity.SelectNodes("SORTLIST/SORTEXPRESSION"));
-                        Collection.SetAttribute("TotalRecordCount", lst_Rows.Count.ToString());
+                        if (Text(SearchNode, "MAXRESULTSIZE") != "") Collection.SetAttribute("TotalRecordCount", lst_Rows.Count.ToString());
                         lst_Rows = Limit(lst_Rows, Text(SearchNode, "MAXRESULTSIZE"));
                         foreach (XmlElement obj_Row in lst_Rows)
                         {
@@ -630,7 +630,7 @@ namespace Welbeza.AppServer
                         {
                             SortBy(lst_Rows, str_SortColumn, Text(SearchNode, "SORTORDER"));
                         }
-                        Collection.SetAttribute("TotalRecordCount", lst_Rows.Count.ToString());
+                        if (Text(SearchNode, "MAXRESULTSIZE") != "") Collection.SetAttribute("TotalRecordCount", lst_Rows.Count.ToString());
                         lst_Rows = Limit(lst_Rows, Text(SearchNode, "MAXRESULTSIZE"));
                         foreach (XmlElement obj_Row in lst_Rows)
                         {

@@ -1,7 +1,8 @@
 // Stand-in for the form facade (assembly CommonFacadeExtension): reads a form configuration
-// (FORMCONFIGURATION with TARGETOBJECT and FIELDLIST/FIELD/FIELDNAME), builds the search that reads the
-// form's fields and the form input XML from its answer. Configuration: ConfigurationXML (XML text or
-// a file path), else install/<tenant>/<solution>/Configuration/Forms/<FormName>.xml.
+// (FORMCONFIGURATION with TARGETOBJECT and FIELDLIST/FIELD/FIELDNAME, or the Form control's
+// Form/Section/Column/Field/@Name), builds the search that reads the form's fields and the form input XML
+// from its answer. Configuration: ConfigurationXML (XML text or a file path), else the Form control's
+// install/<tenant>/<solution>/Configuration/XML/FormBuilder/<FormName>_FormConfiguration.xml.
 #region Using
 using System;
 using System.Collections.Generic;
@@ -59,7 +60,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                 xmlDoc.Load(ConfigurationXML);
             else
                 xmlDoc.Load(Path.Combine(EntityStore.TenantFolder(TenantName), Path.Combine(SolutionName ?? "",
-                    Path.Combine("Configuration", Path.Combine("Forms", FormName + ".xml")))));
+                    Path.Combine("Configuration", Path.Combine("XML", Path.Combine("FormBuilder", FormName + "_FormConfiguration.xml"))))));
             return xmlDoc;
         }
 
@@ -72,7 +73,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
         private static List<string> Fields(XmlDocument Configuration)
         {
             List<string> lst_Fields = new List<string>();
-            foreach (XmlNode xmlField in Configuration.SelectNodes("descendant::FIELDLIST/FIELD/FIELDNAME"))
+            foreach (XmlNode xmlField in Configuration.SelectNodes("descendant::FIELDLIST/FIELD/FIELDNAME|descendant::Form/Section/Column/Field/@Name"))
                 if (!lst_Fields.Contains(xmlField.InnerText.Trim())) lst_Fields.Add(xmlField.InnerText.Trim());
             return lst_Fields;
         }

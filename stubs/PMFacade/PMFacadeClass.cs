@@ -73,7 +73,7 @@ namespace Welbeza.Solutions.Facade.PMFacade
         #endregion
 
         #region Definitions
-        /// <summary>PACKAGEDEFINITION/PACKAGE/PACKAGE_PROCESS/WORKFLOWPROCESS of the stored process definition.</summary>
+        /// <summary>The stored process definition as WORKFLOWPROCESS (WORKFLOWPROCESSID = definition ID) with its steps.</summary>
         public string GetProcessDefinitionByID(string PackageDefinitionID, string ProcessDefinitionID, out string ProcessDefinitionXML)
         {
             ProcessDefinitionXML = null;
@@ -81,12 +81,10 @@ namespace Welbeza.Solutions.Facade.PMFacade
             if (xmlDefinition == null)
                 return EntityStore.ErrorXML("PROCESSDEFINITION_NOT_FOUND", "Process definition " + ProcessDefinitionID + " does not exist.");
             StringBuilder sb_Output = new StringBuilder();
-            sb_Output.Append("<PACKAGEDEFINITION><PACKAGEDEFINITIONID>" + PackageDefinitionID + "</PACKAGEDEFINITIONID><PACKAGE><PACKAGE_PROCESS>");
             sb_Output.Append("<WORKFLOWPROCESS><WORKFLOWPROCESSID>" + ProcessDefinitionID + "</WORKFLOWPROCESSID>" + xmlDefinition.InnerXml.Replace("<PROCESSDEFINITIONID>" + ProcessDefinitionID + "</PROCESSDEFINITIONID>", "") + "<PROCESS_ACTIVITY>");
             foreach (XmlElement xmlStep in Store.GetRelated(ProcessDefinitionID, "PROCESS_ACTIVITY"))
                 sb_Output.Append(xmlStep.OuterXml);
             sb_Output.Append("</PROCESS_ACTIVITY></WORKFLOWPROCESS>");
-            sb_Output.Append("</PACKAGE_PROCESS></PACKAGE></PACKAGEDEFINITION>");
             ProcessDefinitionXML = sb_Output.ToString();
             return null;
         }

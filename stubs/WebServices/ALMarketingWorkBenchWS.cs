@@ -59,6 +59,14 @@ namespace Welbeza.WebServices.ALMarketingWorkBenchWS
             xmlField.InnerText = Value ?? "";
         }
 
+        private static void AppendRelation(XmlElement Entity, string RelationName, string RelatedXML)
+        {
+            XmlElement xmlRelation = Entity.OwnerDocument.CreateElement(RelationName);
+            xmlRelation.SetAttribute("TYPE", "RELATION");
+            xmlRelation.InnerXml = RelatedXML;
+            Entity.AppendChild(xmlRelation);
+        }
+
         private static string Field(XmlElement Entity, string FieldName)
         {
             return Entity == null || Entity[FieldName] == null ? null : Entity[FieldName].InnerText;
@@ -204,6 +212,12 @@ namespace Welbeza.WebServices.ALMarketingWorkBenchWS
             if (!string.IsNullOrEmpty(PackageDefinitionID)) SetField(xmlProcess, "PACKAGEDEFINITIONID", PackageDefinitionID);
             if (!string.IsNullOrEmpty(ProcessDefinitionID)) SetField(xmlProcess, "PROCESSDEFINITIONID", ProcessDefinitionID);
             if (string.IsNullOrEmpty(Field(xmlProcess, "STATUS"))) SetField(xmlProcess, "STATUS", "New");
+            if (string.IsNullOrEmpty(Field(xmlProcess, "WORKFLOWPROCESSUNIQUEID"))) SetField(xmlProcess, "WORKFLOWPROCESSUNIQUEID", ProcessType + "-" + Store.NextID());
+            // The category and type links the searches filter on (WORKFLOWCATEGORY, PROCESS_INFORMATION/PROCESSDEFINITIONID).
+            if (xmlProcess["WORKFLOWPROCESS_WORKFLOWINFORMATION"] == null)
+                AppendRelation(xmlProcess, "WORKFLOWPROCESS_WORKFLOWINFORMATION", "<WORKFLOWINFORMATION><WORKFLOWCATEGORY>" + ProcessType + "</WORKFLOWCATEGORY></WORKFLOWINFORMATION>");
+            if (xmlProcess["PROCESS_INFORMATION"] == null)
+                AppendRelation(xmlProcess, "PROCESS_INFORMATION", "<WORKFLOWPROCESSINFO><PACKAGEDEFINITIONID>" + PackageDefinitionID + "</PACKAGEDEFINITIONID><PROCESSDEFINITIONID>" + ProcessDefinitionID + "</PROCESSDEFINITIONID></WORKFLOWPROCESSINFO>");
             if (xmlProcess["PROCESS_ACTIVITY"] == null && !string.IsNullOrEmpty(ProcessDefinitionID))
             {
                 XmlElement xmlDefinition = Store.GetEntity("PROCESSDEFINITION", ProcessDefinitionID);
@@ -261,7 +275,11 @@ namespace Welbeza.WebServices.ALMarketingWorkBenchWS
             if (xmlDefinition == null || !string.Equals(Field(xmlDefinition, "PROCESSTYPE"), ProcessType, StringComparison.OrdinalIgnoreCase)
                 || (!string.IsNullOrEmpty(PackageDefinitionID) && Field(xmlDefinition, "PACKAGEDEFINITIONID") != null && Field(xmlDefinition, "PACKAGEDEFINITIONID") != PackageDefinitionID))
                 return EntityStore.ErrorXML("MWB_TYPE_NOT_FOUND", ProcessType + " type " + ProcessDefinitionID + " does not exist.");
-            DefinitionXML = xmlDefinition.OuterXml;
+            // The type as its readers take it: WORKFLOWPROCESS (WORKFLOWPROCESSID = type ID) with its steps.
+            StringBuilder sb_Output = new StringBuilder("<WORKFLOWPROCESS><WORKFLOWPROCESSID>" + ProcessDefinitionID + "</WORKFLOWPROCESSID>" + xmlDefinition.InnerXml + "<PROCESS_ACTIVITY>");
+            foreach (XmlElement xmlStep in Store.GetRelated(ProcessDefinitionID, "PROCESS_ACTIVITY"))
+                AppendEntity(sb_Output, xmlStep, Load("<ASSOCIATION><ACTIVITY_SUBFLOWINFORMATION Type='RELATION'/></ASSOCIATION>").DocumentElement, null, 1);
+            DefinitionXML = sb_Output.Append("</PROCESS_ACTIVITY></WORKFLOWPROCESS>").ToString();
             return null;
         }
 
@@ -495,12 +513,22 @@ namespace Welbeza.WebServices.ALMarketingWorkBenchWS
             return null;
         }
 
-        /// <summary>Completes the tracking task and its open steps; InputXML gets the task.</summary>
+        /// <summary>
+        /// Applies the task's changes of InputXML (a WORKFLOWPROCESS: start date, lock, initiator), completes
+        /// the task and its open steps and, when asked, recalculates its timeline; InputXML gets the task.
+        /// </summary>
         public string CompleteTrackingTask(string TaskID, bool CalculateTimeLine, ref string InputXML)
         {
-            XmlElement xmlTask = GetProcess(TaskID, "TASK");
-            if (xmlTask == null)
+            if (GetProcess(TaskID, "TASK") == null)
                 return NotFound("TASK", TaskID);
+            if (!string.IsNullOrEmpty(InputXML))
+            {
+                XmlElement xmlInput = Load(InputXML).DocumentElement;
+                SetField(xmlInput, "WORKFLOWPROCESSID", TaskID);
+                string str_Error = Store.ApplyWithIDRelations(xmlInput, false);
+                if (str_Error != null) return str_Error;
+            }
+            XmlElement xmlTask = GetProcess(TaskID, "TASK");
             foreach (XmlElement xmlStep in Children(TaskID, "PROCESS_ACTIVITY"))
             {
                 string str_Status = (Field(xmlStep, "STATUS") ?? "").ToUpper();
@@ -511,8 +539,9 @@ namespace Welbeza.WebServices.ALMarketingWorkBenchWS
             SetField(xmlTask, "STATUS", "Completed");
             SetDate(xmlTask, "COMPLETIONDATE", DateTime.Today);
             Store.UpdateEntity(xmlTask);
+            string str_TimeLineError = CalculateTimeLine ? new PMFacadeClass(null, null, Tenant, null).CalculateTimeLine(TaskID) : null;
             InputXML = Store.GetEntity("WORKFLOWPROCESS", TaskID).OuterXml;
-            return null;
+            return str_TimeLineError;
         }
 
         /// <summary>Starts the manual steps of an active task again (all of them for an assignment, the new ones otherwise).</summary>
@@ -524,12 +553,12 @@ namespace Welbeza.WebServices.ALMarketingWorkBenchWS
             return null;
         }
 
-        /// <summary>Applies each WORKFLOWPROCESS of the input (its contributors and roles) to the store.</summary>
+        /// <summary>Applies each ROOT/ACTIVITY of the input (its contributors, roles and hours) to the store.</summary>
         public string UpdateRolesForTasks(string InputXML)
         {
-            foreach (XmlNode xmlProcess in Load(InputXML).SelectNodes("descendant-or-self::WORKFLOWPROCESS[WORKFLOWPROCESSID][not(ancestor::WORKFLOWPROCESS)]"))
+            foreach (XmlNode xmlActivity in Load(InputXML).SelectNodes("/ROOT/ACTIVITY[ACTIVITYID]"))
             {
-                string str_Error = Store.ApplyWithIDRelations((XmlElement)xmlProcess, false);
+                string str_Error = Store.ApplyWithIDRelations((XmlElement)xmlActivity, false);
                 if (str_Error != null) return str_Error;
             }
             return null;

@@ -54,6 +54,10 @@ namespace Welbeza.WebServices.ALSearchWS
             {
                 return ProjectManagers(StoreOf(Tenant(ParameterCollectionXML)), obj_Input, ref ObjectCollectionXML);
             }
+            if (StoredProcedureName == "GET_PROJECT_ACTIVITIES")
+            {
+                return ProjectActivities(StoreOf(Tenant(ParameterCollectionXML)), obj_Input, ref ObjectCollectionXML);
+            }
             string str_Type = StoredProcedureName ?? "";
             foreach (string str_Prefix in new string[] { "usp_Get", "usp_get", "usp_", "Get" })
             {
@@ -80,6 +84,38 @@ namespace Welbeza.WebServices.ALSearchWS
             }
             sb_Search.Append("</FILTERLIST></TARGETENTITY></SEARCH>");
             return StoreOf(Tenant(ParameterCollectionXML)).GetHierarchialData(sb_Search.ToString(), ref ObjectCollectionXML);
+        }
+
+        /// <summary>
+        /// GET_PROJECT_ACTIVITIES: the steps (PROCESS_ACTIVITY) of the projects of PARAMETER ProjectList (comma
+        /// separated IDs), of their deliverables and of those's tasks. Answer: the IDs, each after a comma, in
+        /// ACTIVITYLIST ("&lt;ACTIVITYLIST&gt;,11,12&lt;/ACTIVITYLIST&gt;": 15 characters either side of the list); nothing when none.
+        /// </summary>
+        private static string ProjectActivities(EntityStore Store, XmlDocument Parameters, ref string ObjectCollectionXML)
+        {
+            StringBuilder sb_IDs = new StringBuilder();
+            XmlNode obj_List = Parameters.SelectSingleNode("//PARAMETER[NAME='ProjectList']/VALUE");
+            List<string> lst_Processes = new List<string>();
+            foreach (string str_ID in (obj_List == null ? "" : obj_List.InnerText).Split(','))
+            {
+                if (str_ID.Trim().Trim('\'') != "") lst_Processes.Add(str_ID.Trim().Trim('\''));
+            }
+            for (int i = 0; i < lst_Processes.Count; i++)
+            {
+                foreach (string str_Relation in new string[] { "PROJECT_DELIVERABLE", "DELIVERABLE_TASK" })
+                {
+                    foreach (XmlElement obj_Child in Store.GetRelated(lst_Processes[i], str_Relation))
+                    {
+                        if (!lst_Processes.Contains(obj_Child["WORKFLOWPROCESSID"].InnerText)) lst_Processes.Add(obj_Child["WORKFLOWPROCESSID"].InnerText);
+                    }
+                }
+                foreach (XmlElement obj_Step in Store.GetRelated(lst_Processes[i], "PROCESS_ACTIVITY"))
+                {
+                    sb_IDs.Append(",").Append(obj_Step["ACTIVITYID"].InnerText);
+                }
+            }
+            ObjectCollectionXML = sb_IDs.Length == 0 ? null : "<ACTIVITYLIST>" + sb_IDs + "</ACTIVITYLIST>";
+            return null;
         }
 
         /// <summary>
