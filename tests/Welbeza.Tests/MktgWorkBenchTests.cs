@@ -366,6 +366,46 @@ namespace Welbeza.Tests
                 objDiagram.SConnections.Add(new ALVisualEditor.SConnectionVO { id = "C" + (++int_ID), From = str_Pair.Split('>')[0], To = str_Pair.Split('>')[1] });
             return objDiagram;
         }
+
+        [Fact]
+        public void ServerShapes_TypeStepsFacetsDamSectionAndFormInput()
+        {
+            MktgWorkBenchFacadeClass objFacade = Facade();
+            string str_Out, str_Process, str_Activity, str_Section, str_SectionID, str_Final, str_FinalID;
+            Assert.Null(objFacade.GetDeliverableType("9300", "9302", out str_Out));
+            Assert.Equal(new[] { "Start", "Design", "Review", "End" }, Names(Xml(str_Out), "WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY/ACTIVITYNAME"));
+            Assert.Null(objFacade.GetAssociatedAdditionaFacets("9300", "9302", out str_Process, out str_Activity));
+            Assert.Equal("WORKFLOWPROCESS_PRINTSPECS$9304", str_Process);
+            Assert.Null(objFacade.GetDefaultSectionForDigitalAssets("9300", "9302", "9402", out str_Section, out str_SectionID, out str_Final, out str_FinalID));
+            Assert.Equal(@"Marketing\Brochures", str_Section);
+            Assert.Null(objFacade.GetNewFormInputXML("DemoForm", "MarketingWorkbench", "EDIT", out str_Out));
+            Assert.NotNull(Xml(str_Out).SelectSingleNode("FORMINPUT[@FORMNAME='DemoForm']/WORKFLOWPROCESS/Title"));
+        }
+
+        [Fact]
+        public void CompleteTrackingTask_KeepsTheNewStartDateAndLock()
+        {
+            string str_TaskID, str_Task;
+            Assert.Null(Facade().CopyTask("9403", "9402", null, null, false, out str_TaskID));
+            str_Task = "<WORKFLOWPROCESS><WORKFLOWPROCESSID>" + str_TaskID + "</WORKFLOWPROCESSID><STARTDATE><DAY>9</DAY><MONTH>3</MONTH><YEAR>2026</YEAR></STARTDATE>"
+                + "<PROCESS_INFORMATION TYPE='RELATION'><WORKFLOWPROCESSINFO MODIFIED='TRUE'><STARTDATELOCKED>1</STARTDATELOCKED></WORKFLOWPROCESSINFO></PROCESS_INFORMATION></WORKFLOWPROCESS>";
+            Assert.Null(Facade().CompleteTrackingTask(str_TaskID, true, ref str_Task));
+            XmlDocument objTask = Xml(Search(ProcessSearch(str_TaskID).Replace("</TARGETENTITY>", "<RELATIONSHIP NAME='PROCESS_INFORMATION'/></TARGETENTITY>")));
+            Assert.Equal("9", objTask.SelectSingleNode("WORKFLOWPROCESSCOLLECTION/WORKFLOWPROCESS/STARTDATE/DAY").InnerText);
+            Assert.Equal("Completed", objTask.SelectSingleNode("WORKFLOWPROCESSCOLLECTION/WORKFLOWPROCESS/STATUS").InnerText);
+            Assert.Equal("1", objTask.SelectSingleNode("WORKFLOWPROCESSCOLLECTION/WORKFLOWPROCESS/PROCESS_INFORMATION/WORKFLOWPROCESSINFO/STARTDATELOCKED").InnerText);
+        }
+
+        [Fact]
+        public void M13_AllocationViewListsTheRequestsOfTheProjectsSteps()
+        {
+            Session objSession = new Session { SessionID = "914", UserID = User, Tenant = Tenant, Language = "en-US", PersonalizationXML = "<FILTERLIST/>",
+                ProjectListXml = "<ProjectList><Project id='9401'/></ProjectList>" };
+            string str_Out = new Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement.ResourceAllocation_WBRemoteService()
+                .GetResourceAllocationsForResourceCategory("9401", "9603", "2026/03/01", "3", "2026", "Active", "('9301')", User, "BYDATE", false, objSession);
+            Assert.Equal("9421", Xml(str_Out).SelectSingleNode("ROOT/DATA/ALLOCATIONDATA/REQUESTLIST/REQUEST[@id='9601']/@activityid").Value);
+        }
+
         #endregion
 
         internal static string[] Names(XmlDocument Doc, string XPath)
