@@ -383,6 +383,21 @@ namespace Welbeza.Tests
         }
 
         [Fact]
+        public void M5_RolesSavedForADeliverableAreReadBackAsContributors()
+        {
+            string str_Dir = Welbeza.Solutions.ALSolutionCommon.GetTempPath("915");
+            System.IO.Directory.CreateDirectory(str_Dir);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(str_Dir, "RoleGroups.xml"), "<SEARCHOUTPUTXML><GROUPCOLLECTION><GROUP><GROUPID>9201</GROUPID></GROUP></GROUPCOLLECTION></SEARCHOUTPUTXML>");
+            Assert.Null(new MktgWorkBenchFacadeClass("915", User, Tenant, "en-US").PrepareRolesXMLToUpdateDeliverable(
+                "<List><Data><Group><Row><Column Name='GROUPID'>9201</Column><Column Name='CONTRIBUTOR' SelectedValue='9103'/></Row></Group></Data></List>",
+                "<WORKFLOWPROCESS><PROCESS_ACTIVITY><ACTIVITY><SUBFLOWACTIVITY><WORKFLOWPROCESS><STATUS>New</STATUS><PROCESS_ACTIVITY><ACTIVITY><ACTIVITYID>9422</ACTIVITYID>"
+                + "<ACTIVITY_PERFORMERTYPE><PERFORMERTYPE><PERFORMERTYPEID>9431</PERFORMERTYPEID><TYPE>Group</TYPE><ISSELECTED>1</ISSELECTED><PERFORMERTYPE_GROUP><GROUP><GROUPID>9201</GROUPID></GROUP></PERFORMERTYPE_GROUP>"
+                + "</PERFORMERTYPE></ACTIVITY_PERFORMERTYPE></ACTIVITY></PROCESS_ACTIVITY></WORKFLOWPROCESS></SUBFLOWACTIVITY></ACTIVITY></PROCESS_ACTIVITY></WORKFLOWPROCESS>", "RoleGroups.xml"));
+            XmlDocument objStep = Xml(Search(StepSearch("9422").Replace("</TARGETENTITY>", "<RELATIONSHIP NAME='ACTIVITY_CONTRIBUTOR'/></TARGETENTITY>")));
+            Assert.Equal("9103", objStep.SelectSingleNode("ACTIVITYCOLLECTION/ACTIVITY/ACTIVITY_CONTRIBUTOR/USER/USERID").InnerText);
+        }
+
+        [Fact]
         public void CompleteTrackingTask_KeepsTheNewStartDateAndLock()
         {
             string str_TaskID, str_Task;
@@ -449,6 +464,16 @@ namespace Welbeza.Tests
             Assert.Equal(new[] { "9301" }, MktgWorkBenchTests.Names(objData, "ROOT/PROJECTTYPES/TreeNodes/TreeNode/TreeNode/@Value"));
             Assert.Equal(new[] { "Dana Lane", "Pat Morgan" }, MktgWorkBenchTests.Names(objData, "ROOT/PROJECTMANAGERS/TreeNodes/TreeNode/TreeNode/@NodeData"));
             Assert.Equal("Designer", objData.SelectSingleNode("ROOT/ResourceCategories/ResourceCategoryList/ResourceCategory[@id='9603']/@objectname").Value);
+        }
+
+        [Fact]
+        public void M13_GetProjectList_TakesRawXmlArgumentsAndFiltersTheProjects()
+        {
+            object objSession = JObject.FromObject(new { SessionID = "914", UserID = "9101", Tenant = "DemoTenant", Language = "en-US", PersonalizationXML = "<FILTERLIST/>" });
+            Assert.Equal(new[] { "9401" }, MktgWorkBenchTests.Names(MktgWorkBenchTests.Xml((string)Call("ResourceManagement.ResourceAllocation_WBRemoteService", "GetProjectList",
+                "2026", "Draft$AL$New$AL$Active", "('9301')", "9101,9102", objSession)), "Chart/ProjectList/Project/@id"));
+            Assert.Empty(MktgWorkBenchTests.Names(MktgWorkBenchTests.Xml((string)Call("ResourceManagement.ResourceAllocation_WBRemoteService", "GetProjectList",
+                "2026", "Completed", "('9301')", "9101,9102", objSession)), "Chart/ProjectList/Project/@id"));
         }
     }
 }
