@@ -157,6 +157,7 @@ namespace Welbeza.Tests
             Assert.True(string.IsNullOrEmpty(Facade().ExportBriefTypes("9502", out str_Zip)));
             string str_Path = Welbeza.ALCommon.GetDownloadFilePath(Tenant, "901") + str_Zip;
             Assert.True(System.IO.File.Exists(str_Path));
+            Assert.StartsWith("DEMOTENANT_BriefTypes_", str_Zip);
             using (Ionic.Zip.ZipFile objZip = Ionic.Zip.ZipFile.Read(str_Path))
                 Assert.Contains(objZip.EntryFileNames, n => n.EndsWith("BriefTypes.xml"));
         }
@@ -395,6 +396,33 @@ namespace Welbeza.Tests
                 + "</PERFORMERTYPE></ACTIVITY_PERFORMERTYPE></ACTIVITY></PROCESS_ACTIVITY></WORKFLOWPROCESS></SUBFLOWACTIVITY></ACTIVITY></PROCESS_ACTIVITY></WORKFLOWPROCESS>", "RoleGroups.xml"));
             XmlDocument objStep = Xml(Search(StepSearch("9422").Replace("</TARGETENTITY>", "<RELATIONSHIP NAME='ACTIVITY_CONTRIBUTOR'/></TARGETENTITY>")));
             Assert.Equal("9103", objStep.SelectSingleNode("ACTIVITYCOLLECTION/ACTIVITY/ACTIVITY_CONTRIBUTOR/USER/USERID").InnerText);
+        }
+
+        [Fact]
+        public void M5_RolesOfADeliverableTypeComeFromItsSubflowStepsTaskTypes()
+        {
+            string str_Dir = Welbeza.Solutions.ALSolutionCommon.GetTempPath("916"), str_Roles;
+            System.IO.Directory.CreateDirectory(str_Dir);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(str_Dir, "SelectedGroups.xml"), "<SEARCHOUTPUTXML><GROUPCOLLECTION><GROUP><GROUPID>9201</GROUPID></GROUP></GROUPCOLLECTION></SEARCHOUTPUTXML>");
+            System.IO.File.WriteAllText(System.IO.Path.Combine(str_Dir, "TaskTypes.xml"), "<ACTIVITYCOLLECTION><ACTIVITY><SUBFLOWACTIVITY><WORKFLOWPROCESS><WORKFLOWPROCESSID>9303</WORKFLOWPROCESSID>"
+                + "<PROCESS_EXTENDEDATTRIBUTE><EXTENDEDATTRIBUTE><EXTENDEDATTRIBUTENAME>ProcessType</EXTENDEDATTRIBUTENAME><VALUE>Task</VALUE></EXTENDEDATTRIBUTE></PROCESS_EXTENDEDATTRIBUTE>"
+                + "<PROCESS_PARTICIPANT><PARTICIPANT><PARTICIPANTID>9201</PARTICIPANTID></PARTICIPANT></PROCESS_PARTICIPANT><PROCESS_ACTIVITY><ACTIVITY><ACTIVITYID>9321</ACTIVITYID>"
+                + "<ACTIVITY_SIMULATIONINFORMATION><SIMULATIONINFORMATION><DURATION>480</DURATION></SIMULATIONINFORMATION></ACTIVITY_SIMULATIONINFORMATION>"
+                + "<ACTIVITY_PERFORMER><PERFORMER><PERFORMERTYPE>Group</PERFORMERTYPE><PERFORMERID>9201</PERFORMERID><HOURS>8</HOURS></PERFORMER></ACTIVITY_PERFORMER></ACTIVITY></PROCESS_ACTIVITY></WORKFLOWPROCESS></SUBFLOWACTIVITY></ACTIVITY></ACTIVITYCOLLECTION>");
+            Assert.Null(new MktgWorkBenchFacadeClass("916", User, Tenant, "en-US").PrepareRolesXMLForDeliverable("9300", "9302", "TaskTypes.xml", "SelectedGroups.xml",
+                "<List><Data><Group><Row><Column Name='GROUPID'>9201</Column><Column Name='CONTRIBUTOR' SelectedValue='9103'/></Row></Group></Data></List>", out str_Roles));
+            // The Design step (9312) of the Brochure type runs the task type 9303 as its subflow.
+            Assert.Equal("9103", Xml(str_Roles).SelectSingleNode("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY[@ActivityDefinitionID='9312']/SUBFLOWACTIVITY/WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY/ACTIVITY_CONTRIBUTOR").InnerText);
+        }
+
+        [Fact]
+        public void M8_ReaderUpdatesAnswerWellFormedXml()
+        {
+            string str_Project, str_Brief;
+            Assert.Null(Facade().UpdateReaders("9401", "9301", "", "9103_U,9202_G", "<List/>", true, "PROJECT", "User", out str_Project));
+            Assert.Equal("9401", Xml(str_Project).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText);
+            Assert.Null(Facade().UpdateBriefReaders("9501", "", "9103_U", "<List/>", "User", out str_Brief));
+            Assert.Equal("9501", Xml(str_Brief).SelectSingleNode("BRIEF/BRIEFID").InnerText);
         }
 
         [Fact]
