@@ -157,6 +157,7 @@ namespace Welbeza.Tests
             Assert.True(string.IsNullOrEmpty(Facade().ExportBriefTypes("9502", out str_Zip)));
             string str_Path = Welbeza.ALCommon.GetDownloadFilePath(Tenant, "901") + str_Zip;
             Assert.True(System.IO.File.Exists(str_Path));
+            Assert.StartsWith("DEMOTENANT_BriefTypes_", str_Zip);
             using (Ionic.Zip.ZipFile objZip = Ionic.Zip.ZipFile.Read(str_Path))
                 Assert.Contains(objZip.EntryFileNames, n => n.EndsWith("BriefTypes.xml"));
         }
@@ -366,6 +367,88 @@ namespace Welbeza.Tests
                 objDiagram.SConnections.Add(new ALVisualEditor.SConnectionVO { id = "C" + (++int_ID), From = str_Pair.Split('>')[0], To = str_Pair.Split('>')[1] });
             return objDiagram;
         }
+
+        [Fact]
+        public void ServerShapes_TypeStepsFacetsDamSectionAndFormInput()
+        {
+            MktgWorkBenchFacadeClass objFacade = Facade();
+            string str_Out, str_Process, str_Activity, str_Section, str_SectionID, str_Final, str_FinalID;
+            Assert.Null(objFacade.GetDeliverableType("9300", "9302", out str_Out));
+            Assert.Equal(new[] { "Start", "Design", "Review", "End" }, Names(Xml(str_Out), "WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY/ACTIVITYNAME"));
+            Assert.Null(objFacade.GetAssociatedAdditionaFacets("9300", "9302", out str_Process, out str_Activity));
+            Assert.Equal("WORKFLOWPROCESS_PRINTSPECS$9304", str_Process);
+            Assert.Null(objFacade.GetDefaultSectionForDigitalAssets("9300", "9302", "9402", out str_Section, out str_SectionID, out str_Final, out str_FinalID));
+            Assert.Equal(@"Marketing\Brochures", str_Section);
+            Assert.Null(objFacade.GetNewFormInputXML("DemoForm", "MarketingWorkbench", "EDIT", out str_Out));
+            Assert.NotNull(Xml(str_Out).SelectSingleNode("FORMINPUT[@FORMNAME='DemoForm']/WORKFLOWPROCESS/Title"));
+        }
+
+        [Fact]
+        public void M5_RolesSavedForADeliverableAreReadBackAsContributors()
+        {
+            string str_Dir = Welbeza.Solutions.ALSolutionCommon.GetTempPath("915");
+            System.IO.Directory.CreateDirectory(str_Dir);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(str_Dir, "RoleGroups.xml"), "<SEARCHOUTPUTXML><GROUPCOLLECTION><GROUP><GROUPID>9201</GROUPID></GROUP></GROUPCOLLECTION></SEARCHOUTPUTXML>");
+            Assert.Null(new MktgWorkBenchFacadeClass("915", User, Tenant, "en-US").PrepareRolesXMLToUpdateDeliverable(
+                "<List><Data><Group><Row><Column Name='GROUPID'>9201</Column><Column Name='CONTRIBUTOR' SelectedValue='9103'/></Row></Group></Data></List>",
+                "<WORKFLOWPROCESS><PROCESS_ACTIVITY><ACTIVITY><SUBFLOWACTIVITY><WORKFLOWPROCESS><STATUS>New</STATUS><PROCESS_ACTIVITY><ACTIVITY><ACTIVITYID>9422</ACTIVITYID>"
+                + "<ACTIVITY_PERFORMERTYPE><PERFORMERTYPE><PERFORMERTYPEID>9431</PERFORMERTYPEID><TYPE>Group</TYPE><ISSELECTED>1</ISSELECTED><PERFORMERTYPE_GROUP><GROUP><GROUPID>9201</GROUPID></GROUP></PERFORMERTYPE_GROUP>"
+                + "</PERFORMERTYPE></ACTIVITY_PERFORMERTYPE></ACTIVITY></PROCESS_ACTIVITY></WORKFLOWPROCESS></SUBFLOWACTIVITY></ACTIVITY></PROCESS_ACTIVITY></WORKFLOWPROCESS>", "RoleGroups.xml"));
+            XmlDocument objStep = Xml(Search(StepSearch("9422").Replace("</TARGETENTITY>", "<RELATIONSHIP NAME='ACTIVITY_CONTRIBUTOR'/></TARGETENTITY>")));
+            Assert.Equal("9103", objStep.SelectSingleNode("ACTIVITYCOLLECTION/ACTIVITY/ACTIVITY_CONTRIBUTOR/USER/USERID").InnerText);
+        }
+
+        [Fact]
+        public void M5_RolesOfADeliverableTypeComeFromItsSubflowStepsTaskTypes()
+        {
+            string str_Dir = Welbeza.Solutions.ALSolutionCommon.GetTempPath("916"), str_Roles;
+            System.IO.Directory.CreateDirectory(str_Dir);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(str_Dir, "SelectedGroups.xml"), "<SEARCHOUTPUTXML><GROUPCOLLECTION><GROUP><GROUPID>9201</GROUPID></GROUP></GROUPCOLLECTION></SEARCHOUTPUTXML>");
+            System.IO.File.WriteAllText(System.IO.Path.Combine(str_Dir, "TaskTypes.xml"), "<ACTIVITYCOLLECTION><ACTIVITY><SUBFLOWACTIVITY><WORKFLOWPROCESS><WORKFLOWPROCESSID>9303</WORKFLOWPROCESSID>"
+                + "<PROCESS_EXTENDEDATTRIBUTE><EXTENDEDATTRIBUTE><EXTENDEDATTRIBUTENAME>ProcessType</EXTENDEDATTRIBUTENAME><VALUE>Task</VALUE></EXTENDEDATTRIBUTE></PROCESS_EXTENDEDATTRIBUTE>"
+                + "<PROCESS_PARTICIPANT><PARTICIPANT><PARTICIPANTID>9201</PARTICIPANTID></PARTICIPANT></PROCESS_PARTICIPANT><PROCESS_ACTIVITY><ACTIVITY><ACTIVITYID>9321</ACTIVITYID>"
+                + "<ACTIVITY_SIMULATIONINFORMATION><SIMULATIONINFORMATION><DURATION>480</DURATION></SIMULATIONINFORMATION></ACTIVITY_SIMULATIONINFORMATION>"
+                + "<ACTIVITY_PERFORMER><PERFORMER><PERFORMERTYPE>Group</PERFORMERTYPE><PERFORMERID>9201</PERFORMERID><HOURS>8</HOURS></PERFORMER></ACTIVITY_PERFORMER></ACTIVITY></PROCESS_ACTIVITY></WORKFLOWPROCESS></SUBFLOWACTIVITY></ACTIVITY></ACTIVITYCOLLECTION>");
+            Assert.Null(new MktgWorkBenchFacadeClass("916", User, Tenant, "en-US").PrepareRolesXMLForDeliverable("9300", "9302", "TaskTypes.xml", "SelectedGroups.xml",
+                "<List><Data><Group><Row><Column Name='GROUPID'>9201</Column><Column Name='CONTRIBUTOR' SelectedValue='9103'/></Row></Group></Data></List>", out str_Roles));
+            // The Design step (9312) of the Brochure type runs the task type 9303 as its subflow.
+            Assert.Equal("9103", Xml(str_Roles).SelectSingleNode("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY[@ActivityDefinitionID='9312']/SUBFLOWACTIVITY/WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY/ACTIVITY_CONTRIBUTOR").InnerText);
+        }
+
+        [Fact]
+        public void M8_ReaderUpdatesAnswerWellFormedXml()
+        {
+            string str_Project, str_Brief;
+            Assert.Null(Facade().UpdateReaders("9401", "9301", "", "9103_U,9202_G", "<List/>", true, "PROJECT", "User", out str_Project));
+            Assert.Equal("9401", Xml(str_Project).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText);
+            Assert.Null(Facade().UpdateBriefReaders("9501", "", "9103_U", "<List/>", "User", out str_Brief));
+            Assert.Equal("9501", Xml(str_Brief).SelectSingleNode("BRIEF/BRIEFID").InnerText);
+        }
+
+        [Fact]
+        public void CompleteTrackingTask_KeepsTheNewStartDateAndLock()
+        {
+            string str_TaskID, str_Task;
+            Assert.Null(Facade().CopyTask("9403", "9402", null, null, false, out str_TaskID));
+            str_Task = "<WORKFLOWPROCESS><WORKFLOWPROCESSID>" + str_TaskID + "</WORKFLOWPROCESSID><STARTDATE><DAY>9</DAY><MONTH>3</MONTH><YEAR>2026</YEAR></STARTDATE>"
+                + "<PROCESS_INFORMATION TYPE='RELATION'><WORKFLOWPROCESSINFO MODIFIED='TRUE'><STARTDATELOCKED>1</STARTDATELOCKED></WORKFLOWPROCESSINFO></PROCESS_INFORMATION></WORKFLOWPROCESS>";
+            Assert.Null(Facade().CompleteTrackingTask(str_TaskID, true, ref str_Task));
+            XmlDocument objTask = Xml(Search(ProcessSearch(str_TaskID).Replace("</TARGETENTITY>", "<RELATIONSHIP NAME='PROCESS_INFORMATION'/></TARGETENTITY>")));
+            Assert.Equal("9", objTask.SelectSingleNode("WORKFLOWPROCESSCOLLECTION/WORKFLOWPROCESS/STARTDATE/DAY").InnerText);
+            Assert.Equal("Completed", objTask.SelectSingleNode("WORKFLOWPROCESSCOLLECTION/WORKFLOWPROCESS/STATUS").InnerText);
+            Assert.Equal("1", objTask.SelectSingleNode("WORKFLOWPROCESSCOLLECTION/WORKFLOWPROCESS/PROCESS_INFORMATION/WORKFLOWPROCESSINFO/STARTDATELOCKED").InnerText);
+        }
+
+        [Fact]
+        public void M13_AllocationViewListsTheRequestsOfTheProjectsSteps()
+        {
+            Session objSession = new Session { SessionID = "914", UserID = User, Tenant = Tenant, Language = "en-US", PersonalizationXML = "<FILTERLIST/>",
+                ProjectListXml = "<ProjectList><Project id='9401'/></ProjectList>" };
+            string str_Out = new Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement.ResourceAllocation_WBRemoteService()
+                .GetResourceAllocationsForResourceCategory("9401", "9603", "2026/03/01", "3", "2026", "Active", "('9301')", User, "BYDATE", false, objSession);
+            Assert.Equal("9421", Xml(str_Out).SelectSingleNode("ROOT/DATA/ALLOCATIONDATA/REQUESTLIST/REQUEST[@id='9601']/@activityid").Value);
+        }
+
         #endregion
 
         internal static string[] Names(XmlDocument Doc, string XPath)
@@ -409,6 +492,16 @@ namespace Welbeza.Tests
             Assert.Equal(new[] { "9301" }, MktgWorkBenchTests.Names(objData, "ROOT/PROJECTTYPES/TreeNodes/TreeNode/TreeNode/@Value"));
             Assert.Equal(new[] { "Dana Lane", "Pat Morgan" }, MktgWorkBenchTests.Names(objData, "ROOT/PROJECTMANAGERS/TreeNodes/TreeNode/TreeNode/@NodeData"));
             Assert.Equal("Designer", objData.SelectSingleNode("ROOT/ResourceCategories/ResourceCategoryList/ResourceCategory[@id='9603']/@objectname").Value);
+        }
+
+        [Fact]
+        public void M13_GetProjectList_TakesRawXmlArgumentsAndFiltersTheProjects()
+        {
+            object objSession = JObject.FromObject(new { SessionID = "914", UserID = "9101", Tenant = "DemoTenant", Language = "en-US", PersonalizationXML = "<FILTERLIST/>" });
+            Assert.Equal(new[] { "9401" }, MktgWorkBenchTests.Names(MktgWorkBenchTests.Xml((string)Call("ResourceManagement.ResourceAllocation_WBRemoteService", "GetProjectList",
+                "2026", "Draft$AL$New$AL$Active", "('9301')", "9101,9102", objSession)), "Chart/ProjectList/Project/@id"));
+            Assert.Empty(MktgWorkBenchTests.Names(MktgWorkBenchTests.Xml((string)Call("ResourceManagement.ResourceAllocation_WBRemoteService", "GetProjectList",
+                "2026", "Completed", "('9301')", "9101,9102", objSession)), "Chart/ProjectList/Project/@id"));
         }
     }
 }
