@@ -1,5 +1,5 @@
-// Stand-in for the application server's object manager and search engine: ONE in-memory XML
-// entity store per tenant. The web-service proxies and engine classes in stubs/ (ALSearchWS.Search,
+// Stand-in for the application server's object manager and search engine: ONE XML entity store
+// per tenant for all processes on this machine. The web-service proxies and engine classes in stubs/ (ALSearchWS.Search,
 // ALUtilityWS.Utility, OMInterface, ...) are thin callers of this class.
 //
 // ENTITY XML SHAPE
@@ -18,7 +18,14 @@
 //   without is created. A related element with attribute DISASSOCIATE='TRUE' is unlinked.
 //   IDs come from ONE counter per store, so an ID is unique across all entity types.
 //
-// SEED FILES (read at first use of a tenant)
+// WORKING COPY (the tenant's current state, shared by every process)
+//   install/<Tenant>/StoreWorkingCopy.xml (git-ignored): entities, LINK elements and the counter.
+//   Each call holds install/<Tenant>/StoreWorkingCopy.lock (FileShare.None within the process, a
+//   byte-range lock across processes); it reads the copy again when another process has written it
+//   (a write count kept in the lock file) and writes it after a change. When the copy is absent,
+//   the store is seeded again: removing it brings the seeds back.
+//
+// SEED FILES (read when the working copy is absent)
 //   install/<Tenant>/Store/*.xml, in name order. Root element of any name; each child is either an
 //   entity element in the shape above (with its key, or it gets one from the counter) or a link
 //   <LINK NAME="GROUP_MEMBERUSER" FROMID="20" TOID="3"/>. Seeded IDs must be unique store-wide;
@@ -56,7 +63,7 @@
 //   With TRANSACTION TRUE a failing operation rolls the whole queue back.
 //
 // API (all return null on success or error XML <ERRORCOLLECTION><ERROR>...</ERROR></ERRORCOLLECTION>)
-//   EntityStore.ForTenant(tenant)            the tenant's store, seeded at first use
+//   EntityStore.ForTenant(tenant)            the tenant's store (working copy, else the seeds)
 //   store.DoSearch(inputXml, ref output)     flat or hierarchical request, SEARCHOUTPUTXML answer
 //   store.GetHierarchialData(inputXml, ref output)   TCOLLECTION answer of the first SEARCH
 //   store.Search(XmlNode searchNode, out XmlElement collection)  one SEARCH element
@@ -73,11 +80,12 @@ using System.Globalization;
 using System.IO;
 using System.Security;
 using System.Text;
+using System.Threading;
 using System.Xml;
 
 namespace Welbeza.AppServer
 {
-    /// <summary>In-memory XML entity store of one tenant (application-server stand-in).</summary>
+    /// <summary>XML entity store of one tenant, shared through its working copy (application-server stand-in).</summary>
     public partial class EntityStore
     {
         #region Link
@@ -107,10 +115,15 @@ namespace Welbeza.AppServer
         private List<Link> m_Links;
         private long m_Counter;
         private string m_TenantName;
+        private readonly string m_WorkingCopy;
+        private FileStream m_LockFile;
+        private int m_Depth;
+        private long m_Writes = -1;
+        private bool m_Changed;
         #endregion
 
         #region Tenant stores
-        /// <summary>The tenant's store, seeded from install/&lt;tenant&gt;/Store/*.xml at first use.</summary>
+        /// <summary>The tenant's store: its working copy, made from install/&lt;tenant&gt;/Store/*.xml when absent.</summary>
         public static EntityStore ForTenant(string TenantName)
         {
             if (string.IsNullOrEmpty(TenantName))
@@ -123,7 +136,6 @@ namespace Welbeza.AppServer
                 if (!m_Stores.TryGetValue(TenantName, out obj_Store))
                 {
                     obj_Store = new EntityStore(TenantName);
-                    obj_Store.Seed(Path.Combine(TenantFolder(TenantName), "Store"));
                     m_Stores[TenantName] = obj_Store;
                 }
                 return obj_Store;
@@ -144,6 +156,12 @@ namespace Welbeza.AppServer
         public EntityStore(string TenantName)
         {
             m_TenantName = TenantName;
+            m_WorkingCopy = Path.Combine(TenantFolder(TenantName), "StoreWorkingCopy.xml");
+            Clear();
+        }
+
+        private void Clear()
+        {
             m_Doc = new XmlDocument();
             m_Doc.AppendChild(m_Doc.CreateElement("STORE"));
             m_ByID = new Dictionary<string, XmlElement>();
@@ -152,6 +170,133 @@ namespace Welbeza.AppServer
         }
 
         public string TenantName { get { return m_TenantName; } }
+        #endregion
+
+        #region Working copy
+        private class Scope : IDisposable
+        {
+            private readonly EntityStore m_Store;
+            public Scope(EntityStore Store) { m_Store = Store; }
+            public void Dispose() { m_Store.Leave(); }
+        }
+
+        /// <summary>Holds the store (in this process and across processes) until disposed; brings it up to date first.</summary>
+        private IDisposable Sync(bool Write)
+        {
+            Monitor.Enter(m_Lock);
+            try
+            {
+                if (m_Depth++ == 0)
+                {
+                    for (int i = 0; m_LockFile == null; i++)
+                    {
+                        FileStream obj_File = null;
+                        try
+                        {
+                            obj_File = new FileStream(Path.ChangeExtension(m_WorkingCopy, ".lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+                            obj_File.Lock(0, 1);
+                            m_LockFile = obj_File;
+                        }
+                        catch (IOException exc) when (i < 3000 && !(exc is DirectoryNotFoundException))
+                        {
+                            if (obj_File != null) obj_File.Dispose();
+                            Thread.Sleep(10);
+                        }
+                    }
+                    byte[] arr_Writes = new byte[8];
+                    long lng_Writes = m_LockFile.Read(arr_Writes, 0, 8) == 8 ? BitConverter.ToInt64(arr_Writes, 0) : 0;
+                    if (!File.Exists(m_WorkingCopy))
+                    {
+                        Clear();
+                        Seed(Path.Combine(TenantFolder(m_TenantName), "Store"));
+                    }
+                    else if (lng_Writes != m_Writes)
+                    {
+                        Load();
+                    }
+                    m_Writes = lng_Writes;
+                }
+                m_Changed |= Write;
+                return new Scope(this);
+            }
+            catch
+            {
+                Leave();
+                throw;
+            }
+        }
+
+        private void Leave()
+        {
+            try
+            {
+                if (--m_Depth == 0 && m_Changed && m_LockFile != null)
+                {
+                    Save();
+                    m_LockFile.Position = 0;
+                    m_LockFile.Write(BitConverter.GetBytes(++m_Writes), 0, 8);
+                }
+            }
+            finally
+            {
+                if (m_Depth == 0)
+                {
+                    if (m_LockFile != null) m_LockFile.Dispose();
+                    m_LockFile = null;
+                    m_Changed = false;
+                }
+                Monitor.Exit(m_Lock);
+            }
+        }
+
+        private void Load()
+        {
+            XmlDocument obj_Doc = new XmlDocument();
+            obj_Doc.PreserveWhitespace = true;
+            obj_Doc.Load(m_WorkingCopy);
+            m_Counter = long.Parse(obj_Doc.DocumentElement.GetAttribute("COUNTER"));
+            m_ByID = new Dictionary<string, XmlElement>();
+            m_Links = new List<Link>();
+            XmlNode obj_Next;
+            for (XmlNode obj_Node = obj_Doc.DocumentElement.FirstChild; obj_Node != null; obj_Node = obj_Next)
+            {
+                obj_Next = obj_Node.NextSibling;
+                XmlElement obj_Element = obj_Node as XmlElement;
+                if (obj_Element != null && obj_Element.Name != "LINK")
+                {
+                    m_ByID[KeyOf(obj_Element)] = obj_Element;
+                    continue;
+                }
+                if (obj_Element != null)
+                {
+                    m_Links.Add(new Link(obj_Element.GetAttribute("NAME"), obj_Element.GetAttribute("FROMID"), obj_Element.GetAttribute("TOID")));
+                }
+                obj_Doc.DocumentElement.RemoveChild(obj_Node);
+            }
+            m_Doc = obj_Doc;
+        }
+
+        private void Save()
+        {
+            using (XmlWriter obj_Writer = XmlWriter.Create(m_WorkingCopy))
+            {
+                obj_Writer.WriteStartElement("STORE");
+                obj_Writer.WriteAttributeString("COUNTER", m_Counter.ToString());
+                foreach (XmlNode obj_Node in m_Doc.DocumentElement.ChildNodes)
+                {
+                    obj_Node.WriteTo(obj_Writer);
+                }
+                foreach (Link obj_Link in m_Links)
+                {
+                    obj_Writer.WriteStartElement("LINK");
+                    obj_Writer.WriteAttributeString("NAME", obj_Link.Name);
+                    obj_Writer.WriteAttributeString("FROMID", obj_Link.FromID);
+                    obj_Writer.WriteAttributeString("TOID", obj_Link.ToID);
+                    obj_Writer.WriteEndElement();
+                }
+                obj_Writer.WriteEndElement();
+            }
+        }
 
         /// <summary>Loads every *.xml of the folder (entities and LINK elements).</summary>
         public void Seed(string SeedFolder)
@@ -175,7 +320,7 @@ namespace Welbeza.AppServer
                     else lst_Entities.Add((XmlElement)obj_Node);
                 }
             }
-            lock (m_Lock)
+            using (Sync(true))
             {
                 // The counter starts above every numeric ID written in the seed files.
                 foreach (XmlElement obj_Entity in lst_Entities)
@@ -219,7 +364,7 @@ namespace Welbeza.AppServer
         #region Entity access
         public string NextID()
         {
-            lock (m_Lock)
+            using (Sync(true))
             {
                 return (m_Counter++).ToString();
             }
@@ -271,7 +416,7 @@ namespace Welbeza.AppServer
         /// <summary>A copy of the stored entity (fields only), or null.</summary>
         public XmlElement GetEntity(string EntityName, string ID)
         {
-            lock (m_Lock)
+            using (Sync(false))
             {
                 XmlElement obj_Entity;
                 if (ID != null && m_ByID.TryGetValue(ID.Trim(), out obj_Entity) && (string.IsNullOrEmpty(EntityName) || obj_Entity.Name == EntityName))
@@ -286,7 +431,7 @@ namespace Welbeza.AppServer
         public List<XmlElement> GetEntities(string EntityName)
         {
             List<XmlElement> lst_Result = new List<XmlElement>();
-            lock (m_Lock)
+            using (Sync(false))
             {
                 foreach (XmlNode obj_Node in m_Doc.DocumentElement.ChildNodes)
                 {
@@ -300,7 +445,7 @@ namespace Welbeza.AppServer
         public List<XmlElement> GetRelated(string ID, string RelationName)
         {
             List<XmlElement> lst_Result = new List<XmlElement>();
-            lock (m_Lock)
+            using (Sync(false))
             {
                 XmlElement obj_Entity;
                 if (ID != null && m_ByID.TryGetValue(ID, out obj_Entity))
@@ -317,7 +462,7 @@ namespace Welbeza.AppServer
         /// <summary>Creates the entity (and its TYPE='RELATION' children); the new ID is written into Entity.</summary>
         public string CreateEntity(XmlElement Entity)
         {
-            lock (m_Lock)
+            using (Sync(true))
             {
                 XmlElement obj_Key = Entity[KeyFieldName(Entity)];
                 if (obj_Key != null && m_ByID.ContainsKey(obj_Key.InnerText.Trim()))
@@ -332,7 +477,7 @@ namespace Welbeza.AppServer
         /// <summary>Updates the stored entity named by Entity's key; returns error XML if there is none.</summary>
         public string UpdateEntity(XmlElement Entity)
         {
-            lock (m_Lock)
+            using (Sync(true))
             {
                 string str_ID = KeyOf(Entity);
                 if (str_ID == "" || !m_ByID.ContainsKey(str_ID))
@@ -347,7 +492,7 @@ namespace Welbeza.AppServer
         /// <summary>Removes the entity and its links; error XML if there is none.</summary>
         public string DeleteEntity(string ID)
         {
-            lock (m_Lock)
+            using (Sync(true))
             {
                 XmlElement obj_Entity;
                 if (ID == null || !m_ByID.TryGetValue(ID.Trim(), out obj_Entity))
@@ -363,7 +508,7 @@ namespace Welbeza.AppServer
 
         public void Associate(string RelationName, string FromID, string ToID)
         {
-            lock (m_Lock)
+            using (Sync(true))
             {
                 foreach (Link obj_Link in m_Links)
                 {
@@ -379,7 +524,7 @@ namespace Welbeza.AppServer
         /// <summary>FromID and ToID of the stored links of the relation (for OMInterface.GetTypeData, 011).</summary>
         public List<string[]> GetLinks(string RelationName)
         {
-            lock (m_Lock)
+            using (Sync(false))
             {
                 return m_Links.FindAll(delegate (Link l) { return l.Name == RelationName; })
                     .ConvertAll(delegate (Link l) { return new string[] { l.FromID, l.ToID }; });
@@ -388,7 +533,7 @@ namespace Welbeza.AppServer
 
         public void Disassociate(string RelationName, string FromID, string ToID)
         {
-            lock (m_Lock)
+            using (Sync(true))
             {
                 m_Links.RemoveAll(delegate (Link l)
                 {
@@ -599,7 +744,7 @@ namespace Welbeza.AppServer
             }
             try
             {
-                lock (m_Lock)
+                using (Sync(false))
                 {
                     XmlDocument obj_Out = new XmlDocument();
                     Collection = obj_Out.CreateElement(str_Target + "COLLECTION");
@@ -1262,7 +1407,7 @@ namespace Welbeza.AppServer
             {
                 return ErrorXML("OPERATION_INVALIDINPUT", exc.Message);
             }
-            lock (m_Lock)
+            using (Sync(true))
             {
                 bool bln_Transaction = IsTrue(Text(obj_Queue.DocumentElement, "TRANSACTION"));
                 XmlDocument obj_Backup = bln_Transaction ? (XmlDocument)m_Doc.CloneNode(true) : null;
