@@ -902,8 +902,8 @@ namespace Welbeza.QueueComponents
 
             xpNavRoot_ExtraInformation = xpNav_Response.SelectSingleNode("EXTRAINFORMATION");
 
-            // Its error return is ignored; if a node is missing, DestinationName keeps the value
-            // from the previous message.
+            // Its error return is ignored: the destination is read before the optional network
+            // flag, so a message without the flag still gets its own DestinationName.
             this.SetExtraInformation(xpNavRoot_ExtraInformation);
 
             if (xpNav_Response.SelectSingleNode("OUTPUTXML/FILECONVERTEROUTPUT/OUTPUTLIST/OUTPUT") != null)
@@ -985,8 +985,8 @@ namespace Welbeza.QueueComponents
 
             try
             {
-                MediaProcessorOnSameNetwork = xpNavRoot_ExtraInformation.SelectSingleNode("JOBDETAILS/ISMEDIAPROCESSORONSAMENETWORK").Value;
                 DestinationName = xpNavRoot_ExtraInformation.SelectSingleNode("JOBDETAILS/DESTINATIONFILEPATH").Value;
+                MediaProcessorOnSameNetwork = xpNavRoot_ExtraInformation.SelectSingleNode("JOBDETAILS/ISMEDIAPROCESSORONSAMENETWORK").Value;
 
             }
             catch (Exception ex)

@@ -106,6 +106,17 @@ namespace Welbeza.Tests
         }
 
         [Fact]
+        public void Q3_MessageWithoutNetworkFlag_ThumbnailAtItsOwnDestination()
+        {
+            File.WriteAllText(Path.Combine(m_Folder, "intermediate.png"), "png");
+            foreach (string str_Flag in new[] { "<ISMEDIAPROCESSORONSAMENETWORK>TRUE</ISMEDIAPROCESSORONSAMENETWORK>", "" })
+                m_Component.ProcessMessage(Response("MEDIACONVERTER", "CATALOGER", "DONE", "<ISINTERMIDIATEFILE>TRUE</ISINTERMIDIATEFILE>" + str_Flag
+                    + "<DESTINATIONFILEPATH>" + m_Folder + "/thumb" + str_Flag.Length + ".jpg</DESTINATIONFILEPATH>", Output(m_Folder + "/intermediate.png")));
+
+            Assert.Equal("png", File.ReadAllText(Path.Combine(m_Folder, "thumb0.jpg")));
+        }
+
+        [Fact]
         public void ErrorStatus_WritesProcessorErrorWithRequestToken()
         {
             m_Component.ProcessMessage(Response("MEDIACONVERTER", "OTHER", "ERROR", "<REQUESTTOKEN>T-2</REQUESTTOKEN>", "<ERRORXML>conversion failed</ERRORXML>"));
