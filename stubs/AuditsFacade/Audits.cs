@@ -1,5 +1,5 @@
 // Stand-in for the application server's audit facade: each stamp is recorded as an AUDITLOG entity
-// (the audit XML's fields plus MODULE and ACTION) in the one in-memory entity store.
+// (the audit XML's fields plus MODULE and ACTION) in the one entity store.
 #region Using
 using System.Xml;
 using Welbeza.AppServer;

@@ -3,7 +3,7 @@
 // (<DATATRANSFER><SOURCE>WORKFLOWPROCESS</SOURCE><TARGET>DIGITALASSET</TARGET>
 //  <MAPPING SOURCEFIELD='PROCESSNAME' TARGETFIELD='TITLE'/>...</DATATRANSFER>) copies the fields of the
 // source entities that pass the source filter (FILTERLIST with EXPRESSION/OPERATOR EQUALTO/EXPRESSIONVALUE)
-// into <TARGET>COLLECTION/<TARGET>, read from the one in-memory entity store (stubs/AppServer/EntityStore.cs).
+// into <TARGET>COLLECTION/<TARGET>, read from the one entity store (stubs/AppServer/EntityStore.cs).
 #region Using
 using System;
 using System.Collections.Generic;

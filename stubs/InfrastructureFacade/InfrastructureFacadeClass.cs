@@ -2,7 +2,7 @@
 // settings). Users (USER: USERID, LOGINNAME, PASSWORD, USERLANGUAGE, ISLOCKED, FAILEDLOGINS,
 // PASSWORDCHANGEDON), sessions (SESSION: SESSIONID, USERID, ISACTIVE, IPADDRESS, MODE, CALLERIDENTITY)
 // and the password policy (PASSWORDPOLICY: MAXFAILEDLOGINS, PASSWORDEXPIRYDAYS, MINPASSWORDLENGTH) live
-// in the one in-memory entity store (stubs/AppServer/EntityStore.cs). A user keeps one active session per
+// in the one entity store (stubs/AppServer/EntityStore.cs). A user keeps one active session per
 // caller identity; a second sign-in is refused with the active session's ID until that one signs out.
 // Errors are answered as <ERROR><ERRORCODE/><MESSAGE/></ERROR>; null means success.
 #region Using

@@ -1,5 +1,5 @@
 // Stand-in for the application server's notification facade: StampNotification stores the notification
-// XML built by Welbeza.NotificationHelper as a NOTIFICATION entity of the one in-memory entity store
+// XML built by Welbeza.NotificationHelper as a NOTIFICATION entity of the one entity store
 // (stubs/AppServer/EntityStore.cs); no mail is sent.
 #region Using
 using System;

@@ -1,5 +1,5 @@
 // Stand-in for the project-management facade of the application server (PMFacadeClass): process
-// definitions, processes, unique IDs, vaults/sections and facet types, answered from the one in-memory
+// definitions, processes, unique IDs, vaults/sections and facet types, answered from the one
 // entity store (stubs/AppServer/EntityStore.cs). Day/minute conversion uses the tenant's
 // CONFIGURATION/DATECALCULATION/WORKINGHOURS (8 when absent).
 #region Using

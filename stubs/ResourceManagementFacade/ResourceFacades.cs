@@ -1,6 +1,6 @@
 // Stand-in for the application server's resource-management facades (ResourceRequest,
 // ResourceDefinition, ResourceAllocation): resource requests (RESOURCEREQUEST) and resources
-// (RESOURCEDEF) created, updated and deleted in the one in-memory entity store
+// (RESOURCEDEF) created, updated and deleted in the one entity store
 // (stubs/AppServer/EntityStore.cs). A relation child holding only an ID as text
 // (<ACTIVITY_RESOURCEREQUEST TYPE='RELATION'>12</ACTIVITY_RESOURCEREQUEST>) links to that entity.
 #region Using

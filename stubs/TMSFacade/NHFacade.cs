@@ -1,5 +1,5 @@
 // Stand-in for the taxonomy business facade (assembly TMSFacade, loaded by name from CommonFacade and
-// Welbeza.Solutions): named-hierarchy values from the one in-memory entity store
+// Welbeza.Solutions): named-hierarchy values from the one entity store
 // (stubs/AppServer/NamedHierarchies.cs).
 using System;
 using System.Xml;

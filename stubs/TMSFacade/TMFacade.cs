@@ -1,5 +1,5 @@
 // Stand-in for the type-management facade (assembly TMSFacade): the schema (types) associated with a
-// type, from the TYPEINFO entities of the one in-memory entity store (stubs/AppServer/EntityStore.cs):
+// type, from the TYPEINFO entities of the one entity store (stubs/AppServer/EntityStore.cs):
 // TYPEINFO (TYPEINFOID, TYPENAME, OBJECTTYPE ENTITY|FACET, ...) linked by TYPE_ASSOCIATEDTYPE, answered as
 // TYPEINFOCOLLECTION/TYPE (TYPEID, ...).
 using System;

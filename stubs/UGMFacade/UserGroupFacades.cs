@@ -1,6 +1,6 @@
 // Stand-in for the application server's user and group management facades (UserFacade, GroupFacade):
 // users (USER) and groups (GROUP, members by GROUP_MEMBERUSER, sub-groups by GROUP_SUBGROUP) read from
-// the one in-memory entity store (stubs/AppServer/EntityStore.cs).
+// the one entity store (stubs/AppServer/EntityStore.cs).
 #region Using
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // Stand-in for the application server's DAM web service (ALDAMWS.asmx proxy): dynamic rendering is an
-// image resize done here with System.Drawing; section access rights come from the one in-memory entity store.
+// image resize done here with System.Drawing; section access rights come from the one entity store.
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -2,7 +2,7 @@
 // every operation creates, reads or changes projects, deliverables and tasks (WORKFLOWPROCESS entities
 // with PROCESSTYPE PROJECT/DELIVERABLE/TASK, linked by PROJECT_DELIVERABLE and DELIVERABLE_TASK, their
 // steps by PROCESS_ACTIVITY, predecessors by PREDECESSOR), process definitions (PROCESSDEFINITION),
-// briefs (BRIEF, BRIEFTYPE) and events in the one in-memory entity store (stubs/AppServer/EntityStore.cs).
+// briefs (BRIEF, BRIEFTYPE) and events in the one entity store (stubs/AppServer/EntityStore.cs).
 // Url and Timeout are kept but not used: there is no remote server. Working days skip Saturday and
 // Sunday; a day has CONFIGURATION/DATECALCULATION/WORKINGHOURS hours (8 when absent).
 #region Using

@@ -1,5 +1,5 @@
 // Stand-in for the application server's search web service (ALSearchWS.asmx proxy): every search is
-// answered by the one in-memory entity store (stubs/AppServer/EntityStore.cs).
+// answered by the one entity store (stubs/AppServer/EntityStore.cs).
 using System;
 using System.Collections.Generic;
 using System.Text;

@@ -1,5 +1,5 @@
 // Stand-in for the application server's taxonomy web service (ALTMSWS.asmx proxy): named-hierarchy
-// values from the one in-memory entity store (stubs/AppServer/NamedHierarchies.cs).
+// values from the one entity store (stubs/AppServer/NamedHierarchies.cs).
 using System;
 using Welbeza.AppServer;
 

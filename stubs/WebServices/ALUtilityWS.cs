@@ -1,5 +1,5 @@
 // Stand-in for the application server's utility web service (ALUtilityWS.asmx proxy): configuration,
-// named-hierarchy and route operations, answered by the one in-memory entity store
+// named-hierarchy and route operations, answered by the one entity store
 // (stubs/AppServer/EntityStore.cs). Configurations are CONFIGURATION entities (NAME, CATEGORY, VALUE);
 // routes are ROUTE entities with their ROUTE_MEMBER relation (USERONROUTE entities).
 using System;

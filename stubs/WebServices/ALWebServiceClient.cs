@@ -1,6 +1,6 @@
 // Stand-in for the generated SOAP client base of the application server's web-service proxies
 // (Welbeza.WebServices.*): Url and Timeout are kept as the callers set them; the calls themselves
-// are answered in-process by the one in-memory entity store (stubs/AppServer/EntityStore.cs).
+// are answered in-process by the one entity store (stubs/AppServer/EntityStore.cs).
 using System;
 using System.Xml;
 using Welbeza.AppServer;

@@ -1,5 +1,5 @@
 // Stand-in for the application server's object manager interface (Welbeza.Framework.OMInterface):
-// every call is answered by the one in-memory entity store (stubs/AppServer/EntityStore.cs).
+// every call is answered by the one entity store (stubs/AppServer/EntityStore.cs).
 #region Using
 using System;
 using System.Collections.Generic;

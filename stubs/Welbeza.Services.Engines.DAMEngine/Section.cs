@@ -1,5 +1,5 @@
 // Stand-in for the application server's DAM engine sections and assets
-// (Welbeza.Services.Engines.DAMEngine): sections are SECTION entities of the one in-memory entity
+// (Welbeza.Services.Engines.DAMEngine): sections are SECTION entities of the one entity
 // store (stubs/AppServer), each child linked to its parent by SECTION_CHILDSECTION.
 #region Using
 using System;

@@ -1,6 +1,6 @@
 // Stand-in for the application server's message board engine
 // (Welbeza.Services.Engines.MessageBoardEngine.MessageBoard): topics are TOPIC entities of the one
-// in-memory entity store (stubs/AppServer).
+// entity store (stubs/AppServer).
 #region Using
 using System;
 using System.Xml;

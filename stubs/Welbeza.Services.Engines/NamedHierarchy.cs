@@ -1,5 +1,5 @@
 // Stand-in for the application server's named-hierarchy engine (Welbeza.Services.Engines.NamedHierarchy):
-// a named hierarchy is a NAMEDHIERARCHY entity of the one in-memory entity store (stubs/AppServer).
+// a named hierarchy is a NAMEDHIERARCHY entity of the one entity store (stubs/AppServer).
 #region Using
 using System;
 using Welbeza.AppServer;

@@ -1,5 +1,5 @@
 // Stand-in for the application server's search engine (Welbeza.Services.Engines.WelbezaSearch):
-// hierarchical SEARCH requests answered by the one in-memory entity store (stubs/AppServer).
+// hierarchical SEARCH requests answered by the one entity store (stubs/AppServer).
 #region Using
 using System;
 using Welbeza.AppServer;
