@@ -1,6 +1,6 @@
 // Stand-in for the application server's object manager and search engine: ONE XML entity store
-// per tenant for all processes on this machine. The web-service proxies and engine classes in stubs/ (ALSearchWS.Search,
-// ALUtilityWS.Utility, OMInterface, ...) are thin callers of this class.
+// per tenant for all processes on this machine. The web-service proxies and engine classes in
+// stubs/ (ALSearchWS.Search, ALUtilityWS.Utility, OMInterface, ...) are thin callers of this class.
 //
 // ENTITY XML SHAPE
 //   An entity of type T is an element <T> whose children are its fields; the key field is <TID>
@@ -197,9 +197,10 @@ namespace Welbeza.AppServer
                             obj_File.Lock(0, 1);
                             m_LockFile = obj_File;
                         }
-                        catch (IOException exc) when (i < 3000 && !(exc is DirectoryNotFoundException))
+                        catch (IOException exc)
                         {
                             if (obj_File != null) obj_File.Dispose();
+                            if (i >= 3000 || exc is DirectoryNotFoundException) throw;
                             Thread.Sleep(10);
                         }
                     }
