@@ -416,6 +416,7 @@ namespace Welbeza.ProcessManager
         public string GenerateFLVs(String str_ProcessID, String str_ProcessReviewDetails)
         {
             string str_Return = null;
+            string str_JobResult = null;
             XElement detailsNode = null;
             ALError objError = null;
             StringBuilder sbFileSource = null;
@@ -469,18 +470,18 @@ namespace Welbeza.ProcessManager
                     // written details file.
                     foreach (XElement node in detailsNode.XPathSelectElements("PROCESSREVIEWDETAILS"))
                     {
-                        str_Return = CreateMediaProcessorJob_MultiFile(str_ProcessID, node, strB.ToString());
+                        str_JobResult = CreateMediaProcessorJob_MultiFile(str_ProcessID, node, strB.ToString());
                         
-                        // str_Return is overwritten on every pass. So only the outcome of the last
-                        // file survives: an earlier error is lost if a later file succeeds.
-                        if (!String.IsNullOrEmpty(str_Return))
+                        // Every file gets its job. A failed file's error is kept in str_Return, so
+                        // a later file that succeeds does not hide it.
+                        if (!String.IsNullOrEmpty(str_JobResult))
                         {
                             dictError = new StringDictionary();
                             dictError.Add("WORKFLOWPROCESSID", str_ProcessID);
                             dictError.Add("MOREINFO", "Error while creating media processor job for multi-file.");
 
                             objALEngineError = new ALEngineError();
-                            objALEngineError.AppendError("GET_MEDIAFILES_FAILED", this.GetType().ToString(), "GenerateFLVs()", null, str_Return);
+                            objALEngineError.AppendError("GET_MEDIAFILES_FAILED", this.GetType().ToString(), "GenerateFLVs()", null, str_JobResult);
                             str_Return = objALEngineError.ErrorCollectionXML;
                         }
                     }
@@ -520,7 +521,7 @@ namespace Welbeza.ProcessManager
         {
             // An empty base folder is treated as the root of the current drive. Adding one
             // trailing separator stops "C:\Temp2" from matching a base of "C:\Temp".
-            string str_FullBase = Path.GetFullPath(String.IsNullOrEmpty(str_BaseFolder) ? "\\" : str_BaseFolder).TrimEnd('\\', '/') + "\\";
+            string str_FullBase = Path.GetFullPath(String.IsNullOrEmpty(str_BaseFolder) ? "\\" : str_BaseFolder).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
             // GetFullPath resolves ".." segments before the prefix test. The comparison ignores
             // case, to match Windows paths.
             return Path.GetFullPath(str_Path).StartsWith(str_FullBase, StringComparison.OrdinalIgnoreCase);

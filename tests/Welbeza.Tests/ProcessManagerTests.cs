@@ -457,5 +457,18 @@ namespace Welbeza.Tests
             Assert.Equal("TRUE", objInfo.SelectSingleNode("TYPEINFOCOLLECTION/TYPE[TYPENAME='ACTIVITY']/FIELDCOLLECTION/FIELD[FIELDNAME='ACTIVITYID']/ISPRIMARYKEY").InnerText);
             Assert.Equal("WORKFLOWPROCESS", objInfo.SelectSingleNode("TYPEINFOCOLLECTION/RELATIONSHIPTYPE[RELATIONSHIPNAME='PROCESS_ACTIVITY']/CONTAINERTYPEID").InnerText);
         }
+
+        #region Issue 19: faults told of by the first commit's comments (ProcessManagerClass.25-.51)
+        [Fact]
+        public void PM8_GenerateFLVsReportsAFailedFileThoughALaterFileSucceeds()
+        {
+            string str_Source = Path.Combine(ALCommon.GetTempPath().Replace('\\', '/'), "clip_" + Guid.NewGuid().ToString("N") + ".jpg");
+            File.WriteAllBytes(str_Source, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+            string str_Detail = "<PROCESSREVIEWDETAILS><REVIEWFILEID>{0}</REVIEWFILEID><FILESYSTEM><FILE><FIELDNAME>PROCESSFILE</FIELDNAME><NAME>clip.jpg</NAME>"
+                + "<DISPLAYNAME>Clip</DISPLAYNAME><PATH>{1}</PATH></FILE></FILESYSTEM></PROCESSREVIEWDETAILS>";
+            string str_Details = "<WORKFLOWPROCESS_PROCESSREVIEWDETAILS>" + string.Format(str_Detail, 1, str_Source + ".gone") + string.Format(str_Detail, 2, str_Source) + "</WORKFLOWPROCESS_PROCESSREVIEWDETAILS>";
+            Assert.Contains("GET_FILE_FAILED", Manager().GenerateFLVs("19035", str_Details));
+        }
+        #endregion
     }
 }
