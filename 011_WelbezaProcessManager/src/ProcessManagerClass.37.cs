@@ -437,6 +437,7 @@ private String UpdateProcessDataFieldsOnCompletion(List<EntityFacetCollection> l
 						{
 							_parent_proc_type = XpNav.SelectSingleNode("DATATYPE/DECLAREDTYPE").Value;
 						}
+						_overwritebinderfiles = null;
 						if (XpNav.SelectSingleNode("OVERWRITEBINDERFILES") != null)
 						{
 							_overwritebinderfiles = XpNav.SelectSingleNode("OVERWRITEBINDERFILES").Value;

@@ -463,6 +463,17 @@ namespace Welbeza.AppServer
                     {
                         string str_Field = obj_File.SelectSingleNode("FIELDNAME") == null ? "" : obj_File.SelectSingleNode("FIELDNAME").InnerText;
                         XmlNode obj_Old = obj_Stored.SelectSingleNode("FILESYSTEM[" + obj_File.Name + "/FIELDNAME='" + str_Field.Replace("'", "") + "']");
+                        if (obj_Old != null && obj_File.Name == "BINDER" && string.Equals(((XmlElement)obj_File).GetAttribute("Operation"), "Update", StringComparison.OrdinalIgnoreCase))
+                        {
+                            // Updating a stored binder keeps its files, less those sent with Operation DELETE (by FILEID), and adds the others.
+                            foreach (XmlElement obj_Item in obj_File.SelectNodes("FILE"))
+                            {
+                                XmlNode obj_Gone = obj_Old.SelectSingleNode("BINDER/FILE[FILEID='" + (obj_Item["FILEID"] == null ? "" : obj_Item["FILEID"].InnerText.Replace("'", "")) + "']");
+                                if (!string.Equals(obj_Item.GetAttribute("Operation"), "DELETE", StringComparison.OrdinalIgnoreCase)) obj_Old["BINDER"].AppendChild(m_Doc.ImportNode(obj_Item, true));
+                                else if (obj_Gone != null) obj_Gone.ParentNode.RemoveChild(obj_Gone);
+                            }
+                            continue;
+                        }
                         if (obj_Old != null) obj_Stored.RemoveChild(obj_Old);
                         XmlElement obj_FileSystem = m_Doc.CreateElement("FILESYSTEM");
                         obj_FileSystem.AppendChild(m_Doc.ImportNode(obj_File, true));

@@ -469,6 +469,39 @@ namespace Welbeza.Tests
             string str_Details = "<WORKFLOWPROCESS_PROCESSREVIEWDETAILS>" + string.Format(str_Detail, 1, str_Source + ".gone") + string.Format(str_Detail, 2, str_Source) + "</WORKFLOWPROCESS_PROCESSREVIEWDETAILS>";
             Assert.Contains("GET_FILE_FAILED", Manager().GenerateFLVs("19035", str_Details));
         }
+        [Fact]
+        public void PM6_BinderWithoutOverwriteKeepsItsFilesAfterAnOverwritingBinder()
+        {
+            // Sub-process completes: its binders DOCSA and DOCSB go back to the parent. Only the
+            // parent's DOCSA field says OVERWRITEBINDERFILES; the file already in DOCSB stays.
+            ulong ul_Parent = 0, ul_Activity = 0, ul_Sub = 0;
+            UniqueID.Read(ref ul_Parent); UniqueID.Read(ref ul_Activity); UniqueID.Read(ref ul_Sub);
+            Func<string, string, string, string, string> Field = (ID, Name, Extra, Owner) => "<DATAFIELD><DATAFIELDID>" + ID + "</DATAFIELDID><DATAFIELDNAME>" + Name
+                + "</DATAFIELDNAME><DATATYPE><BASICTYPE>BINDER</BASICTYPE></DATATYPE>" + Extra + "<STORAGE><NAVIGATIONPATH><WORKFLOWPROCESS PrimaryKeyName='WORKFLOWPROCESSID' PrimaryKeyValue='"
+                + Owner + "' Type='ENTITY'/></NAVIGATIONPATH></STORAGE></DATAFIELD>";
+            Func<string, string, string> Binder = (Name, File) => "<FILESYSTEM><BINDER><BINDERID>B" + File + "</BINDERID><NAME>" + Name + "</NAME><FIELDNAME>" + Name + "</FIELDNAME><FILE><FILEID>"
+                + File + "</FILEID><NAME>" + File + ".pdf</NAME><DISPLAYNAME>" + File + "</DISPLAYNAME><DESCRIPTION/><PATH>" + File + ".pdf</PATH><FILESIZE>1</FILESIZE></FILE></BINDER></FILESYSTEM>";
+            Func<string, string, string> Parameter = (Kind, ID) => "<" + Kind + "><" + Kind + "ID>" + ID + "</" + Kind + "ID><SEQUENCENUMBER>" + ID.Substring(1) + "</SEQUENCENUMBER><MODE>OUT</MODE></" + Kind + ">";
+            string str_Queue = "<INPUTXML><OPERATION><OBJECTNAME>ENTITY</OBJECTNAME><METHOD>CREATEDATA</METHOD><PARAM Name='INPUTXML'>"
+                + "<WORKFLOWPROCESS><WORKFLOWPROCESSID>" + ul_Parent + "</WORKFLOWPROCESSID><STATUS>Active</STATUS>" + Binder("DOCSB", "F" + ul_Parent)
+                + "<PROCESS_INFORMATION TYPE='RELATION'><WORKFLOWPROCESSINFO><RELEVANTDATAFIELDS><PROCESS_DATAFIELDS>" + Field("P1", "DOCSA", "<OVERWRITEBINDERFILES>TRUE</OVERWRITEBINDERFILES>", ul_Parent.ToString())
+                + Field("P2", "DOCSB", "", ul_Parent.ToString()) + "</PROCESS_DATAFIELDS></RELEVANTDATAFIELDS></WORKFLOWPROCESSINFO></PROCESS_INFORMATION>"
+                + "<PROCESS_ACTIVITY TYPE='RELATION'><ACTIVITY><ACTIVITYID>" + ul_Activity + "</ACTIVITYID><IMPLEMENTATIONTYPE>Subflow</IMPLEMENTATIONTYPE><STATUS>Active</STATUS>"
+                + "<ACTIVITY_INFORMATION TYPE='RELATION'><ACTIVITYINFORMATION><ACTUALPARAMETERS><ACTUALPARAMETERS>" + Parameter("ACTUALPARAMETER", "P1") + Parameter("ACTUALPARAMETER", "P2")
+                + "</ACTUALPARAMETERS></ACTUALPARAMETERS></ACTIVITYINFORMATION></ACTIVITY_INFORMATION>"
+                + "<SUBFLOWACTIVITY TYPE='RELATION'><WORKFLOWPROCESS><WORKFLOWPROCESSID>" + ul_Sub + "</WORKFLOWPROCESSID><STATUS>Active</STATUS><SOLUTIONNAME>MARKETING WORKBENCH</SOLUTIONNAME>" + Binder("DOCSA", "A" + ul_Sub) + Binder("DOCSB", "B" + ul_Sub)
+                + "<WORKFLOWPROCESS_WORKFLOWINFORMATION TYPE='RELATION'><WORKFLOWINFORMATION><WORKFLOWSUBCATEGORY>Generic</WORKFLOWSUBCATEGORY></WORKFLOWINFORMATION></WORKFLOWPROCESS_WORKFLOWINFORMATION>"
+                + "<PROCESS_INFORMATION TYPE='RELATION'><WORKFLOWPROCESSINFO><PACKAGEDEFINITIONID>11100</PACKAGEDEFINITIONID><PROCESSDEFINITIONID>REVIEW</PROCESSDEFINITIONID><FORMALPARAMETERS><PROCESS_FORMALPARAMETERS>" + Parameter("FORMALPARAMETER", "S1") + Parameter("FORMALPARAMETER", "S2")
+                + "</PROCESS_FORMALPARAMETERS></FORMALPARAMETERS><RELEVANTDATAFIELDS><PROCESS_DATAFIELDS>" + Field("S1", "DOCSA", "", ul_Sub.ToString()) + Field("S2", "DOCSB", "", ul_Sub.ToString())
+                + "</PROCESS_DATAFIELDS></RELEVANTDATAFIELDS></WORKFLOWPROCESSINFO></PROCESS_INFORMATION></WORKFLOWPROCESS></SUBFLOWACTIVITY></ACTIVITY></PROCESS_ACTIVITY></WORKFLOWPROCESS></PARAM></OPERATION></INPUTXML>";
+            Assert.Null(new OMInterface(7, "en-US", Tenant).Execute(ref str_Queue));
+
+            Assert.Null(Manager().ChangeProcessState(ul_Sub, "Completed", false, true));
+            Pump();
+            XmlNode objBinder = Welbeza.AppServer.EntityStore.ForTenant(Tenant).GetEntity("WORKFLOWPROCESS", ul_Parent.ToString()).SelectSingleNode("FILESYSTEM/BINDER[FIELDNAME='DOCSB']");
+            Assert.NotNull(objBinder.SelectSingleNode("FILE[FILEID='F" + ul_Parent + "']"));
+            Assert.NotNull(objBinder.SelectSingleNode("FILE[NAME='B" + ul_Sub + ".pdf']"));
+        }
         #endregion
     }
 }
