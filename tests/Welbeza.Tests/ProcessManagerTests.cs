@@ -497,10 +497,10 @@ namespace Welbeza.Tests
             Assert.Null(new OMInterface(7, "en-US", Tenant).Execute(ref str_Queue));
 
             Assert.Null(Manager().ChangeProcessState(ul_Sub, "Completed", false, true));
-            Pump();
             XmlNode objBinder = Welbeza.AppServer.EntityStore.ForTenant(Tenant).GetEntity("WORKFLOWPROCESS", ul_Parent.ToString()).SelectSingleNode("FILESYSTEM/BINDER[FIELDNAME='DOCSB']");
             Assert.NotNull(objBinder.SelectSingleNode("FILE[FILEID='F" + ul_Parent + "']"));
             Assert.NotNull(objBinder.SelectSingleNode("FILE[NAME='B" + ul_Sub + ".pdf']"));
+            Pump();
         }
         #endregion
     }
