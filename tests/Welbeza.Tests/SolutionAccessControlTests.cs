@@ -94,6 +94,12 @@ namespace Welbeza.Tests
             Assert.Contains("at least 6 characters", Press(str_Page, "Access$LoginUC$btnSave", "Access$LoginUC$txtOldPassword", "Secret#4", "Access$LoginUC$txtNewPassword", "abc"));
             Assert.Contains("Password changed", Press(str_Page, "Access$LoginUC$btnSave", "Access$LoginUC$txtOldPassword", "Secret#4", "Access$LoginUC$txtNewPassword", "Newer#44"));
             Assert.Contains("The old password is not correct.", Press(str_Page, "Access$LoginUC$btnSave", "Access$LoginUC$txtOldPassword", "Secret#4", "Access$LoginUC$txtNewPassword", "Other#55"));
+            // Another program (a second host) reads the same store: the old password is refused there too.
+            using (WebHost objOther = new WebHost())
+                Assert.Contains("Invalid login name or password.", objOther.PostBack(Page, objOther.Get(Page), new Dictionary<string, string>
+                {
+                    { "Access$LoginUC$txtUserName", "lpark" }, { "Access$LoginUC$txtPassword", "Secret#4" }, { "Access$LoginUC$btnSignIn", "Sign in" }
+                }));
         }
 
         [Fact]
