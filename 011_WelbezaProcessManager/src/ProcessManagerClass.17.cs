@@ -486,9 +486,8 @@ namespace Welbeza.ProcessManager
                     
 
                     // The rest is skipped only when the last transition left MARKETING WORKBENCH
-                    // and nothing was queued; in that case task-manual activities are not marked
-                    // Active either.
-                    if (str_SolutionName != "MARKETING WORKBENCH" || nextActivityTable.Count > 0)
+                    // (its subflow is started by the AUTO_ACTIVE message) and nothing was queued.
+                    if (str_SolutionName != "MARKETING WORKBENCH" || nextActivityTable.Count > 0 || taskManualTable.Count > 0)
                     {
                         
                         //Check the inital start date configured for the applicable the activities and update

@@ -457,5 +457,29 @@ namespace Welbeza.Tests
             Assert.Equal("TRUE", objInfo.SelectSingleNode("TYPEINFOCOLLECTION/TYPE[TYPENAME='ACTIVITY']/FIELDCOLLECTION/FIELD[FIELDNAME='ACTIVITYID']/ISPRIMARYKEY").InnerText);
             Assert.Equal("WORKFLOWPROCESS", objInfo.SelectSingleNode("TYPEINFOCOLLECTION/RELATIONSHIPTYPE[RELATIONSHIPNAME='PROCESS_ACTIVITY']/CONTAINERTYPEID").InnerText);
         }
+
+        #region Issue 19: faults told of by first-commit comments (ProcessManagerClass.cs, .2 to .24)
+        [Fact]
+        public void PM4_TaskBesideASubflowStartsWhateverTheOrderOfTheTransitions()
+        {
+            // Marketing workbench process: Brief completed, its transitions lead to a manual task and then to a subflow.
+            ulong ul_Process = 0, ul_Brief = 0, ul_Task = 0, ul_Sub = 0, ul_Subflow = 0;
+            UniqueID.Read(ref ul_Process); UniqueID.Read(ref ul_Brief); UniqueID.Read(ref ul_Task); UniqueID.Read(ref ul_Sub); UniqueID.Read(ref ul_Subflow);
+            string str_Activity = "<ACTIVITY><ACTIVITYID>{0}</ACTIVITYID><STATUS>{1}</STATUS><STARTACTIVITY>False</STARTACTIVITY><ENDACTIVITY>False</ENDACTIVITY><TASKTYPE>TaskManual</TASKTYPE>"
+                + "<ACTIVITY_INFORMATION TYPE='RELATION'><ACTIVITYINFORMATION><ACTIVITYINFORMATIONID>0</ACTIVITYINFORMATIONID><PACKAGEDEFINITIONID>1</PACKAGEDEFINITIONID><PROCESSDEFINITIONID>P</PROCESSDEFINITIONID>"
+                + "<ACTIVITYDEFINITIONID>A</ACTIVITYDEFINITIONID><STARTMODE>Automatic</STARTMODE><FINISHMODE>Manual</FINISHMODE><DURATION>1</DURATION></ACTIVITYINFORMATION></ACTIVITY_INFORMATION>{2}</ACTIVITY>";
+            string str_Transition = "<TRANSITION><TRANSITIONID>0</TRANSITIONID><FROMACTIVITY TYPE='RELATION'>" + ul_Brief + "</FROMACTIVITY><TOACTIVITY TYPE='RELATION'>{0}</TOACTIVITY></TRANSITION>";
+            string str_Queue = "<INPUTXML><OPERATION><OBJECTNAME>ENTITY</OBJECTNAME><METHOD>CREATEDATA</METHOD><PARAM Name='INPUTXML'><WORKFLOWPROCESS><WORKFLOWPROCESSID>" + ul_Process
+                + "</WORKFLOWPROCESSID><STATUS>Active</STATUS><SOLUTIONNAME>MARKETING WORKBENCH</SOLUTIONNAME><PROCESS_ACTIVITY TYPE='RELATION'>" + string.Format(str_Activity, ul_Brief, "Completed", "")
+                + string.Format(str_Activity, ul_Task, "New", "") + string.Format(str_Activity, ul_Sub, "New", "<SUBFLOWACTIVITY TYPE='RELATION'><WORKFLOWPROCESS><WORKFLOWPROCESSID>" + ul_Subflow
+                + "</WORKFLOWPROCESSID><STATUS>New</STATUS></WORKFLOWPROCESS></SUBFLOWACTIVITY>") + "</PROCESS_ACTIVITY><PROCESS_TRANSITION TYPE='RELATION'>" + string.Format(str_Transition, ul_Task)
+                + string.Format(str_Transition, ul_Sub) + "</PROCESS_TRANSITION></WORKFLOWPROCESS></PARAM></OPERATION></INPUTXML>";
+            Assert.Null(new OMInterface(7, "en-US", Tenant).Execute(ref str_Queue));
+
+            // What the PROCESSMANAGER queue component does with the Brief's Completed message.
+            Assert.Null(Manager().ActivityStatusChanged(ul_Brief.ToString(), "Active", "Completed", false));
+            Assert.Equal("Active", Welbeza.AppServer.EntityStore.ForTenant(Tenant).GetEntity("ACTIVITY", ul_Task.ToString())["STATUS"].InnerText);
+        }
+        #endregion
     }
 }
