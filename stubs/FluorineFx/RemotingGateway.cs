@@ -26,10 +26,9 @@ namespace FluorineFx
             Context.Response.ContentType = "application/json";
             try
             {
-                Type obj_Type = FindService(Context.Request.Unvalidated["service"]);
-                string str_Args = Context.Request.Unvalidated["args"];
-                JArray arr_Args = string.IsNullOrEmpty(str_Args) ? new JArray() : JArray.Parse(str_Args);
-                MethodInfo obj_Method = FindMethod(obj_Type, Context.Request.Unvalidated["method"], arr_Args.Count);
+                Type obj_Type = FindService(Context.Request["service"]);
+                JArray arr_Args = string.IsNullOrEmpty(Context.Request["args"]) ? new JArray() : JArray.Parse(Context.Request["args"]);
+                MethodInfo obj_Method = FindMethod(obj_Type, Context.Request["method"], arr_Args.Count);
                 ParameterInfo[] arr_Parameters = obj_Method.GetParameters();
                 object[] arr_Values = new object[arr_Parameters.Length];
                 for (int i = 0; i < arr_Parameters.Length; i++)

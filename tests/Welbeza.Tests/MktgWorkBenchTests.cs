@@ -503,5 +503,12 @@ namespace Welbeza.Tests
             Assert.Empty(MktgWorkBenchTests.Names(MktgWorkBenchTests.Xml((string)Call("ResourceManagement.ResourceAllocation_WBRemoteService", "GetProjectList",
                 "2026", "Completed", "('9301')", "9101,9102", objSession)), "Chart/ProjectList/Project/@id"));
         }
+
+        [Fact]
+        public void M13_UpdateAllocations_AnswersTheServicesOwnErrorForRawXmlItCannotRead()
+        {
+            object objSession = JObject.FromObject(new { SessionID = "914", UserID = "9101", Tenant = "DemoTenant", Language = "en-US" });
+            Assert.StartsWith("<RESULT><ERROR><MESSAGE>", (string)Call("ResourceManagement.ResourceAllocation_WBRemoteService", "UpdateAllocations", "<ALLOCATIONS><BAD>", objSession));
+        }
     }
 }
