@@ -1,4 +1,4 @@
-<%@ Page Language="C#" %>
+<%@ Page Language="C#" ValidateRequest="false" %>
 <%@ Register Assembly="Welbeza.CustomControls" Namespace="Welbeza.CustomControls" TagPrefix="wc" %>
 <script runat="server">
     // Example page for the Form control: the sample form DemoForm of install/DemoTenant

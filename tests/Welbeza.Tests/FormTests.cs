@@ -93,6 +93,12 @@ namespace Welbeza.Tests
         }
 
         [Fact]
+        public void C2_RichTextMarkupIsPostedBack()
+        {
+            Assert.Contains("<Field Name=\"Notes\"><Value>&lt;p&gt;Agenda&lt;/p&gt;</Value>", InputXML(Save(new Dictionary<string, string> { { Section1 + "RTE_DemoForm_Notes", "<p>Agenda</p>" } })));
+        }
+
+        [Fact]
         public void C2_MultiSelectListControlAndTimeArePostedBack()
         {
             string str_Page = m_Host.Get("FormExample.aspx");
