@@ -60,7 +60,7 @@ namespace Welbeza.Tests
                 "<span class=\"SectionHeadingTitle\">Details</span>", "<span class=\"SectionHeadingTitle\">Files and tags</span>",
                 "value=\"Spring launch\"", "<option selected=\"selected\" value=\"H\">High</option>", "value=\"PRINT\" checked=\"checked\"",
                 "value=\"15 March 2027\"", "value=\"03/15/2027\"", "_Period_To\" name=", "value=\"Ann Lee\"", "value=\"09:30:00\" selected=\"selected\"",
-                "Plain notes</textarea>", "value=\"Medium\"", "type=\"file\"", "plan.pdf", "Spring, Launch", "Fill from service",
+                "Plain notes</textarea>", "value=\"Medium\"", "type=\"file\"", "plan.pdf", "Spring, Launch", ">Add values</a>", "Fill from service",
                 "(Short name of the campaign)", "Total spend in the chosen currency.", "<span class=\"SectionHeadingTitle\">MORE</span>", "value=\"Agreed with sales\"" })
                 Assert.Contains(str_Part, str_Edit);
             Assert.DoesNotContain("Web channel", str_Edit);
