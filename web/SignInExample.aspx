@@ -23,6 +23,13 @@
         Access.SignIn_Click_Handler += Access_SignIn;
         Access.Save_Click_Handler += Access_Save;
     }
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        // Once the widget's view switched remember-me off (the remembered session was another user's and is
+        // ended), the widget no longer takes the cookie's session: the typed user signs in.
+        Control objView = IsPostBack ? Access.FindControl("LoginUC") : null;
+        if (objView != null && !(bool)objView.GetType().GetProperty("UseCookiesData").GetValue(objView, null)) Access.UseCookiesData = false;
+    }
     protected void Access_SignIn(object sender, EventArgs e)
     {
         lblResult.Text = string.IsNullOrEmpty(Access.OutputXML)

@@ -116,5 +116,22 @@ namespace Welbeza.Tests
             Assert.DoesNotContain("Secret#3", str_Refused + str_Retried + str_Later);
             Assert.Matches("Signed in: SessionID=[0-9]+ UserID=4103", NewVisit(str_SessionID));
         }
+
+        [Fact]
+        public void W1_AnotherUserSignsInOnARememberedVisitAndEndsTheRememberedSession()
+        {
+            m_Host.Cookie = "WELBEZA_REMEMBER_ME_DemoTenant=" + SessionIDOf(SignIn("?remember=Y", "lpark", "Secret#4"));
+            string str_Page = SignIn("?remember=Y", "kdoe", "Secret#3");
+            try { str_Page = m_Host.PostBack(Page + "?remember=Y", str_Page, new Dictionary<string, string> { { "Access$LoginUC$txtPassword", "Secret#3" }, { "Access$LoginUC$btnSignIn", "Sign in" } }); }
+            finally { m_Host.Cookie = null; }
+            Assert.Matches("Signed in: SessionID=[0-9]+ UserID=4103", str_Page);
+            Assert.Matches("Signed in: SessionID=[0-9]+ UserID=4104", SignIn("", "lpark", "Secret#4"));
+        }
+
+        [Fact]
+        public void W1_EmailModeShowsNoLanguageList()
+        {
+            Assert.DoesNotContain("ddlLanguage", m_Host.Get(Page + "?mode=EMAIL"));
+        }
     }
 }

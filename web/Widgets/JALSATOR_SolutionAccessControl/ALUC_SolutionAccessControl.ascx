@@ -29,7 +29,12 @@
     }
     public bool ActiveSessionTerminated { get; set; }
     public string ChangePasswordError { get; set; }
-    public bool UseCookiesData { get; set; }
+    // True until the widget switches remember-me off (the remembered session belongs to another user); kept over post backs.
+    public bool UseCookiesData
+    {
+        get { return ViewState["UseCookiesData"] == null || (bool)ViewState["UseCookiesData"]; }
+        set { ViewState["UseCookiesData"] = value; }
+    }
     public bool IsUserAuthorized { get; set; }
     public string LoginHandler { get { return Request.Path; } }
     public string UserName
@@ -68,7 +73,7 @@
         // terminated, the sign-in succeeded (no error) or the password has expired. The password is typed again.
         if (ActiveSessionTerminated || ErrorXML == null || ErrorXML.Contains("PASSWORD_EXPIRED")) ActiveSessionToTerminate = 0;
         pnlTerminate.Visible = ActiveSessionToTerminate != 0;
-        ddlLanguage.Visible = DisplayLanguageList;
+        ddlLanguage.Visible = DisplayLanguageList && !string.IsNullOrEmpty(LanguageListXml);
         if (DisplayLanguageList && ddlLanguage.Items.Count == 0 && !string.IsNullOrEmpty(LanguageListXml))
         {
             XmlDocument xmlLanguages = new XmlDocument();
