@@ -9,7 +9,7 @@ using System.Xml;
 namespace Welbeza.CustomControls
 {
     /// <summary>
-    /// The list component of a LISTCONTROL field (not in this commit; the Form reaches it by reflection
+    /// The list component of a LISTCONTROL field (not in this repository; the Form reaches it by reflection
     /// only). Its rows are the child elements of the root of the file SearchResultXmlDocPath (e.g.
     /// CONTACTLIST/CONTACT), a row's first child being its key. Shows them as a table; when Editable each
     /// row has a delete link that marks it Operation="DELETE". The hidden field {ID}_ListRows holds the

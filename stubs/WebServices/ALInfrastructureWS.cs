@@ -1,5 +1,5 @@
 // Stand-in for the application server's infrastructure web service proxy (ALInfrastructureWS.asmx):
-// the callers in this commit only set its header and URL.
+// the callers in this repository only set its header and URL.
 using System;
 
 namespace Welbeza.WebServices.ALInfrastructureWS

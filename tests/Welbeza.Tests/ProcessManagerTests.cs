@@ -494,7 +494,7 @@ namespace Welbeza.Tests
             Assert.Equal("WORKFLOWPROCESS", objInfo.SelectSingleNode("TYPEINFOCOLLECTION/RELATIONSHIPTYPE[RELATIONSHIPNAME='PROCESS_ACTIVITY']/CONTAINERTYPEID").InnerText);
         }
 
-        #region Issue 19: faults told of by the first commit's comments
+        #region Review-file conversion, binders handed back by a sub-process, a task beside a subflow
         [Fact]
         public void PM8_GenerateFLVsReportsAFailedFileThoughALaterFileSucceeds()
         {
