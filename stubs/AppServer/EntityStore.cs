@@ -1256,18 +1256,6 @@ namespace Welbeza.AppServer
             return false;
         }
 
-        /// <summary>True when some stored entity of the type holds the field as plain text (a column of the type).</summary>
-        private bool IsPlainColumnOfType(string TypeName, string FieldName)
-        {
-            foreach (XmlNode obj_Node in m_Doc.DocumentElement.ChildNodes)
-            {
-                if (obj_Node.Name != TypeName) continue;
-                XmlElement obj_Field = ((XmlElement)obj_Node)[FieldName];
-                if (obj_Field != null && obj_Field.SelectSingleNode("*") == null && obj_Field.InnerText != "") return true;
-            }
-            return false;
-        }
-
         private static XmlElement StartRow(XmlDocument Out, XmlElement Entity, List<string> Fields)
         {
             XmlElement obj_Row = Out.CreateElement(Entity.Name);
@@ -1295,11 +1283,12 @@ namespace Welbeza.AppServer
             }
             foreach (XmlNode obj_Expression in Spec.SelectNodes("SELECTLIST/EXPRESSION"))
             {
+                int int_Copied = obj_Row.ChildNodes.Count;
                 CopyField(Out, obj_Row, Entity, Text(obj_Expression, "FIELDNAME"), Text(obj_Expression, "ALIAS"));
-                // A selected column of the type that this entity leaves unset comes back empty,
-                // as a NULL column does (011 reads such fields, e.g. TASKTYPE, without a check).
+                // A selected column that this entity leaves unset comes back empty, as a NULL column
+                // does (011 and the allocation views read such fields, e.g. TASKTYPE, without a check).
                 string str_Alias = string.IsNullOrEmpty(Text(obj_Expression, "ALIAS")) ? Text(obj_Expression, "FIELDNAME") : Text(obj_Expression, "ALIAS");
-                if (obj_Row.SelectSingleNode(str_Alias) == null && IsPlainColumnOfType(Entity.Name, Text(obj_Expression, "FIELDNAME")))
+                if (obj_Row.ChildNodes.Count == int_Copied && obj_Row.SelectSingleNode(str_Alias) == null)
                 {
                     obj_Row.AppendChild(Out.CreateElement(str_Alias));
                 }

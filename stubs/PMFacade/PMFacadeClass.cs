@@ -137,8 +137,10 @@ namespace Welbeza.Solutions.Facade.PMFacade
         }
 
         /// <summary>
-        /// The process's due date from its start date and its open steps' durations (DURATION, or their
-        /// ACTIVITYINFORMATION's, in minutes): the last of that many working days (Monday to Friday).
+        /// The process's due date from its start date and its steps' durations (DURATION, or their
+        /// ACTIVITYINFORMATION's, in minutes; a cancelled step takes none) along its transitions: a step
+        /// starts when its predecessors end (a process without transitions takes its steps in a row) and
+        /// the process is due when its last step ends, on the last of that many working days (Monday to Friday).
         /// A process without a start date is left as it is.
         /// </summary>
         public string CalculateTimeLine(string ProcessID)
@@ -150,18 +152,45 @@ namespace Welbeza.Solutions.Facade.PMFacade
             XmlNode xmlStart = xmlProcess.SelectSingleNode("STARTDATE");
             if (xmlStart == null || xmlStart.SelectSingleNode("YEAR") == null)
                 return null;
+            Dictionary<string, long> dct_Duration = new Dictionary<string, long>(), dct_End = new Dictionary<string, long>();
+            List<string[]> lst_Transitions = new List<string[]>();
+            string str_Previous = null;
             foreach (XmlElement xmlStep in Store.GetRelated(ProcessID, "PROCESS_ACTIVITY"))
             {
-                if (xmlStep["STATUS"] != null && xmlStep["STATUS"].InnerText == "Cancelled") continue;
+                string str_StepID = xmlStep["ACTIVITYID"].InnerText;
                 XmlNode xmlDuration = xmlStep.SelectSingleNode("DURATION");
                 if (xmlDuration == null)
                 {
-                    foreach (XmlElement xmlInfo in Store.GetRelated(xmlStep["ACTIVITYID"].InnerText, "ACTIVITY_INFORMATION"))
+                    foreach (XmlElement xmlInfo in Store.GetRelated(str_StepID, "ACTIVITY_INFORMATION"))
                         xmlDuration = xmlInfo.SelectSingleNode("DURATION");
                 }
-                if (xmlDuration != null && long.TryParse(xmlDuration.InnerText.Trim(), out lng_Value))
-                    lng_Minutes += lng_Value;
+                if (xmlDuration == null || !long.TryParse(xmlDuration.InnerText.Trim(), out lng_Value) || (xmlStep["STATUS"] != null && xmlStep["STATUS"].InnerText == "Cancelled"))
+                    lng_Value = 0;
+                dct_Duration[str_StepID] = dct_End[str_StepID] = lng_Value;
+                if (str_Previous != null)
+                    lst_Transitions.Add(new string[] { str_Previous, str_StepID });
+                str_Previous = str_StepID;
             }
+            List<XmlElement> lst_Stored = Store.GetRelated(ProcessID, "PROCESS_TRANSITION");
+            if (lst_Stored.Count > 0)
+                lst_Transitions.Clear();
+            foreach (XmlElement xmlTransition in lst_Stored)
+            {
+                List<XmlElement> lst_From = Store.GetRelated(xmlTransition["TRANSITIONID"].InnerText, "FROMACTIVITY"), lst_To = Store.GetRelated(xmlTransition["TRANSITIONID"].InnerText, "TOACTIVITY");
+                if (lst_From.Count > 0 && lst_To.Count > 0)
+                    lst_Transitions.Add(new string[] { lst_From[0]["ACTIVITYID"].InnerText, lst_To[0]["ACTIVITYID"].InnerText });
+            }
+            // Each pass moves the steps' ends on by one transition; as many passes as steps reach every path's end.
+            for (int int_Pass = 0; int_Pass < dct_Duration.Count; int_Pass++)
+            {
+                foreach (string[] arr_Transition in lst_Transitions)
+                {
+                    if (dct_End.ContainsKey(arr_Transition[0]) && dct_End.ContainsKey(arr_Transition[1]))
+                        dct_End[arr_Transition[1]] = Math.Max(dct_End[arr_Transition[1]], dct_End[arr_Transition[0]] + dct_Duration[arr_Transition[1]]);
+                }
+            }
+            foreach (long lng_End in dct_End.Values)
+                lng_Minutes = Math.Max(lng_Minutes, lng_End);
             DateTime dt_Due = new DateTime(int.Parse(xmlStart.SelectSingleNode("YEAR").InnerText), int.Parse(xmlStart.SelectSingleNode("MONTH").InnerText), int.Parse(xmlStart.SelectSingleNode("DAY").InnerText));
             long lng_Days = Math.Max(1, (lng_Minutes + lng_DayMinutes - 1) / lng_DayMinutes);
             while (dt_Due.DayOfWeek == DayOfWeek.Saturday || dt_Due.DayOfWeek == DayOfWeek.Sunday)

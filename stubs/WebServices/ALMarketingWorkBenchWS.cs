@@ -232,10 +232,38 @@ namespace Welbeza.WebServices.ALMarketingWorkBenchWS
                         XmlElement xmlNewStep = (XmlElement)xmlDoc.ImportNode(xmlStep, true);
                         if (xmlNewStep["ACTIVITYID"] != null) xmlNewStep["ACTIVITYID"].InnerText = "";
                         SetField(xmlNewStep, "STATUS", "New");
+                        // The step's duration goes into its ACTIVITY_INFORMATION, where the stored processes' steps keep it.
+                        if (xmlNewStep["DURATION"] != null)
+                            AppendRelation(xmlNewStep, "ACTIVITY_INFORMATION", "<ACTIVITYINFORMATION>" + xmlNewStep.RemoveChild(xmlNewStep["DURATION"]).OuterXml + "</ACTIVITYINFORMATION>");
                         xmlSteps.AppendChild(xmlNewStep);
                     }
                     if (xmlSteps.HasChildNodes) xmlProcess.AppendChild(xmlSteps);
                 }
+            }
+            if (ParentID != null && ParentRelation == "PROJECT_DELIVERABLE" && xmlProcess["SUBFLOWACTIVITY"] == null)
+            {
+                // A deliverable of a project runs as a step of the project (its SUBFLOWACTIVITY); its steps are dated in a row
+                // from its start (the first working day from today when it has none): a step of n working days ends on the n-th.
+                DateTime dt_Day = GetDate(xmlProcess, "STARTDATE") ?? DateTime.Today;
+                long lng_Value, lng_Days, lng_DayMinutes = PMFacadeClass.WorkingHours(Tenant) * 60;
+                foreach (XmlElement xmlStep in xmlProcess.SelectNodes("PROCESS_ACTIVITY/ACTIVITY"))
+                {
+                    XmlNode xmlDuration = xmlStep.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION");
+                    lng_Days = xmlDuration != null && long.TryParse(xmlDuration.InnerText.Trim(), out lng_Value) ? (lng_Value + lng_DayMinutes - 1) / lng_DayMinutes : 0;
+                    while (!IsWorkingDay(dt_Day))
+                        dt_Day = dt_Day.AddDays(1);
+                    SetDate(xmlStep, "STARTDATE", dt_Day);
+                    for (long lng_Day = 1; lng_Day < lng_Days; lng_Day++)
+                    {
+                        dt_Day = dt_Day.AddDays(1);
+                        while (!IsWorkingDay(dt_Day))
+                            dt_Day = dt_Day.AddDays(1);
+                    }
+                    SetDate(xmlStep, "DUEDATE", dt_Day);
+                    if (lng_Days > 0)
+                        dt_Day = dt_Day.AddDays(1);
+                }
+                AppendRelation(xmlProcess, "SUBFLOWACTIVITY", "<ACTIVITY><ACTIVITYNAME>" + System.Security.SecurityElement.Escape(Field(xmlProcess, "PROCESSNAME")) + "</ACTIVITYNAME><STARTACTIVITY>False</STARTACTIVITY><ENDACTIVITY>False</ENDACTIVITY><STATUS>New</STATUS></ACTIVITY>");
             }
             string str_Error = Store.ApplyWithIDRelations(xmlProcess, true);
             if (str_Error != null)
@@ -243,6 +271,8 @@ namespace Welbeza.WebServices.ALMarketingWorkBenchWS
             string str_ID = Field(xmlProcess, "WORKFLOWPROCESSID");
             if (ParentID != null)
                 Store.Associate(ParentRelation, ParentID, str_ID);
+            if (ParentID != null && ParentRelation == "PROJECT_DELIVERABLE" && xmlProcess.SelectSingleNode("SUBFLOWACTIVITY/ACTIVITY/ACTIVITYID") != null)
+                Store.Associate("PROCESS_ACTIVITY", ParentID, xmlProcess.SelectSingleNode("SUBFLOWACTIVITY/ACTIVITY/ACTIVITYID").InnerText);
             if (!string.IsNullOrEmpty(PredecessorListXML))
             {
                 foreach (XmlNode xmlPredecessor in Load(PredecessorListXML).SelectNodes("descendant::WORKFLOWPROCESSID"))

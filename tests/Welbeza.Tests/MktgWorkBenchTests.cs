@@ -244,10 +244,10 @@ namespace Welbeza.Tests
         }
 
         /// <summary>A new deliverable of type Brochure in the seeded project; its step IDs in type order.</summary>
-        private static string NewDeliverable(out string[] Steps)
+        private static string NewDeliverable(out string[] Steps, string Fields = "")
         {
             string str_Output = null, str_Read;
-            Assert.Null(Facade().CreateDeliverable("<WORKFLOWPROCESS><PROCESSNAME>Poster</PROCESSNAME></WORKFLOWPROCESS>", "9300", "9302", "9401", null, null, ref str_Output));
+            Assert.Null(Facade().CreateDeliverable("<WORKFLOWPROCESS><PROCESSNAME>Poster</PROCESSNAME>" + Fields + "</WORKFLOWPROCESS>", "9300", "9302", "9401", null, null, ref str_Output));
             string str_ID = Xml(str_Output).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
             Assert.Null(Facade().GetDeliverable(str_ID, null, "<ASSOCIATION><PROCESS_ACTIVITY Type='RELATION'/></ASSOCIATION>", out str_Read));
             Steps = Names(Xml(str_Read), "WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY/ACTIVITYID");
@@ -300,6 +300,43 @@ namespace Welbeza.Tests
             Assert.Null(Facade().UpdateStepDuration(TaskNavigator(), "0", ref bln_Alert));
             Assert.True(bln_Alert);
             Assert.Equal(objBefore.OuterXml, Xml(Search(StepSearch("9461"))).OuterXml);
+        }
+
+        [Fact]
+        public void Timeline_ParallelStepsEndTheDeliverableWithTheLongerOne()
+        {
+            string[] arr_Steps;
+            string str_DeliverableID = NewDeliverable(out arr_Steps, "<STARTDATE><DAY>11</DAY><MONTH>1</MONTH><YEAR>2027</YEAR></STARTDATE>"), str_Activity = null;
+            XmlNode objProcess = null;
+            // Design (3 days) and Review (2 days) both follow Start and precede End: from Monday 11 January, due Wednesday 13.
+            string str_Files = PredecessorFiles(str_DeliverableID, arr_Steps, string.Format("{0}>{1},{0}>{2},{1}>{3},{2}>{3}", arr_Steps));
+            Assert.Null(new MWB_Helper("901", User, Tenant, "en-US").SelectPredecessor_OK_Click(str_Files + "T.xml", str_Files + "RO.xml", str_DeliverableID, ref str_Activity, ref objProcess));
+            Assert.Equal("13", Xml(Search(ProcessSearch(str_DeliverableID))).SelectSingleNode("WORKFLOWPROCESSCOLLECTION/WORKFLOWPROCESS/DUEDATE/DAY").InnerText);
+        }
+
+        [Fact]
+        public void Diagram_ADeliverableCreatedInAProjectIsSavedWithAChangedStepDate()
+        {
+            string[] arr_Steps;
+            string str_DeliverableID = NewDeliverable(out arr_Steps), str_Read;
+            MWB_VisualWorkflow objDesigner = new MWB_VisualWorkflow();
+            PrepareDesignerFiles("912", str_DeliverableID);
+            ALVisualEditor.DiagramVO objDiagram = (ALVisualEditor.DiagramVO)objDesigner.GetDiagram(str_DeliverableID, Tenant, "ProcessDesigner", "912", User, "en-US", "")[0];
+            for (int i = 1; i < 4; i++)
+                objDiagram.SConnections.Add(new ALVisualEditor.SConnectionVO { id = "C" + i, From = arr_Steps[i - 1], To = arr_Steps[i] });
+            // Design starts with Review.
+            objDiagram.SObjects[1].startdate = objDiagram.SObjects[2].startdate;
+            Assert.StartsWith("<WORKFLOWPROCESS>", objDesigner.SaveDiagram(objDiagram, null, Tenant, "912", User, ""));
+            Assert.Null(Facade().GetDeliverable(str_DeliverableID, null, "<ASSOCIATION><PROCESS_ACTIVITY Type='RELATION'/></ASSOCIATION>", out str_Read));
+            Assert.Equal(objDiagram.SObjects[2].startdate.Split('/')[2].TrimStart('0'), Xml(str_Read).SelectSingleNode("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY[2]/STARTDATE/DAY").InnerText);
+        }
+
+        [Fact]
+        public void Form_TheWorkbenchFolderIsFoundUnderBothSpellings()
+        {
+            string str_Form;
+            new MWB_Helper("901", User, Tenant, "en-US").GetFormConfigXMLPath("BuiltIn", "DemoForm", out str_Form);
+            Assert.Equal("DemoForm", str_Form);
         }
 
         [Fact]
@@ -447,6 +484,18 @@ namespace Welbeza.Tests
             string str_Out = new Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement.ResourceAllocation_WBRemoteService()
                 .GetResourceAllocationsForResourceCategory("9401", "9603", "2026/03/01", "3", "2026", "Active", "('9301')", User, "BYDATE", false, objSession);
             Assert.Equal("9421", Xml(str_Out).SelectSingleNode("ROOT/DATA/ALLOCATIONDATA/REQUESTLIST/REQUEST[@id='9601']/@activityid").Value);
+        }
+
+        [Fact]
+        public void M13_AllocationViewListsANewRequestWithoutAllocationComments()
+        {
+            Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement.ResourceAllocation_WBRemoteService objService =
+                new Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement.ResourceAllocation_WBRemoteService { SessionID = "914", UserID = User, TenantName = Tenant, Language = "en-US" };
+            Assert.Null(objService.CreatActitvityResourceRequest("9422", "9603", "2026/03/09", "2026/03/11", "6"));
+            Session objSession = new Session { SessionID = "914", UserID = User, Tenant = Tenant, Language = "en-US", PersonalizationXML = "<FILTERLIST/>",
+                ProjectListXml = "<ProjectList><Project id='9401'/></ProjectList>" };
+            string str_Out = objService.GetResourceAllocationsForResourceCategory("9401", "9603", "2026/03/01", "3", "2026", "Active", "('9301')", User, "BYDATE", false, objSession);
+            Assert.Equal(new[] { "9421", "9422" }, Names(Xml(str_Out), "ROOT/DATA/ALLOCATIONDATA/REQUESTLIST/REQUEST/@activityid"));
         }
 
         #endregion
