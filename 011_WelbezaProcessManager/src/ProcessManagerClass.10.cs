@@ -700,7 +700,7 @@ namespace Welbeza.ProcessManager
                     XPDLDOM.LoadXml(PackageDefinitionDetails);
 
                     //Fetch the package definition id
-                    PackageDefinitionIDNode = XPDLDOM.SelectSingleNode("PACKAGEDEFINATION/PACKAGE/PACKAGEDEFINITIONID");
+                    PackageDefinitionIDNode = XPDLDOM.SelectSingleNode("PACKAGEDEFINITION/PACKAGE/PACKAGEDEFINITIONID");
                     PackageDefinitionID = PackageDefinitionIDNode.InnerText;
 
                     // As in the delete by ID, a failed reference check is only acted on through

@@ -280,9 +280,8 @@ namespace Welbeza.ProcessManager
                 }
                 ReturnDoc = new XmlDocument();
                 ReturnDoc.LoadXml(ActivitySetXML);
-                // The result is read at the WORKFLOWPROCESSCOLLECTION path, not an activity set
-                // path, so a reply without that path is reported as ProcessDoesNotExist.
-                ChildRDFNode = ReturnDoc.SelectSingleNode("WORKFLOWPROCESSCOLLECTION/WORKFLOWPROCESS");
+                // A reply without the activity set is reported as ProcessDoesNotExist.
+                ChildRDFNode = ReturnDoc.SelectSingleNode("ACTIVITYSETCOLLECTION/ACTIVITYSET");
                 if (ChildRDFNode != null)
                 {
                     doc = new XmlDocument();

@@ -581,11 +581,13 @@ namespace Welbeza.AppServer
                 }
                 if (IsRelation(obj_Child) || IsKnownRelation(obj_Child))
                 {
+                    // DISASSOCIATE='TRUE' on the relation removes every entity it names (011).
+                    bool bln_Disassociate = string.Equals(((XmlElement)obj_Child).GetAttribute("DISASSOCIATE"), "TRUE", StringComparison.OrdinalIgnoreCase);
                     foreach (XmlNode obj_Related in obj_Child.ChildNodes)
                     {
                         if (obj_Related.NodeType != XmlNodeType.Element) continue;
                         XmlElement obj_RelatedElement = (XmlElement)obj_Related;
-                        if (string.Equals(obj_RelatedElement.GetAttribute("DISASSOCIATE"), "TRUE", StringComparison.OrdinalIgnoreCase))
+                        if (bln_Disassociate || string.Equals(obj_RelatedElement.GetAttribute("DISASSOCIATE"), "TRUE", StringComparison.OrdinalIgnoreCase))
                         {
                             Disassociate(obj_Child.Name, str_ID, KeyOf(obj_RelatedElement));
                             continue;
@@ -598,7 +600,8 @@ namespace Welbeza.AppServer
                     if (((XmlElement)obj_Child).IsEmpty == false && obj_Child.SelectSingleNode("*") == null
                         && m_ByID.ContainsKey(obj_Child.InnerText.Trim()))
                     {
-                        Associate(obj_Child.Name, str_ID, obj_Child.InnerText.Trim());
+                        if (bln_Disassociate) Disassociate(obj_Child.Name, str_ID, obj_Child.InnerText.Trim());
+                        else Associate(obj_Child.Name, str_ID, obj_Child.InnerText.Trim());
                     }
                     continue;
                 }
@@ -624,6 +627,18 @@ namespace Welbeza.AppServer
                         XmlElement obj_FileSystem = m_Doc.CreateElement("FILESYSTEM");
                         obj_FileSystem.AppendChild(m_Doc.ImportNode(obj_File, true));
                         obj_Stored.AppendChild(obj_FileSystem);
+                        // A FILE created (Operation CREATE) from a file at its PATH is taken in: the store keeps its own
+                        // copy in StoreWorkingCopy.Files\<entity ID>\<field name>\ beside the working copy, and PATH names it.
+                        XmlElement obj_Path = ((XmlElement)obj_FileSystem.FirstChild)["PATH"];
+                        if (obj_File.Name == "FILE" && obj_Path != null && string.Equals(((XmlElement)obj_File).GetAttribute("Operation"), "CREATE", StringComparison.OrdinalIgnoreCase)
+                            && File.Exists(obj_Path.InnerText.Trim()))
+                        {
+                            string str_Kept = Path.GetDirectoryName(m_WorkingCopy) + @"\StoreWorkingCopy.Files\" + str_ID + @"\" + str_Field + @"\";
+                            Directory.CreateDirectory(str_Kept);
+                            str_Kept += obj_Path.InnerText.Trim().Substring(obj_Path.InnerText.Trim().LastIndexOfAny(new char[] { '\\', '/' }) + 1);
+                            File.Copy(obj_Path.InnerText.Trim(), str_Kept, true);
+                            obj_Path.InnerText = str_Kept;
+                        }
                     }
                     continue;
                 }

@@ -86,14 +86,25 @@ namespace Welbeza
             System.IO.Directory.CreateDirectory(JobPath);
         }
 
-        /// <summary>The folders a processor reads its source data from and saves its results to: SaveData and SourceData of its job folder.</summary>
+        /// <summary>
+        /// The processor's share under its two names: SaveData as the processor sees it, SourceData as the callers
+        /// reach it. One folder, SourceData of its job folder; SaveData is a symbolic link to it (made when missing).
+        /// </summary>
         public void GetNetworkPath(string MediaProcessor, ref string SaveDataPath, ref string SourceDataPath)
         {
             string str_JobPath = null;
             GetJobPath(MediaProcessor, ref str_JobPath);
             SaveDataPath = str_JobPath + "SaveData";
             SourceDataPath = str_JobPath + "SourceData";
+            System.IO.Directory.CreateDirectory(SourceDataPath);
+            if (!System.IO.Directory.Exists(SaveDataPath))
+            {
+                symlink("SourceData", SaveDataPath.Replace('\\', '/'));
+            }
         }
+
+        [System.Runtime.InteropServices.DllImport("libc")]
+        private static extern int symlink(string Target, string LinkPath);
 
         public string SendRequestToMediaProcessor(string RequestXML, string MediaProcessor, string RequestID, string ExtraInformation)
         {

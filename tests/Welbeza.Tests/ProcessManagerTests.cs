@@ -148,6 +148,21 @@ namespace Welbeza.Tests
         }
 
         [Fact]
+        public void PM1_DeleteByNameDeletesAnUnreferencedPackageAndRefusesAReferencedOne()
+        {
+            string str_Input = Data("BriefPackage.xml").Replace("BriefPackage", "BriefPackage4").Replace("<ACTIVITYNAME>Draft</ACTIVITYNAME>",
+                "<ACTIVITYNAME>Draft</ACTIVITYNAME><ACTIVITY_SUBFLOWINFORMATION><SUBFLOWINFORMATION><PACKAGEREFID>11100</PACKAGEREFID></SUBFLOWINFORMATION></ACTIVITY_SUBFLOWINFORMATION>");
+            ProcessManagerClass objPM = Manager();
+            Assert.Null(objPM.CreatePackageDefinition(ref str_Input));
+            foreach (string str_Error in new[] { objPM.DeletePackageDefinitionByID(11100), objPM.DeletePackageDefinitionByName("ReviewPackage") })
+            {
+                Assert.Contains("<ERRORMESSAGE>Cannot delete referenced package.</ERRORMESSAGE>", str_Error);
+            }
+            Assert.Null(objPM.DeletePackageDefinitionByName("BriefPackage4"));
+            Assert.False(objPM.IsPackageExists("BriefPackage4", "0"));
+        }
+
+        [Fact]
         public void PM2_CreateProcessInstantiatesActivitiesAndTransitionsInOrder()
         {
             // One-letter activity IDs (S, W, P, E): each letter also occurs in the transitions' element names.
@@ -189,6 +204,41 @@ namespace Welbeza.Tests
             Assert.Null(Manager().GetActivity(Convert.ToUInt64(str_ID), null, null, out str_Activity));
             Assert.Equal("Write it again", Xml(str_Activity).SelectSingleNode("ACTIVITY/DESCRIPTION").InnerText);
             Assert.Equal("5", Xml(str_Activity).SelectSingleNode("ACTIVITY/ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION").InnerText);
+        }
+
+        [Fact]
+        public void PM3_StoredActivitySetIsReadBack()
+        {
+            string str_Queue = "<INPUTXML><OPERATION><OBJECTNAME>ENTITY</OBJECTNAME><METHOD>CREATEDATA</METHOD><PARAM Name='INPUTXML'><ACTIVITYSET><ACTIVITYSETID>0</ACTIVITYSETID>"
+                + "<ACTIVITYSETNAME>Reviews</ACTIVITYSETNAME></ACTIVITYSET></PARAM></OPERATION></INPUTXML>", str_Set;
+            Assert.Null(new OMInterface(7, "en-US", Tenant).Execute(ref str_Queue));
+            Manager().GetActivitySet(Convert.ToUInt64(Xml(str_Queue).SelectSingleNode("//ACTIVITYSETID").InnerText), "<ASSOCIATION/>", out str_Set);
+            Assert.Equal("Reviews", Xml(str_Set).SelectSingleNode("ACTIVITYSET/ACTIVITYSETNAME").InnerText);
+        }
+
+        [Fact]
+        public void PM3_RemovedActivityGoesWithItsTransitionsAndTheFlowRunsOnOverItsNeighbours()
+        {
+            ulong ul_ID = CreateProcess(new DateTime(2027, 1, 8));
+            ProcessManagerClass objPM = Manager();
+            string str_Timeline, str_Duration;
+            DateTime dt_Due;
+            Assert.Null(objPM.CalculateTimeLine(ul_ID.ToString(), new DateTime(2027, 1, 8), out str_Timeline, out str_Duration, out dt_Due));
+            XmlDocument objProcess = ReadProcess(ul_ID);
+            string str_Draft = ActivityID(objProcess, "Draft");
+            Assert.Null(objPM.DeleteActivitiesFromProcess(ul_ID.ToString(), str_Draft, false, null));
+            objProcess = ReadProcess(ul_ID);
+            Assert.Null(objProcess.SelectSingleNode("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY[ACTIVITYID='" + str_Draft + "']"));
+            Assert.Null(objProcess.SelectSingleNode("WORKFLOWPROCESS/PROCESS_TRANSITION/TRANSITION[*/ACTIVITY/ACTIVITYID='" + str_Draft + "']"));
+            Assert.Equal(ActivityID(objProcess, "Approve"), objProcess.SelectSingleNode("WORKFLOWPROCESS/PROCESS_TRANSITION/TRANSITION[FROMACTIVITY/ACTIVITY/ACTIVITYID='"
+                + ActivityID(objProcess, "Start") + "']/TOACTIVITY/ACTIVITY/ACTIVITYID").InnerText);
+
+            Pump();
+            Assert.Null(objPM.ChangeProcessState(ul_ID, "Active", false, false));
+            Pump();
+            Assert.Null(objPM.ChangeActivityState(Convert.ToUInt64(ActivityID(ReadProcess(ul_ID), "Approve")), "Completed", false, false));
+            Pump();
+            Assert.Equal("Completed", ReadProcess(ul_ID).SelectSingleNode("WORKFLOWPROCESS/STATUS").InnerText);
         }
 
         [Fact]
@@ -468,6 +518,28 @@ namespace Welbeza.Tests
             }
             Assert.Contains("/Circle:Bigger headline", lst_Texts);
             Assert.Contains("/Text:Agreed", lst_Texts);
+        }
+
+        [Fact]
+        public void PM8_BothConsolidationModesKeepTheConsolidatedFileWhereTheProcessNamesIt()
+        {
+            foreach (string str_Mode in new[] { "Simultaneous", "Sequential" })
+            {
+                string str_Folder = ALCommon.GetTempPath() + "pm8_" + Guid.NewGuid().ToString("N") + "\\";
+                Func<string, string, string> Put = (Name, Text) => { Directory.CreateDirectory(str_Folder + Name); File.WriteAllText(str_Folder + Name + "\\brief.docx", Text); return str_Folder + Name + "\\brief.docx"; };
+                Func<string, string, string> Activity = (Sequence, FilePath) => "<ACTIVITY><ACTIVITYID>0</ACTIVITYID><STARTACTIVITY>False</STARTACTIVITY><ENDACTIVITY>" + (FilePath == null) + "</ENDACTIVITY><SEQUENCENUMBER>"
+                    + Sequence + "</SEQUENCENUMBER>" + (FilePath == null ? "" : "<FILESYSTEM><FILE><FIELDNAME>ACTIVITYFILE</FIELDNAME><NAME>brief.docx</NAME><PATH>" + FilePath + "</PATH></FILE></FILESYSTEM>") + "</ACTIVITY>";
+                string str_Queue = "<INPUTXML><OPERATION><OBJECTNAME>ENTITY</OBJECTNAME><METHOD>CREATEDATA</METHOD><PARAM Name='INPUTXML'><WORKFLOWPROCESS><WORKFLOWPROCESSID>0</WORKFLOWPROCESSID>"
+                    + "<FILESYSTEM><FILE><FIELDNAME>PROCESSFILE</FIELDNAME><NAME>brief.docx</NAME><DISPLAYNAME>Brief</DISPLAYNAME><PATH>" + Put("base", "base") + "</PATH></FILE></FILESYSTEM>"
+                    + "<WORKFLOWPROCESS_WORKFLOWINFORMATION TYPE='RELATION'><WORKFLOWINFORMATION><ROUTEMETHOD>" + str_Mode + "</ROUTEMETHOD></WORKFLOWINFORMATION></WORKFLOWPROCESS_WORKFLOWINFORMATION>"
+                    + "<PROCESS_ACTIVITY TYPE='RELATION'>" + Activity("2", Put("r1", "r1")) + Activity("3", Put("r2", "r2")) + Activity("4", null) + "</PROCESS_ACTIVITY></WORKFLOWPROCESS></PARAM></OPERATION></INPUTXML>";
+                Assert.Null(new OMInterface(7, "en-US", Tenant).Execute(ref str_Queue));
+                string str_ID = Xml(str_Queue).SelectSingleNode("//WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText;
+
+                Assert.Null(Manager().ConsolidateDocument(str_ID));
+                XmlNode objFile = Welbeza.AppServer.EntityStore.ForTenant(Tenant).GetEntity("WORKFLOWPROCESS", str_ID).SelectSingleNode("FILESYSTEM/FILE[FIELDNAME='CONSOLIDATEDFILE']/PATH");
+                Assert.Equal(str_Mode == "Simultaneous" ? "base" : "r2", File.ReadAllText(objFile.InnerText));
+            }
         }
 
         [Fact]

@@ -2,13 +2,15 @@
 <!-- Stored form to designer form of a package definition (the reverse of Set_PackageXSLT):
      Package becomes PACKAGEDEFINITION/PACKAGE (the root the package list reads), WorkflowProcesses
      and WorkflowProcess become WORKFLOWPROCESSES and WORKFLOWPROCESS (their Id/Name/CurrentVersion
-     attributes are dropped: the designer form carries them as child elements); everything else is
-     kept as it is. Applied to the whole package, its process list or one process. -->
+     attributes are dropped: the designer form carries them as child elements); a stored package's
+     PACKAGEDEFINITIONID goes into its PACKAGE; everything else is kept as it is. Applied to the whole
+     package, its process list or one process. -->
 <xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform">
   <xsl:output method="xml" omit-xml-declaration="yes" indent="no"/>
 
   <xsl:template match="Package">
     <PACKAGEDEFINITION><PACKAGE>
+      <xsl:copy-of select="../../PACKAGEDEFINITIONID"/>
       <xsl:apply-templates select="node()"/>
     </PACKAGE></PACKAGEDEFINITION>
   </xsl:template>
