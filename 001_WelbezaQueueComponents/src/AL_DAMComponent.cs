@@ -75,8 +75,9 @@ namespace Welbeza.QueueComponents
                 JobType = XpNav_Response.SelectSingleNode("EXTRAINFORMATION/JOBDETAILS/JOBTYPE").Value;
 
 
-                // REQUESTTOKEN is optional; when it is absent the field keeps the token of the
-                // previous message, because it is not reset.
+                // REQUESTTOKEN is optional; the field is reset first, so a message without it
+                // gets an empty token and not the previous message's.
+                RequestToken = null;
                 if (XpNav_Response.SelectSingleNode("EXTRAINFORMATION/JOBDETAILS/REQUESTTOKEN") != null)
                 {
                     RequestToken = XpNav_Response.SelectSingleNode("EXTRAINFORMATION/JOBDETAILS/REQUESTTOKEN").Value;

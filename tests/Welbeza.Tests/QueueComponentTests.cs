@@ -149,13 +149,13 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void RequestToken_KeptFromPreviousMessageWhenAbsent()
+        public void Q1_MessageWithoutRequestToken_DoesNotTakeThePreviousMessagesToken()
         {
             m_Component.ProcessMessage(Response("MEDIACONVERTER", "OTHER", "DONE", "<REQUESTTOKEN>T-3</REQUESTTOKEN>", Output("a.jpg")));
             m_Component.ProcessMessage(Response("MEDIACONVERTER", "OTHER", "DONE", "", Output("b.jpg")));
 
             string str_Result = File.ReadAllText(ResultFile());
-            Assert.Contains("<REQUESTTOKEN>T-3</REQUESTTOKEN>", str_Result);
+            Assert.StartsWith("<FILECONVERTEROUTPUT><REQUESTTOKEN></REQUESTTOKEN>", str_Result);
             Assert.Contains("b.jpg", str_Result);
         }
     }
