@@ -191,16 +191,8 @@ namespace Welbeza.Solutions.Facade.PMFacade
             }
             foreach (long lng_End in dct_End.Values)
                 lng_Minutes = Math.Max(lng_Minutes, lng_End);
-            DateTime dt_Due = new DateTime(int.Parse(xmlStart.SelectSingleNode("YEAR").InnerText), int.Parse(xmlStart.SelectSingleNode("MONTH").InnerText), int.Parse(xmlStart.SelectSingleNode("DAY").InnerText));
-            long lng_Days = Math.Max(1, (lng_Minutes + lng_DayMinutes - 1) / lng_DayMinutes);
-            while (dt_Due.DayOfWeek == DayOfWeek.Saturday || dt_Due.DayOfWeek == DayOfWeek.Sunday)
-                dt_Due = dt_Due.AddDays(1);
-            for (long lng_Day = 1; lng_Day < lng_Days; lng_Day++)
-            {
-                dt_Due = dt_Due.AddDays(1);
-                while (dt_Due.DayOfWeek == DayOfWeek.Saturday || dt_Due.DayOfWeek == DayOfWeek.Sunday)
-                    dt_Due = dt_Due.AddDays(1);
-            }
+            DateTime dt_Due = Welbeza.WebServices.ALMarketingWorkBenchWS.ALMarketingWorkBenchWS.AddWorkingDays(new DateTime(int.Parse(xmlStart.SelectSingleNode("YEAR").InnerText), int.Parse(xmlStart.SelectSingleNode("MONTH").InnerText), int.Parse(xmlStart.SelectSingleNode("DAY").InnerText)),
+                Math.Max(1, (lng_Minutes + lng_DayMinutes - 1) / lng_DayMinutes));
             XmlElement xmlDue = xmlProcess["DUEDATE"];
             if (xmlDue == null)
                 xmlDue = (XmlElement)xmlProcess.AppendChild(xmlProcess.OwnerDocument.CreateElement("DUEDATE"));

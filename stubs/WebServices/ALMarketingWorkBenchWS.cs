@@ -116,6 +116,21 @@ namespace Welbeza.WebServices.ALMarketingWorkBenchWS
             return dt_Day;
         }
 
+        /// <summary>The last day of work of WorkingDays working days that starts on Start (inclusive; the first working day from Start for none).</summary>
+        public static DateTime AddWorkingDays(DateTime Start, long WorkingDays)
+        {
+            DateTime dt_Day = Start.Date;
+            while (!IsWorkingDay(dt_Day))
+                dt_Day = dt_Day.AddDays(1);
+            for (long lng_Day = 1; lng_Day < WorkingDays; lng_Day++)
+            {
+                dt_Day = dt_Day.AddDays(1);
+                while (!IsWorkingDay(dt_Day))
+                    dt_Day = dt_Day.AddDays(1);
+            }
+            return dt_Day;
+        }
+
         /// <summary>Working days of the summed step durations (minutes), rounded up; at least one.</summary>
         private long DurationDays(XmlNode Process, out double Minutes)
         {
@@ -250,18 +265,12 @@ namespace Welbeza.WebServices.ALMarketingWorkBenchWS
                 {
                     XmlNode xmlDuration = xmlStep.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION");
                     lng_Days = xmlDuration != null && long.TryParse(xmlDuration.InnerText.Trim(), out lng_Value) ? (lng_Value + lng_DayMinutes - 1) / lng_DayMinutes : 0;
-                    while (!IsWorkingDay(dt_Day))
-                        dt_Day = dt_Day.AddDays(1);
+                    dt_Day = AddWorkingDays(dt_Day, 0);
                     SetDate(xmlStep, "STARTDATE", dt_Day);
-                    for (long lng_Day = 1; lng_Day < lng_Days; lng_Day++)
-                    {
-                        dt_Day = dt_Day.AddDays(1);
-                        while (!IsWorkingDay(dt_Day))
-                            dt_Day = dt_Day.AddDays(1);
-                    }
-                    SetDate(xmlStep, "DUEDATE", dt_Day);
+                    DateTime dt_Due = AddWorkingDays(dt_Day, lng_Days);
+                    SetDate(xmlStep, "DUEDATE", dt_Due);
                     if (lng_Days > 0)
-                        dt_Day = dt_Day.AddDays(1);
+                        dt_Day = dt_Due.AddDays(1);
                 }
                 AppendRelation(xmlProcess, "SUBFLOWACTIVITY", "<ACTIVITY><ACTIVITYNAME>" + System.Security.SecurityElement.Escape(Field(xmlProcess, "PROCESSNAME")) + "</ACTIVITYNAME><STARTACTIVITY>False</STARTACTIVITY><ENDACTIVITY>False</ENDACTIVITY><STATUS>New</STATUS></ACTIVITY>");
             }
