@@ -77,6 +77,7 @@ namespace Welbeza.CustomControls
                     str_HiddenDueTo = "";
                     str_Value = "";
                     str_Name = xpNav_Field.GetAttribute("Name", "");
+                    xpNav_InputField = xpNav_InputFieldList.SelectSingleNode("Field [@Name='" + str_Name + "']");
                     _uiType = xpNav_Field.GetAttribute("UIType", string.Empty);
                     
                     // Conditional display needs both IsConditionalDisplay="YES" (case-insensitive)
