@@ -312,9 +312,9 @@ namespace Welbeza.CustomControls
                                     //3. Convert in terms of Invariant Culture (as it will be saved in the Database)
                                     objCultureSpecificValue = Convert.ChangeType(display_value, typeof(decimal), ochk_CultureInfo);
 
-                                    // decimal.ToString runs under the thread's current culture,
-                                    // not ochk_CultureInfo.
-                                    strValue = objCultureSpecificValue.ToString();
+                                    // The decimal is written with the invariant culture, not
+                                    // ochk_CultureInfo.
+                                    strValue = Convert.ToString(objCultureSpecificValue, CultureInfo.InvariantCulture);
                                 }
                                 else
                                 {
