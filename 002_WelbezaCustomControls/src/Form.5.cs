@@ -277,7 +277,7 @@ namespace Welbeza.CustomControls
                                                 if (xpValueListnav != null)
                                                 {
                                                     string[] arrValue = xpValueListnav.InnerXml.Split(stArrValue, StringSplitOptions.None);
-                                                    if (arrValue[1] != null && strFormattingRequired.ToUpper().ToString() == "YES")
+                                                    if (arrValue.Length >= 2 && arrValue[1] != null && strFormattingRequired.ToUpper().ToString() == "YES")
                                                     {
                                                         if (xpathitrfield.Current.GetAttribute("NumberDecimalDigits", "") != "")
                                                         {
@@ -292,7 +292,7 @@ namespace Welbeza.CustomControls
                                                     }
                                                     if (arrValue != null)
                                                     {
-                                                        if (arrValue[0] != null && arrValue[1] != null)
+                                                        if (arrValue.Length >= 2 && arrValue[0] != null && arrValue[1] != null)
                                                         {
                                                             if (showCurrency)
                                                             {
@@ -513,7 +513,7 @@ namespace Welbeza.CustomControls
                                                 if (xpathitrfield == null) break;
 
                                                 strselectionValueDisplayLayout = xpathitrfield.Current.GetAttribute("SelectedValueDisplayLayout", "").ToUpper();
-                                                if (strselectionValueDisplayLayout == "LIST")
+                                                if (strselectionValueDisplayLayout == "LIST" && xpValueListnav != null)
                                                 {
                                                     arrHidden = xpValueListnav.InnerXml.Split(arr_MultiselectDelimiter, StringSplitOptions.None);
                                                     sb.Append("<table class=\"CalendarDateBK\" cellspacing=\"1\" cellpadding=\"0\">");
@@ -524,10 +524,12 @@ namespace Welbeza.CustomControls
                                                         sb.Append("</td></tr>");
                                                     }
                                                     sb.Append("</table>");
+                                                    sb.Append("</td></tr></table>");
                                                     break;
                                                 }
-                                                if (xpValueListnav == null) break;
-                                                sb.Append(xpValueListnav.InnerXml);
+                                                if (xpValueListnav != null)
+                                                    sb.Append(xpValueListnav.InnerXml);
+                                                sb.Append("</td></tr></table>");
                                                 break;
                                             }
                                         case "RADIOBUTTON":
@@ -1393,7 +1395,7 @@ namespace Welbeza.CustomControls
                                                     else if (strDisplayType != Constants.Edit)
                                                     {
                                                         sb.Append("<span class=\"" + strColumnDisplayCssclass + "\">");
-                                                        if ((arrValue != null) && (arrValue[0] != null) && (arrValue[1] != null))
+                                                        if ((arrValue != null) && (arrValue.Length >= 2) && (arrValue[0] != null) && (arrValue[1] != null))
                                                         {
                                                             strPersonalizationFormatPath = PersonalizationFilePath;
                                                             clsColPersonalizedFormatObj = new Formats(strPersonalizationFormatPath);
@@ -1433,7 +1435,7 @@ namespace Welbeza.CustomControls
                                                     else if (strDisplayType != Constants.Edit)
                                                     {
                                                         sb.Append("<span class=\"" + strColumnDisplayCssclass + "\">");
-                                                        if ((arrValue != null) && (arrValue[0] != null) && (arrValue[1] != null))
+                                                        if ((arrValue != null) && (arrValue.Length >= 2) && (arrValue[0] != null) && (arrValue[1] != null))
                                                         {
                                                             sb.Append(arrValue[0] + " " + clsColPersonalizedFormatObj.FormatCurrencyField(arrValue[1], format));
                                                         }
@@ -2098,21 +2100,21 @@ namespace Welbeza.CustomControls
                                                     {
                                                         if (ColCount > 1 && bSelectAllCheckBoxRequired != false)
                                                         {
-                                                            ItemContainer.Controls.Add(new LiteralControl(sb.ToString()));
+                                                            Sections[SectionIndex].ItemContainer.Controls.Add(new LiteralControl(sb.ToString()));
                                                             sb.Remove(0, sb.Length);
                                                             Sections[SectionIndex].ItemContainer.Controls.Add(SelAllCBList[SelAllCBIndex]);
                                                             sb.Append(" </td></tr> ");
                                                             sb.Append(" <tr><td valign=\"top\"><table cellpadding=\"0\" cellspacing=\"0\"><tr><td valign=\"top\"> ");
-                                                            ItemContainer.Controls.Add(new LiteralControl(sb.ToString()));
+                                                            Sections[SectionIndex].ItemContainer.Controls.Add(new LiteralControl(sb.ToString()));
                                                             sb.Remove(0, sb.Length);
                                                             Sections[SectionIndex].ItemContainer.Controls.Add(ChkBoxList[ChkBoxIndex]);
                                                             sb.Append("</td></tr></table>");
-                                                            ItemContainer.Controls.Add(new LiteralControl(sb.ToString()));
+                                                            Sections[SectionIndex].ItemContainer.Controls.Add(new LiteralControl(sb.ToString()));
                                                             sb.Remove(0, sb.Length);
                                                         }
                                                         else
                                                         {
-                                                            ItemContainer.Controls.Add(new LiteralControl(sb.ToString()));
+                                                            Sections[SectionIndex].ItemContainer.Controls.Add(new LiteralControl(sb.ToString()));
                                                             sb.Remove(0, sb.Length);
                                                             Sections[SectionIndex].ItemContainer.Controls.Add(ChkBoxList[ChkBoxIndex]);
                                                         }
@@ -2125,7 +2127,7 @@ namespace Welbeza.CustomControls
                                                             sb.Append(strValue);
                                                         }
                                                         sb.Append("</span>");
-                                                        ItemContainer.Controls.Add(new LiteralControl(sb.ToString()));
+                                                        Sections[SectionIndex].ItemContainer.Controls.Add(new LiteralControl(sb.ToString()));
                                                         sb.Remove(0, sb.Length);
                                                     }
                                                     else
@@ -2133,21 +2135,21 @@ namespace Welbeza.CustomControls
                                                         ChkBoxList[ChkBoxIndex].Enabled = false;
                                                         if (ColCount > 1 && bSelectAllCheckBoxRequired != false)
                                                         {
-                                                            ItemContainer.Controls.Add(new LiteralControl(sb.ToString()));
+                                                            Sections[SectionIndex].ItemContainer.Controls.Add(new LiteralControl(sb.ToString()));
                                                             sb.Remove(0, sb.Length);
                                                             Sections[SectionIndex].ItemContainer.Controls.Add(SelAllCBList[SelAllCBIndex]);
                                                             sb.Append(" </td></tr> ");
                                                             sb.Append(" <tr><td valign=\"top\"><table cellpadding=\"0\" cellspacing=\"0\"><tr><td valign=\"top\"> ");
-                                                            ItemContainer.Controls.Add(new LiteralControl(sb.ToString()));
+                                                            Sections[SectionIndex].ItemContainer.Controls.Add(new LiteralControl(sb.ToString()));
                                                             sb.Remove(0, sb.Length);
                                                             Sections[SectionIndex].ItemContainer.Controls.Add(ChkBoxList[ChkBoxIndex]);
                                                             sb.Append("</td></tr></table>");
-                                                            ItemContainer.Controls.Add(new LiteralControl(sb.ToString()));
+                                                            Sections[SectionIndex].ItemContainer.Controls.Add(new LiteralControl(sb.ToString()));
                                                             sb.Remove(0, sb.Length);
                                                         }
                                                         else
                                                         {
-                                                            ItemContainer.Controls.Add(new LiteralControl(sb.ToString()));
+                                                            Sections[SectionIndex].ItemContainer.Controls.Add(new LiteralControl(sb.ToString()));
                                                             sb.Remove(0, sb.Length);
                                                             Sections[SectionIndex].ItemContainer.Controls.Add(ChkBoxList[ChkBoxIndex]);
                                                         }
