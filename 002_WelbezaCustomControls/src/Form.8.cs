@@ -488,10 +488,9 @@ namespace Welbeza.CustomControls
                     #region Control Name Handling 
                     sSectionPrefix = null;
                     sDependantField = lst_CalendarDependantField[i_DependantField].FieldName;
-                    // The containment check is on the container's key while the lookup uses the
-                    // dependent field's key, so a dependent field missing from the table makes the
-                    // indexer return null and the previous dSectionIndex is used.
-                    if (HT_Calendar_SectionIndexID != null && (HT_Calendar_SectionIndexID.ContainsKey(sDependantContainer)))
+                    // The containment check and the lookup both use the dependent field's key, so
+                    // a dependent field missing from the table gets no section prefix.
+                    if (HT_Calendar_SectionIndexID != null && (HT_Calendar_SectionIndexID.ContainsKey(sDependantField)))
                     {
                         if (HT_Calendar_SectionIndexID[sDependantField] != null)
                             dSectionIndex = Convert.ToDecimal((HT_Calendar_SectionIndexID[sDependantField]).ToString());
