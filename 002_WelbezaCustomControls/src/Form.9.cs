@@ -652,7 +652,7 @@ namespace Welbeza.CustomControls
             // Each section that holds the field is reduced to that single field in one column,
             // with ordering, condition and rule flags reset. Every other section is removed, so
             // the edit page shows only the series field.
-            foreach (XmlNode SecNodes in SectionNodes)
+            foreach (XmlNode SecNodes in SectionNodes.Cast<XmlNode>().ToList())
             {
                 Field_Node = SecNodes.SelectSingleNode("Column/Field [@Name='"+FieldName+"']");
                 if (Field_Node != null)
@@ -701,7 +701,7 @@ namespace Welbeza.CustomControls
 
 
             // Save the File
-            NewConfigXmlPath = (string)ListComponentList[FieldIndex].GetType().GetProperty("TempFilesPath").GetValue(ListComponentList[FieldIndex], null) + NewFormName + "_" + FieldName.Replace(' ', '_') + "_FormConfiguration.xml";
+            NewConfigXmlPath = (string)ListComponentList[FieldIndex].GetType().GetProperty("TempFilesPath").GetValue(ListComponentList[FieldIndex], null) + NewFormName + "_" + (FieldName ?? string.Empty).Replace(' ', '_') + "_FormConfiguration.xml";
             xDoc.Save(NewConfigXmlPath);
 
             // Append the required Parameters
