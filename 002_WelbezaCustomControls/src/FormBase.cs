@@ -39,6 +39,10 @@ namespace Welbeza.CustomControls
                 {
                     // "$ALTENANTNAME$" is a path placeholder, swapped for the current tenant
                     // folder before the file is loaded.
+                    if (string.IsNullOrEmpty(SessionID) || string.IsNullOrEmpty(TenantName))
+                    {
+                        PopulateSessionVariables();
+                    }
                     xpInputdoc = new XPathDocument(((string)ViewState["InputXML"]).Replace("\\$ALTENANTNAME$\\", "\\" + TenantName + "\\"));
                 }
                 else // if inputxml is in innerxml type
@@ -48,9 +52,12 @@ namespace Welbeza.CustomControls
 
                 XPathNavigator InputNav = xpInputdoc.CreateNavigator();
                 this.DataInputNav = InputNav;
-                // SelectSingleNode returns null when there is no FieldList root, so this line
-                // throws before the null check that follows.
-                this.ChangeObjectID = InputNav.SelectSingleNode("FieldList").GetAttribute("TargetObjectID", "");
+                // SelectSingleNode returns null when there is no FieldList root, so the attribute
+                // is read only when the root exists.
+                if (InputNav.SelectSingleNode("FieldList") != null)
+                {
+                    this.ChangeObjectID = InputNav.SelectSingleNode("FieldList").GetAttribute("TargetObjectID", "");
+                }
 
                 XPathNavigator xpInputFieldListnav = InputNav.SelectSingleNode("FieldList");
                 if (xpInputFieldListnav != null)
@@ -186,7 +193,7 @@ namespace Welbeza.CustomControls
                         }
                         else
                         {
-                            strFormControlXMLPath = strFormControlXMLPath + "&" + "CurrentFilterValue=" + CurrentFilterValue;
+                            strFormControlXMLPath = strFormControlXMLPath + "&" + "CurrentFilterValue=" + HttpUtility.HtmlAttributeEncode(Uri.EscapeDataString(CurrentFilterValue));
                         }
 
                         this.Controls.Add(new LiteralControl("<param name='allowscriptaccess' value='samedomain' />"));
