@@ -1200,7 +1200,7 @@ Category("InitDataAction")
                                                     <td style='width:96%'>&nbsp;                                                                                                                
                                                     </td>                                                                                                        
                                                     <td style='width:1%' align='left'>
-                                                        <div id='objectag' style='position:absolute' title='" + strSelectFilesLabel + @"'>       
+                                                        <div id='objectag" + ClientID + @"' style='position:absolute' title='" + strSelectFilesLabel + @"'>       
                                                            <object  id='__fuexbk_" + ClientID + @"' type='application/x-shockwave-flash' width='120' height='20'  
                                                             data='" + ALSolutionCommon.AppendLastModifiedOn("/" + TenantName + "/common/swf/" + FLASH_SWF) + @"'>
                                                             <param name='allowscriptaccess' value='samedomain' />
