@@ -420,9 +420,9 @@ namespace Welbeza.Widgets.JALSATOR_SolutionAccessControl
                 //Added for Global Password Policy
                 IsSigninSuccessful = false;
 
-                strServerVariables = "ClientHostName:" + System.Web.HttpContext.Current.Request.ServerVariables["REMOTE_HOST"]
+                strServerVariables = SecurityElement.Escape("ClientHostName:" + System.Web.HttpContext.Current.Request.ServerVariables["REMOTE_HOST"]
                     + " BrowserType :" + System.Web.HttpContext.Current.Request.Browser.Type
-                    + " BrowserUserAgent:" + System.Web.HttpContext.Current.Request.ServerVariables["HTTP_USER_AGENT"];
+                    + " BrowserUserAgent:" + System.Web.HttpContext.Current.Request.ServerVariables["HTTP_USER_AGENT"]);
 
                 if (((string)ViewState["Mode"]).ToUpper() == "EMAIL" && m_UserNames != null && m_UserNames != "")
                 {
@@ -605,11 +605,11 @@ namespace Welbeza.Widgets.JALSATOR_SolutionAccessControl
                             if (xmlNode != null)
                             {
                                 // Single space only in LOGDESCRIPTION, as a double space is taken as LF in the standard audit log
-                                strbXML.Append("<LOGDESCRIPTION>User login failure for user '" + strLoginName + "'. Reason: " + xmlNode.InnerText + " </LOGDESCRIPTION>");
+                                strbXML.Append("<LOGDESCRIPTION>User login failure for user '" + SecurityElement.Escape(strLoginName) + "'. Reason: " + SecurityElement.Escape(xmlNode.InnerText) + " </LOGDESCRIPTION>");
                             }
                             else
                             {
-                                strbXML.Append("<LOGDESCRIPTION>User login failure for user '" + strLoginName + "'. </LOGDESCRIPTION>");
+                                strbXML.Append("<LOGDESCRIPTION>User login failure for user '" + SecurityElement.Escape(strLoginName) + "'. </LOGDESCRIPTION>");
                             }
                         }
                         if (string.IsNullOrEmpty(UserID))
@@ -643,7 +643,7 @@ namespace Welbeza.Widgets.JALSATOR_SolutionAccessControl
                                 strbXML.Append("<SESSIONID>" + ullSessionID.ToString() + "</SESSIONID>");
                                 if (!string.IsNullOrEmpty(strLoginName))
                                 {
-                                    strbXML.Append("<LOGDESCRIPTION>Account locked for User '" + strLoginName + "'.</LOGDESCRIPTION>");
+                                    strbXML.Append("<LOGDESCRIPTION>Account locked for User '" + SecurityElement.Escape(strLoginName) + "'.</LOGDESCRIPTION>");
                                 }
                                 strbXML.Append("</AUDITLOG>");
                                 // Audit Information Added
