@@ -3,6 +3,7 @@ using System.Text;
 using System.Xml;
 using System.IO;
 using System.Reflection;
+using System.Security;
 using System.Xml.XPath;
 using Welbeza;
 using Welbeza.Solutions.Facade.DAMFacade;
@@ -80,17 +81,17 @@ namespace VeltaZa
                             // are treated alike.
                             if (ObjNode.SelectSingleNode("DISPLAYTEXTID") != null && !string.IsNullOrEmpty(ObjNode.SelectSingleNode("DISPLAYTEXTID").InnerText))
                             {
-                                ReturnXML.Append("<FACETNAME displayname=\"" + Localization.GetString("ALSchemaResource", TenantName, ObjNode.SelectSingleNode("DISPLAYTEXTID").InnerText) + "\" ");
+                                ReturnXML.Append("<FACETNAME displayname=\"" + SecurityElement.Escape(Localization.GetString("ALSchemaResource", TenantName, ObjNode.SelectSingleNode("DISPLAYTEXTID").InnerText)) + "\" ");
                             }
                             else if (ObjNode.SelectSingleNode("DISPLAYNAME") != null && !string.IsNullOrEmpty(ObjNode.SelectSingleNode("DISPLAYNAME").InnerText))
                             {
-                                ReturnXML.Append("<FACETNAME displayname=\"" + ObjNode.SelectSingleNode("DISPLAYNAME").InnerText + "\" ");
+                                ReturnXML.Append("<FACETNAME displayname=\"" + SecurityElement.Escape(ObjNode.SelectSingleNode("DISPLAYNAME").InnerText) + "\" ");
                             }
                             else
                             {
-                                ReturnXML.Append("<FACETNAME displayname=\"" + ObjNode.SelectSingleNode("TYPENAME").InnerText + "\" ");
+                                ReturnXML.Append("<FACETNAME displayname=\"" + SecurityElement.Escape(ObjNode.SelectSingleNode("TYPENAME").InnerText) + "\" ");
                             }
-                            ReturnXML.Append("typename= \"" + ObjNode.SelectSingleNode("TYPENAME").InnerText + "\" ");
+                            ReturnXML.Append("typename= \"" + SecurityElement.Escape(ObjNode.SelectSingleNode("TYPENAME").InnerText) + "\" ");
                             // Every TYPE element needs a RelationshipName attribute and a TYPENAME
                             // child. Without them this throws and no list is returned.
                             ReturnXML.Append("relationshipname = \"" + ObjNode.Attributes["RelationshipName"].InnerText + "\" ");
@@ -119,17 +120,17 @@ namespace VeltaZa
                         // expand and mandatory lists are not consulted on this path.
                         if(ObjNode.SelectSingleNode("DISPLAYTEXTID")!=null && !string.IsNullOrEmpty(ObjNode.SelectSingleNode("DISPLAYTEXTID").InnerText))
                         {
-                            ReturnXML.Append("<FACETNAME displayname=\"" + Localization.GetString("ALSchemaResource", TenantName, ObjNode.SelectSingleNode("DISPLAYTEXTID").InnerText) + "\" ");
+                            ReturnXML.Append("<FACETNAME displayname=\"" + SecurityElement.Escape(Localization.GetString("ALSchemaResource", TenantName, ObjNode.SelectSingleNode("DISPLAYTEXTID").InnerText)) + "\" ");
                         }
                         else if (ObjNode.SelectSingleNode("DISPLAYNAME") != null && !string.IsNullOrEmpty(ObjNode.SelectSingleNode("DISPLAYNAME").InnerText))
                         {
-                            ReturnXML.Append("<FACETNAME displayname=\"" + ObjNode.SelectSingleNode("DISPLAYNAME").InnerText + "\" ");
+                            ReturnXML.Append("<FACETNAME displayname=\"" + SecurityElement.Escape(ObjNode.SelectSingleNode("DISPLAYNAME").InnerText) + "\" ");
                         }
                         else
                         {
-                            ReturnXML.Append("<FACETNAME displayname=\"" + ObjNode.SelectSingleNode("TYPENAME").InnerText + "\" ");
+                            ReturnXML.Append("<FACETNAME displayname=\"" + SecurityElement.Escape(ObjNode.SelectSingleNode("TYPENAME").InnerText) + "\" ");
                         }
-                        ReturnXML.Append("typename= \"" + ObjNode.SelectSingleNode("TYPENAME").InnerText + "\" ");
+                        ReturnXML.Append("typename= \"" + SecurityElement.Escape(ObjNode.SelectSingleNode("TYPENAME").InnerText) + "\" ");
                         ReturnXML.Append("relationshipname = \"" + ObjNode.Attributes["RelationshipName"].InnerText + "\" ");
                         ReturnXML.Append("DefaultExpanded = \"false\" ");
                         ReturnXML.Append("IsMandatory = \"false\">");
@@ -317,6 +318,8 @@ namespace VeltaZa
                                 {
                                     strFieldName = XmlnColumn.InnerText;
                                 }
+                                strDispName = "";
+                                strFieldType = "";
                                 // Get the [DISPLAYNAME] element. Used in element <Field Label..
                                 XmlnColumn = myNode.SelectSingleNode("DISPLAYNAME");
                                 if (XmlnColumn != null)
