@@ -22,10 +22,15 @@ namespace Welbeza.Solutions.Facade.CommonFacade
 			RequestHeader.TenantName = TenantName;
 			RequestHeader.Language =CurrentLanguage ;
 			
-			// No URL is set here; only GetNamedHierarchyByName assigns one, so the create, update
-			// and delete calls use the proxy's default URL unless that method ran first.
+			// The configured URL is set here when present; GetNamedHierarchyByName also reads it
+			// again on each call.
 			UtilObj = new Welbeza.WebServices.ALUtilityWS.Utility ();
 			UtilObj.ALServiceHeaderValue =RequestHeader ;
+			WebServiceUrl = GetWebServiceURL("ALUtilityWS");
+			if (WebServiceUrl != null && WebServiceUrl.Length >0)
+			{
+				UtilObj.Url =WebServiceUrl ;
+			}
 		}
 
 		public string CreateNamedHierarchy(ref string NamedHierarchyXML)
