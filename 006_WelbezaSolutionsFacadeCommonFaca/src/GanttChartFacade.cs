@@ -5,6 +5,7 @@ using System.Text;
 using System.Xml;
 using Welbeza.ALInfrastructure;
 using System.Collections;
+using System.Security;
 #endregion
 #endregion
 namespace Welbeza.Solutions.Facade.CommonFacade
@@ -73,7 +74,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
 			{
 				FilterName = (string)IDicEnum.Key ;
 				FilterValue = (string)IDicEnum.Value;
-				ConfigXML = ConfigXML.Replace(FilterName, FilterValue);
+				ConfigXML = ConfigXML.Replace(FilterName, SecurityElement.Escape(FilterValue));
 			}
 
         }
