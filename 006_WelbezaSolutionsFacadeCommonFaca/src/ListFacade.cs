@@ -642,6 +642,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
 
             // Any GenerateList value other than "false", in any case, keeps list preparation on.
             NodeToChk = ConfigXmlNode.Attributes.GetNamedItem("GenerateList");
+            PrepareListXML = true;
 
             if (NodeToChk != null && NodeToChk.InnerText.ToUpper() == "FALSE")
             {
@@ -1941,6 +1942,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                     }
 
                     ColChildNodeValues[counter] = Convert.ToUInt64(data.SelectSingleNode(strXpath.ToString()).InnerText);
+                    data.Attributes.GetNamedItem("Order").Value = "0";
                     counter++;
                 }
 
@@ -1961,13 +1963,13 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                 }
                 else
                 {
-                    for (int nCounter = NumberOfNodes; nCounter <= 1; nCounter--)
+                    for (int nCounter = NumberOfNodes; nCounter >= 1; nCounter--)
                     {
                         strXpath.Remove(0, strXpath.Length);
                         strXpath.AppendFormat("Row[@Order='0']/Column[@Name='{0}' and text()='{1}']", SortColoum, ColChildNodeValues[nCounter - 1].ToString());
                         tempXmlNode1 = GroupNode.SelectSingleNode(strXpath.ToString());
                         tempXmlNode = tempXmlNode1.ParentNode;
-                        tempXmlNode.Attributes.GetNamedItem("Order").Value = nCounter.ToString();
+                        tempXmlNode.Attributes.GetNamedItem("Order").Value = (NumberOfNodes - nCounter + 1).ToString();
                     }
                 }
             }
@@ -3961,14 +3963,16 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                     sb_FilterList.AppendFormat(@"<HOUR>{0}</HOUR>", hourValue);
                     sb_FilterList.AppendFormat(@"<MINUTE>{0}</MINUTE>", minuteValue);
                     sb_FilterList.AppendFormat(@"<SECOND>{0}</SECOND>", secondValue);
-
-                    sb_FilterList.Append(@"</VALUE>");
                 }
             }
 
             if (!GetNSearchInputXML)
             {
                 fieldValueElement.AppendChild(valueEle);
+            }
+            else
+            {
+                sb_FilterList.Append(@"</VALUE>");
             }
         }
         /// <summary>
