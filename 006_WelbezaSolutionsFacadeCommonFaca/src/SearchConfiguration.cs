@@ -536,7 +536,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
         /// Fetches one user record by ID and saves it as "&lt;user ID&gt;.xml" in the user's data
         /// folder. It also copies the tenant's PASSWORDPOLICIES to
         /// "&lt;tenant&gt;_PasswordPolicies.xml". Returns null on success. On any exception it
-        /// returns whatever the service call returned.
+        /// returns the service call's error text, or the exception message when that is empty.
         /// </summary>
         public string UpdateUserDataXML(string str_UserID)
         {
@@ -613,9 +613,9 @@ namespace Welbeza.Solutions.Facade.CommonFacade
 
                 return null;
             }
-            catch
+            catch (Exception exc)
             {
-                return Error;
+                return string.IsNullOrEmpty(Error) ? exc.Message : Error;
             }
         }
         
