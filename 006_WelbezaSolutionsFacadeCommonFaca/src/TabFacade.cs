@@ -176,6 +176,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                         switch (TabNav.GetAttribute("Layout", "").ToUpper())
                         {
                             case "PLANTEXT":
+                            case "PLAINTEXT":
                                 TabCtrl.Layout = ALTab.TabLayout.PlainText;
                                 break;
                             case "ROUNDEDCORNERS":
