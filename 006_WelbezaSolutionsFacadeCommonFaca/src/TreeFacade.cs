@@ -706,7 +706,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                 objSearch.Url = ALCommon.GetWebServiceURL("ALSearchWS");
 
                 // A non-null message from the service means failure. The tree stays null, and the
-                // message is not passed back to the caller.
+                // message is passed back to the caller through an exception.
                 strErrorMessage = objSearch.DoSearch(SearchInputDoc.OuterXml, ref strSearchOutputXML);
 
                 if (strErrorMessage == null)
@@ -726,6 +726,10 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                     {
                         GroupTreeXML(Convert.ToInt32(GroupNode.SelectSingleNode("LevelValue").InnerText), GroupNode.SelectSingleNode("NodeDataValue").InnerText, ref OutputTreeXML);
                     }
+                }
+                else
+                {
+                    throw new Exception(strErrorMessage);
                 }
             }
         }
@@ -1642,9 +1646,9 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                 {
                     if (ParentNodeOfRoot.Attributes["CurrentNodeID"] != null)
                     {
-                        // This placeholder node takes its grandparent's ID. The parent passed in
+                        // This placeholder node takes its parent's ID. The parent passed in
                         // is a TempRootNode that may itself be only a placeholder.
-                        TempRootNode.SetAttribute("ParentNodeID", ParentNodeOfRoot.ParentNode.Attributes["CurrentNodeID"].Value);
+                        TempRootNode.SetAttribute("ParentNodeID", ParentNodeOfRoot.Attributes["CurrentNodeID"].Value);
                     }
                     else
                     {
