@@ -54,17 +54,22 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator
                 // EnforceExecution is set only on a request taken from the queue, so it runs
                 // without rechecking the limit; it takes the slot its finishing predecessor just
                 // released.
-                AllocateThread();
-                ThreadPool.QueueUserWorkItem(new WaitCallback(RunInvoke), Context);
-                // Balances the increment made when this request was queued, so WaitForAll does not
-                // wait on a request that is already running.
-                if (PendingRequestCount > 0)
+                lock (CountLock)
                 {
-                    PendingRequestCount--;
+                    AllocateThread();
+                    // Balances the increment made when this request was queued, so WaitForAll does not
+                    // wait on a request that is already running.
+                    if (PendingRequestCount > 0)
+                    {
+                        PendingRequestCount--;
+                    }
                 }
+                ThreadPool.QueueUserWorkItem(new WaitCallback(RunInvoke), Context);
             }
             else
             {
+                lock (CountLock)
+                {
                 //if current generator has no threads left then 
                 if (IsMyThreadAvailable)
                 {
@@ -79,6 +84,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator
                     // Counted so WaitForAll and WaitForAny keep waiting while queued work has not
                     // started yet.
                     PendingRequestCount++;
+                }
                 }
             }
 
@@ -96,6 +102,8 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator
                 ((GeneratorThreadContextData)Context).PreExecutefunction(Context);
             }
 
+            try
+            {
             //invokes the actual implementation of derived
             Invoke(Context);
 
@@ -104,11 +112,21 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator
             {
                 ((GeneratorThreadContextData)Context).PostExecutefunction(Context);
             }
+            }
+            catch
+            {
+                // A failing request must not end the service from the pool thread; the derived
+                // generators report their own errors in OutputData.
+            }
+            finally
+            {
             
             // From here to EndCriticalRegion the counters are updated and the next queued request
             // is started; Highest priority makes that hand-off run before other pool work.
             System.Threading.Thread.BeginCriticalRegion();
             System.Threading.Thread.CurrentThread.Priority = System.Threading.ThreadPriority.Highest;
+            lock (CountLock)
+            {
 
             //reduces the thread used by its parent class
             //decreases the overall thread avaialbilit count for its parent class 
@@ -131,6 +149,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator
 
             // Dequeues one request per finished request, so queued work drains at the rate slots
             // free up.
+            lock (RequestQueue)
             if (RequestQueue.Count > 0)
             {
                 QSlot Slot = RequestQueue[0];
@@ -143,7 +162,9 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator
                 RequestQueue.Remove(Slot);
             }
 
+            }
             System.Threading.Thread.EndCriticalRegion();
+            }
 
         }
 
@@ -232,8 +253,8 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator
             //no thread is free
             if (ActiveRequestCount > -1)
             {
-                // Waits on Waitforall rather than Waitforany while requests are running.
-                Waitforall.WaitOne();
+                // Waits on Waitforany while requests are running.
+                Waitforany.WaitOne();
             }
             else if (PendingRequestCount > 0)
             {
@@ -249,7 +270,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator
             Generator obj = (Generator)GeneratorDerviedObject;
 
             QSlot Slot = new QSlot(GeneratorDerviedObject, TCData);
-            // Add is locked, but RunInvoke reads and removes entries without this lock.
+            // Add is locked, and RunInvoke reads and removes entries under this lock too.
             lock (RequestQueue)
             {
                 RequestQueue.Add(Slot);
