@@ -268,17 +268,16 @@ namespace Welbeza.Widgets.RalleTra
                 }
                 else
                 {
-                    // Until set, the widget behaves as OTHER, the highest value the setter
-                    // accepts.
+                    // Until set, the widget behaves as OTHER.
                     return LoginEstimateModeType.OTHER;
                 }
             }
 
             set
             {
-                // The range stops at OTHER, so REVIEWER cannot be set through this property and
-                // throws like any out-of-range value.
-                if (value < LoginEstimateModeType.AMT || value > LoginEstimateModeType.OTHER)
+                // Only AMT, VENDOR, OTHER and REVIEWER pass; any other cast integer throws before
+                // anything is stored.
+                if (value < LoginEstimateModeType.AMT || value > LoginEstimateModeType.REVIEWER)
                 {
                     throw new ArgumentOutOfRangeException("value");
                 }

@@ -54,10 +54,12 @@ namespace Welbeza.Tests
             Assert.Throws<ArgumentOutOfRangeException>(() => objWidget.AccessMode = EstimateWidget.AccessModeType.NOACCESS);
             Assert.Throws<ArgumentOutOfRangeException>(() => objWidget.EstimateUserAccessMode = EstimateWidget.AccessModeType.NOACCESS);
             Assert.Throws<ArgumentOutOfRangeException>(() => objWidget.EstimateMode = (EstimateWidget.EstimateModeType)3);
-            Assert.Throws<ArgumentOutOfRangeException>(() => objWidget.LoginEstimateMode = EstimateWidget.LoginEstimateModeType.REVIEWER);
+            Assert.Throws<ArgumentOutOfRangeException>(() => objWidget.LoginEstimateMode = (EstimateWidget.LoginEstimateModeType)4);
             Assert.Throws<ArgumentOutOfRangeException>(() => objWidget.FormMode = (EstimateWidget.FormModeType)9);
             objWidget.AccessMode = EstimateWidget.AccessModeType.READ;
             Assert.Equal(EstimateWidget.AccessModeType.READ, objWidget.AccessMode);
+            objWidget.LoginEstimateMode = EstimateWidget.LoginEstimateModeType.REVIEWER;
+            Assert.Equal(EstimateWidget.LoginEstimateModeType.REVIEWER, objWidget.LoginEstimateMode);
         }
     }
 }
