@@ -158,14 +158,17 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
 					nvgator = docReader.CreateNavigator();
 
 					// SelectSingleNode returns null when the relationship has no user, so a
-					// project without a manager or acting manager throws here.
-					PMID = nvgator.SelectSingleNode("descendant::PROJECTMANAGER/USER/USERID").Value;
-					APMID = nvgator.SelectSingleNode("descendant::ACTINGPROJECTMANAGER/USER/USERID").Value;
+					// project without a manager or acting manager keeps the id "0".
+					if (nvgator.SelectSingleNode("descendant::PROJECTMANAGER/USER/USERID") != null)
+						PMID = nvgator.SelectSingleNode("descendant::PROJECTMANAGER/USER/USERID").Value;
+					if (nvgator.SelectSingleNode("descendant::ACTINGPROJECTMANAGER/USER/USERID") != null)
+						APMID = nvgator.SelectSingleNode("descendant::ACTINGPROJECTMANAGER/USER/USERID").Value;
 
 					// The deliverable manager is read only when the PROJECT_DELIVERABLE
 					// relationship was added to the request; otherwise that node cannot be
 					// present.
-					if (!string.IsNullOrEmpty(DeliverableID))
+					if (!string.IsNullOrEmpty(DeliverableID)
+						&& nvgator.SelectSingleNode("descendant::DELIVERABLEMANAGER/USER/USERID") != null)
 						DMID = nvgator.SelectSingleNode("descendant::DELIVERABLEMANAGER/USER/USERID").Value;
 
 					objBpmFacadeClass = new MktgWorkBenchFacadeClass(base.SessionID, base.UserID, 
