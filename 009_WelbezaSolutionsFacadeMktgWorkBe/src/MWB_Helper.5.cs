@@ -661,11 +661,11 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                         {
                             xnodelist_UserGroups = xnode_UserGroupCollection.SelectNodes("USERGROUP[USER_GROUP = 'Group']");
                             
-                            foreach(XmlNode xnode_Group in xnodelist_UserGroups)
+                            for (int i = xnodelist_UserGroups.Count - 1; i >= 0; i--)
                             {
                                 // If a group node already exists the we have to Replace the node for Refresh as the new way of getting groups each time the configurator window is opened would be like
                                 // Group Names would be same on different instances hence need to refresh the node in XML.
-                                xnode_UserGroupCollection.RemoveChild(xnode_Group);
+                                xnode_UserGroupCollection.RemoveChild(xnodelist_UserGroups[i]);
                             }
 
                             xnode_UserGroupCollection.InnerXml += sb_NewGrouptoUserGroupsListXML.ToString();
@@ -741,9 +741,9 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                         if (xnode_UserGroupCollection != null)
                         {
                             xnodelist_UserGroups = xnode_UserGroupCollection.SelectNodes("USERGROUP[USER_GROUP = 'User']");
-                            foreach (XmlNode xnode_User in xnodelist_UserGroups)
+                            for (int i = xnodelist_UserGroups.Count - 1; i >= 0; i--)
                             {
-                                xnode_UserGroupCollection.RemoveChild(xnode_User);   
+                                xnode_UserGroupCollection.RemoveChild(xnodelist_UserGroups[i]);   
                             }
 
                             xnode_UserGroupCollection.InnerXml += sb_NewUsertoUserGroupsListXML.ToString();
