@@ -445,6 +445,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                         {
                             activityID = workflowIterator.Current.SelectSingleNode("ACTIVITYID").Value;
                             gInfo = workflowIterator.Current.SelectSingleNode("GRAPHICSINFO");
+                            activityDateModified = false;
 
                             if (workflowIterator.Current.SelectSingleNode("ACTIVITY_SIMULATIONINFORMATION/SIMULATIONINFORMATION/DURATION") != null)
                             {
@@ -493,13 +494,13 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                                 }
 
                                 subflowAct = packageNav.SelectSingleNode("WORKFLOWPROCESSCOLLECTION/WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY[ACTIVITYID=" + activityID + "]/ACTIVITY_INFORMATION/ACTIVITYINFORMATION/ACTIVITYINFORMATIONID");
+                                if (!activityDateModified)
+                                {
+                                    WPDetailsSB.Append("<ACTIVITY  MODIFIED=\"FALSE\">");
+                                    WPDetailsSB.Append("<ACTIVITYID>" + activityID + "</ACTIVITYID>");
+                                }
                                 if (subflowAct != null)
                                 {
-                                    if (!activityDateModified)
-                                    {
-                                        WPDetailsSB.Append("<ACTIVITY  MODIFIED=\"FALSE\">");
-                                        WPDetailsSB.Append("<ACTIVITYID>" + activityID + "</ACTIVITYID>");
-                                    }
 
 
                                     WPDetailsSB.Append("<ACTIVITY_INFORMATION TYPE=\"RELATION\">");
