@@ -179,7 +179,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
 		#region "Method"
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return _DummyResourceName == null ? 0 : _DummyResourceName.GetHashCode();
 		}
 
 		public override bool Equals(object obj)
