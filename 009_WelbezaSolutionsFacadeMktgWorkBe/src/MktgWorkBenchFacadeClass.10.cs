@@ -130,7 +130,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
 
                     //Build XML for updating the CONTRIBUTOR
                     str_ChangeContributor = new StringBuilder(200);
-                    str_ChangeContributor.Append("<ACTIVITY>\r\n                                            <ACTIVITYID>" + str_ActivityID + "</ACTIVITYID>");
+                    str_ChangeContributor.Append("<ACTIVITY>\r\n                                            <ACTIVITYID>" + System.Security.SecurityElement.Escape(str_ActivityID) + "</ACTIVITYID>");
                     //Set the activity name to the new contributor name only in case of the Discussion process 
                     if (string.Compare(str_ProcessType, "Discussion", true) == 0)
                     {
@@ -184,7 +184,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                     if (blnInsertMode)
                     {
                         str_ChangeContributor.Append("<ACTIVITY_RESOURCE TYPE='RELATION'>\r\n                                                <RESOURCE MODIFIED='TRUE'>\r\n                                                    <RESOURCEID>"
-                                                   + strResIDNewContributor
+                                                   + System.Security.SecurityElement.Escape(strResIDNewContributor)
                                                    + "</RESOURCEID>\r\n                                                    <ACTUAL_RESOURCE TYPE='RELATION'>\r\n                                                        <RESOURCE>");
 
                         if (string.Compare(str_ProcessType, "Discussion", true) == 0)
@@ -203,9 +203,9 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                         }
 
                         str_ChangeContributor.Append("</RESOURCETYPE>\r\n                                                            <USERASSIGNED>True</USERASSIGNED>\r\n                                                            <RESOURCE_USER TYPE='RELATION'>"
-                                                   + strUserNewContributorID
+                                                   + System.Security.SecurityElement.Escape(strUserNewContributorID)
                                                    + "</RESOURCE_USER>\r\n                                                        </RESOURCE>\r\n                                                    </ACTUAL_RESOURCE>\r\n                                                </RESOURCE>\r\n                                            </ACTIVITY_RESOURCE>\r\n                                            <ACTIVITY_CONTRIBUTOR TYPE='RELATION'>"
-                                                   + strUserNewContributorID
+                                                   + System.Security.SecurityElement.Escape(strUserNewContributorID)
                                                    + "</ACTIVITY_CONTRIBUTOR>");
                         str_ChangeContributor.Append("</ACTIVITY>");
 
