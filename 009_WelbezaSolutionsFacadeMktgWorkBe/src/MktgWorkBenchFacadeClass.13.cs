@@ -361,7 +361,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                         {
                             while (xpnodeListNew.MoveNext())
                             {
-                                if (xpathDocUserGroupList.CreateNavigator().SelectSingleNode("List/Data/Group/Row[Column[@Name='USERGROUPTYPE' and text()='Group']]/Column[@Name='USERGROUPID' and starts-with(text()," + ToXPathLiteral(xpnodeListNew.Current.SelectSingleNode("GROUPID").Value) + ")]") == null)
+                                if (xpathDocUserGroupList.CreateNavigator().SelectSingleNode("List/Data/Group/Row[Column[@Name='USERGROUPTYPE' and text()='Group']]/Column[@Name='USERGROUPID' and (text()=" + ToXPathLiteral(xpnodeListNew.Current.SelectSingleNode("GROUPID").Value) + " or starts-with(text()," + ToXPathLiteral(xpnodeListNew.Current.SelectSingleNode("GROUPID").Value + "_G") + "))]") == null)
                                 {
                                     sbInput.Append("<PROCESSREADER_GROUPS TYPE='RELATION'>" + SecurityElement.Escape(xpnodeListNew.Current.SelectSingleNode("GROUPID").Value) + "</PROCESSREADER_GROUPS>");
                                     bUserInput = true;
@@ -437,7 +437,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
 					                            <FILTER>
 						                            <EXPRESSION>WORKFLOWPROCESSID</EXPRESSION>
 						                            <OPERATOR>EQUALTO</OPERATOR>
-						                            <EXPRESSIONVALUE>" + str_ProcessID + @"</EXPRESSIONVALUE>
+						                            <EXPRESSIONVALUE>" + SecurityElement.Escape(str_ProcessID) + @"</EXPRESSIONVALUE>
 						                            <FILTERID>1</FILTERID>
 						                            <ISCASESENSITIVE>False</ISCASESENSITIVE>
 					                            </FILTER>
