@@ -93,7 +93,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                         {
                             while (xmlnode_DataRowList.MoveNext())
                             {                                
-                                if (xpathDoc_SelectedUsersGroups.CreateNavigator().SelectSingleNode("List/Data/Group/Row[Column[@Name='USERGROUPTYPE' and text()='Group']]/Column[@Name='USERGROUPID' and starts-with(text(),'" + xmlnode_DataRowList.Current.SelectSingleNode("GROUPID").Value + "')]") == null)
+                                if (xpathDoc_SelectedUsersGroups.CreateNavigator().SelectSingleNode("List/Data/Group/Row[Column[@Name='USERGROUPTYPE' and text()='Group']]/Column[@Name='USERGROUPID' and (text()='" + xmlnode_DataRowList.Current.SelectSingleNode("GROUPID").Value + "' or text()='" + xmlnode_DataRowList.Current.SelectSingleNode("GROUPID").Value + "_G')]") == null)
                                 {
                                     sb_UpdateXML.Append("<BRIEF_READER_GROUPS TYPE='RELATION'>" + System.Security.SecurityElement.Escape(xmlnode_DataRowList.Current.SelectSingleNode("GROUPID").Value) + "</BRIEF_READER_GROUPS>");
                                     bool_DataToAdd =true;
@@ -106,7 +106,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                         xmlnode_DataRowList = xpathDoc_Datagrid.CreateNavigator().Select("UserSelectionXML/SelectedUsersList/USER");
                         while (xmlnode_DataRowList.MoveNext())
                         {                            
-                            if (xpathDoc_SelectedUsersGroups.CreateNavigator().SelectSingleNode("List/Data/Group/Row[Column[@Name='USERGROUPTYPE' and text()='User']]/Column[@Name='USERGROUPID' and starts-with(text(),'" + xmlnode_DataRowList.Current.SelectSingleNode("USERID").Value + "')]") == null)
+                            if (xpathDoc_SelectedUsersGroups.CreateNavigator().SelectSingleNode("List/Data/Group/Row[Column[@Name='USERGROUPTYPE' and text()='User']]/Column[@Name='USERGROUPID' and (text()='" + xmlnode_DataRowList.Current.SelectSingleNode("USERID").Value + "' or text()='" + xmlnode_DataRowList.Current.SelectSingleNode("USERID").Value + "_U')]") == null)
                             {
                                 sb_UpdateXML.Append("<BRIEF_READERS TYPE='RELATION'>" + System.Security.SecurityElement.Escape(xmlnode_DataRowList.Current.SelectSingleNode("USERID").Value) + "</BRIEF_READERS>");
                                 bool_DataToAdd =true;
