@@ -180,7 +180,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                                     strPerfType = xpNavGridActState_Node.GetAttribute("Value", "");
 
                                     arrPartialSplitter_One = strPerfType.Split(new string[] { "$DDTREE$" }, StringSplitOptions.None);
-                                    string arrPartialSplitter_OneSplitData = arrPartialSplitter_One[1];
+                                    string arrPartialSplitter_OneSplitData = arrPartialSplitter_One.Length > 1 ? arrPartialSplitter_One[1] : string.Empty;
                                     arrPartialSplitter_Two = arrPartialSplitter_OneSplitData.Split(new string[] { "$AL$" }, StringSplitOptions.None);
                                     
                                     strUserGrpCntry = arrPartialSplitter_Two[0];
@@ -445,6 +445,9 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                                 xpNavGridActState_Node = xpNavGridActState_Row.SelectSingleNode("COLUMN[@Name='TITLE']");
                                 if (xpNavGridActState_Node != null) strTitle = xpNavGridActState_Node.GetAttribute("Value", "");
 
+                                strResponseBreadcrumbs = HttpReqObj.Form["chk_" + strActId];
+                                strResponseBreadcrumbs = strResponseBreadcrumbs == "on" ? "1" : "0";
+
                                 xpNavGridActState_Node = xpNavGridActState_Row.SelectSingleNode("COLUMN[@Name='PERFORMERTYPE']");
                                 
                                 if (xpNavGridActState_Node != null)
@@ -646,7 +649,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                                         intInc++;
                                     }
 
-                                    switch (strAppType.ToUpper())
+                                    switch (string.IsNullOrEmpty(strPerfType) ? string.Empty : strAppType.ToUpper())
                                     {
 
                                         case "ROUTE":
