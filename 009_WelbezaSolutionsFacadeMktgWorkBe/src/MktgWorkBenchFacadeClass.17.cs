@@ -149,12 +149,13 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                                             // and only the part before $ALGRP$ is kept. For
                                             // example "Designers$ALGRP$17" gives "Designers".
                                             str_GrpLoginName = HttpReqObj.Form["Value_" + PageClientID + "_" + str_ActvitityID];
+                                            str_UsergroupName = null;
                                             if (!string.IsNullOrEmpty(str_GrpLoginName))//DOP-6096
                                             {
                                                 string[] groupTxt = str_GrpLoginName.Split(new string[] { "$ALGRP$" }, StringSplitOptions.None);
-                                                // str_UsergroupName is not reset per row in this
-                                                // pass, so a row with an empty form field reuses the
-                                                // previous row's group name.
+                                                // str_UsergroupName is reset per row in this
+                                                // pass, so a row with an empty form field adds no
+                                                // group name.
                                                 str_UsergroupName = groupTxt[0];
                                             }                                           
                                             if (!string.IsNullOrEmpty(str_Caption)&&!string.IsNullOrEmpty(str_UsergroupName))
@@ -205,9 +206,9 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                 {                                        
                     str_ActvitityID = oXPathNodeEnum.Current.GetAttribute("id", "");                    
                     // These fields are reset per node so one task's caption or group cannot carry
-                    // into the next. str_GrporUserType and sprSeperatorActivity are not reset, so
-                    // a value with neither $DDTREE$ nor "ALL USERS" reuses the previous node's
-                    // type.
+                    // into the next. str_GrporUserType is also reset, so a value with neither
+                    // $DDTREE$ nor "ALL USERS" matches no type and is skipped.
+                    str_GrporUserType = string.Empty;
                     str_Caption = string.Empty;
                     str_UsergroupName = string.Empty;
                     str_GroupName = string.Empty;
