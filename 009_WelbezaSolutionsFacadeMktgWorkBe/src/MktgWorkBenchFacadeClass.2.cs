@@ -535,7 +535,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
 
                             for (iLoopRows = 1; iLoopRows <= NodeListAllRows.Count; iLoopRows++)
                             {
-                                XmlRowNode = DomDocNewActivities.SelectSingleNode("List/Data/Group/Row[@Order = '" + iLoopRows + "']");
+                                XmlRowNode = NodeListAllRows.Item(iLoopRows - 1);
                                 XmlRowParentID = DomDocNewActivities.CreateAttribute("ParentID");
                                 XmlRowParentID.InnerText = ActivityId;
                                 XmlRowNode.Attributes.Append(XmlRowParentID);
