@@ -264,6 +264,15 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                                 str_UpActXML.Append("</ACTIVITY>");
                             }
                         }
+                        else
+                        {
+                            str_UpActXML.Append("<ACTIVITY_CONTRIBUTOR TYPE='RELATION' DISASSOCIATE='TRUE'>" + SecurityElement.Escape(str_ContrLoginID) + "</ACTIVITY_CONTRIBUTOR>\r\n                                                <ACTIVITY_CONTRIBUTOR TYPE='RELATION'>" + SecurityElement.Escape(str_LoginID) + "</ACTIVITY_CONTRIBUTOR>");
+                            if (!string.IsNullOrEmpty(str_ActivityDuration) && !string.IsNullOrEmpty(str_ActivityLoginID))
+                            {
+                                str_UpActXML.AppendFormat("<ACTIVITY_INFORMATION TYPE='RELATION'>\r\n                                                <ACTIVITYINFORMATION MODIFIED='TRUE'>\r\n                                                    <ACTIVITYINFORMATIONID>{0}</ACTIVITYINFORMATIONID>\r\n                                                    <DURATION>{1}</DURATION>\r\n                                                </ACTIVITYINFORMATION>\r\n                                            </ACTIVITY_INFORMATION>", str_ActivityLoginID, obj_PMHelper.ConvertDaysToMinutes(Convert.ToInt64(str_ActivityDuration)));
+                            }
+                            str_UpActXML.Append("</ACTIVITY>");
+                        }
                     }
                     else
                     {
