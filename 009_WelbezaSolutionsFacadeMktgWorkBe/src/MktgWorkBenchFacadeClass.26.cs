@@ -460,9 +460,9 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                 }
                 else
                 {
-                    // Only when the route method actually changes, the last-step-to-end link is
-                    // detached. New steps are then chained in after the last step, as follows.
-                    if (String.Compare(str_NewRouteMethod, str_RouteMethod, true) != 0)
+                    // When the route method changes or new steps are added, the last-step-to-end
+                    // link is detached. New steps are then chained in after the last step, as follows.
+                    if ((String.Compare(str_NewRouteMethod, str_RouteMethod, true) != 0) || ((strArr_NewActID.Length > 0) && (NewActAdded == true)))
                     {
                         //Delete old link
                         XPathBuilder.Remove(0, XPathBuilder.Length);
