@@ -124,18 +124,17 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
 					xpIter_ResCat = xpNav_Doc.Select("ACTIVITY_PERFORMERTYPE/PERFORMERTYPE/PERFORMERTYPE_RESCAT/RESOURCECAT");
 					while(xpIter_ResCat.MoveNext())
 					{
-						// Hashtable.Add throws an ArgumentException on a duplicate key. If two
-						// performer types share a resource category ID, the whole lookup fails
-						// with an exception instead of an error message.
-						ht_ResCat.Add(xpIter_ResCat.Current.SelectSingleNode("RESOURCECATID").Value,xpIter_ResCat.Current.SelectSingleNode("RESOURCECATNAME").Value);
+						// The indexer keeps one entry per key. If two performer types share a
+						// resource category ID, that category is stored once.
+						ht_ResCat[xpIter_ResCat.Current.SelectSingleNode("RESOURCECATID").Value] = xpIter_ResCat.Current.SelectSingleNode("RESOURCECATNAME").Value;
 					}
 
 					xpIter_Group = xpNav_Doc.Select("ACTIVITY_PERFORMERTYPE/PERFORMERTYPE/PERFORMERTYPE_GROUP/GROUP");
 					while(xpIter_Group.MoveNext())
 					{
 						// The same duplicate-key rule applies here. A group linked from two
-						// performer types makes Add throw.
-						ht_Group.Add(xpIter_Group.Current.SelectSingleNode("GROUPID").Value,xpIter_Group.Current.SelectSingleNode("GROUPNAME").Value);
+						// performer types is stored once.
+						ht_Group[xpIter_Group.Current.SelectSingleNode("GROUPID").Value] = xpIter_Group.Current.SelectSingleNode("GROUPNAME").Value;
 					}
 				}
 			}
@@ -382,17 +381,16 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
 								
 									// The old request is disassociated and its performer type
 									// deselected (ISSELECTED 0) before the new performer type is
-									// selected below. Because both use the same PERFORMERTYPEID
-									// element shape, the order in the output decides which
-									// selection the receiver sees last.
+									// selected below.
 									if (b_ResReqDelete)
 									{
 										sbTaskXML.Append("<ACTIVITY_RESOURCEREQUEST TYPE='RELATION' DISASSOCIATE='TRUE'>" + ResReqID + @"</ACTIVITY_RESOURCEREQUEST>");
-										if (!string.IsNullOrEmpty(str_TaskResCat))
+										XPathNavigator xpNav_OldPerfTypeID = xpNav_PointOnActivity.SelectSingleNode("ACTIVITY_PERFORMERTYPE/PERFORMERTYPE[PERFORMERTYPE_RESREQUEST/RESOURCEREQUEST]/PERFORMERTYPEID");
+										if (xpNav_OldPerfTypeID != null && !string.IsNullOrEmpty(xpNav_OldPerfTypeID.Value))
 										{
 											sbTaskXML.Append(@"<ACTIVITY_PERFORMERTYPE TYPE='RELATION'>");
 											sbTaskXML.Append(@"<PERFORMERTYPE MODIFIED='TRUE'>
-                                                                            <PERFORMERTYPEID>" + str_TaskResCat + @"</PERFORMERTYPEID>
+                                                                            <PERFORMERTYPEID>" + xpNav_OldPerfTypeID.Value + @"</PERFORMERTYPEID>
                                                                             <ISSELECTED>0</ISSELECTED>
                                                                           </PERFORMERTYPE>");
 											sbTaskXML.Append(@"</ACTIVITY_PERFORMERTYPE>");
