@@ -143,7 +143,8 @@ namespace  Welbeza.Solutions.Facade.MktgWorkBenchFacade
                             }
                         }
                         modifiedXml = Xele_ImportBriefType.ToString();
-                        strProjTypesDet = UpdateBriefType(ref modifiedXml);
+                        string strResult = UpdateBriefType(ref modifiedXml);
+                        if (String.IsNullOrEmpty(strProjTypesDet)) strProjTypesDet = strResult;
                     }
                 }
                 else
@@ -164,7 +165,8 @@ namespace  Welbeza.Solutions.Facade.MktgWorkBenchFacade
                             }
                         }
                         modifiedXml = Xele_ImportBriefType.ToString();
-                        strProjTypesDet = CreateBriefType(ref modifiedXml);
+                        string strResult = CreateBriefType(ref modifiedXml);
+                        if (String.IsNullOrEmpty(strProjTypesDet)) strProjTypesDet = strResult;
                     }
                 }
             }
