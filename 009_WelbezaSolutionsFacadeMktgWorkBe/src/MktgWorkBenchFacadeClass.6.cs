@@ -95,7 +95,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
 		                                        </FILTERLIST>
 		                                        <SELECTLIST>
 			                                        <EXPRESSION>
-				                                        <FIELDNAME>ROCESSNAME</FIELDNAME>
+				                                        <FIELDNAME>PROCESSNAME</FIELDNAME>
 				                                        <ALIAS>PROCESSNAME</ALIAS>
 			                                        </EXPRESSION>
 		                                        </SELECTLIST>
@@ -163,7 +163,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
 		                                        </FILTERLIST>
 		                                        <SELECTLIST>
 			                                        <EXPRESSION>
-				                                        <FIELDNAME>ROCESSNAME</FIELDNAME>
+				                                        <FIELDNAME>PROCESSNAME</FIELDNAME>
 				                                        <ALIAS>PROCESSNAME</ALIAS>
 			                                        </EXPRESSION>
 		                                        </SELECTLIST>
