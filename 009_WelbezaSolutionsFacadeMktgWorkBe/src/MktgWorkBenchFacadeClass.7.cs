@@ -8,6 +8,7 @@ using Welbeza.Solutions.Facade.PMFacade;
 using System.Xml.Xsl;
 using Welbeza.CustomControls.HelperClasses;
 using System.Globalization;
+using System.Collections.Generic;
 using Welbeza.WebServices.ALMarketingWorkBenchWS;
 
 namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
@@ -188,8 +189,9 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                                 }
                             }
                             // This drops the trailing backslash. If no segment was added at all,
-                            // LastIndexOf returns -1, or strFinalSectionPath is null, and this
-                            // line throws.
+                            // strFinalSectionPath is null and no section is created.
+                            if (!string.IsNullOrEmpty(strFinalSectionPath))
+                            {
                             strFinalSectionPath = strFinalSectionPath.Remove(strFinalSectionPath.LastIndexOf(@"\"));
 
                             // The out path and out ID are switched to the created section only on
@@ -199,6 +201,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                             {
                                 str_FinalSectionPath = strFinalSectionPath;
                                 str_FinalSectionID = ulSectionID.ToString();
+                            }
                             }
                         }
                     }
@@ -679,7 +682,10 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                 // Transitions marked Deleted are removed, and transitions marked New lose all
                 // their attributes so that they look like stored ones. Transitions with no
                 // Operation attribute are not touched.
-                foreach (XmlNode objNode in xmlTransitions.SelectNodes("TRANSITION[@Operation='Deleted' or @Operation='New']"))
+                List<XmlNode> lstMarkedNodes = new List<XmlNode>();
+                foreach (XmlNode objMarkedNode in xmlTransitions.SelectNodes("TRANSITION[@Operation='Deleted' or @Operation='New']"))
+                    lstMarkedNodes.Add(objMarkedNode);
+                foreach (XmlNode objNode in lstMarkedNodes)
                 {
                     if (objNode.Attributes.GetNamedItem("Operation").InnerText.ToUpper() == "DELETED")
                     {
