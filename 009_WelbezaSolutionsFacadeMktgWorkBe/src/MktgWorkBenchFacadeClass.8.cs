@@ -291,6 +291,10 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                         //a task that did not start today starts now and its start date gets locked
                         if (dat_StartDate != DateTime.Today)
                         {
+                            if (xnod_StartDate == null)
+                                xnod_StartDate = xnod_WorkFlowProcess.AppendChild(xdom_OutputDoc.CreateElement("STARTDATE"));
+                            if (!xnod_StartDate.HasChildNodes)
+                                xnod_StartDate.InnerXml = "<DAY/><MONTH/><YEAR/><HOUR/><MINUTE/><SECOND/>";
                             xnod_StartDate.SelectSingleNode("DAY").InnerText = DateTime.Now.Day.ToString();
                             xnod_StartDate.SelectSingleNode("MONTH").InnerText = DateTime.Now.Month.ToString();
                             xnod_StartDate.SelectSingleNode("YEAR").InnerText = DateTime.Now.Year.ToString();
@@ -321,7 +325,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
 
                         if (xnod_WorkFlowProcess.SelectSingleNode("TASKINITIATOR") == null)
                         {
-                            if (string.Compare(xnod_WorkFlowProcess.SelectSingleNode("PROCESS_ACTIVITY/ACTIVITY/STATUS").Value, "Active", true) != 0)
+                            if (string.Compare(xnod_WorkFlowProcess.SelectSingleNode("PROCESS_ACTIVITY/ACTIVITY/STATUS").InnerText, "Active", true) != 0)
                                 xnod_WorkFlowProcess.InnerXml = string.Concat(xnod_WorkFlowProcess.InnerXml, "<TASKINITIATOR TYPE='RELATION'>", base.UserID, "</TASKINITIATOR>");
                         }
 
@@ -333,7 +337,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
 
                         strXmlWorkFlowOutput = xnod_WorkFlowProcess.OuterXml;
 
-                        if (string.Compare(xnod_WorkFlowProcess.SelectSingleNode("PROCESS_ACTIVITY/ACTIVITY/STATUS").Value, "Active", true) != 0)
+                        if (string.Compare(xnod_WorkFlowProcess.SelectSingleNode("PROCESS_ACTIVITY/ACTIVITY/STATUS").InnerText, "Active", true) != 0)
                         {
                             bol_SubmitValid = IsSubmitValid(str_WorkFlowProcessID);
                             if (!bol_SubmitValid)
