@@ -149,7 +149,10 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                 navigator_CurrActivity = navigator_WorkflowProcess.SelectSingleNode("PROCESS_ACTIVITY/ACTIVITY[ACTIVITYID='" + ActivityId_I + "']");
                 if (navigator_CurrActivity != null)
                 {
-                    GetContributorXML(ActivityId_I, navigator_Activity, navigator_CurrActivity, WFSubCategory, ref ResourceEmaillist, out m_Resource, out m_EmailId, out CalculateTimeLine, out isSelectedContributorRemoved);
+                    bool bActivityTimeLine;
+                    GetContributorXML(ActivityId_I, navigator_Activity, navigator_CurrActivity, WFSubCategory, ref ResourceEmaillist, out m_Resource, out m_EmailId, out bActivityTimeLine, out isSelectedContributorRemoved);
+                    if (bActivityTimeLine)
+                        CalculateTimeLine = true;
                     if (isSelectedContributorRemoved)
                     {
                         sAtIndex2[JCount] = ActivityId_I;
@@ -340,7 +343,9 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
 
                                 doc_TempTaskDetails.LoadXml(x_RoutedUsers);
 
-                                String ActivityName = doc_TempTaskDetails.SelectSingleNode("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY[ACTIVITYID/text() ='" + ActivityId_I + "']/ACTIVITYNAME").InnerXml;
+                                XmlNode node_ActivityName = doc_TempTaskDetails.SelectSingleNode("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY[ACTIVITYID/text() ='" + enmr_ResMs_Emails.Key.ToString() + "']/ACTIVITYNAME");
+                                XPathNavigator navi_ActivityName = navigator_WorkflowProcess.SelectSingleNode("PROCESS_ACTIVITY/ACTIVITY[ACTIVITYID='" + enmr_ResMs_Emails.Key.ToString() + "']/ACTIVITYNAME");
+                                String ActivityName = node_ActivityName != null ? node_ActivityName.InnerXml : (navi_ActivityName != null ? navi_ActivityName.InnerXml : String.Empty);
                                 String AssignMessage = null;
                                 AssignMessage = "<WORKFLOWPROCESS><ACTIVITYNAME>" + ALSpecialCharHandling.TrimAndReplaceSpecialChars(ActivityName) + "</ACTIVITYNAME>" + navigator_WorkflowProcess.InnerXml + "</WORKFLOWPROCESS>";
                                 builder_AssignMessage.AppendFormat("<MESSAGE >{0}</MESSAGE>", AssignMessage);
