@@ -409,6 +409,8 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
                 sb_TreeXML.Append("</TreeNode>");
                 sb_TreeXML.Append("</TreeNodes>");
             }
+            else
+                return str_TreeDataOutput;
 
             string output = sb_TreeXML.ToString();
             output = Helper.SortTree(output, "NodeData");
