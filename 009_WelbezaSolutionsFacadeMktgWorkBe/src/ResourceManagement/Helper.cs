@@ -100,10 +100,12 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 
             // Get current format
             XPathDocument formatdoc = new XPathDocument(VirtualFormatPath);
-            // When no Language entry matches the culture, formatNode is null and reading OuterXml
-            // throws.
+            // When no Language entry matches the culture, the file's first entry is used, as for the
+            // tenant's other formats; if there is none, an empty string comes back.
             var formatNode = formatdoc.CreateNavigator().SelectSingleNode("Formats/LanguageList/Language[@CultureName='" + CultureName + "']/SpecifiedFormat/DateField");
-            return formatNode.OuterXml;
+            if (formatNode == null)
+                formatNode = formatdoc.CreateNavigator().SelectSingleNode("Formats/LanguageList/Language/SpecifiedFormat/DateField");
+            return formatNode != null ? formatNode.OuterXml : "";
         }
 
         // description below
