@@ -72,7 +72,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
                         {
                             if(string.IsNullOrEmpty(allocIDList))
                                 allocIDList = reqid.Value;
-                            else if (!allocIDList.Contains(reqid.Value))
+                            else if (!allocIDList.Split(',').Contains(reqid.Value))
                                 allocIDList = allocIDList + "," + reqid.Value;
                         }
                     }
@@ -144,7 +144,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
                                     {
                                         contributorElement = oActivityList.OwnerDocument.CreateElement("ACTIVITY");
                                         contributorElement.SetAttribute("id", sActivityID);
-                                        oActivityList.FirstChild.AppendChild(contributorElement);
+                                        oActivityList.AppendChild(contributorElement);
                                     }
                                     switch (strOpn)
                                     {
@@ -269,7 +269,9 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
                         ResourceReqXML.Append("</RESOURCEREQUESTCOLLECTION>");
                         string strRequestXML = ResourceReqXML.ToString();
                         ResourceRequest objCommentRequest = new ResourceRequest(SessionID, UserID, TenantName, Language);
-                        strResult = objCommentRequest.UpdateResourceRequests(ref strRequestXML);
+                        string strCommentResult = objCommentRequest.UpdateResourceRequests(ref strRequestXML);
+                        if (strResult == null)
+                            strResult = strCommentResult;
                     }
 
                 }
