@@ -268,8 +268,10 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
                 objData = objDataDOM.CreateNavigator();
                 // The search is filtered by one RESOURCEDEFID plus ISUNKNOWNRESOURCE = 0 and
                 // ISEXTERNAL = No, so only the first match is read here. If nothing matches,
-                // objData is null and the next member access throws.
+                // an error result is returned.
                 objData = objData.SelectSingleNode("RESOURCEDEFCOLLECTION/RESOURCEDEF");
+                if (objData == null)
+                    return "<ROOT><ERROR>Resource not found</ERROR></ROOT>";
 
                 strRate = "";
                 // A rate is shown only when both the currency and the amount nodes exist and are
