@@ -329,7 +329,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
                                                     </FILTER>
                                                     <FILTER>
                                                       <FILTERID>3</FILTERID>
-                                                      <EXPRESSION>FROMDATE</EXPRESSION>
+                                                      <EXPRESSION>TODATE</EXPRESSION>
                                                       <OPERATOR>GREATERTHANEQUALTO</OPERATOR>
                                                       <EXPRESSIONVALUE>
                                                         <VALUE>
