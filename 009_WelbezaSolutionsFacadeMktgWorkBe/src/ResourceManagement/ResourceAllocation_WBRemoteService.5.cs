@@ -155,7 +155,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
                                                             <ISCASESENSITIVE>False</ISCASESENSITIVE>
                                                             <RELATIONSHIPNAME>RESREQUEST_ALLOCATION</RELATIONSHIPNAME>
                                                         </FILTER>
-                                                        <FILTERCOMBINATION>(((((1)AND(2))OR((3)AND(4)))AND(5))OR(6))</FILTERCOMBINATION>
+                                                        <FILTERCOMBINATION>((((((1)AND(2))OR((3)AND(4)))OR((2)AND(3)))AND(5))OR(6))</FILTERCOMBINATION>
                                                     </FILTERLIST>
 
                                                     <SELECTLIST>
