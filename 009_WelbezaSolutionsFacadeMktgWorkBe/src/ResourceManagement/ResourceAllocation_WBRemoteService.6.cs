@@ -385,8 +385,8 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
                     strActivityID = nodeVal.SelectSingleNode("ACTIVITYID").Value;
                     // Each SelectSingleNode(...).Value call here requires the node to be present
                     // in every returned activity. A missing node yields null, and reading Value on
-                    // it throws, which aborts the whole call. Only the primary contributor is
-                    // looked up with a null check.
+                    // it throws, which aborts the whole call. The process, project and manager
+                    // nodes and the primary contributor are looked up with a null check.
                     strActivityName = nodeVal.SelectSingleNode("ACTIVITYNAME").Value;
                     // Dates are converted from their XML form by Helper before being written as
                     // attribute text.
@@ -400,22 +400,22 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
                     // parentid stays "0" when the activity has no PROCESS_ACTIVITY process node.
                     strParentID = "0";
 
-                    strProjectID = nodeVal.SelectSingleNode("PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/PROJECT_DELIVERABLE/WORKFLOWPROCESS/WORKFLOWPROCESSUNIQUEID").Value;
-                    strProjectTitle = nodeVal.SelectSingleNode("PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/PROJECT_DELIVERABLE/WORKFLOWPROCESS/PROCESSNAME").Value;
-                    strProjManager = Welbeza.ALCommon.FormatUserName(nodeVal.SelectSingleNode("PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/PROJECT_DELIVERABLE/WORKFLOWPROCESS/PROJECTMANAGER/USER").OuterXml, this.TenantName, this.Language);
-                    strActingProjManager = Welbeza.ALCommon.FormatUserName(nodeVal.SelectSingleNode("PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/PROJECT_DELIVERABLE/WORKFLOWPROCESS/ACTINGPROJECTMANAGER/USER").OuterXml, this.TenantName, this.Language);
-                    strDeliverableManager = Welbeza.ALCommon.FormatUserName(nodeVal.SelectSingleNode("PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/DELIVERABLEMANAGER/USER").OuterXml, this.TenantName, this.Language);
-                    strTaskUniqueID = nodeVal.SelectSingleNode("PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/WORKFLOWPROCESSUNIQUEID").Value;
-                    strTaskTitle = nodeVal.SelectSingleNode("PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/PROCESSNAME").Value;
+                    strProjectID = GetOptionalNodeValue(nodeVal, "PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/PROJECT_DELIVERABLE/WORKFLOWPROCESS/WORKFLOWPROCESSUNIQUEID");
+                    strProjectTitle = GetOptionalNodeValue(nodeVal, "PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/PROJECT_DELIVERABLE/WORKFLOWPROCESS/PROCESSNAME");
+                    strProjManager = GetOptionalUserName(nodeVal, "PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/PROJECT_DELIVERABLE/WORKFLOWPROCESS/PROJECTMANAGER/USER");
+                    strActingProjManager = GetOptionalUserName(nodeVal, "PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/PROJECT_DELIVERABLE/WORKFLOWPROCESS/ACTINGPROJECTMANAGER/USER");
+                    strDeliverableManager = GetOptionalUserName(nodeVal, "PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/DELIVERABLEMANAGER/USER");
+                    strTaskUniqueID = GetOptionalNodeValue(nodeVal, "PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/WORKFLOWPROCESSUNIQUEID");
+                    strTaskTitle = GetOptionalNodeValue(nodeVal, "PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/PROCESSNAME");
                     strTaskStartDate = Helper.ConvertDateXMLToString(nodeVal.SelectSingleNode("PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/STARTDATE"));
                     strTaskDueDate = Helper.ConvertDateXMLToString(nodeVal.SelectSingleNode("PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/DUEDATE"));
-                    strTaskStatus = nodeVal.SelectSingleNode("PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/STATUS").Value;
+                    strTaskStatus = GetOptionalNodeValue(nodeVal, "PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/STATUS");
 
-                    strProcessID = nodeVal.SelectSingleNode("PROCESS_ACTIVITY/WORKFLOWPROCESS/WORKFLOWPROCESSUNIQUEID").Value;
-                    strProcessName = nodeVal.SelectSingleNode("PROCESS_ACTIVITY/WORKFLOWPROCESS/PROCESSNAME").Value;
+                    strProcessID = GetOptionalNodeValue(nodeVal, "PROCESS_ACTIVITY/WORKFLOWPROCESS/WORKFLOWPROCESSUNIQUEID");
+                    strProcessName = GetOptionalNodeValue(nodeVal, "PROCESS_ACTIVITY/WORKFLOWPROCESS/PROCESSNAME");
                     strProcessStartDate = Helper.ConvertDateXMLToString(nodeVal.SelectSingleNode("PROCESS_ACTIVITY/WORKFLOWPROCESS/STARTDATE"));
                     strProcessDueDate = Helper.ConvertDateXMLToString(nodeVal.SelectSingleNode("PROCESS_ACTIVITY/WORKFLOWPROCESS/DUEDATE"));
-                    strProcessStatus = nodeVal.SelectSingleNode("PROCESS_ACTIVITY/WORKFLOWPROCESS/STATUS").Value;
+                    strProcessStatus = GetOptionalNodeValue(nodeVal, "PROCESS_ACTIVITY/WORKFLOWPROCESS/STATUS");
 
                     // Requested hours come from the activity's resource request. Activities
                     // without a resource request fail at this line, like any other required node.
@@ -544,6 +544,18 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
             }
 
             return strSearchOutput;
+        }
+
+        private static string GetOptionalNodeValue(XPathNavigator nav, string path)
+        {
+            XPathNavigator node = nav.SelectSingleNode(path);
+            return node == null ? "" : node.Value;
+        }
+
+        private string GetOptionalUserName(XPathNavigator nav, string path)
+        {
+            XPathNavigator node = nav.SelectSingleNode(path);
+            return node == null ? "" : Welbeza.ALCommon.FormatUserName(node.OuterXml, this.TenantName, this.Language);
         }
 
         #endregion
