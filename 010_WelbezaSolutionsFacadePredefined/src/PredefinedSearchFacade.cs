@@ -1581,7 +1581,7 @@ namespace Welbeza.Solutions.Facade.PredefinedSearchFacade
             {
                 if (ChildNode.SelectSingleNode(XPATH.ToString()) == null) break;
 
-                ValCol[cnt] = Convert.ToUInt64((ChildNode.SelectSingleNode(XPATH.ToString()).InnerText));
+                if (!UInt64.TryParse(ChildNode.SelectSingleNode(XPATH.ToString()).InnerText, out ValCol[cnt])) break;
 
                 cnt++;
             }
@@ -1909,6 +1909,7 @@ namespace Welbeza.Solutions.Facade.PredefinedSearchFacade
                                 Month = MonthNode.InnerText;
                                 Year = YearNode.InnerText;
 
+                                Hours = Minutes = Seconds = null;
                                 if (HourNode != null)
                                 {
                                     Hours = HourNode.InnerText;
@@ -2026,7 +2027,7 @@ namespace Welbeza.Solutions.Facade.PredefinedSearchFacade
                             if (((XmlElement)SingleNode).GetAttribute("Url") != "")
                             {
                                UrlParamNode = SingleNode.SelectSingleNode("UrlParam");
-                               UrlName = PrepareURL(UrlParamNode, SearchRecord);
+                               UrlName = (UrlParamNode != null) ? PrepareURL(UrlParamNode, SearchRecord) : "";
 
                                 tempColumn.SetAttribute("Url", ((XmlElement)SingleNode).GetAttribute("Url") + UrlName + UIAppendToURL);
                                 Value = ((XmlElement)SingleNode).GetAttribute("Url") + UrlName;
@@ -2324,7 +2325,7 @@ namespace Welbeza.Solutions.Facade.PredefinedSearchFacade
                     SearchResultChildElement = SearchResultElement.SelectSingleNode(Name);
                     if (SearchResultChildElement != null)
                     {
-                        ParameterValue = (((XmlElement)SingleParam).GetAttribute("DataType").ToUpper() == "NUMBER") ? SearchResultChildElement.InnerText : "'" + SearchResultChildElement.InnerText + "'";
+                        ParameterValue = (((XmlElement)SingleParam).GetAttribute("DataType").ToUpper() == "NUMBER") ? SearchResultChildElement.InnerText : "'" + Welbeza.ALSpecialCharHandling.EncodeSpecialCharactersForJS(SearchResultChildElement.InnerText) + "'";
                     }
                 }
             }
