@@ -347,6 +347,7 @@ namespace Welbeza.ProcessManager
 
                         foreach (XmlNode TempNode in XPDLFileNodeList)
                         {
+                            PackageXPDLData = null;
                             NewPackageNode = TempNode.SelectSingleNode("Package");
 
                             if (NewPackageNode != null)
@@ -365,9 +366,8 @@ namespace Welbeza.ProcessManager
                                 XslTransformStream = null;
                             }
 
-                            // PackageXPDLData is declared outside the loop and never reset. A row
-                            // with no Package element is therefore still processed here whenever
-                            // an earlier row produced output.
+                            // PackageXPDLData is declared outside the loop and reset on every
+                            // pass, so a row with no Package element is skipped here.
                             if (PackageXPDLData != null)
                             {
                                 // The scratch document is reused, and LoadXml replaces its
@@ -576,9 +576,12 @@ namespace Welbeza.ProcessManager
                 ErrorData = new StringBuilder();
 
 
-                // The error from the reference check is overwritten by later steps. If the check
-                // fails and leaves IsReferenced false, the delete still goes ahead.
+                // If the reference check fails, its error is returned and nothing is deleted.
                 sErrorMessage = IsObjectReferenced(PackageDefinitionID.ToString(), "PACKAGEDEFINITION", out IsReferenced);
+                if (sErrorMessage != null)
+                {
+                    return sErrorMessage;
+                }
 
                 // A package that is still referenced is never deleted; the caller gets a business
                 // error instead.
@@ -703,9 +706,13 @@ namespace Welbeza.ProcessManager
                     PackageDefinitionIDNode = XPDLDOM.SelectSingleNode("PACKAGEDEFINITION/PACKAGE/PACKAGEDEFINITIONID");
                     PackageDefinitionID = PackageDefinitionIDNode.InnerText;
 
-                    // As in the delete by ID, a failed reference check is only acted on through
-                    // IsReferenced.
+                    // As in the delete by ID, a failed reference check returns its error and
+                    // nothing is deleted.
                     sErrorMessage = IsObjectReferenced(PackageDefinitionID.ToString(), "PACKAGEDEFINITION", out IsReferenced);
+                    if (sErrorMessage != null)
+                    {
+                        return sErrorMessage;
+                    }
                     if (IsReferenced == false)
                     {
                         //Delete the package
@@ -1030,11 +1037,11 @@ namespace Welbeza.ProcessManager
                         {
                             // Entries are cached only when both the name and the ID are known, so
                             // the three linked keys are always written together. For example,
-                            // tenant "t1", name "Leave" and ID "42" give "T1_Leave_XPDL", "T1_42"
+                            // tenant "t1", name "Leave" and ID "42" give "T1_42_XPDL", "T1_42"
                             // holding "Leave", and "T1_Leave" holding "42".
                             if (string.IsNullOrEmpty(PackageName) == false && string.IsNullOrEmpty(PackageDefinitionID) == false)
                             {
-                                XPDLKey = TenantName.ToUpper() + "_" + PackageName + "_XPDL";
+                                XPDLKey = TenantName.ToUpper() + "_" + PackageDefinitionID.ToUpper() + "_XPDL";
                                 CacheManager.AddCacheItem(XPDLKey, PackageDefinitionDetails);
 
                                 XPDLKey = TenantName.ToUpper() + "_" + PackageDefinitionID.ToUpper();
@@ -1072,7 +1079,7 @@ namespace Welbeza.ProcessManager
                             {
                                 if (string.IsNullOrEmpty(PackageName) == false && string.IsNullOrEmpty(PackageDefinitionID) == false)
                                 {
-                                    XPDLKey = TenantName.ToUpper() + "_" + PackageName + "_XPDL";
+                                    XPDLKey = TenantName.ToUpper() + "_" + PackageDefinitionID.ToUpper() + "_XPDL";
                                     CacheManager.AddCacheItem(XPDLKey, PackageDefinitionDetails);
 
                                     XPDLKey = TenantName.ToUpper() + "_" + PackageDefinitionID.ToUpper();
@@ -1110,7 +1117,7 @@ namespace Welbeza.ProcessManager
                         {
                             if (string.IsNullOrEmpty(PackageName) == false && string.IsNullOrEmpty(PackageDefinitionID) == false)
                             {
-                                XPDLKey = TenantName.ToUpper() + "_" + PackageName + "_XPDL";
+                                XPDLKey = TenantName.ToUpper() + "_" + PackageDefinitionID.ToUpper() + "_XPDL";
                                 CacheManager.AddCacheItem(XPDLKey, PackageDefinitionDetails);
 
                                 XPDLKey = TenantName.ToUpper() + "_" + PackageDefinitionID.ToUpper();
