@@ -311,8 +311,8 @@ namespace Welbeza.ProcessManager
                                     if (ReturnErrorXml != null)
                                     {
 
-                                        // This error replaces InputXML with null but goes on to
-                                        // the sub-flow update.
+                                        // This error replaces InputXML with null and skips the
+                                        // sub-flow update.
                                         theErrorObject = new ALError(ErrorCodes.UpdateEntityFailed, "Error while updating Process duration.", ErrorObjectType.Entity, "Entity", ErrorType.Application, null, ReturnErrorXml);
                                         ReturnErrorXml = theErrorObject.Serialize();
                                         InputXML = null;
@@ -324,7 +324,7 @@ namespace Welbeza.ProcessManager
                                     subFlowActivityNode = docEleWFNode.SelectSingleNode("SUBFLOWACTIVITY");
 
                                     //Updating the SubFlow Status
-                                    if (subFlowActivityNode != null && subFlowActivityNode.HasChildNodes)
+                                    if (ReturnErrorXml == null && subFlowActivityNode != null && subFlowActivityNode.HasChildNodes)
                                     {
                                         durationNode1 = subFlowActivityNode.SelectSingleNode("ACTIVITY");
                                         ReturnErrorXml = UpdateSubFlowActivity(durationNode1, Convert.ToUInt64(strComDuration), nWFDuration, dPercentDone, new DateTime(1, 1, 1));
