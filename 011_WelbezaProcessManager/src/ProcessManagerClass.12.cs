@@ -182,11 +182,11 @@ namespace Welbeza.ProcessManager
                                 XmlNode objTempNode = null;
                                 bool IsInputForCalculatePercentDone = false;
 
-                                // The probes run in a fixed order and stop at the first field
-                                // found. ACTIVITYNAME, DESCRIPTION, STARTDATE and STARTDATELOCKED
+                                // The probes run in a fixed order and each group stops at its first
+                                // field found. ACTIVITYNAME, DESCRIPTION, STARTDATE and STARTDATELOCKED
                                 // set isChiledProcessRequired, while DURATION, COMPLETEDDURATION
-                                // and PERCENTDONE set isDurationModified, so the probes set at
-                                // most one of the two flags. If none of these fields is present,
+                                // and PERCENTDONE set isDurationModified, so the probes may set
+                                // both of the two flags. If none of these fields is present,
                                 // nothing is fetched and none of the derived values below are
                                 // computed.
                                 objTempNode = objActivityNode.SelectSingleNode("ACTIVITYNAME");
@@ -206,14 +206,14 @@ namespace Welbeza.ProcessManager
                                 }
                                 if (!IsInputForCalculatePercentDone)
                                 {
-                                    objTempNode = objActivityNode.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/STARTDATE");
+                                    objTempNode = objActivityNode.SelectSingleNode("STARTDATE");
                                     if (objTempNode != null && objTempNode.HasChildNodes)
                                     {
                                         isChiledProcessRequired = true;
                                         IsInputForCalculatePercentDone = true;
                                     }
                                 }
-                                if (!IsInputForCalculatePercentDone)
+                                if (!isDurationModified)
                                 {
                                     objTempNode = objActivityNode.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION");
                                     if (objTempNode != null && objTempNode.HasChildNodes)
@@ -222,7 +222,7 @@ namespace Welbeza.ProcessManager
                                         isDurationModified = true;
                                     }
                                 }
-                                if (!IsInputForCalculatePercentDone)
+                                if (!isDurationModified)
                                 {
                                     objTempNode = objActivityNode.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/COMPLETEDDURATION");
                                     if (objTempNode != null && objTempNode.HasChildNodes)
@@ -231,7 +231,7 @@ namespace Welbeza.ProcessManager
                                         isDurationModified = true;
                                     }
                                 }
-                                if (!IsInputForCalculatePercentDone)
+                                if (!isDurationModified)
                                 {
                                     objTempNode = objActivityNode.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/PERCENTDONE");
                                     if (objTempNode != null && objTempNode.HasChildNodes)
@@ -240,7 +240,7 @@ namespace Welbeza.ProcessManager
                                         isDurationModified = true;
                                     }
                                 }
-                                if (!IsInputForCalculatePercentDone)
+                                if (!isChiledProcessRequired)
                                 {
                                     objTempNode = objActivityNode.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/STARTDATELOCKED");
                                     if (objTempNode != null && objTempNode.HasChildNodes)
@@ -430,7 +430,7 @@ namespace Welbeza.ProcessManager
                                             {
                                                 // parentProcessIdForActivity is filled only when the
                                                 // search asked for PROCESS_ACTIVITY, that is when a
-                                                // duration field matched first, and the activity has
+                                                // duration field matched, and the activity has
                                                 // a parent with content. Otherwise it stays null
                                                 // when it is passed to the parent percent-done and
                                                 // time line calculations below.
