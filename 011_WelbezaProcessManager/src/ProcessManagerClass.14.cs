@@ -190,10 +190,10 @@ namespace Welbeza.ProcessManager
 
 
                         XPathNavigator wfpnavnode = wfpnavigator.SelectSingleNode("WORKFLOWPROCESSCOLLECTION/WORKFLOWPROCESS");
-                        // .Value is read straight off SelectSingleNode. If the reply has no
-                        // WORKFLOWSUBCATEGORY, this throws a NullReferenceException, which reaches
-                        // the catch below.
-                        strWFProcessStatus = wfpnavigator.SelectSingleNode("WORKFLOWPROCESSCOLLECTION/WORKFLOWPROCESS/WORKFLOWPROCESS_WORKFLOWINFORMATION/WORKFLOWINFORMATION/WORKFLOWSUBCATEGORY").Value;
+                        // If the reply has no WORKFLOWSUBCATEGORY, the subcategory is taken as
+                        // empty.
+                        XPathNavigator subcategoryNode = wfpnavigator.SelectSingleNode("WORKFLOWPROCESSCOLLECTION/WORKFLOWPROCESS/WORKFLOWPROCESS_WORKFLOWINFORMATION/WORKFLOWINFORMATION/WORKFLOWSUBCATEGORY");
+                        strWFProcessStatus = (subcategoryNode != null) ? subcategoryNode.Value : "";
 
                         if (wfpnavnode != null && wfpnavnode.HasChildren)
                         {
@@ -239,7 +239,7 @@ namespace Welbeza.ProcessManager
                                     // An activity is skipped only when it has a DEFAULT performer
                                     // type and the process subcategory is DISCUSSION; every other
                                     // activity adds its time to the totals. strWFProcessStatus
-                                    // must not be null here, and it is read without a null check
+                                    // is never null here, as a missing value is read as empty
                                     // above.
                                     if ((xndefaultPerformerTypeNode == null) || !((strWFProcessStatus.ToUpper() == "DISCUSSION")))
                                     {
