@@ -81,9 +81,11 @@ namespace Welbeza.ProcessManager
                             // else branch, and Result then keeps that error text.
                             if (!string.IsNullOrEmpty(Result) && string.IsNullOrEmpty(ProcessActivitiesTransitionsXML))
                             {
-                                // At this point NewProcessID is still null, because it is only
-                                // read from the copied document further down.
-                                Result = DeleteProcess(Convert.ToUInt64(NewProcessID), null);
+                                // At this point NewProcessID is still null, so the ID of the
+                                // copied process is read here from the copied document.
+                                OutputWorkflowDoc = new XmlDocument();
+                                OutputWorkflowDoc.LoadXml(ProcessCopyXMLWithRDF);
+                                Result = DeleteProcess(Convert.ToUInt64(OutputWorkflowDoc.SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText), null);
                                 ALEngineError = new ALError(ErrorCodes.ALERR_COPY_PROCESS_FAILED, "Error while creating process activities and transitions", ErrorObjectType.WorkflowProcess, "Entity", ErrorType.Error, null, Result);
                                 Result = ALEngineError.Serialize();
                             }
