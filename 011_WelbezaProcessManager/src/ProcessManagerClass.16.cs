@@ -157,9 +157,9 @@ namespace Welbeza.ProcessManager
                             if (primaryPerformerType.ToUpper().Equals("RESOURCECATEGORY"))
                             {
                                 // requestStatus is null when the activity has no resource request.
-                                // In that case ToUpper throws NullReferenceException on this path.
-                                if (requestStatus.ToUpper().Equals("REQUESTED") || requestStatus.ToUpper().Equals("ALLOCATED")
-                                    || requestStatus.ToUpper().Equals("PARTIALLY ALLOCATED"))
+                                // In that case nothing is queued for release.
+                                if (requestStatus != null && (requestStatus.ToUpper().Equals("REQUESTED") || requestStatus.ToUpper().Equals("ALLOCATED")
+                                    || requestStatus.ToUpper().Equals("PARTIALLY ALLOCATED")))
                                 {
                                     // The value is the ID itself, not the node. ReleaseResources
                                     // reads enumerator.Value as the activity ID and looks the node
@@ -647,9 +647,13 @@ namespace Welbeza.ProcessManager
                             && filledActivity.SelectSingleNode(@"ACTIVITY_PERFORMERTYPE/PERFORMERTYPE[ISSELECTED/text()='1']").SelectSingleNode("TYPE") != null 
                             && filledActivity.SelectSingleNode(@"ACTIVITY_PERFORMERTYPE/PERFORMERTYPE[ISSELECTED/text()='1']").SelectSingleNode("TYPE").Value.Equals("ResourceCategory"))
                         {
-                            // Assumes every resource-category activity has a category head. A
-                            // missing USERID node throws NullReferenceException.
-                            resourceCatHead = filledActivity.SelectSingleNode(@"ACTIVITY_RESOURCEREQUEST/RESOURCEREQUEST/RESCAT_RESREQUEST/RESOURCECAT/RESOURCECATHEAD/USER/USERID").Value;
+                            // A resource-category activity may have no request or category head
+                            // yet. resourceCatHead is then null.
+                            resourceCatHead = null;
+                            if (filledActivity.SelectSingleNode(@"ACTIVITY_RESOURCEREQUEST/RESOURCEREQUEST/RESCAT_RESREQUEST/RESOURCECAT/RESOURCECATHEAD/USER/USERID") != null)
+                            {
+                                resourceCatHead = filledActivity.SelectSingleNode(@"ACTIVITY_RESOURCEREQUEST/RESOURCEREQUEST/RESCAT_RESREQUEST/RESOURCECAT/RESOURCECATHEAD/USER/USERID").Value;
+                            }
                             if (filledActivity.SelectSingleNode(@"ACTIVITY_RESOURCEREQUEST/RESOURCEREQUEST/RESCAT_RESREQUEST/RESOURCECAT/ACTINGRESOURCECATHEAD/USER/USERID") != null)
                             {
                                 resourceActingCatHead = filledActivity.SelectSingleNode(@"ACTIVITY_RESOURCEREQUEST/RESOURCEREQUEST/RESCAT_RESREQUEST/RESOURCECAT/ACTINGRESOURCECATHEAD/USER/USERID").Value;
@@ -663,7 +667,7 @@ namespace Welbeza.ProcessManager
                                     {
                                         ResCatHeadIDs_Cancelled = resourceCatHead;
                                     }
-                                    else if (!ResCatHeadIDs_Cancelled.Contains(resourceCatHead))
+                                    else if (!string.IsNullOrEmpty(resourceCatHead) && !ResCatHeadIDs_Cancelled.Contains(resourceCatHead))
                                     {
                                         ResCatHeadIDs_Cancelled = ResCatHeadIDs_Cancelled + "," + resourceCatHead;
                                     }
