@@ -452,7 +452,7 @@ namespace Welbeza.ProcessManager
                                                     // transition, not the PROCESS_ACTIVITY entry found
                                                     // above.
                                                     nextActivityDetails = NextActivityNode.SelectSingleNode("TOACTIVITY/ACTIVITY");
-                                                    if (nextActivityDetails != null)
+                                                    if (nextActivityDetails != null && !taskManualTable.Contains(str_nextActivityID))
                                                         taskManualTable.Add(str_nextActivityID, nextActivityDetails);
                                                 }
                                                 else
