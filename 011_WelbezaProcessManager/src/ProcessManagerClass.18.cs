@@ -267,9 +267,9 @@ namespace Welbeza.ProcessManager
             XPathNodeIterator ActivityIterator = null;
             XPathNodeIterator ConditionIterator = null;
 
-            // Both tables live for the whole call and are never cleared. Sequence numbers must
-            // therefore be unique across the conditions of every matching transition, since a
-            // repeated key makes Hashtable.Add throw ArgumentException.
+            // Both tables are cleared for each transition. Sequence numbers must therefore be
+            // unique within the conditions of one transition, since a repeated key makes
+            // Hashtable.Add throw ArgumentException.
             ExpTypes = new Hashtable();
             ResTypes = new Hashtable();
 
@@ -293,6 +293,9 @@ namespace Welbeza.ProcessManager
                             if (ConditionIterator.Count > 1)
                             {
                                 iCount = ConditionIterator.Count;
+                                ExpTypes.Clear();
+                                ResTypes.Clear();
+                                iTranisitonCondCount = 0;
                                 while (ConditionIterator.MoveNext())
                                 {
                                     Condition = ConditionIterator.Current;
@@ -301,9 +304,8 @@ namespace Welbeza.ProcessManager
                                     // A present SEQUENCENUMBER must parse as an int, or
                                     // Convert.ToInt32 throws FormatException. A missing one takes
                                     // the previous number plus one, so the sequence 1, missing,
-                                    // missing becomes 1, 2, 3. The counter is not reset between
-                                    // transitions, so unnumbered conditions carry on from the last
-                                    // transition's numbers.
+                                    // missing becomes 1, 2, 3. The counter is reset for each
+                                    // transition, so unnumbered conditions start again from one.
                                     TranConditionNode = Condition.SelectSingleNode("SEQUENCENUMBER");
                                     if ((TranConditionNode != null) && (!string.IsNullOrEmpty(TranConditionNode.Value)))
                                     {
