@@ -360,7 +360,7 @@ namespace Welbeza.ProcessManager
 			                                                    </FILTER>
 		                                                    </FILTERLIST>
 	                                                    </TARGETENTITY>
-                                                    </SEARCH>", m_ProcessID);
+                                                    </SEARCH>", System.Security.SecurityElement.Escape(m_ProcessID));
 
                         ALCommon.WriteLog(TenantName, "Process Manager", "ProcessManager", SessionID.ToString(), "Process Manager (UpdateProcess):- Before GetProcess() function.");
                         m_strOutput = ObjOM.GetHierarchialData(stb.ToString(), ref r_RetrievedProcessDetailsXML);
@@ -715,7 +715,7 @@ namespace Welbeza.ProcessManager
                             if (!m_isCalculateTimeLine && CalculateTimeLineFlag)
                             {
                                 r_ProcessActivityNode = m_XmlProcessNode.SelectSingleNode("descendant::PROCESS_ACTIVITY[@DISASSOCIATE='TRUE']");
-                                if (r_ProcessActivityNode != null && !(string.IsNullOrEmpty(r_ProcessActivityNode.Value)))
+                                if (r_ProcessActivityNode != null && !(string.IsNullOrEmpty(r_ProcessActivityNode.InnerText)))
                                 {
                                     m_isCalculateTimeLine = true;
                                 }
