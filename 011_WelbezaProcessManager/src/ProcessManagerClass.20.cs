@@ -171,6 +171,10 @@ ErrorObjectType.Activity, "Entity", ErrorType.Business, null, InputXMLRootNode.O
                     }
                 }
             }
+            else
+            {
+                sb_StartDate1.AppendFormat("<ACTIVITYID>{0}</ACTIVITYID>", GetUniqueId());
+            }
 
             //Activity Name- IF the user gives the Activity Name in the XML Instance , use that otherwise go with name given in Definition.
             //if Activity Name is also not there then " None" will be Activity Name.
@@ -565,9 +569,9 @@ ErrorObjectType.Activity, "Entity", ErrorType.Business, null, InputXMLRootNode.O
                 else
                 {
                     // Start and end activities get a zero duration, so their due date is derived
-                    // from zero minutes. This branch requires both STARTACTIVITY and ENDACTIVITY
-                    // nodes to exist in the definition, otherwise it throws.
-                    if (ActivityDefNode.SelectSingleNode("STARTACTIVITY").Value.ToUpper() == "TRUE" || ActivityDefNode.SelectSingleNode("ENDACTIVITY").Value.ToUpper() == "TRUE")
+                    // from zero minutes. The flags read above are used, which default to "False"
+                    // when the definition lacks the STARTACTIVITY or ENDACTIVITY node.
+                    if (str_StartActivity.ToUpper() == "TRUE" || str_EndActivity.ToUpper() == "TRUE")
                     {
                         lng_DurationInMinutes = 0;
                     }
