@@ -452,7 +452,11 @@ namespace Welbeza.ProcessManager
                     }
                     else
                     {
-                        SubFlow_StartTime = newXMLDoc.CreateElement("STARTDATE");
+                        if (SubFlow_StartTime == null)
+                        {
+                            SubFlow_StartTime = newXMLDoc.CreateElement("STARTDATE");
+                            newXMLDocRootNode.AppendChild(SubFlow_StartTime);
+                        }
                         SubFlow_StartTime.InnerXml = ActStartDate;
                     }
                 }
@@ -466,6 +470,7 @@ namespace Welbeza.ProcessManager
 
                     SubFlow_StartTime = newXMLDoc.CreateElement("STARTDATE");
                     SubFlow_StartTime.InnerXml = ActStartDate;
+                    newXMLDocRootNode.AppendChild(SubFlow_StartTime);
                 }
             }
             else
@@ -478,6 +483,7 @@ namespace Welbeza.ProcessManager
 
                 SubFlow_StartTime = newXMLDoc.CreateElement("STARTDATE");
                 SubFlow_StartTime.InnerXml = ActStartDate;
+                newXMLDocRootNode.AppendChild(SubFlow_StartTime);
             }
             // The root is looked up again so the steps below act on the same element whichever
             // branch built the document.
