@@ -98,7 +98,7 @@ namespace Welbeza.ProcessManager
                             {
                                 // The input is matched by the same descendant path, and its first
                                 // record supplies values for every copied record.
-                                Temp_Node = Root_InputXML.SelectSingleNode(sb_ActivityXpath.ToString());
+                                Temp_Node = Root_InputXML.SelectSingleNode("descendant::" + RelationShipNode.Name);
                                 if (Temp_Node != null)
                                 {
                                     nl_RelationshipNodes = Temp_Node.FirstChild.ChildNodes;
@@ -473,7 +473,7 @@ namespace Welbeza.ProcessManager
                                             {
                                                 if (bool_InputXMLExists == true)
                                                 {
-                                                    Temp_Node = Input_NewNode.SelectSingleNode(sb_ActivityXpath.ToString());//BUG 56416
+                                                    Temp_Node = Input_NewNode.SelectSingleNode(node_Rs.Name.ToUpper());//BUG 56416
                                                     if (Temp_Node != null)
                                                     {
                                                         // The first input record under the relation supplies
@@ -658,10 +658,14 @@ namespace Welbeza.ProcessManager
 
                 //make changes to ActivityIDs in the XML 
                 IDictionaryEnumerator Enu = Old_New_ActivityID.GetEnumerator();
-                while (Enu.MoveNext())
+                foreach (XmlNode node_Text in Temp_Process.SelectNodes("descendant::text()"))
                 {
-                    oldXML = oldXML.Replace(Enu.Key.ToString(), Enu.Value.ToString());
+                    if (Old_New_ActivityID.ContainsKey(node_Text.Value))
+                    {
+                        node_Text.Value = Old_New_ActivityID[node_Text.Value].ToString();
+                    }
                 }
+                oldXML = Temp_Process.InnerXml;
                 Temp_Process.InnerXml = oldXML;
             
             //if InputXML exits
@@ -831,7 +835,7 @@ namespace Welbeza.ProcessManager
                                                         //get the Input XML that has the values
                                                         if (bool_InputXMLExists == true)
                                                         {
-                                                             Temp_Node1 = Input_RootNode.SelectSingleNode(sb_TransitionXpath.ToString());//BUG 56416
+                                                             Temp_Node1 = Input_RootNode.SelectSingleNode(node_RS1.Name.ToUpper());//BUG 56416
                                                             if (Temp_Node1 != null)
                                                             {
                                                                 //iterate through the list of nodes and update the new tagValues
@@ -968,7 +972,7 @@ namespace Welbeza.ProcessManager
                                 // For a selected performer type, the selected category's
                                 // RESOURCECATID is added as its own relation element; the original
                                 // selected element stays as well.
-                                if (IsSelected == "1" && RS_PerRS_Node.SelectSingleNode("PERFORMERTYPE_SELECTEDRESCAT/RESOURCECAT/RESOURCECATID") != null)
+                                if (IsSelected == "1" && node_PerformTypeRS == PerformTypeRS_Nodes[0] && RS_PerRS_Node.SelectSingleNode("PERFORMERTYPE_SELECTEDRESCAT/RESOURCECAT/RESOURCECATID") != null)
                                 {
                                     RS_PerRS_Node.InnerXml = RS_PerRS_Node.InnerXml +
                                                             "<PERFORMERTYPE_SELECTEDRESCAT TYPE='RELATION'>" + RS_PerRS_Node.SelectSingleNode("PERFORMERTYPE_SELECTEDRESCAT/RESOURCECAT/RESOURCECATID").InnerText +
@@ -1002,7 +1006,7 @@ namespace Welbeza.ProcessManager
                                 IsSelected = RS_PerRS_Node.SelectSingleNode("ISSELECTED").InnerText;
                                 // For a selected performer type, the selected GROUPID is added as
                                 // its own relation element.
-                                if (IsSelected == "1" && RS_PerRS_Node.SelectSingleNode("PERFORMERTYPE_SELECTEDGROUP/GROUP/GROUPID") != null)
+                                if (IsSelected == "1" && node_PerformTypeRS == PerformTypeRS_Nodes[0] && RS_PerRS_Node.SelectSingleNode("PERFORMERTYPE_SELECTEDGROUP/GROUP/GROUPID") != null)
                                 {
                                     RS_PerRS_Node.InnerXml = RS_PerRS_Node.InnerXml +
                                                              "<PERFORMERTYPE_SELECTEDGROUP TYPE='RELATION'>" + RS_PerRS_Node.SelectSingleNode("PERFORMERTYPE_SELECTEDGROUP/GROUP/GROUPID").InnerText +
