@@ -150,7 +150,7 @@ namespace Welbeza.ProcessManager
             if (call_Code_for_tools)
             {
                 //normal attributes of the tools
-                xstr_PrimaryKey = "ACTIVITY_PERFORMERTYPE/RESOURCE/ACTUAL_RESOURCE/RESOURCE/child::node()[not(@TYPE='RELATION')]";
+                xstr_PrimaryKey = "ACTIVITY_PERFORMERTYPE/PERFORMERTYPE/ACTUAL_RESOURCE/RESOURCE/child::node()[not(@TYPE='RELATION')]";
                 childList = Input_ActivityNode.SelectNodes(xstr_PrimaryKey);
                 if (childList.Count > 0)
                 {
