@@ -121,6 +121,11 @@ namespace Welbeza.ProcessManager
                 // the first match is used.
                 xpNavigator = xpNavigator.SelectSingleNode("WORKFLOWPROCESSCOLLECTION/WORKFLOWPROCESS");
 
+                if (xpNavigator == null)
+                {
+                    return IsMediaInDraftProcess;
+                }
+
                 XPathNavigator xpNavWFSubcategory = xpNavigator.SelectSingleNode("WORKFLOWPROCESS_WORKFLOWINFORMATION/WORKFLOWINFORMATION/WORKFLOWSUBCATEGORY");
 
                 if (xpNavWFSubcategory != null)
@@ -353,6 +358,7 @@ namespace Welbeza.ProcessManager
                     str_searchString = null;
                     stb_innerXML.Remove(0, stb_innerXML.Length);
                     stb_innerXML.AppendFormat("GROUP/{0}", checknode.Name.ToUpper());
+                    string strRelationPath = stb_innerXML.ToString();
                     // The relation is read from the original resource node, because it was removed
                     // from the copy earlier.
                     PrimaryNodeChild = PGroup_ResourceNode.SelectSingleNode(stb_innerXML.ToString());
@@ -374,7 +380,7 @@ namespace Welbeza.ProcessManager
                                 {
                                     if (boolInputPfType)
                                     {
-                                        PrimaryNodeResChild = PrimaryNodeRes.SelectSingleNode(stb_innerXML.ToString());
+                                        PrimaryNodeResChild = PrimaryNodeRes.SelectSingleNode(strRelationPath);
                                         if (PrimaryNodeResChild != null)
                                         {
                                             // Input values are taken only from the first record
@@ -597,6 +603,7 @@ namespace Welbeza.ProcessManager
                     str_searchString = null;
                     stb_innerXML.Remove(0, stb_innerXML.Length);
                     stb_innerXML.AppendFormat("RESOURCECAT/{0}", checknode.Name.ToUpper());
+                    string strRelationPath = stb_innerXML.ToString();
                     // The relation is read from the original node because the copy no longer holds
                     // it.
                     PrimaryNodeChild = PResCat_ResourceNode.SelectSingleNode(stb_innerXML.ToString());
@@ -616,7 +623,7 @@ namespace Welbeza.ProcessManager
                                 {
                                     if (boolInputPfType)
                                     {
-                                        PrimaryNodeResChild = PrimaryNodeRes.SelectSingleNode(stb_innerXML.ToString());
+                                        PrimaryNodeResChild = PrimaryNodeRes.SelectSingleNode(strRelationPath);
                                         if (PrimaryNodeResChild != null)
                                         {
                                             // Only the first record of the input relation supplies
@@ -734,6 +741,7 @@ namespace Welbeza.ProcessManager
             bool blnModified = false;
             string strStatus = null;
             bool blnAlloc = false;
+            bool blnAllocCleared = false;
 
             xdocInputXML = new XmlDocument();
             xdocInputXML.LoadXml(InputXML);
@@ -912,14 +920,18 @@ namespace Welbeza.ProcessManager
                         }
 
                         xNodeListChild = null;
-                        // Every request iteration removes all ACTIVITY_ALLOCATION children at this
-                        // point, including any appended for an earlier request in this loop.
+                        // The ACTIVITY_ALLOCATION children present before this loop are removed
+                        // once, on the first request iteration.
                         xNodeListChild = xdocInputXML.DocumentElement.SelectNodes("ACTIVITY_ALLOCATION");
 
                         foreach (XmlNode tempchild in xNodeListChild)
                         {
-                            xdocInputXML.DocumentElement.RemoveChild(tempchild);
+                            if (!blnAllocCleared)
+                            {
+                                xdocInputXML.DocumentElement.RemoveChild(tempchild);
+                            }
                         }
+                        blnAllocCleared = true;
 
                         if (!string.IsNullOrEmpty(DefAllocationXML))
                         {
