@@ -643,11 +643,12 @@ namespace Welbeza.ProcessManager
                                         {
                                             StartDateN = ActivityInfoList[LevelStepwiseInfoObj].StartDate;
                                             IsStartDateChangeAllowed = true;
+                                            PredecessorActivityID = null;
                                         }
 
-                                        // PredecessorActivityID can remain from an earlier pass
-                                        // when an explicit StartDate skips the lookup, so a stale
-                                        // predecessor may still change StartDateN.
+                                        // PredecessorActivityID is cleared when an explicit
+                                        // StartDate skips the lookup, so only a predecessor found
+                                        // for this entry may change StartDateN.
                                         if (PredecessorActivityID != null)
                                         {
                                             ActivityNavChildAttribute = xpnav.SelectSingleNode("PROCESS_ACTIVITY/ACTIVITY[ACTIVITYID='" + PredecessorActivityID + "']");
@@ -694,6 +695,14 @@ namespace Welbeza.ProcessManager
                                             ErrorMsg = CalculateTimeLine_Ex(NextActivityID, StartDateN, LvlStpwiseInfoObj1, false,
                                                              str_FilePath, out ReturnXML, out TotalProcessDuration, out UpdatedProcessDueDate);
                                             StartDateN = staRtDate;
+                                        }
+                                        if (ErrorMsg != null)
+                                        {
+                                            if (IsFirstTime && File.Exists(str_FilePath) == true)
+                                            {
+                                                File.Delete(str_FilePath);
+                                            }
+                                            return ErrorMsg;
                                         }
                                         // The recursive call returns the sub-process total
                                         // duration and due date through the shared out parameters.
