@@ -385,6 +385,7 @@ namespace Welbeza.ProcessManager
                                         else
                                         {
                                             tmpDate2 = ActivityInfoList[count].StartDate;
+                                            ParentActivityID = null;
                                             // The flag now marks that a supplied date is in place,
                                             // so the process start fallback below does not
                                             // overwrite it.
@@ -452,6 +453,11 @@ namespace Welbeza.ProcessManager
                                             tmpDate2 = new DateTime(1, 1, 1);
                                             ReturnXMLLocal = CalculateTimeLine_Ex_ForCreateDeliverable(Subflowid, tmpDate2, ActivityInfoList2, ProcessNav2Level, out ReturnXML, out TotalProcessDuration, out UpdatedProcessDueDate);
                                             tmpDate2 = tmpDate1;
+                                        }
+
+                                        if (ReturnXMLLocal != null)
+                                        {
+                                            return ReturnXMLLocal;
                                         }
 
                                         if (ReturnXMLLocal == null)
