@@ -411,6 +411,9 @@ namespace Welbeza.ProcessManager
                                                 str_temp_ResourceRequestID = nav_ActivityResource.SelectSingleNode("RESOURCEREQUESTID").Value;
                                             }
 
+                                            bln_StartDateLocked = (nav_nextActivity.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/STARTDATELOCKED").Value == "0"
+                                                ? false : true) ;
+
                                             //if activity new or has no due date, give brand new activity start/due dates, so coming logic will take of deriving the same because there is no choice!
                                             if (str_Activity_status.ToUpper() == "NEW" || str_Activity_status.ToUpper() == "DRAFT" || bln_SubFlow || !nav_Activity_DueDate.HasChildren || !bln_StartDateLocked)
                                             {
