@@ -114,6 +114,8 @@ namespace Welbeza.ProcessManager
 
                 //Check if UniqueID element is present for Associations and parents with FACETOPERATIONTYPE=Update and if so get a Unique ID and replace it.
                 result = GenerateUniqueIDForNewEntityFacet( ref InputXML );
+                if( result != null )
+                    return result;
                 // InputXML is passed by ref through the unique ID step first, so UpdateEntity and
                 // the caller both see the replaced IDs.
                 result = UpdateEntity( TargetEntityID, RelationShipName, ObjectName, InputXML, ObjectTypeName, htRelationshipsUpdatedForEntity, ref ReturnXML );
@@ -852,8 +854,8 @@ namespace Welbeza.ProcessManager
                                     // added to the output; the others are left unchanged.
                                     foreach( XmlNode objXmlNode in objXmlNodeList_ActivityNodes )
                                     {
-                                        objXmlNode_Temp_StartDate = objXmlNode_StartActivity.SelectSingleNode( "STARTDATE" );
-                                        objXmlNode_Temp_DueDate = objXmlNode_StartActivity.SelectSingleNode( "DUEDATE" );
+                                        objXmlNode_Temp_StartDate = objXmlNode.SelectSingleNode( "STARTDATE" );
+                                        objXmlNode_Temp_DueDate = objXmlNode.SelectSingleNode( "DUEDATE" );
                                         strInformationCollectionXML = objXmlNode.SelectSingleNode( "ACTIVITY_INFORMATION/ACTIVITYINFORMATION/ACTIVITYINFORMATIONID" ).InnerText;                                
                                         objXmlNode_Temp_Duration = objXmlNode.SelectSingleNode( "ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION" );
 
