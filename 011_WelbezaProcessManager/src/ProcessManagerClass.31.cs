@@ -175,7 +175,8 @@ namespace Welbeza.ProcessManager
 					sPredActivityID = PredecessorNav.SelectSingleNode("ACTIVITYID").Value;
 					FromActDueDate= (DateTime) ActivityTable[(object)sPredActivityID];
 				}
-				i = i+1;
+				if(PredecessorNav != null)
+					i = i+1;
 
 				// If the predecessor's due date is greater than any other predecessors due date then it is the greatest
 				if(FromActDueDate > PredActivityDueDate)
