@@ -456,6 +456,7 @@ namespace Welbeza.ProcessManager
             Activity[] ActArray = null;
             String subflowDuration = null;
             bool allPredecessorsFound = true;
+            int deferredCount = 0;
             String resourceRequestID = null;
             DateTime activityStartDate, activityDueDate;
             ActivityDependancy dependancy = null;
@@ -464,8 +465,9 @@ namespace Welbeza.ProcessManager
             TransitionNav = ProcessNav.SelectSingleNode("PROCESS_TRANSITION");
 
             // Each item whose predecessors are not all scheduled goes back to the end of the
-            // queue. The loop ends only once every queued activity can eventually be placed.
-            while (ActivityDepQ.Count > 0)
+            // queue. The loop ends once the queue is empty, or once every remaining item has been
+            // put back without any activity being scheduled in between.
+            while (ActivityDepQ.Count > 0 && deferredCount < ActivityDepQ.Count)
             {
                 allPredecessorsFound = true;
                 dependancy = ActivityDepQ.Dequeue();
@@ -490,6 +492,7 @@ namespace Welbeza.ProcessManager
                     {
                         //predecessor not yet scheduled, process this activity later
                         ActivityDepQ.Enqueue(dependancy);
+                        deferredCount++;
                         allPredecessorsFound = false;
                         break;
                     }
@@ -535,7 +538,7 @@ namespace Welbeza.ProcessManager
                             // computing the timeline of the referenced process from this start
                             // date.
                             NewCalculateTimeLine(SubflowNav.Value, activityStartDate, str_FilePath, out subflowDuration, out activityDueDate);
-                            NewObj = new Activity(dependantActivityID, activityStartDate, activityDueDate, AObj.ActivityInfoID, subflowDuration, ActivityNav.SelectSingleNode("STATUS").Value);
+                            NewObj = new Activity(dependantActivityID, activityStartDate, activityDueDate, ActivityNav.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/ACTIVITYINFORMATIONID").Value, subflowDuration, ActivityNav.SelectSingleNode("STATUS").Value);
                             NewObj.ActivityType = "SUBFLOW";
                             NewObj.ResourceRequestID = resourceRequestID;
                         }
@@ -544,7 +547,7 @@ namespace Welbeza.ProcessManager
                             // Ordinary activities use their own stored duration, in the same unit
                             // as the gap above, counted from the computed start.
                             GetDueDate(activityStartDate, ActivityNav.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION").Value, out activityDueDate);
-                            NewObj = new Activity(dependantActivityID, activityStartDate, activityDueDate, AObj.ActivityInfoID, ActivityNav.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION").Value, ActivityNav.SelectSingleNode("STATUS").Value);
+                            NewObj = new Activity(dependantActivityID, activityStartDate, activityDueDate, ActivityNav.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/ACTIVITYINFORMATIONID").Value, ActivityNav.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION").Value, ActivityNav.SelectSingleNode("STATUS").Value);
                             NewObj.ActivityType = "TASKMANUAL";
                             NewObj.ResourceRequestID = resourceRequestID;
                         }
@@ -554,6 +557,7 @@ namespace Welbeza.ProcessManager
                     // activity.
                     NewObj.Modified = true;
                     ActivityList.Add(NewObj);
+                    deferredCount = 0;
                 }
             }
         }
