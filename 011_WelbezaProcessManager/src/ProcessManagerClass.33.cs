@@ -461,15 +461,15 @@ namespace Welbeza.ProcessManager
 
                     if (sRouteMethod.ToUpper() == "SIMULTANEOUS")
                     {
-                        //move the original process file to the consolidated path
+                        //copy the original process file to the consolidated path
                         sbTempFilePath.AppendFormat("\\{0}", sSourceFileName);
                         sConsolidatedFilePath = sbTempFilePath.ToString();
                         sTempPath = MSOfficeSaveDataPath + "\\" + sSourceFileName;
-                        // The move takes the process file away from its original path, so from
-                        // here on the only copy is inside the run folder. sTempPath names the same
+                        // The copy leaves the process file at its original path, and the copy
+                        // inside the run folder is the one merged. sTempPath names the same
                         // file as the service sees it, and the service is handed that path as the
                         // base document.
-                        System.IO.File.Move(sSourceFilePath, sbTempFilePath.ToString());
+                        System.IO.File.Copy(sSourceFilePath, sbTempFilePath.ToString());
 
                         //loop through each activity to collect the files for consolidation
                         xniNode = xnProcess.Select("PROCESS_ACTIVITY/ACTIVITY[ENDACTIVITY='False']");
@@ -496,7 +496,7 @@ namespace Welbeza.ProcessManager
                                         // the same name from different reviewers do not clash. For
                                         // example, "review.docx" from activity 42 becomes
                                         // "review42.docx".
-                                        System.IO.File.Move(sSourceFilePath, MSOfficeSourceFilesPath + "\\" + fi.Name.Replace(fi.Extension, "") + xnActivityNav.SelectSingleNode("ACTIVITYID").Value + fi.Extension);
+                                        System.IO.File.Copy(sSourceFilePath, MSOfficeSourceFilesPath + "\\" + fi.Name.Replace(fi.Extension, "") + xnActivityNav.SelectSingleNode("ACTIVITYID").Value + fi.Extension);
                                     }
                                     else if ((sFileType.ToUpper() == ".XLS") || (sFileType.ToUpper() == ".XLSX"))
                                     {
@@ -510,7 +510,7 @@ namespace Welbeza.ProcessManager
                                         //append activity id
                                         if (sFileType.ToUpper() == ".XLSX")
                                         {
-                                            SelectStringBuilder.AppendFormat("{0}\\{1}_{2}XLSX", MSOfficeSourceFilesPath, fileName, xnActivityNav.SelectSingleNode("ACTIVITYID").Value);
+                                            SelectStringBuilder.AppendFormat("{0}\\{1}_{2}.XLSX", MSOfficeSourceFilesPath, fileName.TrimEnd('.'), xnActivityNav.SelectSingleNode("ACTIVITYID").Value);
                                         }
                                         else
                                         {
@@ -519,7 +519,7 @@ namespace Welbeza.ProcessManager
                                             // count, not by looking for the dot.
                                             SelectStringBuilder.AppendFormat("{0}\\{1}_{2}.XLS", MSOfficeSourceFilesPath, fileName, xnActivityNav.SelectSingleNode("ACTIVITYID").Value);
                                         }
-                                        System.IO.File.Move(sSourceFilePath, SelectStringBuilder.ToString());
+                                        System.IO.File.Copy(sSourceFilePath, SelectStringBuilder.ToString());
                                     }
                                 }
                                 xnFileMeta = null;
@@ -530,7 +530,7 @@ namespace Welbeza.ProcessManager
                             loALMSOfficeProcessorWS.Url = ALCommon.GetWebServiceURL("ALMSOfficeProcessorWS");
 
                             // There is no default case. Any other extension leaves sErrorMsg null,
-                            // so the update below still runs with the base file as it was moved.
+                            // so the update below still runs with the base file as it was copied.
                             switch (sFileType.ToUpper())
                             {
                                 case ".PDF":
@@ -659,8 +659,8 @@ namespace Welbeza.ProcessManager
             }
             catch (Exception GeneralException)
             {
-                // This covers IO errors from the moves, copies and folder creation, as well as
-                // missing nodes. Files already moved are not put back.
+                // This covers IO errors from the copies and folder creation, as well as
+                // missing nodes. Copies already made are not removed.
                 AdditionalParameters = new StringDictionary();
                 AdditionalParameters.Add("WORKFLOWPROCESSID", TaskID);
                 AdditionalParameters.Add("MOREINFO", "Exception while consolidating document");
