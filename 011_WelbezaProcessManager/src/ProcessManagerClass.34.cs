@@ -112,6 +112,7 @@ namespace Welbeza.ProcessManager
                                     _oXPathNavigatorNavPath = _oXPathNavigatorDataField.SelectSingleNode("STORAGE/NAVIGATIONPATH");
                                     if (_oXPathNavigatorNavPath != null)
                                     {
+                                        entityFacetCollection = null;
                                         // The navigation path is read as root entity / RELATION /
                                         // typed child, optionally followed by a second RELATION.
                                         // The deepest match decides which node becomes the entity
@@ -187,12 +188,12 @@ namespace Welbeza.ProcessManager
                                         // are added to that earlier instance, and the new instance
                                         // is dropped. Whether two facets match is decided by
                                         // EntityFacetCollection's own equality.
-                                        if (!EntityFacetList.Contains(entityFacetCollection))
+                                        if (entityFacetCollection != null && !EntityFacetList.Contains(entityFacetCollection))
                                         {
                                             entityFacetCollection.AddDataField(paramMap);
                                             EntityFacetList.Add(entityFacetCollection);
                                         }
-                                        else
+                                        else if (entityFacetCollection != null)
                                         {
                                             iIndex = EntityFacetList.IndexOf(entityFacetCollection);
                                             EntityFacetList[iIndex].AddDataField(paramMap);
