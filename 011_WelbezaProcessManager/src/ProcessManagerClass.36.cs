@@ -558,6 +558,8 @@ namespace Welbeza.ProcessManager
                     while (xPathNodeIterator.MoveNext())
                     {
                         sRelationshipName = null;
+                        strTransferType = null;
+                        eFC = null;
                         xPathNavigatorFormalParam = xPathNodeIterator.Current;
                         strFormalParameterID = xPathNavigatorFormalParam.SelectSingleNode("FORMALPARAMETERID").Value;
                         strSequenceNumber = xPathNavigatorFormalParam.SelectSingleNode("SEQUENCENUMBER").Value;
