@@ -438,6 +438,7 @@ private String UpdateProcessDataFieldsOnCompletion(List<EntityFacetCollection> l
 							_parent_proc_type = XpNav.SelectSingleNode("DATATYPE/DECLAREDTYPE").Value;
 						}
 						_overwritebinderfiles = null;
+						efMainType = null;
 						if (XpNav.SelectSingleNode("OVERWRITEBINDERFILES") != null)
 						{
 							_overwritebinderfiles = XpNav.SelectSingleNode("OVERWRITEBINDERFILES").Value;
@@ -557,12 +558,12 @@ private String UpdateProcessDataFieldsOnCompletion(List<EntityFacetCollection> l
 						// Fields that resolve to the same record, as judged by
 						// EntityFacetCollection equality, are added to one collection so each
 						// record is updated once.
-						if (!lst_efctypeDataFields.Contains(efMainType))
+						if (efMainType != null && !lst_efctypeDataFields.Contains(efMainType))
 						{
 							efMainType.AddDataField(parameterMap);
 							lst_efctypeDataFields.Add(efMainType);
 						}
-						else
+						else if (efMainType != null)
 						{
 							facetIndex = lst_efctypeDataFields.IndexOf(efMainType);
 							if (facetIndex >= 0)
@@ -649,10 +650,12 @@ private String UpdateProcessDataFieldsOnProcessInitialization(List<EntityFacetCo
                 }
 				// TRANSFERTYPE is used only for relationship fields, in the one-relation branch
 				// below.
+				strTransferType = null;
 				if (XpNav.SelectSingleNode("TRANSFERTYPE") != null)
                 {
                     strTransferType = XpNav.SelectSingleNode("TRANSFERTYPE").Value;
                 }
+				_overwritebinderfiles = null;
 				if (XpNav.SelectSingleNode("OVERWRITEBINDERFILES") != null)
                 {
 					_overwritebinderfiles = XpNav.SelectSingleNode("OVERWRITEBINDERFILES").Value;
