@@ -287,9 +287,8 @@ namespace Welbeza.ProcessManager
                                                 }
 
                                                 // stbTempDeletableBinder is created once per parent
-                                                // and never cleared between fields. A later binder
-                                                // field therefore appends the delete list of earlier
-                                                // fields again.
+                                                // and cleared after its entries are appended, so each
+                                                // binder field carries only its own delete list.
                                                 if (stbTempDeletableBinder.Length > 0)
                                                 {
                                                     stbTempBinder.AppendFormat("<BINDER Operation='Update'><BINDERID>{0}</BINDERID>", str_BinderID);
@@ -297,6 +296,7 @@ namespace Welbeza.ProcessManager
                                                     stbTempBinder.AppendFormat("<FIELDNAME>{0}</FIELDNAME>", str_FieldName);
                                                     stbTempBinder.Append(stbTempDeletableBinder);
                                                     stbTempBinder.Append("</BINDER>");
+                                                    stbTempDeletableBinder.Length = 0;
                                                 }
                                             }
                                         }
@@ -821,7 +821,7 @@ namespace Welbeza.ProcessManager
                 // Callers treat null as meaning no file is left to delete.
                 if (lstFiles.Count > 0)
                 {
-                    xpNavFileSystem = xmldoc.CreateNavigator();
+                    xpNavFileSystem = xmldoc.CreateNavigator().SelectSingleNode("BINDER");
                 }
                 else
                 {
