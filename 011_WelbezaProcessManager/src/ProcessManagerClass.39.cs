@@ -5,6 +5,7 @@ using System.Xml.Serialization;
 using System.Xml.XPath;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Linq;
 using System.Text;
 using System.Web.Services.Description;
 using log4net.Config;
@@ -89,11 +90,11 @@ namespace Welbeza.ProcessManager
 										if ((xmlNodeBinderMapping == null) && (xmlNodeBinderMappingElem != null))
 										{
 											fileMappingElems = xmlNodeBinderMappingElem.SelectNodes("FILE");
-											foreach (XmlNode fileMappingElem in fileMappingElems)
+											foreach (XmlNode fileMappingElem in fileMappingElems.Cast<XmlNode>().ToList())
 											{
 												// Removing a child while iterating is possible
-												// because SelectNodes returned a list captured
-												// before the loop.
+												// because the loop runs over a copy of the list
+												// that SelectNodes returned.
 												sourceFileID = null;
 												sourceFileID = ((XmlElement)fileMappingElem).GetAttribute("DFID", "");
 												xpNavBinderFS = xpNavBindFS.SelectSingleNode("FILE[SEQUENCEORDER=" + sourceFileID + "]");
@@ -313,7 +314,7 @@ namespace Welbeza.ProcessManager
 				}
 			}
 			ALCommon.WriteLog(TenantName, "Process Manager", "ProcessManager", SessionID.ToString(), "Process Manager (GetActualAndOverLoadedOperationName):- Before GetActualAndOverLoadedOperationName function.");
-			GetActualAndOverLoadedOperationName(nav_ActivityDef, xpNav_WebServices, out str_ActualOperationName, out str_OverLoadedOperationName);
+			GetActualAndOverLoadedOperationName(nav_ActivityDef, InputXMLRootNode, out str_ActualOperationName, out str_OverLoadedOperationName);
 			ALCommon.WriteLog(TenantName, "Process Manager", "ProcessManager", SessionID.ToString(), "Process Manager (GetActualAndOverLoadedOperationName):- After GetActualAndOverLoadedOperationName function.");
 			// The overloaded name takes priority for OPERATIONNAME. The actual name is still
 			// required later for the WSDL lookup.
@@ -829,7 +830,7 @@ namespace Welbeza.ProcessManager
 												operaionDef.Append("</INPUTPARAMETERS>");
 											}
 										}
-										obj_InputMessage = (Message)obj_ServiceDescription.Messages[Operation_WSDL.Messages.Output.Message.Name];
+										obj_InputMessage = Operation_WSDL.Messages.Output != null ? (Message)obj_ServiceDescription.Messages[Operation_WSDL.Messages.Output.Message.Name] : null;
 										if (obj_InputMessage != null)
 										{
 											if (obj_InputMessage.Parts.Count > 0)
