@@ -674,7 +674,7 @@ namespace Welbeza.ProcessManager
                 m_objDupNode = ThrdPassedData.InputDocument.CreateNavigator();
 
                 /* If only one activity is supposed to be created */
-                if (Instantiation.ToUpper() == "ONCE")
+                if (Instantiation == null || Instantiation.ToUpper() == "ONCE")
                 {
 
                     m_objCurrNode = m_objDupNode.SelectSingleNode(m_strXpathToIterate);
@@ -779,9 +779,8 @@ namespace Welbeza.ProcessManager
                             m_objActivityDoc.LoadXml(ActivityNode);
                             m_objSampleNode1 = m_objActivityDoc.SelectSingleNode("ACTIVITY");
                             m_objSampleNode2 = m_objSampleNode1.SelectSingleNode("STARTDATE");
-                            // Unlike the ONCE branch, SEQUENCENUMBER is added only when STARTDATE
-                            // is missing; when STARTDATE is present, xmlActivityInput is not
-                            // updated from this node.
+                            // As in the ONCE branch, a missing STARTDATE defaults to the process
+                            // start date; SEQUENCENUMBER is always appended.
                             if (m_objSampleNode2 == null)
                             {
                                 sb_params = new StringBuilder(125);
@@ -800,6 +799,14 @@ namespace Welbeza.ProcessManager
 
                                 xmlActivityInput = m_objActivityDoc.OuterXml;
                             }
+                            else
+                            {
+                                m_objSampleNode = m_objActivityDoc.CreateElement("SEQUENCENUMBER");
+                                m_objSampleNode.InnerText = ThrdPassedData.SequenceNumber.ToString();
+                                m_objSampleNode1.AppendChild(m_objSampleNode);
+
+                                xmlActivityInput = m_objActivityDoc.OuterXml;
+                            }
                             if (ValidateTransitionsAtTop)
                             {
                                 // m_objCurrNode is never null inside this loop, so the defaults
@@ -810,9 +817,9 @@ namespace Welbeza.ProcessManager
                                 }
                                 lock (ThrdPassedData)
                                 {
-                                    // Each pass adds the same sequence number key, so a second
-                                    // matching input node makes Add throw.
-                                    ThrdPassedData.TestActivitiesToCreate.Add(ThrdPassedData.SequenceNumber, ThrdPassedData.ActivityDefinitionID);
+                                    // Each pass uses the same sequence number key, so the entry is
+                                    // set rather than added.
+                                    ThrdPassedData.TestActivitiesToCreate[ThrdPassedData.SequenceNumber] = ThrdPassedData.ActivityDefinitionID;
                                 }
                                 strOutput = CreateActivity(ThrdPassedData.PackageDefinitionID, ThrdPassedData.ProcessDefinitionID, ThrdPassedData.ActivityDefinitionID,
                                                         ThrdPassedData.ProcessInstanceID, m_objNode, false, Str_SolutionName, ref xmlActivityInput);
