@@ -23,6 +23,9 @@ namespace Welbeza.ProcessManager
 	public partial class ProcessManagerClass : WelbezaBase
 	{
     #region XMLUtilities
+    // Complex types currently being walked, so that a type nested inside itself is not entered again.
+    private HashSet<XmlSchemaComplexType> obj_ComplexTypesInProgress = new HashSet<XmlSchemaComplexType>();
+
     /// <summary>
     /// Fills str_MessageParameter with the field list of the named complex type from obj_XmlSchema,
     /// numbering the fields from int32_SequenceNo.
@@ -53,10 +56,22 @@ namespace Welbeza.ProcessManager
 
       obj_StringBuilder = new StringBuilder(200);
 
-      if (xmlSchemaComplexType.Particle != null)
+      if (obj_ComplexTypesInProgress.Add(xmlSchemaComplexType) == false)
       {
-        obj_StringBuilder.Append(Parse_ParticleContent(xmlSchemaComplexType.Particle,
-                                                       int32_SequenceNo));
+        return obj_StringBuilder.ToString();
+      }
+
+      try
+      {
+        if (xmlSchemaComplexType.Particle != null)
+        {
+          obj_StringBuilder.Append(Parse_ParticleContent(xmlSchemaComplexType.Particle,
+                                                         int32_SequenceNo));
+        }
+      }
+      finally
+      {
+        obj_ComplexTypesInProgress.Remove(xmlSchemaComplexType);
       }
 
       return obj_StringBuilder.ToString();
