@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
 using System.Messaging;
 using System.Security.Cryptography;
 using System.Text;
@@ -452,7 +453,11 @@ namespace Welbeza.ProcessManager
                 {
                     // The namespace attribute and the '>' that closes the start tag come from this
                     // one append.
-                    strB_SOAPHeaderXML.Append("xmlns='" + nav_NamespaceUri.Value + "'>");
+                    strB_SOAPHeaderXML.Append(" xmlns='" + nav_NamespaceUri.Value + "'>");
+                }
+                else
+                {
+                    strB_SOAPHeaderXML.Append(">");
                 }
 
                 // Credentials are fetched only when a header element is configured.
@@ -482,7 +487,7 @@ namespace Welbeza.ProcessManager
                     strB_SOAPHeaderXML.Append("<" + nav_PasswordParamName.Value + ">" + System.Security.SecurityElement.Escape(str_Password) + "</" + nav_PasswordParamName.Value + ">");
                 }
 
-                strB_SOAPHeaderXML.Append("</" + nav_HeaderParameters.Value);
+                strB_SOAPHeaderXML.Append("</" + nav_HeaderParameters.Value + ">");
             }
 
             if (strB_SOAPHeaderXML.Length > 0)
@@ -634,7 +639,7 @@ namespace Welbeza.ProcessManager
                     // output-parameter templates in the same document. Only the input subtree's
                     // InnerXml is written out, so removing those has no effect on the request.
                     xmlNodeList_Nn = XmlNode_InputParaCompleteSoapXML.SelectNodes("//*[@SequenceNumber]");
-                    foreach (XmlNode XmlNode_Nn in xmlNodeList_Nn)
+                    foreach (XmlNode XmlNode_Nn in xmlNodeList_Nn.Cast<XmlNode>().ToList())
                     {
                         // Complex wrappers survive the sweep even when none of their members were
                         // filled, which leaves an empty wrapper element in the request.
@@ -658,6 +663,10 @@ namespace Welbeza.ProcessManager
                         str_NameSpace = XP_NameSpaceURI.Value;
                         strB_SOAPOpXML.Append("xmlns='" + XP_NameSpaceURI.Value + "'>");
 
+                    }
+                    else
+                    {
+                        strB_SOAPOpXML.Append(">");
                     }
                     strB_SOAPOpXML.Append(XmlNode_InputParaCompleteSoapXML.InnerXml);
                     strB_SOAPOpXML.Append("</" + str_ParamName + ">");
@@ -687,7 +696,14 @@ namespace Welbeza.ProcessManager
                         strB_SOAPOpXML.Append("xmlns='" + XP_NameSpaceURI.Value + "'>");
 
                     }
-                    strB_SOAPOpXML.Append(XmlNode_InputParaCompleteSoapXML.InnerXml);
+                    else
+                    {
+                        strB_SOAPOpXML.Append(">");
+                    }
+                    if (XmlNode_InputParaCompleteSoapXML != null)
+                    {
+                        strB_SOAPOpXML.Append(XmlNode_InputParaCompleteSoapXML.InnerXml);
+                    }
                     strB_SOAPOpXML.Append("</" + str_ParamName + ">");
                     XML_SOAPOperationXML = strB_SOAPOpXML.ToString();
                 }
