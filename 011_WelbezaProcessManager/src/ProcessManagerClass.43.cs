@@ -176,6 +176,7 @@ namespace Welbeza.ProcessManager
                         {
                             //Retrieve Activity Navigator based on Activity ID present in the Input.
                             objActivityXmlNavigator = objProcessActivityXmlNavigator.SelectSingleNode("ACTIVITY[ACTIVITYID/text()= " + ToXPathLiteral(str_Activity) + "]");
+                            strTempDuration = null;
                             // IDs not found in the process are not disassociated, but their
                             // transitions are still searched for below.
                             if (objActivityXmlNavigator != null)
