@@ -666,7 +666,10 @@ namespace Welbeza.ProcessManager
                         // The shared SuccessorActivityInfo list collects surviving successors
                         // found at every recursion depth.
                         FindSuccessorsOfActivity(navAct.Value, nav_ProcessTransition, HT_DeletedActivityIDs, IsParentHasSubFlow, ref SuccessorActivityInfo, out strSuccActivitiesIDList);
-                        sbSuccActivitiesIDList.Append(strSuccActivitiesIDList + ",");
+                        if (!string.IsNullOrEmpty(strSuccActivitiesIDList))
+                        {
+                            sbSuccActivitiesIDList.Append(strSuccActivitiesIDList + ",");
+                        }
                     }
                 }
             }
@@ -741,7 +744,7 @@ namespace Welbeza.ProcessManager
             str_NewTransition = null;
             sbNewTransition = new StringBuilder(250);
 
-            if (string.IsNullOrEmpty(str_PredActivitiesIDList) && string.IsNullOrEmpty(str_SuccActivitiesIDList))
+            if (string.IsNullOrEmpty(str_PredActivitiesIDList) || string.IsNullOrEmpty(str_SuccActivitiesIDList))
             {
                 return;
             }
