@@ -287,7 +287,7 @@ namespace Welbeza.ProcessManager
                     nodelist_Transitions_Child = node_ProcessTransition.SelectNodes("TRANSITION[FROMACTIVITY/ACTIVITY/ACTIVITYID = '" + str_ActivityID + "']");
                     if (nodelist_Transitions_Child.Count > 0)
                     {
-                        CheckForStartToEndLink(nodelist_Transitions_Child, node_ProcessTransition, str_EndActivityID, ref IsStart_End_Linked);
+                        IsStart_End_Linked = ReachesEndActivity(nodelist_Transitions_Child, node_ProcessTransition, str_EndActivityID);
                     }
                     else
                     {
@@ -295,6 +295,32 @@ namespace Welbeza.ProcessManager
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Returns true when any path from the given transitions reaches the end activity.
+        /// Each activity is expanded only once.
+        /// </summary>
+        private bool ReachesEndActivity(XmlNodeList nodeList_Transitions, XmlNode node_ProcessTransition, string str_EndActivityID)
+        {
+            Dictionary<string, bool> visited = new Dictionary<string, bool>();
+            Stack<XmlNodeList> pending = new Stack<XmlNodeList>();
+            pending.Push(nodeList_Transitions);
+            while (pending.Count > 0)
+            {
+                foreach (XmlNode node_Transition in pending.Pop())
+                {
+                    string str_ActivityID = node_Transition.SelectSingleNode("TOACTIVITY/ACTIVITY/ACTIVITYID").InnerText;
+                    if (str_ActivityID == str_EndActivityID)
+                        return true;
+                    if (!visited.ContainsKey(str_ActivityID))
+                    {
+                        visited[str_ActivityID] = true;
+                        pending.Push(node_ProcessTransition.SelectNodes("TRANSITION[FROMACTIVITY/ACTIVITY/ACTIVITYID = '" + str_ActivityID + "']"));
+                    }
+                }
+            }
+            return false;
         }
 
         #endregion
