@@ -204,6 +204,7 @@ namespace Welbeza.ProcessManager
                         xPathNavigatorReviewDetails = xPathNavigatorRD.SelectSingleNode("FILESYSTEM/FILE[FIELDNAME='FILEFORAPPROVAL']"); 
                         strDocument = xPathNavigatorReviewDetails.SelectSingleNode("NAME").Value;
 
+                        strAnnotationMethod = xPathNavigatorProcess.SelectSingleNode("WORKFLOWPROCESS_WORKFLOWINFORMATION/WORKFLOWINFORMATION/ANNOTATIONMETHOD").Value;
                         if (xPathNavigatorRD.SelectSingleNode("ANNOTATIONMETHOD") != null && !string.IsNullOrEmpty(xPathNavigatorRD.SelectSingleNode("ANNOTATIONMETHOD").Value))
                         {
                             strAnnotationMethod = xPathNavigatorRD.SelectSingleNode("ANNOTATIONMETHOD").Value;
@@ -282,10 +283,6 @@ namespace Welbeza.ProcessManager
                                 sbResponseDocumentName.AppendFormat("\\{0}", strOperationError);
                                 strTargetFilePath = sbResponseDocumentName.ToString();
                                 strSourceHierarchicalPath = strLocalMoniker + "\\" + strOperationError;
-                                // The approval file is moved, not copied, into the working folder
-                                // root. The merge service then uses it as the base document, and
-                                // the merged result is read back from strTargetFilePath.
-                                File.Move(strSourceFilePath, sbResponseDocumentName.ToString());
 
                                 // This selects the responses from non-end activities that belong
                                 // to this review file. Each one may carry a reviewer's annotated
@@ -293,6 +290,10 @@ namespace Welbeza.ProcessManager
                                 xPathIteratorResponse = xPathNavigatorProcess.Select("PROCESS_ACTIVITY/ACTIVITY[ENDACTIVITY='False']/ACTIVITY_RESPONSE/RESPONSE[RESPONSE_PROCESSREVIEWDETAILS/PROCESSREVIEWDETAILS/REVIEWFILEID='" + reviewfileid + "']");
                                 if (xPathIteratorResponse.Count > 0)
                                 {
+                                    // The approval file is moved, not copied, into the working folder
+                                    // root. The merge service then uses it as the base document, and
+                                    // the merged result is read back from strTargetFilePath.
+                                    File.Move(strSourceFilePath, sbResponseDocumentName.ToString());
                                     while (xPathIteratorResponse.MoveNext())
                                     {
                                         xPathNavigatorResponse = xPathIteratorResponse.Current;
@@ -317,14 +318,14 @@ namespace Welbeza.ProcessManager
                                                 StringBuilder sb = new StringBuilder();
                                                 string[] separator2 = strSourceFilePath.Split('\\');
                                                 strMediaFile = separator2[separator2.Length - 1];
-                                                // Removing four characters strips a three-letter
+                                                // Removing the extension's length strips the
                                                 // extension with its dot. Example: Plan.xls with
                                                 // RESPONSEID 42 becomes Plan_42.XLS.
-                                                strMediaFile = strMediaFile.Substring(0, strMediaFile.Length - (4));
+                                                strMediaFile = strMediaFile.Substring(0, strMediaFile.Length - (strExtension.Length));
 
                                                 if (strExtension.ToUpper() == ".XLSX")
                                                 {
-                                                    sb.AppendFormat("{0}\\{1}_{2}XLSX", strFolderStamp, strMediaFile, xPathNavigatorResponse.SelectSingleNode("RESPONSEID").Value);
+                                                    sb.AppendFormat("{0}\\{1}_{2}.XLSX", strFolderStamp, strMediaFile, xPathNavigatorResponse.SelectSingleNode("RESPONSEID").Value);
                                                 }
                                                 else
                                                 {
@@ -347,10 +348,11 @@ namespace Welbeza.ProcessManager
 
                                     // The service URL is resolved from configuration for every
                                     // document. For extensions other than PDF, Word or Excel, no
-                                    // merge is called, strInputXML keeps its previous value, and
-                                    // that value decides the branch below.
+                                    // merge is called and the approval file's copy is recorded as
+                                    // the consolidated file, as in ConsolidateDocument.
                                     objMSOfficeProcessWSClient = new WebServices.ALMSOfficeProcessorWS.ALMSOfficeProcessorWS();
                                     objMSOfficeProcessWSClient.Url = ALCommon.GetWebServiceURL("ALMSOfficeProcessorWS");
+                                    strInputXML = null;
                                     switch (strExtension.ToUpper())
                                     {
                                         case ".PDF":
