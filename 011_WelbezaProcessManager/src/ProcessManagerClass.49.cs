@@ -250,6 +250,8 @@ namespace Welbeza.ProcessManager
 
                 oNav					= oPathNavigator.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION");
 
+                ActivityID = string.Empty;
+                duration = string.Empty;
                 string ActivityFinishEvent = oPathNavigator.SelectSingleNode("ENDACTIVITY").Value;
                 if (oNav != null)
                 {
@@ -296,7 +298,8 @@ namespace Welbeza.ProcessManager
                                     +System.DateTime.Now.Year+"</YEAR><HOUR>"+System.DateTime.Now.Hour+"</HOUR><MINUTE>"
                                     +System.DateTime.Now.Minute+"</MINUTE><SECOND>"+System.DateTime.Now.Second+@"</SECOND></ACTUALENDDATE>");
 
-                        statusUpdateXML.Append(@"<ACTIVITY_INFORMATION TYPE='RELATION'>
+                        if (!string.IsNullOrEmpty(ActivityID))
+                            statusUpdateXML.Append(@"<ACTIVITY_INFORMATION TYPE='RELATION'>
                                                         <ACTIVITYINFORMATION MODIFIED='TRUE'>
                                                             <ACTIVITYINFORMATIONID>" + ActivityID + @"</ACTIVITYINFORMATIONID>
                                                             <COMPLETEDDURATION>" + duration.ToString() + @"</COMPLETEDDURATION>
@@ -333,7 +336,7 @@ namespace Welbeza.ProcessManager
                         // A manual task with start mode AUTOMANUAL is switched to Manual as it
                         // becomes active. A finishing task additionally gets the completed
                         // duration and 100 percent done.
-                        if(starttime.ToUpper() == "AUTOMANUAL" || finishActivityEvent)
+                        if((starttime.ToUpper() == "AUTOMANUAL" || finishActivityEvent) && !string.IsNullOrEmpty(ActivityID))
                         {
                             statusUpdateXML.Append(@"<ACTIVITY_INFORMATION TYPE='RELATION'>
                                                     <ACTIVITYINFORMATION MODIFIED='TRUE'>
@@ -385,10 +388,10 @@ namespace Welbeza.ProcessManager
 					}
 				}
 				
-                // Completion or cancellation always records the full duration and 100 percent
+                // Completion or cancellation records the full duration and 100 percent
                 // done, whatever the task type.
-                if(ActivityStatus.ToUpper() == "CANCELLED" || 
-                    ActivityStatus.ToUpper() == "COMPLETED")
+                if((ActivityStatus.ToUpper() == "CANCELLED" || 
+                    ActivityStatus.ToUpper() == "COMPLETED") && !string.IsNullOrEmpty(ActivityID))
                 {
                     statusUpdateXML.Append(@"<ACTIVITY_INFORMATION TYPE='RELATION'>
                                                         <ACTIVITYINFORMATION MODIFIED='TRUE'>
