@@ -249,7 +249,9 @@ namespace Welbeza.ProcessManager
                     if (ACT_DUR_NODE == null)
                     {
                         ACT_DUR_NODE = objProcessXmlDoc.CreateElement(ProcessSchema.XN_WORKFLOWPROCESSINFO_DURATION);
+                        ACT_DUR_NODE.InnerText = "0";
                         Activity_Info_Node.AppendChild(ACT_DUR_NODE);
+                        str_ProcessDuration = ACT_DUR_NODE.InnerText;
                     }
                     else
                     {
@@ -670,20 +672,27 @@ namespace Welbeza.ProcessManager
             for (int i = 0; i < sArr_DependantAct.Length; i++)
             {
                 strToAct = sArr_DependantAct[i];
-                // Deferred ids are resolved only through the ActivityDefinitionID attribute.
-                ToActivity_Node = ProcessActNode.SelectSingleNode(ProcessSchema.XN_ACTIVITY + "[@ActivityDefinitionID='" + strToAct + "']");
+                // Deferred ids are resolved first by the activity id element and then by the
+                // ActivityDefinitionID attribute.
+                ToActivity_Node = ProcessActNode.SelectSingleNode(ProcessSchema.XN_ACTIVITY + "[" + ProcessSchema.XN_ACTIVITY_ACTIVITYID + "='" + strToAct + "']");
+                if (ToActivity_Node == null)
+                {
+                    ToActivity_Node = ProcessActNode.SelectSingleNode(ProcessSchema.XN_ACTIVITY + "[@ActivityDefinitionID='" + strToAct + "']");
+                }
                 if (ToActivity_Node != null)
                 {
                     StartDate_Node = ToActivity_Node.SelectSingleNode(ProcessSchema.XN_STARTDATE);
                     if (StartDate_Node == null)
                     {
                         StartDate_Node = ProcessActNode.OwnerDocument.CreateElement(ProcessSchema.XN_STARTDATE);
+                        ToActivity_Node.AppendChild(StartDate_Node);
                     }
 
                     DueDate_Node = ToActivity_Node.SelectSingleNode(ProcessSchema.XN_DUEDATE);
                     if (DueDate_Node == null)
                     {
                         DueDate_Node = ProcessActNode.OwnerDocument.CreateElement(ProcessSchema.XN_DUEDATE);
+                        ToActivity_Node.AppendChild(DueDate_Node);
                     }
 
 
@@ -734,7 +743,13 @@ namespace Welbeza.ProcessManager
                                 GetStartDate(durationNumber.ToString(), dt_MinDate, out dt_MinDate);
                             }
 
+                            str_ProcessDuration = ToActivity_Node.SelectSingleNode(ProcessSchema.XN_ACTIVITY_INFORMATION + "/" + ProcessSchema.XN_ACTIVITYINFORMATION + "/" + ProcessSchema.XN_WORKFLOWPROCESSINFO_DURATION).InnerText;
                             GetStartDate(str_ProcessDuration, dt_MinDate, out dt_TempDate);
+                        }
+
+                        if (!VisitedVertices.ContainsKey(strToAct))
+                        {
+                            VisitedVertices.Add(strToAct, dt_TempDate.ToString());
                         }
 
                         strDueDatePiece = "<" + ProcessSchema.XN_DAY + ">" + dt_TempDate.Day +
