@@ -414,9 +414,11 @@ namespace Welbeza.ProcessManager
                                 "</TARGETENTITY>  " +
                                 "</SEARCH>";
 
-               // If both searches run, the user search's message replaces the group search's, so
-               // only the last one is returned.
-               Message = objProcessAdmin.GetHierarchialData(StrSearchXML, ref UserXML);
+               // If both searches run, the group search's message is kept when it reports one, so
+               // the first message is returned.
+               string userMessage = objProcessAdmin.GetHierarchialData(StrSearchXML, ref UserXML);
+               if (string.IsNullOrEmpty(Message))
+                   Message = userMessage;
 
 
             }
