@@ -182,14 +182,14 @@ namespace Welbeza.ProcessManager
                                 TempNavigator = NewTransitionNav.SelectSingleNode("OPERATOR");
                                 if(TempNavigator != null && !String.IsNullOrEmpty(TempNavigator.Value))
                                 {
-                                    TransitionInfoXMLSB.AppendFormat("<OPERATOR>{0}</OPERATOR>", TempNavigator.Value);
+                                    TransitionInfoXMLSB.AppendFormat("<OPERATOR>{0}</OPERATOR>", System.Security.SecurityElement.Escape(TempNavigator.Value));
                                     TempNavigator = null;
                                 }
 
                                 TempNavigator = NewTransitionNav.SelectSingleNode("VALUE");
                                 if(TempNavigator != null && !String.IsNullOrEmpty(TempNavigator.Value))
                                 {
-                                    TransitionInfoXMLSB.AppendFormat("<VALUE>{0}</VALUE>", TempNavigator.Value);
+                                    TransitionInfoXMLSB.AppendFormat("<VALUE>{0}</VALUE>", System.Security.SecurityElement.Escape(TempNavigator.Value));
                                     TempNavigator = null;
                                 }
 
@@ -353,7 +353,7 @@ namespace Welbeza.ProcessManager
 							if(ActSplitNode != null)
 							{
 								MappedTransitionNodes = ActivityInputXMLDoc.SelectNodes("descendant::PROCESS_TRANSITION/TRANSITION[FROMACTIVITY/ACTIVITYID='" + ActivityDefinitionID + "']");
-								if(MappedTransitionNodes.Count > 1)
+								if(MappedTransitionNodes.Count > 1 && IsValid)
 								{
 									IsValid = true;
 								}
@@ -799,7 +799,7 @@ namespace Welbeza.ProcessManager
                         }
                         else
                         {
-                            strXMLID = GetTypeDetails(TypeNameNode.Name, "READBYID", QueryIDName, ContainerTypeIDNode.InnerText, out TypeSearchID);
+                            strXMLID = GetTypeDetails(ContainerTypeNode.InnerText == "ENTITY" ? "ENTITYTYPE" : "FACETTYPE", "READBYID", ContainerTypeNode.InnerText == "ENTITY" ? "ENTITYTYPEID" : "FACETTYPEID", ContainerTypeIDNode.InnerText, out TypeSearchID);
                             if(strXMLID != null)
                             {
                                 return strXMLID;
