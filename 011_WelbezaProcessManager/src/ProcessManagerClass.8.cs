@@ -244,7 +244,7 @@ namespace Welbeza.ProcessManager
                 // ActivityDefinitionID is spliced into a quoted XPath literal, so it must not
                 // contain an apostrophe. This filter only narrows the candidates; the
                 // CreatedActivities check below decides what is sent.
-                strXPath = "TRANSITION[FROMACTIVITY/ACTIVITYID/text()!='" + ActivityDefinitionID + "' or TOACTIVITY/ACTIVITY/text()!='" + ActivityDefinitionID + "']";
+                strXPath = "TRANSITION[FROMACTIVITY/ACTIVITYID/text()!='" + ActivityDefinitionID + "' or TOACTIVITY/ACTIVITYID/text()!='" + ActivityDefinitionID + "']";
                 xlTransitionNodes = xnTransitionNode.SelectNodes(strXPath);
                 
                 strTransitionInputXmlBuilder.Append("<INPUTXML>");
@@ -605,6 +605,11 @@ ActivityDefinitionID, ProcessStartDate.Day.ToString(), ProcessStartDate.Month.To
                     }
                 }
 
+                if (count == 0)
+                {
+                    return;
+                }
+
                 // Matches come back in document order under PROCESS_ACTIVITY, not in transition
                 // order. A predecessor reached by two transitions matches once.
                 xnlActivityList = xnProcessActivityNode.SelectNodes(strQueryBuilder.ToString());
@@ -618,7 +623,7 @@ ActivityDefinitionID, ProcessStartDate.Day.ToString(), ProcessStartDate.Month.To
                 else
                 {
                     //Means that no predecessors are found
-                    strPredecessorList.AppendFormat("{0}", xnlActivityList[0].SelectSingleNode("ACTIVITYID").InnerText);
+                    return;
                 }
 
                 
