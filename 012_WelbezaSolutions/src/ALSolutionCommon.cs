@@ -1788,6 +1788,11 @@ namespace Welbeza.Solutions
             strErrorFilePath = new StringBuilder();
             ALParam objALParam = null;
             getStandardParameters(ref objALParam);
+            if (!string.IsNullOrEmpty(objALParam.TenantName) &&
+                (objALParam.TenantName.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0 || objALParam.TenantName.Contains("..")))
+            {
+                return 0;
+            }
             strErrorFilePath.AppendFormat("{0}\\{1}.xml", GetTenantLogsFolderPath(objALParam.TenantName, "Error"), nErrorId.ToString());
             File.WriteAllText(strErrorFilePath.ToString(), ErrorXML);                        
             addEntryToMasterLog(nErrorId, PageName, FunctionName, ErrorXML, "Error");                        
@@ -2993,7 +2998,7 @@ namespace Welbeza.Solutions
                 FilePath = new StringBuilder();
                 XMLFile = new StringBuilder(30);
                 XMLFile.AppendFormat("{0}_{1}_{2}_ActionBar", SolutionName, ScreenName, XMLFileName);
-                FilePath.AppendFormat(GetConfigurationXMLPath(TenantName,SolutionName,"" ,XMLFile.ToString()));
+                FilePath.Append(GetConfigurationXMLPath(TenantName,SolutionName,"" ,XMLFile.ToString()));
                 return FilePath.ToString();
             }
             catch (System.Exception e)
