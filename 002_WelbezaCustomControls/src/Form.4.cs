@@ -103,10 +103,9 @@ namespace Welbeza.CustomControls
 
                                 // The parse uses the same separators that were just applied. Text
                                 // that still does not parse throws a FormatException out of this
-                                // method. The ToString below uses the thread's current culture,
-                                // not CI.
+                                // method. The value is written with the invariant culture, not CI.
                                 varObj = (Object)Convert.ChangeType(FormattedVal, typeof(Decimal), (IFormatProvider)CI);
-                                strEditBoxVal = varObj.ToString();
+                                strEditBoxVal = Convert.ToString(varObj, CultureInfo.InvariantCulture);
                             }
                             else
                             {
