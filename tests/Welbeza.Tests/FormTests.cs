@@ -78,6 +78,15 @@ namespace Welbeza.Tests
         }
 
         [Fact]
+        public void C1_FieldHiddenByItsSectionKeepsItsOwnInputValue()
+        {
+            // The Web channel section is hidden while Channel is Print; its field LandingPage follows visible fields with values.
+            string str_File = Regex.Match(m_Host.Get("FormExample.aspx"), "CondSectionInfoXMLPath=[^&']*/([^/&']+)").Groups[1].Value;
+            string str_Info = File.ReadAllText(Welbeza.ALCommon.GetDownloadFilePath("DemoTenant", "1") + str_File);
+            Assert.Matches(@"<FieldName>LandingPage</FieldName>\s*<FieldValue>/spring</FieldValue>\s*<FieldMode>HIDDEN</FieldMode>", str_Info);
+        }
+
+        [Fact]
         public void C2_PostedValuesAreFoldedBackIntoInputXML()
         {
             string str_Xml = InputXML(Save(new Dictionary<string, string> {

@@ -63,6 +63,14 @@ namespace Welbeza.Tests
         }
 
         [Fact]
+        public void W1_FailedSignInOfANameWithAmpersandIsAudited()
+        {
+            Assert.Contains("Invalid login name or password.", SignIn("", "smith&jones", "wrong"));
+            Assert.Contains(Welbeza.AppServer.EntityStore.ForTenant("DemoTenant").GetEntities("AUDITLOG"),
+                a => a["LOGDESCRIPTION"] != null && a["LOGDESCRIPTION"].InnerText.StartsWith("User login failure for user 'smith&jones'."));
+        }
+
+        [Fact]
         public void W1_EmailModeAdmitsOnlyListedUsersOrGroupMembers()
         {
             Assert.Contains("User jsmith is not allowed to sign in here.", SignIn("?mode=EMAIL&users=0106nobody", "jsmith", "Secret#1"));

@@ -87,6 +87,13 @@ namespace Welbeza.Tests
         }
 
         [Fact]
+        public void C4_MultipleUploadButtonCarriesTheIdItsScriptsUse()
+        {
+            Assert.Contains("document.getElementById('objectagUploadMultiple')", m_Page.Value);
+            Assert.Contains("<div id='objectagUploadMultiple'", m_Page.Value);
+        }
+
+        [Fact]
         public void C4_CallbacksWithoutHandlersAnswerNothing()
         {
             AlraZo objSingle = Control(AlraZo.FileUploadTypes.SINGLE);
