@@ -1624,6 +1624,11 @@ namespace Welbeza.Solutions
             try
             {
                 getStandardParameters(ref objALParam);
+                if (!string.IsNullOrEmpty(objALParam.TenantName) &&
+                    (objALParam.TenantName.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0 || objALParam.TenantName.Contains("..")))
+                {
+                    return 0;
+                }
 
                 objExceptionXML = new XmlDocument();
 
