@@ -1927,8 +1927,8 @@ namespace Welbeza.Solutions.Facade.CommonFacade
             XmlNode tempXmlNode1 = null;
             int counter = 0;
             StringBuilder strXpath = null;
-            // Reordering needs both a sort column and an order. Sort values must parse as unsigned
-            // integers, or Convert.ToUInt64 throws.
+            // Reordering needs both a sort column and an order. Every row must hold the sort column
+            // and its value must parse as an unsigned integer, or the rows keep their order.
             if (SortColoum != null && SortOrder != null)
             {
                 strXpath = new StringBuilder();
@@ -1938,12 +1938,15 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                     //INITIALLY CHECK IF SORT COLUMN IS PRESENT IN THE ROW
                     if (data.SelectSingleNode(strXpath.ToString()) == null)
                     {
-                        break;
+                        return;
                     }
 
-                    ColChildNodeValues[counter] = Convert.ToUInt64(data.SelectSingleNode(strXpath.ToString()).InnerText);
-                    data.Attributes.GetNamedItem("Order").Value = "0";
+                    if (!UInt64.TryParse(data.SelectSingleNode(strXpath.ToString()).InnerText, out ColChildNodeValues[counter])) return;
                     counter++;
+                }
+                foreach (XmlNode data in SortData)
+                {
+                    data.Attributes.GetNamedItem("Order").Value = "0";
                 }
 
                 Array.Sort(ColChildNodeValues);
