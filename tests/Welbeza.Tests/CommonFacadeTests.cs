@@ -403,6 +403,41 @@ namespace Welbeza.Tests
         }
 
         [Fact]
+        public void OrderClause_NumbersRowsByAnIntegerColumnAndKeepsThemForOtherValues()
+        {
+            ListFacade objList = new ListFacade("125", User, Tenant, "en-US");
+            objList.AddFilterToAvoid("LOGINNAME");
+            string str_List;
+            Assert.Null(objList.GetList(Solution, "", "CampaignsByRegion", out str_List));
+            // Rows come in budget order 20000, 12500.5, 8000, 3000.
+            string str_Config = objList.ConfigurationXML.Replace(" PageSize=\"2\"", "");
+            string str_Output = objList.SearchOutputResultXML;
+            string str_Whole = str_Output.Replace("12500.5", "12500");
+            objList.PrepareListXml(str_Config.Replace("</List>", "<OrderClause><Column Name=\"BUDGET\" OrderType=\"Ascending\" /></OrderClause></List>"), str_Whole, out str_List);
+            Assert.Equal(new[] { "4", "3", "2", "1" }, Texts(Xml(str_List), "List/Data/Group/Row/@Order"));
+            objList.PrepareListXml(str_Config.Replace("</List>", "<OrderClause><Column Name=\"BUDGET\" OrderType=\"Descending\" /></OrderClause></List>"), str_Whole.Replace(">3000<", ">30000<"), out str_List);
+            Assert.Equal(new[] { "2", "3", "4", "1" }, Texts(Xml(str_List), "List/Data/Group/Row/@Order"));
+            // A decimal value cannot be ordered as a whole number: the rows keep their order.
+            objList.PrepareListXml(str_Config.Replace("</List>", "<OrderClause><Column Name=\"BUDGET\" OrderType=\"Ascending\" /></OrderClause></List>"), str_Output, out str_List);
+            Assert.Equal(new[] { "1", "2", "3", "4" }, Texts(Xml(str_List), "List/Data/Group/Row/@Order"));
+        }
+
+        [Fact]
+        public void UpdateUserDataXML_UnknownUserSavesNothingAndAnswersAnError()
+        {
+            string str_UserFolder = Welbeza.Solutions.ALSolutionCommon.GetDataFolderPath(Tenant, "6199");
+            try
+            {
+                Assert.NotNull(new SearchConfiguration("126", User, Tenant, "en-US").UpdateUserDataXML("6199"));
+                Assert.False(File.Exists(str_UserFolder + "6199.xml"));
+            }
+            finally
+            {
+                if (Directory.Exists(str_UserFolder)) Directory.Delete(str_UserFolder, true);
+            }
+        }
+
+        [Fact]
         public void GroupAndPage_ListRowsByColumnValueAndByPageSize()
         {
             ListFacade objList = new ListFacade("124", User, Tenant, "en-US");

@@ -108,6 +108,31 @@ namespace Welbeza.Tests
         }
         #endregion
 
+        private class FailingGenerator : Welbeza.Services.WindowsService.DashboardGenerator.Generator
+        {
+            public FailingGenerator() : base(1) { }
+
+            public override void Invoke(object Context)
+            {
+                throw new InvalidOperationException("Channel failed");
+            }
+        }
+
+        [Fact]
+        public void Generator_FailingRequestFreesItsSlotForTheQueuedOne()
+        {
+            FailingGenerator objGenerator = new FailingGenerator();
+            Welbeza.Services.WindowsService.DashboardGenerator.DashboardCacheManager.CacheManager objCache = null;
+            Welbeza.Services.WindowsService.DashboardGenerator.GeneratorThreadContextData[] arr_Requests = new Welbeza.Services.WindowsService.DashboardGenerator.GeneratorThreadContextData[2];
+            for (int i = 0; i < arr_Requests.Length; i++)
+            {
+                arr_Requests[i] = new Welbeza.Services.WindowsService.DashboardGenerator.GeneratorThreadContextData(
+                    new Welbeza.Services.WindowsService.DashboardGenerator.DashboardCommon.InputParameters(1, "S1", "1", "DemoTenant", "en-US"), 1, ref objCache);
+                objGenerator.Run(arr_Requests[i]);
+            }
+            Assert.True(System.Threading.Tasks.Task.Run(() => objGenerator.WaitForAll()).Wait(10000));
+        }
+
         [Fact]
         public void D1_GenerateDashboard_TabbedPagesWithChannels_TwiceInARow()
         {

@@ -265,6 +265,20 @@ namespace Welbeza.Tests
             Assert.Equal("0", ((XmlElement)objList).GetAttribute("NumberOfRows"));
             Assert.Empty(objList.SelectNodes("Data/Group/Row"));
         }
+
+        [Fact]
+        public void P4_TextOrderColumnKeepsRowOrderAndTextScriptParamIsQuoted()
+        {
+            XmlElement objConfig = Xml("<C><Configuration><DisplayLayout><List Title='L'><Header/><DisplayColumns><TargetObject ObjectName='T'>" +
+                "<Column Name='N' UIType='TextUrl' URLType='JavaScript' JavaScriptName='Open'><JavaScriptParam>" +
+                "<Param Name='N' ColumnName='N' ObjectName='T' isStatic='No' DataType='Text'/></JavaScriptParam></Column>" +
+                "</TargetObject></DisplayColumns><OrderClause><Column Name='N' OrderType='Ascending'/></OrderClause>" +
+                "</List></DisplayLayout></Configuration></C>").DocumentElement;
+            XmlNode objList;
+            Facade().PrepareListXml(objConfig, Xml("<TCOLLECTION><T><N>Ann</N></T><T><N>O'Brien</N></T></TCOLLECTION>"), out objList);
+            Assert.Equal(new[] { "1", "2" }, Texts(objList, "Data/Group/Row/@Order"));
+            Assert.Equal("Javascript:Open('O\\x27Brien');", ((XmlElement)objList.SelectSingleNode("Data/Group/Row[@Order='2']/Column")).GetAttribute("Url"));
+        }
         #endregion
     }
 }

@@ -159,6 +159,16 @@ namespace Welbeza.Tests
                 if (Directory.Exists(str_FormBuilder)) Directory.Delete(str_FormBuilder, true);
             }
         }
+
+        [Fact]
+        public void V7_FacetNameWithAmpersandGivesWellFormedList()
+        {
+            XmlDocument xmlTypes = new XmlDocument();
+            xmlTypes.LoadXml("<ROOT><TYPE RelationshipName='DIGITALASSET_IMAGEINFO'><TYPENAME>IMAGEINFO</TYPENAME><DISPLAYNAME>Photos &amp; Images</DISPLAYNAME></TYPE></ROOT>");
+            XmlDocument xmlNames = new XmlDocument();
+            xmlNames.LoadXml(new DAMCommonFunctions("1", "5101", "DemoTenant", "en-US", "DAM").PopulateSearchTableListforFacetAssociation(xmlTypes.DocumentElement));
+            Assert.Equal("Photos & Images", xmlNames.SelectSingleNode("//FACETNAME[@typename='IMAGEINFO']/@displayname").Value);
+        }
     }
 
     /// <summary>005 VeltaZa through the remoting gateway of the web host (Gateway.aspx): the jobs that
