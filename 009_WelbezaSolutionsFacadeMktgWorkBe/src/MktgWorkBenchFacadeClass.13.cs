@@ -375,7 +375,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                         xpnodeListNew = xpathDocReaders.CreateNavigator().Select("UserSelectionXML/SelectedUsersList/USER");
                         while (xpnodeListNew.MoveNext())
                         {
-                            if (xpathDocUserGroupList.CreateNavigator().SelectSingleNode("List/Data/Group/Row[Column[@Name='USERGROUPTYPE' and text()='User']]/Column[@Name='USERGROUPID' and starts-with(text()," + ToXPathLiteral(xpnodeListNew.Current.SelectSingleNode("USERID").Value) + ")]") == null)
+                            if (xpathDocUserGroupList.CreateNavigator().SelectSingleNode("List/Data/Group/Row[Column[@Name='USERGROUPTYPE' and text()='User']]/Column[@Name='USERGROUPID' and (text()=" + ToXPathLiteral(xpnodeListNew.Current.SelectSingleNode("USERID").Value) + " or starts-with(text()," + ToXPathLiteral(xpnodeListNew.Current.SelectSingleNode("USERID").Value + "_U") + "))]") == null)
                             {
                                 sbInput.Append("<READERS TYPE='RELATION'>" + SecurityElement.Escape(xpnodeListNew.Current.SelectSingleNode("USERID").Value) + "</READERS>");
                                 bUserInput = true;
