@@ -687,8 +687,9 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                 SubProcDataNode = DomDoc.SelectSingleNode("List/Data/Group");
                 RowNodeList = SubProcDataNode.SelectNodes("Row");
 
-                foreach (XmlNode xRow in RowNodeList)
+                for (int i = RowNodeList.Count - 1; i >= 0; i--)
                 {
+                    XmlNode xRow = RowNodeList[i];
                     StrActivityID = xRow.SelectSingleNode("Column[@Name = 'ACTIVITYID']").InnerText;
                     RowNode = GroupNode.SelectSingleNode("Row[Column[@Name ='ACTIVITYID']/text()= '" + StrActivityID + "']");
                     if ((RowNode != null))
