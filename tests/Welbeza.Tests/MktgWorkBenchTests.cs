@@ -287,6 +287,45 @@ namespace Welbeza.Tests
         }
         #endregion
 
+        #region Edge cases
+        [Fact]
+        public void Lookups_AProjectWithoutManagersKeepsTheDefaultIDs()
+        {
+            string str_Project = "<WORKFLOWPROCESS><PROCESSNAME>Summer Launch</PROCESSNAME></WORKFLOWPROCESS>";
+            Assert.Null(Facade().CreateProject("9300", "9301", false, ref str_Project));
+            string str_PM, str_APM, str_DM;
+            bool bln_CompleteAccess;
+            new MWB_Helper("901", User, Tenant, "en-US").GetPM_APM_and_DM(Xml(str_Project).SelectSingleNode("WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText, null, out str_PM, out str_APM, out str_DM, out bln_CompleteAccess);
+            Assert.Equal("0", str_APM);
+        }
+
+        [Fact]
+        public void Lookups_TheParentOfADeliverableComesWithTheDeliverablesName()
+        {
+            string str_Parents;
+            Assert.Null(Facade().GetParentForDeliverable("9402", out str_Parents));
+            XmlNode objDeliverable = Xml(str_Parents).SelectSingleNode("WORKFLOWPROCESSCOLLECTION/WORKFLOWPROCESS");
+            Assert.Equal("Spring Brochure", objDeliverable.SelectSingleNode("PROCESSNAME").InnerText);
+            Assert.Equal("Spring Campaign", objDeliverable.SelectSingleNode("PROJECT_DELIVERABLE/WORKFLOWPROCESS/PROCESSNAME").InnerText);
+        }
+
+        [Fact]
+        public void Diagram_AStepWithoutStartDateAfterAChangedOneIsSaved()
+        {
+            string[] arr_Steps;
+            string str_DeliverableID = NewDeliverable(out arr_Steps);
+            MWB_VisualWorkflow objDesigner = new MWB_VisualWorkflow();
+            PrepareDesignerFiles("912", str_DeliverableID);
+            ALVisualEditor.DiagramVO objDiagram = (ALVisualEditor.DiagramVO)objDesigner.GetDiagram(str_DeliverableID, Tenant, "ProcessDesigner", "912", User, "en-US", "")[0];
+            for (int i = 1; i < 4; i++)
+                objDiagram.SConnections.Add(new ALVisualEditor.SConnectionVO { id = "C" + i, From = arr_Steps[i - 1], To = arr_Steps[i] });
+            // Design starts with Review; Review has no start date.
+            objDiagram.SObjects[1].startdate = objDiagram.SObjects[2].startdate;
+            objDiagram.SObjects[2].startdate = null;
+            Assert.StartsWith("<WORKFLOWPROCESS>", objDesigner.SaveDiagram(objDiagram, null, Tenant, "912", User, ""));
+        }
+        #endregion
+
         #region Rules
         [Fact]
         public void Timeline_StepDurationBeyondTheDeliverableDueDateAlertsAndChangesNothing()
