@@ -381,10 +381,10 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
                                                         <ISCASESENSITIVE>False</ISCASESENSITIVE>
                                                         <RELATIONSHIPNAME>ACTIVITY_RESOURCEREQUEST</RELATIONSHIPNAME>
                                                     </FILTER>
-                                                    <FILTERCOMBINATION>((((1)AND(2))OR((3)AND(4)))AND(5)AND(6)AND(7)AND(8))</FILTERCOMBINATION>");
+                                                    <FILTERCOMBINATION>(((((1)AND(2))OR((3)AND(4)))OR((2)AND(3)))AND(5)AND(6)AND(7)AND(8))</FILTERCOMBINATION>");
             }
             else
-                FilterListXML.AppendFormat(@"<FILTERCOMBINATION>((((1)AND(2))OR((3)AND(4)))AND(5)AND(6)AND(7))</FILTERCOMBINATION>");
+                FilterListXML.AppendFormat(@"<FILTERCOMBINATION>(((((1)AND(2))OR((3)AND(4)))OR((2)AND(3)))AND(5)AND(6)AND(7))</FILTERCOMBINATION>");
 
             FilterListXML.AppendFormat(@"</FILTERLIST>
                                                   <SELECTLIST>
