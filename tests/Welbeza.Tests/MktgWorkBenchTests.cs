@@ -599,4 +599,53 @@ namespace Welbeza.Tests
             Assert.StartsWith("<RESULT><ERROR><MESSAGE>", (string)Call("ResourceManagement.ResourceAllocation_WBRemoteService", "UpdateAllocations", "<ALLOCATIONS><BAD>", objSession));
         }
     }
+
+    /// <summary>009's resource allocation service: the allocation view's requests and allocations, and the unavailability screen.</summary>
+    public class MktgWorkBenchTestsResourceAllocation
+    {
+        private static Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement.ResourceAllocation_WBRemoteService Service()
+        {
+            return new Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement.ResourceAllocation_WBRemoteService { SessionID = "944", UserID = "9101", TenantName = "DemoTenant", Language = "en-US" };
+        }
+
+        private static Session ViewSession()
+        {
+            return new Session { SessionID = "944", UserID = "9101", Tenant = "DemoTenant", Language = "en-US", PersonalizationXML = "<FILTERLIST/>",
+                ProjectListXml = "<ProjectList><Project id='9401'/></ProjectList>" };
+        }
+
+        private static XmlDocument View(string StartDate)
+        {
+            return MktgWorkBenchTests.Xml(Service().GetResourceAllocationsForResourceCategory("9401", "9603", StartDate, "1", StartDate.Substring(0, 4), "Active", "('9301')", "9101", "BYDATE", false, ViewSession()));
+        }
+
+        [Fact]
+        public void AllocationView_ListsARequestThatBeganBeforeTheWindow()
+        {
+            // Request 9601 runs from 2026/03/02 to 2026/03/04.
+            Assert.NotNull(View("2026/03/03").SelectSingleNode("ROOT/DATA/ALLOCATIONDATA/REQUESTLIST/REQUEST[@id='9601']"));
+        }
+
+        [Fact]
+        public void AllocationView_ADeliverableStepsRequestIsListedAndAllocated()
+        {
+            // The End step 9413 lies in deliverable 9402 itself, not in a task.
+            Assert.Null(Service().CreatActitvityResourceRequest("9413", "9603", "2027/02/01", "2027/02/05", "16"));
+            XmlDocument objView = View("2027/02/01");
+            Assert.NotNull(objView.SelectSingleNode("//ACTIVITYLIST/ACTIVITY[@id='9413']"));
+            string str_RequestID = objView.SelectSingleNode("ROOT/DATA/ALLOCATIONDATA/REQUESTLIST/REQUEST[@activityid='9413']/@id").Value;
+
+            string str_Result = Service().UpdateAllocations("<DATA><ACTIVITYPRIMARYCONTRIBUTORLIST/><ALLOCATIONLIST><ALLOCATION id='N1' operation='CREATE' requestid='" + str_RequestID +
+                "' activityid='9413' startdate='2027/02/01' enddate='2027/02/05' resourcedefid='9602' rescatid='9603' allocation='16' RDefUserID='9101'/></ALLOCATIONLIST><REQUESTLIST/></DATA>", ViewSession());
+            XmlDocument objResult = MktgWorkBenchTests.Xml(str_Result);
+            Assert.Null(objResult.SelectSingleNode("RESULT/ERROR"));
+            Assert.Equal(1, objResult.SelectNodes("RESULT/ACTIVITYPRIMARYCONTRIBUTORLIST/ACTIVITY[@id='9413']").Count);
+        }
+
+        [Fact]
+        public void UnavailabilityScreen_AnUnknownResourceAnswersAnError()
+        {
+            Assert.NotNull(MktgWorkBenchTests.Xml(Service().GetUnAvailabilityDataForUnAvailabilityScreen("9699", "2026", ViewSession())).SelectSingleNode("ROOT/ERROR"));
+        }
+    }
 }
