@@ -209,7 +209,7 @@ namespace Welbeza.ProcessManager
                                 TempNavigator = ConditionNavigator.SelectSingleNode("OPERATOR");
                                 if(TempNavigator != null && !String.IsNullOrEmpty(TempNavigator.Value))
                                 {
-                                    TransitionInfoXMLSB.AppendFormat("<OPERATOR>{0}</OPERATOR>", TempNavigator.Value);
+                                    TransitionInfoXMLSB.AppendFormat("<OPERATOR>{0}</OPERATOR>", System.Security.SecurityElement.Escape(TempNavigator.Value));
                                     TempNavigator = null;
                                 }
 
@@ -223,7 +223,7 @@ namespace Welbeza.ProcessManager
                                 TempNavigator = ConditionNavigator.SelectSingleNode("VALUE");
                                 if(TempNavigator != null && !String.IsNullOrEmpty(TempNavigator.Value))
                                 {
-                                    TransitionInfoXMLSB.AppendFormat("<CONDITIONVALUE>{0}</CONDITIONVALUE>", TempNavigator.Value);
+                                    TransitionInfoXMLSB.AppendFormat("<CONDITIONVALUE>{0}</CONDITIONVALUE>", System.Security.SecurityElement.Escape(TempNavigator.Value));
                                     TempNavigator = null;
                                 }
 
@@ -240,7 +240,7 @@ namespace Welbeza.ProcessManager
                             TempNavigator = ConditionNavigator.SelectSingleNode("OPERATOR");
                             if(TempNavigator != null && !String.IsNullOrEmpty(TempNavigator.Value))
                             {
-                                TransitionInfoXMLSB.AppendFormat("<OPERATOR>{0}</OPERATOR>", TempNavigator.Value);
+                                TransitionInfoXMLSB.AppendFormat("<OPERATOR>{0}</OPERATOR>", System.Security.SecurityElement.Escape(TempNavigator.Value));
                                 TempNavigator = null;
                             }
 
@@ -254,7 +254,7 @@ namespace Welbeza.ProcessManager
                             TempNavigator = ConditionNavigator.SelectSingleNode("VALUE");
                             if(TempNavigator != null && !String.IsNullOrEmpty(TempNavigator.Value))
                             {
-                                TransitionInfoXMLSB.AppendFormat("<CONDITIONVALUE>{0}</CONDITIONVALUE>", TempNavigator.Value);
+                                TransitionInfoXMLSB.AppendFormat("<CONDITIONVALUE>{0}</CONDITIONVALUE>", System.Security.SecurityElement.Escape(TempNavigator.Value));
                                 TempNavigator = null;
                             }
 
