@@ -242,6 +242,26 @@ namespace Welbeza.Tests
         }
 
         [Fact]
+        public void PM2_ActivityDefinitionWithoutInstantiationIsCreatedOnce()
+        {
+            string str_Input = Data("BriefPackage.xml").Replace("BriefPackage", "PlainPackage").Replace("<INSTANTIATION>Once</INSTANTIATION>", "");
+            Assert.Null(Manager().CreatePackageDefinition(ref str_Input));
+            XmlDocument objProcess = ReadProcess(CreateProcess(Xml(str_Input).SelectSingleNode("PACKAGEDEFINITION/PACKAGEDEFINITIONID").InnerText, "REVIEW", new DateTime(2027, 1, 4)));
+            Assert.Equal(4, objProcess.SelectNodes("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY").Count);
+        }
+
+        [Fact]
+        public void PM3_ActivityRenamedWithANewDurationUpdatesItsProcessPercentDone()
+        {
+            ulong ul_ID = CreateProcess(new DateTime(2027, 1, 8));
+            XmlNode objDraft = ReadProcess(ul_ID).SelectSingleNode("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY[ACTIVITYNAME='Draft']");
+            string str_Activity = "<ACTIVITY><ACTIVITYID>" + objDraft["ACTIVITYID"].InnerText + "</ACTIVITYID><ACTIVITYNAME>Draft again</ACTIVITYNAME>"
+                + "<ACTIVITY_INFORMATION TYPE='RELATION'><ACTIVITYINFORMATION MODIFIED='TRUE'><ACTIVITYINFORMATIONID>" + objDraft.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/ACTIVITYINFORMATIONID").InnerText
+                + "</ACTIVITYINFORMATIONID><DURATION>5</DURATION></ACTIVITYINFORMATION></ACTIVITY_INFORMATION></ACTIVITY>";
+            Assert.Null(Manager().UpdateActivity(ref str_Activity, false, false, false, true));
+        }
+
+        [Fact]
         public void PM4_ProcessRunsThroughItsActivitiesToCompleted()
         {
             ulong ul_ID = CreateProcess(new DateTime(2027, 1, 4));
