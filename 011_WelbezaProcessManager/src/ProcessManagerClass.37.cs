@@ -656,6 +656,7 @@ private String UpdateProcessDataFieldsOnProcessInitialization(List<EntityFacetCo
                     strTransferType = XpNav.SelectSingleNode("TRANSFERTYPE").Value;
                 }
 				_overwritebinderfiles = null;
+				efMainType = null;
 				if (XpNav.SelectSingleNode("OVERWRITEBINDERFILES") != null)
                 {
 					_overwritebinderfiles = XpNav.SelectSingleNode("OVERWRITEBINDERFILES").Value;
@@ -760,12 +761,12 @@ private String UpdateProcessDataFieldsOnProcessInitialization(List<EntityFacetCo
                     }
 					// Data fields that target the same record are merged into one collection so
 					// the record is written once.
-					if (!lst_efctypeDataFields.Contains(efMainType))
+					if (efMainType != null && !lst_efctypeDataFields.Contains(efMainType))
 					{
 						efMainType.AddDataField(parameterMap);
 						lst_efctypeDataFields.Add(efMainType);
 					}
-					else
+					else if (efMainType != null)
 					{
 						facetIndex = lst_efctypeDataFields.IndexOf(efMainType);
 						if (facetIndex >= 0)
