@@ -601,7 +601,10 @@ namespace Welbeza.ProcessManager
                     else if (bChildActivityExists)
                     {
                         FindPredecessorsOfActivity(navAct.Value, nav_ProcessTransition, HT_DeletedActivityIDs, out strPredecessorActivityIDList);
-                        sbPredecessesorActivityIDList.Append(strPredecessorActivityIDList + ",");
+                        if (!string.IsNullOrEmpty(strPredecessorActivityIDList))
+                        {
+                            sbPredecessesorActivityIDList.Append(strPredecessorActivityIDList + ",");
+                        }
                     }
                 }
             }
