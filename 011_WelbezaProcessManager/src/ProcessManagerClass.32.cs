@@ -516,12 +516,11 @@ namespace Welbeza.ProcessManager
                         resourceRequestID = ResourceRequestNav.SelectSingleNode("RESOURCEREQUESTID").Value;
                     }
 
-                    // An end activity takes its predecessor's start date, due date and activity
-                    // info ID with duration "0", so it ends exactly when its latest predecessor
-                    // ends.
+                    // An end activity takes its predecessor's start date and due date with
+                    // duration "0", so it ends exactly when its latest predecessor ends.
                     if ((ActivityNav != null) && (ActivityNav.SelectSingleNode("ENDACTIVITY").Value.ToUpper() == "TRUE"))
                     {
-                        NewObj = new Activity(dependantActivityID, AObj.StartDate, AObj.DueDate, AObj.ActivityInfoID, "0", ActivityNav.SelectSingleNode("STATUS").Value);
+                        NewObj = new Activity(dependantActivityID, AObj.StartDate, AObj.DueDate, ActivityNav.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/ACTIVITYINFORMATIONID").Value, "0", ActivityNav.SelectSingleNode("STATUS").Value);
                     }
                     else if (ActivityNav != null)
                     {
