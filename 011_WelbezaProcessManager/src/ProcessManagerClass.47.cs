@@ -290,10 +290,10 @@ namespace Welbeza.ProcessManager
                                 xPathIteratorResponse = xPathNavigatorProcess.Select("PROCESS_ACTIVITY/ACTIVITY[ENDACTIVITY='False']/ACTIVITY_RESPONSE/RESPONSE[RESPONSE_PROCESSREVIEWDETAILS/PROCESSREVIEWDETAILS/REVIEWFILEID='" + reviewfileid + "']");
                                 if (xPathIteratorResponse.Count > 0)
                                 {
-                                    // The approval file is moved, not copied, into the working folder
-                                    // root. The merge service then uses it as the base document, and
+                                    // The approval file is copied into the working folder root. The
+                                    // merge service then uses the copy as the base document, and
                                     // the merged result is read back from strTargetFilePath.
-                                    File.Move(strSourceFilePath, sbResponseDocumentName.ToString());
+                                    File.Copy(strSourceFilePath, sbResponseDocumentName.ToString());
                                     while (xPathIteratorResponse.MoveNext())
                                     {
                                         xPathNavigatorResponse = xPathIteratorResponse.Current;
@@ -312,7 +312,7 @@ namespace Welbeza.ProcessManager
                                             // extension of each reviewer copy. Responses without a
                                             // FILEWITHCOMMENTS file are skipped.
                                             if (strExtension.ToUpper() == ".PDF" || strExtension.ToUpper() == ".DOC" || strExtension.ToUpper() == ".DOCX")
-                                                File.Move(strSourceFilePath, strFolderStamp + "\\" + fileInfo.Name.Replace(fileInfo.Extension, "") + xPathNavigatorResponse.SelectSingleNode("RESPONSEID").Value + fileInfo.Extension);
+                                                File.Copy(strSourceFilePath, strFolderStamp + "\\" + fileInfo.Name.Replace(fileInfo.Extension, "") + xPathNavigatorResponse.SelectSingleNode("RESPONSEID").Value + fileInfo.Extension);
                                             else if (strExtension.ToUpper() == ".XLS" || strExtension.ToUpper() == ".XLSX")
                                             {
                                                 StringBuilder sb = new StringBuilder();
@@ -331,7 +331,7 @@ namespace Welbeza.ProcessManager
                                                 {
                                                     sb.AppendFormat("{0}\\{1}_{2}.XLS", strFolderStamp, strMediaFile, xPathNavigatorResponse.SelectSingleNode("RESPONSEID").Value);
                                                 }
-                                                File.Move(strSourceFilePath, sb.ToString());
+                                                File.Copy(strSourceFilePath, sb.ToString());
                                             }
                                         }
                                         xPathNavigatorCommentsFile = null;
@@ -558,7 +558,7 @@ namespace Welbeza.ProcessManager
             {
 
                 // Any exception becomes a PROCESS_MODIFICATION_FAILED error, which is logged and
-                // returned. Files already moved or copied for earlier documents are not put back.
+                // returned. Copies already made for earlier documents are not removed.
                 sdErrorParameters = new StringDictionary();
                 sdErrorParameters.Add("WORKFLOWPROCESSID", TaskID);
                 sdErrorParameters.Add("MOREINFO", "Exception while consolidating document");
