@@ -6,6 +6,7 @@ using System.Collections.Specialized;
 using System.Data;
 using System.Data.SqlClient;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using System.Xml.XPath;
 using System.Xml.Serialization;
@@ -801,9 +802,9 @@ namespace Welbeza.ProcessManager
 
                 foreach (XPathNavigator xpNavParentFilesCurrent in objXPIter)
                 {
-                    // lstFiles comes from SelectNodes, and removing nodes while iterating it can
-                    // change that list.
-                    foreach (XmlNode attCurrent in lstFiles)
+                    // The loop runs over a copy of lstFiles, so removing nodes does not change
+                    // the list being iterated.
+                    foreach (XmlNode attCurrent in lstFiles.Cast<XmlNode>().ToList())
                     {
                         string str_FileID = attCurrent.SelectSingleNode("FILEID").InnerText;
                         xpNav = xpNavParentFilesCurrent.SelectSingleNode("FILE[FILEID='" + str_FileID + "']");
