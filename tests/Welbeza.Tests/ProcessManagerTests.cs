@@ -653,5 +653,60 @@ namespace Welbeza.Tests
             Assert.Equal("Active", Welbeza.AppServer.EntityStore.ForTenant(Tenant).GetEntity("ACTIVITY", ul_Task.ToString())["STATUS"].InnerText);
         }
         #endregion
+
+        #region Reverse timeline, consolidation without reviewers, deleting a task without successors
+        [Fact]
+        public void PM5_ReverseTimelineGivesAnActivityWithoutDurationZeroDays()
+        {
+            // Draft has no DURATION; it must not take Approve's two days.
+            string str_Process = Data("ReverseTimeline.xml").Replace("<DURATION>3</DURATION>", "");
+            double dbl_Duration;
+            DateTime dt_Start;
+            string str_Updated;
+            Assert.Null(Manager().CalculateReverseTimeLine(ref str_Process, "Create", new DateTime(2027, 1, 13), out dbl_Duration, out dt_Start, out str_Updated));
+            Assert.Equal("0", Xml(str_Process).SelectSingleNode("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY[@ActivityDefinitionID='DRAFT']/ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION").InnerText);
+        }
+
+        [Fact]
+        public void PM8_SimultaneousConsolidationWithoutReviewStepsLeavesTheProcessFileInPlace()
+        {
+            string str_Folder = ALCommon.GetTempPath() + "pm8_" + Guid.NewGuid().ToString("N") + "\\";
+            Directory.CreateDirectory(str_Folder);
+            string str_Base = str_Folder + "brief.docx";
+            File.WriteAllText(str_Base, "base");
+            string str_Queue = "<INPUTXML><OPERATION><OBJECTNAME>ENTITY</OBJECTNAME><METHOD>CREATEDATA</METHOD><PARAM Name='INPUTXML'><WORKFLOWPROCESS><WORKFLOWPROCESSID>0</WORKFLOWPROCESSID>"
+                + "<FILESYSTEM><FILE><FIELDNAME>PROCESSFILE</FIELDNAME><NAME>brief.docx</NAME><DISPLAYNAME>Brief</DISPLAYNAME><PATH>" + str_Base + "</PATH></FILE></FILESYSTEM>"
+                + "<WORKFLOWPROCESS_WORKFLOWINFORMATION TYPE='RELATION'><WORKFLOWINFORMATION><ROUTEMETHOD>Simultaneous</ROUTEMETHOD></WORKFLOWINFORMATION></WORKFLOWPROCESS_WORKFLOWINFORMATION>"
+                + "<PROCESS_ACTIVITY TYPE='RELATION'><ACTIVITY><ACTIVITYID>0</ACTIVITYID><STARTACTIVITY>False</STARTACTIVITY><ENDACTIVITY>True</ENDACTIVITY><SEQUENCENUMBER>2</SEQUENCENUMBER></ACTIVITY>"
+                + "</PROCESS_ACTIVITY></WORKFLOWPROCESS></PARAM></OPERATION></INPUTXML>";
+            Assert.Null(new OMInterface(7, "en-US", Tenant).Execute(ref str_Queue));
+
+            Assert.Null(Manager().ConsolidateDocument(Xml(str_Queue).SelectSingleNode("//WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText));
+            Assert.Equal("base", File.ReadAllText(str_Base));
+        }
+
+        [Fact]
+        public void PM3_TaskWithoutSuccessorIsRemoved()
+        {
+            // Start -> Draft -> End, and a Notes task after Draft that leads nowhere yet.
+            ulong ul_Process = 0, ul_Start = 0, ul_Draft = 0, ul_Notes = 0, ul_End = 0;
+            UniqueID.Read(ref ul_Process); UniqueID.Read(ref ul_Start); UniqueID.Read(ref ul_Draft); UniqueID.Read(ref ul_Notes); UniqueID.Read(ref ul_End);
+            string str_Activity = "<ACTIVITY><ACTIVITYID>{0}</ACTIVITYID><ACTIVITYNAME>{1}</ACTIVITYNAME><STATUS>New</STATUS><STARTACTIVITY>{2}</STARTACTIVITY><ENDACTIVITY>{3}</ENDACTIVITY>"
+                + "<SEQUENCENUMBER>{4}</SEQUENCENUMBER><ACTIVITY_INFORMATION TYPE='RELATION'><ACTIVITYINFORMATION><ACTIVITYINFORMATIONID>0</ACTIVITYINFORMATIONID><DURATION>1</DURATION></ACTIVITYINFORMATION></ACTIVITY_INFORMATION></ACTIVITY>";
+            string str_Transition = "<TRANSITION><TRANSITIONID>0</TRANSITIONID><FROMACTIVITY TYPE='RELATION'>{0}</FROMACTIVITY><TOACTIVITY TYPE='RELATION'>{1}</TOACTIVITY></TRANSITION>";
+            string str_Queue = "<INPUTXML><OPERATION><OBJECTNAME>ENTITY</OBJECTNAME><METHOD>CREATEDATA</METHOD><PARAM Name='INPUTXML'><WORKFLOWPROCESS><WORKFLOWPROCESSID>" + ul_Process
+                + "</WORKFLOWPROCESSID><STATUS>New</STATUS><PROCESS_INFORMATION TYPE='RELATION'><WORKFLOWPROCESSINFO><WORKFLOWPROCESSINFOID>0</WORKFLOWPROCESSINFOID><DURATION>2</DURATION><COMPLETEDDURATION>0</COMPLETEDDURATION></WORKFLOWPROCESSINFO></PROCESS_INFORMATION>"
+                + "<PROCESS_ACTIVITY TYPE='RELATION'>" + string.Format(str_Activity, ul_Start, "Start", "True", "False", 1) + string.Format(str_Activity, ul_Draft, "Draft", "False", "False", 2)
+                + string.Format(str_Activity, ul_Notes, "Notes", "False", "False", 3) + string.Format(str_Activity, ul_End, "End", "False", "True", 4) + "</PROCESS_ACTIVITY><PROCESS_TRANSITION TYPE='RELATION'>"
+                + string.Format(str_Transition, ul_Start, ul_Draft) + string.Format(str_Transition, ul_Draft, ul_End) + string.Format(str_Transition, ul_Draft, ul_Notes)
+                + "</PROCESS_TRANSITION></WORKFLOWPROCESS></PARAM></OPERATION></INPUTXML>";
+            Assert.Null(new OMInterface(7, "en-US", Tenant).Execute(ref str_Queue));
+
+            Assert.Null(Manager().DeleteActivitiesFromProcess(ul_Process.ToString(), ul_Notes.ToString(), false, null));
+            XmlDocument objProcess = ReadProcess(ul_Process);
+            Assert.Null(objProcess.SelectSingleNode("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY[ACTIVITYID='" + ul_Notes + "']"));
+            Assert.NotNull(objProcess.SelectSingleNode("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY[ACTIVITYID='" + ul_Draft + "']"));
+        }
+        #endregion
     }
 }
