@@ -671,9 +671,9 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
                 //delete marked nodes
                 XmlNode nodeParent = xd_OutputXML.SelectSingleNode("Holidays");
 
-                foreach (XmlNode  node in nodeList)
+                for (int i = nodeList.Count - 1; i >= 0; i--)
                 {
-                    nodeParent.RemoveChild(node);
+                    nodeParent.RemoveChild(nodeList[i]);
                 }
                 return xd_OutputXML.OuterXml;
             }
