@@ -2616,6 +2616,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                     Day = DayNode.InnerText;
                                     Month = MonthNode.InnerText;
                                     Year = YearNode.InnerText;
+                                    Hour = Minutes = Seconds = null;
                                     if (HourNode != null)
                                     {
                                         Hour = HourNode.InnerText;
@@ -2666,10 +2667,6 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                     }
                                     ListColumn.InnerText = strDisplayDate;
 
-                                    // Hour keeps its value from an earlier column in the same row
-                                    // because it is declared once for the whole method, so a date
-                                    // without HOUR may still get time attributes from a previous
-                                    // date column.
                                     if (Hour != "")
                                     {
                                         ListColumn.SetAttribute("Hours", Hour);
@@ -2702,6 +2699,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                     Day = DayNode.InnerText;
                                     Month = MonthNode.InnerText;
                                     Year = YearNode.InnerText;
+                                    Hour = Minutes = Seconds = null;
                                     if (HourNode != null)
                                     {
                                         Hour = HourNode.InnerText;
