@@ -405,7 +405,7 @@ namespace Welbeza.ProcessManager
             string str_ProcessID;
             string str_SearchXML;
             //1.88465 
-            string _sethierarchialdata = null;
+            string str_HierarchicalData = null;
             // end 1.88465
             str_ParentActivityID = null;
             str_ParentActivityProcessID = null;
@@ -422,11 +422,11 @@ namespace Welbeza.ProcessManager
             // the current user is allowed to read.
             str_SearchXML = GetSearchXMLForParentProcess(str_ProcessID);
             //1.88465 
-            errorXML = objOM.GetHierarchialData(str_SearchXML, ref _sethierarchialdata);
+            errorXML = objOM.GetHierarchialData(str_SearchXML, ref str_HierarchicalData);
             // end 1.88465
-            if (String.IsNullOrEmpty(errorXML) && !String.IsNullOrEmpty(_sethierarchialdata))
+            if (String.IsNullOrEmpty(errorXML) && !String.IsNullOrEmpty(str_HierarchicalData))
             {
-                xpdoc_TempNavigator = new XPathDocument(new StringReader(_sethierarchialdata));
+                xpdoc_TempNavigator = new XPathDocument(new StringReader(str_HierarchicalData));
                 xpnav_TempNavigator = xpdoc_TempNavigator.CreateNavigator();
 
                 // Only the first parent link is used. A process reached from several subflow

@@ -526,7 +526,7 @@ namespace Welbeza.ProcessManager
             XmlNode PackageNode = null;
             XmlNode XPDLNode = null;
             string InstallDir = null;
-            StringBuilder XpltFileName = null;
+            StringBuilder XsltFileName = null;
             StringBuilder sbXPDLContentForMsgBoard = null;
             Stream strm = null;
             StreamReader sr = null;
@@ -535,14 +535,14 @@ namespace Welbeza.ProcessManager
 
             try
             {
-                XpltFileName = new StringBuilder();
+                XsltFileName = new StringBuilder();
                 sbXPDLContentForMsgBoard = new StringBuilder();
                 strm = new MemoryStream();
                 InstallDir = ALCommon.GetInstallationDir();
-                XpltFileName.AppendFormat("{0}XSLT\\ProcessDesigner\\Get_PackageXSLT.xslt", InstallDir);
+                XsltFileName.AppendFormat("{0}XSLT\\ProcessDesigner\\Get_PackageXSLT.xslt", InstallDir);
                 // The transform is loaded before the XPDL is read, so a missing XSLT file fails on
                 // the exception path.
-                XslObj = ALCommon.GetXslCompiledTransformObject(XpltFileName.ToString());
+                XslObj = ALCommon.GetXslCompiledTransformObject(XsltFileName.ToString());
 
                 MessageBoard = GetXPDL(PackageDefinitionID.ToString(), "ID", out XPDLNode);
 
@@ -623,7 +623,7 @@ namespace Welbeza.ProcessManager
             XmlNode PackageNode = null;
             XmlNode XPDLNode = null;
             string InstallDir = null;
-            StringBuilder XpltFileName = null;
+            StringBuilder XsltFileName = null;
             StringBuilder sbXPDLContentForMsgBoard = null;
             Stream strm = null;
             StreamReader sr = null;
@@ -631,12 +631,12 @@ namespace Welbeza.ProcessManager
 
             try
             {
-                XpltFileName = new StringBuilder(100);
+                XsltFileName = new StringBuilder(100);
                 sbXPDLContentForMsgBoard = new StringBuilder(50);
                 strm = new MemoryStream();
                 InstallDir = ALCommon.GetInstallationDir();
-                XpltFileName.AppendFormat("{0}XSLT\\ProcessDesigner\\Get_PackageXSLT.xslt", InstallDir);
-                XslObj = ALCommon.GetXslCompiledTransformObject(XpltFileName.ToString());
+                XsltFileName.AppendFormat("{0}XSLT\\ProcessDesigner\\Get_PackageXSLT.xslt", InstallDir);
+                XslObj = ALCommon.GetXslCompiledTransformObject(XsltFileName.ToString());
 
                 // The lookup by name goes through the same GetXPDL path, using the "Name" key
                 // instead of "ID".
@@ -719,7 +719,7 @@ namespace Welbeza.ProcessManager
             XmlNode XPDLNode = null;
             string InstallDir = null;
             string XPathExpression = null;
-            StringBuilder XpltFileName = null;
+            StringBuilder XsltFileName = null;
             Stream strm = null;
             StreamReader sr = null;
             Welbeza.Services.Engines.ALEngineError objErrEngine = null;
@@ -727,11 +727,11 @@ namespace Welbeza.ProcessManager
 
             try
             {
-                XpltFileName = new StringBuilder(100);
+                XsltFileName = new StringBuilder(100);
                 strm = new MemoryStream();
                 InstallDir = ALCommon.GetInstallationDir();
-                XpltFileName.AppendFormat("{0}XSLT\\ProcessDesigner\\Get_PackageXSLT.xslt", InstallDir);
-                XslObj = ALCommon.GetXslCompiledTransformObject(XpltFileName.ToString());
+                XsltFileName.AppendFormat("{0}XSLT\\ProcessDesigner\\Get_PackageXSLT.xslt", InstallDir);
+                XslObj = ALCommon.GetXslCompiledTransformObject(XsltFileName.ToString());
 
                 MessageBoard = GetXPDL(PackageDefinitionID.ToString(), "ID", out XPDLNode);
 
@@ -813,19 +813,19 @@ namespace Welbeza.ProcessManager
             string InstallDir = null;
             string XPathExpression = null;
 
-            StringBuilder XpltFileName = null;
+            StringBuilder XsltFileName = null;
             StringBuilder sbXPDLAndProcessContentForMsgBoard = null;
             Stream strm = null;
             StreamReader sr = null;
             ALError objALError = null;
             try
             {
-                XpltFileName = new StringBuilder();
+                XsltFileName = new StringBuilder();
                 sbXPDLAndProcessContentForMsgBoard = new StringBuilder();
                 strm = new MemoryStream();
                 InstallDir = ALCommon.GetInstallationDir();
-                XpltFileName.AppendFormat("{0}XSLT\\ProcessDesigner\\Get_PackageXSLT.xslt", InstallDir);
-                XslObj = ALCommon.GetXslCompiledTransformObject(XpltFileName.ToString());
+                XsltFileName.AppendFormat("{0}XSLT\\ProcessDesigner\\Get_PackageXSLT.xslt", InstallDir);
+                XslObj = ALCommon.GetXslCompiledTransformObject(XsltFileName.ToString());
 
                 MessageBoard = GetXPDL(PackageDefinitionName, "Name", out XPDLNode);
 
