@@ -156,7 +156,7 @@ namespace Welbeza.ProcessManager
             // successful top-level lookup also returns an empty list, but sets the ID.
             if (strError == null)
             {
-                xpDoc = new XPathDocument(new StringReader((string)strActivityTimelineOuputXml));
+                xpDoc = new XPathDocument(new StringReader(strActivityTimelineOuputXml));
                 xpNav_ActivityNode = xpDoc.CreateNavigator();
 
                 xpNav_ActivityNode = xpNav_ActivityNode.SelectSingleNode("ACTIVITYCOLLECTION/ACTIVITY");
@@ -301,7 +301,7 @@ namespace Welbeza.ProcessManager
 
             if (strError == null)
             {
-                xpDoc = new XPathDocument(new StringReader((string)strResultXml));
+                xpDoc = new XPathDocument(new StringReader(strResultXml));
                 navActivity = xpDoc.CreateNavigator();
 
                 xpIter_Activity = navActivity.Select("ACTIVITYCOLLECTION/ACTIVITY");
@@ -880,7 +880,7 @@ namespace Welbeza.ProcessManager
                     // the caller's string is unchanged.
                     str_NewlyAddedTransitions = "<PROCESS_TRANSITION>" + str_NewlyAddedTransitions + "</PROCESS_TRANSITION>";
 
-                    xpDocNew = new XPathDocument(new StringReader((string)str_NewlyAddedTransitions));
+                    xpDocNew = new XPathDocument(new StringReader(str_NewlyAddedTransitions));
                     
                     XPathNavigator navNew = xpDocNew.CreateNavigator();
 

@@ -113,7 +113,7 @@ namespace Welbeza.ProcessManager
             DTOutputXML.XmlResolver = null;
 
             StringBuilder sb = new StringBuilder();
-            XMLElement = (XmlElement)XMLData.CreateElement("PACKAGEDEFINITION");
+            XMLElement = XMLData.CreateElement("PACKAGEDEFINITION");
 
             SubXMLAttribute1 = XMLData.CreateAttribute("Type");
             SubXMLAttribute1.Value = "TARGETENTITY";

@@ -348,7 +348,7 @@ namespace Welbeza.ProcessManager
                 {
                     m_objXMLTransitionDoc.LoadXml(m_objXPDLNavigator.OuterXml);
                     /* Load the XML Document */
-                    m_objProcessTransNode = (XmlNode)m_objXMLTransitionDoc.SelectSingleNode("PROCESS_TRANSITION");
+                    m_objProcessTransNode = m_objXMLTransitionDoc.SelectSingleNode("PROCESS_TRANSITION");
                 }
 
 

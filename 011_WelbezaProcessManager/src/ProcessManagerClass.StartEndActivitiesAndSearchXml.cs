@@ -22,7 +22,7 @@ public partial class ProcessManagerClass: WelbezaBase
 			if (!String.IsNullOrEmpty(TestActivityObj.ActivityInstanceID))
 			{
 				/* Check if ther are transitions defined for this activity */
-				processTransitionNode = (XmlNode)TestActivityObj.XPDLTransitionDocument.SelectSingleNode("PROCESS_TRANSITION");
+				processTransitionNode = TestActivityObj.XPDLTransitionDocument.SelectSingleNode("PROCESS_TRANSITION");
 				if (processTransitionNode != null)
 				{
 					// Each FROMACTIVITY/TOACTIVITY ACTIVITYID equal to the definition ID becomes the
@@ -688,7 +688,7 @@ public partial class ProcessManagerClass: WelbezaBase
 					{
 						if (containsTypeNode.InnerText == "FACET")
 						{
-							EleRelFacetFields = (XmlElement)doc.CreateElement("RELATEDFACETFIELDS");
+							EleRelFacetFields = doc.CreateElement("RELATEDFACETFIELDS");
 							attrRelName = doc.CreateAttribute("NavigationPath");
 							attrRelName.InnerText = TargetEntity + "." + RelationName;
                             EleRelFacetFields.Attributes.Append(attrRelName);
@@ -721,7 +721,7 @@ public partial class ProcessManagerClass: WelbezaBase
 						}
 						else
 						{
-							EleRelFields = (XmlElement)doc.CreateElement("RELATEDENTITYFIELDS");
+							EleRelFields = doc.CreateElement("RELATEDENTITYFIELDS");
 							attrRelName = doc.CreateAttribute("NavigationPath");
 							attrRelName.InnerText = TargetEntity + "." + RelationName;
 							EleRelFields.Attributes.Append(attrRelName);
@@ -756,7 +756,7 @@ public partial class ProcessManagerClass: WelbezaBase
 					{
 						if (containerTypeNode.InnerText == "ENTITY")
 						{
-							EleRelFields = (XmlElement)doc.CreateElement("RELATEDENTITYFIELDS");
+							EleRelFields = doc.CreateElement("RELATEDENTITYFIELDS");
 							attrRelName = doc.CreateAttribute("NavigationPath");
 							attrRelName.InnerText = TargetEntity + "." + RelationName;
 							EleRelFields.Attributes.Append(attrRelName);
@@ -788,7 +788,7 @@ public partial class ProcessManagerClass: WelbezaBase
 						}
 						else
 						{
-							XmlElement EleRelFacetFieldsNode = (XmlElement)doc.CreateElement("RELATEDFACETFIELDS");
+							XmlElement EleRelFacetFieldsNode = doc.CreateElement("RELATEDFACETFIELDS");
 							attrRelName = doc.CreateAttribute("NavigationPath");
 							attrRelName.InnerText = TargetEntity + "." + RelationName;
                             EleRelFacetFieldsNode.Attributes.Append(attrRelName);
