@@ -495,7 +495,6 @@ namespace Welbeza.ProcessManager
         public string IsObjectReferenced(string ObjectID, string ObjectType, out bool IsReferenced)
         {
             // required for PackageDefinition..Package ,Process..PackageRefeReferences 
-            string doqlQuery = null;
             string error = null;
             string PakageDefinition = null;
             string errorMsg = null;
