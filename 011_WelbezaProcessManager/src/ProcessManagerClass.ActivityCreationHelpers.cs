@@ -204,7 +204,6 @@ namespace Welbeza.ProcessManager
         /// </summary>
         private string CreateTransitionsForCreatedActivity(string ProcessDefinitionXML, string InputXML, Hashtable CreatedActivities, string ActivityDefinitionID, string ProcessInstanceID, out string ReturnXML)
         {
-            //Start: Added for Opus Bug 2409
 
             XmlDocument xmlProcessDefinition;
             XmlDocument xmlDocForCreatedActivityXml;
@@ -288,7 +287,6 @@ namespace Welbeza.ProcessManager
                     }
                 }
             }
-            // End: Added for Opus Bug 2409
             return (strReturnXML);
         }
 

@@ -404,9 +404,7 @@ namespace Welbeza.ProcessManager
             string errorXML;
             string str_ProcessID;
             string str_SearchXML;
-            //1.88465 
             string str_HierarchicalData = null;
-            // end 1.88465
             str_ParentActivityID = null;
             str_ParentActivityProcessID = null;
 
@@ -421,9 +419,7 @@ namespace Welbeza.ProcessManager
             // The search runs with AUTHORIZATIONREQUIRED FALSE, so the parent is found whatever
             // the current user is allowed to read.
             str_SearchXML = GetSearchXMLForParentProcess(str_ProcessID);
-            //1.88465 
             errorXML = objOM.GetHierarchialData(str_SearchXML, ref str_HierarchicalData);
-            // end 1.88465
             if (String.IsNullOrEmpty(errorXML) && !String.IsNullOrEmpty(str_HierarchicalData))
             {
                 xpdoc_TempNavigator = new XPathDocument(new StringReader(str_HierarchicalData));

@@ -26,7 +26,7 @@ namespace Welbeza.ProcessManager
             XmlNodeList nl_RelationshipNodes;
             string str_ActivityXpath = null;
             StringBuilder sb_FinalActivityXML = null;
-            StringBuilder sb_ActivityXpath = null; //BUG 56416
+            StringBuilder sb_ActivityXpath = null;
             string str_PrimaryKey = null;
             string str_Operation = null;
             bool bool_InputXMLExists = false;
@@ -77,7 +77,7 @@ namespace Welbeza.ProcessManager
 
             //append the Node name as the parent
             //first get the xpath for the Process in the WF process
-            str_ActivityXpath = null; //BUG 56416
+            str_ActivityXpath = null;
             sb_ActivityXpath.Remove(0, sb_ActivityXpath.Length);
             // The relationship element is searched at any depth in the process, and only its first
             // match is used.
@@ -131,7 +131,6 @@ namespace Welbeza.ProcessManager
 
                             }
                             // check if the copyAttachment is false. then remove the filesystem node.
-                            //WO: 84914
                             Temp_Attachments = Input_RelationNode.SelectSingleNode("FILESYSTEM");
 
                             // FILESYSTEM is kept only when attachments are copied and it has
@@ -149,7 +148,7 @@ namespace Welbeza.ProcessManager
                                 //Remove the node because it does not have any children to copy
                                 Input_RelationNode.RemoveChild(Temp_Attachments);
                             }
-                            str_ActivityXpath = null; //BUG 56416
+                            str_ActivityXpath = null;
                             //Get the cumulative relationships of the Behavior, etc
                             str_ActivityXpath = "child::node()[(@Type='RELATION') and (@IsFacet = 'True')]";
                             nl_RelationshipNodes = RelationShipNode.SelectNodes(str_ActivityXpath);
@@ -193,7 +192,7 @@ namespace Welbeza.ProcessManager
                                 sb_FinalActivityXML.Append(Input_RelationNode.OuterXml);
                             }
                             sb_FinalActivityXML.Append("</" + WF_ProcessNode.Name + ">");
-                        } //BUG 65267
+                        }
                         else
                         {
                             // For ASSOCIATION only the existing key text is emitted, so the copy
@@ -231,9 +230,8 @@ namespace Welbeza.ProcessManager
             XmlDocument Root_XmlDocument = null;
             XmlDocument WF_ProcessDoc = null;
             XmlDocument Input_ActivityXML = null;
-            //BUG 56416            
-            XmlNode RootNode = null; //INC000001873451
-            XmlNode node_Activity = null; //INC000001873451
+            XmlNode RootNode = null;
+            XmlNode node_Activity = null;
             XmlNode Process_Transition = null;
             XmlNode Root_Node = null;
             XmlNode RSNode = null;
@@ -248,9 +246,9 @@ namespace Welbeza.ProcessManager
             XmlNodeList Input_RelationNodes;
             XmlNodeList nl_RelationshipNodes;
             XmlNodeList allRelationshipNodes;
-            string str_ActivityXpath = null; //Bug 56416
+            string str_ActivityXpath = null;
             StringBuilder sb_FinalActivityXML = null;
-            StringBuilder sb_ActivityXpath = null; //BUG 56416
+            StringBuilder sb_ActivityXpath = null;
             string str_PrimaryKey = null;
             string str_Operation = null;
             bool bool_InputXMLExists = false;
@@ -260,7 +258,7 @@ namespace Welbeza.ProcessManager
             string str_TransitionXML = null;
             Hashtable Old_New_ActivityID = null;
             sb_FinalActivityXML = new StringBuilder();
-            sb_ActivityXpath = new StringBuilder();//BUG 56416
+            sb_ActivityXpath = new StringBuilder();
             myXmlDocument = new XmlDocument();
             Old_New_ActivityID = new Hashtable(); //hashtable that stores old and new activity id of keys 
             HT_ActDefID = new Hashtable();
@@ -304,10 +302,8 @@ namespace Welbeza.ProcessManager
                 {
                     //Get a reference to the Process so we get access to all the Process
                     str_PrimaryKey = RelationShipNode.SelectSingleNode("ACTIVITYID").InnerText;
-                    //BUG 56416
                     Process_Transition = Root_Node.SelectSingleNode("PROCESS_ACTIVITY/ACTIVITY[ACTIVITYID/text() = '" + str_PrimaryKey + "']");
 
-                    //BUG 56416
                     if (Process_Transition != null)
                     {
                         node_Activity = Process_Transition.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION");
@@ -328,7 +324,6 @@ namespace Welbeza.ProcessManager
                         // RelationShipNode.
                         str_ActivityXpath = "PROCESS_ACTIVITY/child::node()[(@Type='RELATION')]";
                         allRelationshipNodes = RSNode.SelectNodes(str_ActivityXpath);
-                        //BUG 56416
                         if (allRelationshipNodes.Count > 0)
                         {
                             foreach (XmlNode node_Rs in allRelationshipNodes)
@@ -357,12 +352,12 @@ namespace Welbeza.ProcessManager
                                     //perform the replacements for the values entered by the user
                                     if (Input_NewNodes.Name.ToUpper() != "ACTIVITYID" && Input_NewNodes.Name.ToUpper() != "FILESYSTEM")
                                     {
-                                        sb_ActivityXpath.Remove(0, sb_ActivityXpath.Length); //BUG 56416
+                                        sb_ActivityXpath.Remove(0, sb_ActivityXpath.Length);
                                         sb_ActivityXpath.AppendFormat("{0}", Input_NewNodes.Name.ToUpper());
                                         // Element names are upper-cased and XPath is
                                         // case-sensitive, so a replacement only lands on an
                                         // upper-case element of that name.
-                                        tempnode_Container = Process_Transition.SelectSingleNode(sb_ActivityXpath.ToString());//BUG 56416
+                                        tempnode_Container = Process_Transition.SelectSingleNode(sb_ActivityXpath.ToString());
                                         if (Input_NewNodes.HasChildNodes == true)
                                         {
                                             tempnode_Container.InnerXml = Input_NewNodes.InnerXml;
@@ -453,9 +448,8 @@ namespace Welbeza.ProcessManager
                                 //append the Node name as the parent
                                 //first get the xpath for the Activity in the WF process
                                 str_ActivityXpath = null;
-                                sb_ActivityXpath.Remove(0, sb_ActivityXpath.Length); //BUG 56416
+                                sb_ActivityXpath.Remove(0, sb_ActivityXpath.Length);
                                 sb_ActivityXpath.AppendFormat("{0}", node_Rs.Name.ToUpper());
-                                //BUG 56416
                                 RS_Node = RelationShipNode.SelectSingleNode(sb_ActivityXpath.ToString());
                                 if (RS_Node != null)
                                 {
@@ -473,7 +467,7 @@ namespace Welbeza.ProcessManager
                                             {
                                                 if (bool_InputXMLExists == true)
                                                 {
-                                                    Temp_Node = Input_NewNode.SelectSingleNode(node_Rs.Name.ToUpper());//BUG 56416
+                                                    Temp_Node = Input_NewNode.SelectSingleNode(node_Rs.Name.ToUpper());
                                                     if (Temp_Node != null)
                                                     {
                                                         // The first input record under the relation supplies
@@ -485,7 +479,7 @@ namespace Welbeza.ProcessManager
                                                             //perform the replacements for the values entered by the user
                                                             if (node_Rs1.Name.ToUpper() != str_PrimaryKey.ToUpper() && node_Rs1.Name.ToUpper() != "FILESYSTEM")
                                                             {
-                                                                sb_ActivityXpath.Remove(0, sb_ActivityXpath.Length); //BUG 56416
+                                                                sb_ActivityXpath.Remove(0, sb_ActivityXpath.Length);
                                                                 sb_ActivityXpath.AppendFormat("{0}", node_Rs1.Name.ToUpper());
                                                                 tempnode_Container = Input_RelationNode.SelectSingleNode(sb_ActivityXpath.ToString());
                                                                 if (node_Rs1.HasChildNodes == true)
@@ -533,7 +527,6 @@ namespace Welbeza.ProcessManager
                                                 sb_FinalActivityXML.AppendFormat("</{0}>", RS_Node.Name.ToUpper());
 
                                             }
-                                            //BUG 65267
                                             else if (RS_Node.Name.ToUpper() == "ACTIVITY_CONTRIBUTOR")
                                             {
                                                 if(CheckifCopyAllowed(RelationShipNode))
@@ -556,7 +549,6 @@ namespace Welbeza.ProcessManager
                             }
                         }
 
-                        //BUG 56416
                         tempnode_Container = RelationShipNode.SelectSingleNode("ACTIVITY_PERFORMERTYPE");
                         if (tempnode_Container != null)
                         {
@@ -591,7 +583,7 @@ namespace Welbeza.ProcessManager
             return str_ReturnXML;
         }
 
-        /// <summary>BUG 65267
+        /// <summary>
         /// checks if Copy  is needed
         /// </summary>
         /// <param name="ActivityNode"></param>
@@ -613,7 +605,6 @@ namespace Welbeza.ProcessManager
         }
 
         /// <summary>
-        /// BUG 56416
         /// Copy Process Transitions are called from this method.
         /// </summary>
         /// <param name="Old_New_ActivityID"></param>
@@ -702,10 +693,8 @@ namespace Welbeza.ProcessManager
                     str_Operation = null;
 
                     str_ActivityID = node_RS.SelectSingleNode("TRANSITIONID").InnerText;
-                    //BUG 56416
                     Temp_Node1 = Temp_Process2.SelectSingleNode("PROCESS_TRANSITION/TRANSITION[TRANSITIONID/text() = '" + str_ActivityID + "']");
 
-                            //BUG 56416
                             if (Temp_Node1 != null)
                             {
                                 str_TransitionXpath = null;
@@ -728,7 +717,6 @@ namespace Welbeza.ProcessManager
                                 }
                                 if (bool_InputXMLExists == true)
                                 {
-                                    //BUG 56416
                                     str_TransitionXpath = null;
                                     str_TransitionXpath = "child::node()[not(@TYPE='RELATION')]";
                                     Input_RelationNodes = Input_RootNode.SelectNodes(str_TransitionXpath);
@@ -739,7 +727,7 @@ namespace Welbeza.ProcessManager
                                             //perform the replacements for the values entered by the user
                                             if (Input_RelNodes.Name.ToUpper() != "TRANSITIONID" && Input_RelNodes.Name.ToUpper() != "FILESYSTEM")
                                             {
-                                                sb_TransitionXpath.Remove(0, sb_TransitionXpath.Length); //BUG 56416
+                                                sb_TransitionXpath.Remove(0, sb_TransitionXpath.Length);
                                                 sb_TransitionXpath.AppendFormat("{0}", Input_RelNodes.Name.ToUpper());
                                                 Temp_Node2 = Temp_Node1.SelectSingleNode(sb_TransitionXpath.ToString());
                                                 if (Input_RelNodes.HasChildNodes == true)
@@ -778,7 +766,6 @@ namespace Welbeza.ProcessManager
                                 Temp_RSNodes = Root_AssociationXML.SelectNodes(str_TransitionXpath);
                                 if (Temp_RSNodes.Count > 0)
                                 {
-                                    //BUG 56416
                                     foreach (XmlNode node_RS1 in Temp_RSNodes)
                                     {
                                         //get the primary key
@@ -815,11 +802,11 @@ namespace Welbeza.ProcessManager
 
                                         //append the Node name as the parent
                                         //first get the xpath for the TRANSITION
-                                        sb_TransitionXpath.Remove(0, sb_TransitionXpath.Length); //BUG 56416
+                                        sb_TransitionXpath.Remove(0, sb_TransitionXpath.Length);
                                         sb_TransitionXpath.AppendFormat("{0}", node_RS1.Name.ToUpper());
                                         // Relation records are read from the original transition
                                         // in Temp_Process, not from the reloaded copy.
-                                        Temp_Node = node_RS.SelectSingleNode(sb_TransitionXpath.ToString());//BUG 56416
+                                        Temp_Node = node_RS.SelectSingleNode(sb_TransitionXpath.ToString());
                                         if (Temp_Node != null)
                                         {
                                             //Go through the child nodes based on the Process names
@@ -835,7 +822,7 @@ namespace Welbeza.ProcessManager
                                                         //get the Input XML that has the values
                                                         if (bool_InputXMLExists == true)
                                                         {
-                                                             Temp_Node1 = Input_RootNode.SelectSingleNode(node_RS1.Name.ToUpper());//BUG 56416
+                                                             Temp_Node1 = Input_RootNode.SelectSingleNode(node_RS1.Name.ToUpper());
                                                             if (Temp_Node1 != null)
                                                             {
                                                                 //iterate through the list of nodes and update the new tagValues
@@ -845,9 +832,9 @@ namespace Welbeza.ProcessManager
                                                                     //perform the replacements for the values entered by the user
                                                                     if (Temp_Node3.Name.ToUpper() != str_PrimaryKey.ToUpper() && Temp_Node3.Name.ToUpper() != "FILESYSTEM")
                                                                     {
-                                                                        sb_TransitionXpath.Remove(0, sb_TransitionXpath.Length); //BUG 56416
+                                                                        sb_TransitionXpath.Remove(0, sb_TransitionXpath.Length);
                                                                         sb_TransitionXpath.AppendFormat("{0}", Temp_Node3.Name.ToUpper());
-                                                                        Temp_Node2 = Transition_RelNode.SelectSingleNode(sb_TransitionXpath.ToString());//BUG 56416
+                                                                        Temp_Node2 = Transition_RelNode.SelectSingleNode(sb_TransitionXpath.ToString());
                                                                         if (Temp_Node3.HasChildNodes == true)
                                                                         {
                                                                             Temp_Node2.InnerXml = Temp_Node3.InnerXml;
@@ -905,7 +892,6 @@ namespace Welbeza.ProcessManager
         }
 
         /// <summary>
-        /// BUG 55420
         /// Copy Associated Resource are called from this method.
         /// </summary>
         /// <param name="Activity_PerformerNode"></param>
@@ -1021,7 +1007,7 @@ namespace Welbeza.ProcessManager
                 if (PerformerTypeRS_Node != null)
                 {
                     ((XmlElement)RS_PerRS_Node.SelectSingleNode("PERFORMERTYPE_RESREQUEST")).SetAttribute("TYPE","RELATION");
-                    RS_NewNode = null; //BUG 642 85927
+                    RS_NewNode = null;
                     Temp_Node = Root_AssociationXML.SelectSingleNode("descendant::PERFORMERTYPE_RESREQUEST");
                     str_PrimaryKey = string.Empty;
                     if (Temp_Node != null)
@@ -1049,7 +1035,6 @@ namespace Welbeza.ProcessManager
                         }
                     }
                 }
-                //BUG 55420
                 sb_FinalResourceXML.Append(RS_PerRS_Node.OuterXml);
             }
             sb_FinalResourceXML.AppendFormat("</ACTIVITY_PERFORMERTYPE>");

@@ -129,7 +129,7 @@ namespace Welbeza.ProcessManager
                             ? false
                             : true;
                     
-                    // BUG: 95181 FIX : consider only the date for comparing StartDateLocked condition
+                    // consider only the date for comparing StartDateLocked condition
                     day1 = System.Convert.ToInt32(ProcessNav.SelectSingleNode("STARTDATE/DAY").Value);
                     month1 = System.Convert.ToInt32(ProcessNav.SelectSingleNode("STARTDATE/MONTH").Value);
                     year1 = System.Convert.ToInt32(ProcessNav.SelectSingleNode("STARTDATE/YEAR").Value);
@@ -156,7 +156,7 @@ namespace Welbeza.ProcessManager
                         {
                             if (startActDueDateNav.HasChildren)
                             {
-                                // BUG: 95181 FIX : consider only the date for comparing StartDateLocked condition
+                                // consider only the date for comparing StartDateLocked condition
                                 day1 = System.Convert.ToInt32(startActDueDateNav.SelectSingleNode("DAY").Value);
                                 month1 = System.Convert.ToInt32(startActDueDateNav.SelectSingleNode("MONTH").Value);
                                 year1 = System.Convert.ToInt32(startActDueDateNav.SelectSingleNode("YEAR").Value);
@@ -192,7 +192,7 @@ namespace Welbeza.ProcessManager
 
                         statusNav = startActNav.SelectSingleNode("STATUS");
 
-                        // BUG: 95181 FIX : consider only the date for comparing StartDateLocked condition
+                        // consider only the date for comparing StartDateLocked condition
                         day1 = System.Convert.ToInt32(startActStartDateNav.SelectSingleNode("DAY").Value);
                         month1 = System.Convert.ToInt32(startActStartDateNav.SelectSingleNode("MONTH").Value);
                         year1 = System.Convert.ToInt32(startActStartDateNav.SelectSingleNode("YEAR").Value);
@@ -243,7 +243,7 @@ namespace Welbeza.ProcessManager
                             {
                                 if (startActStatus.HasChildren)
                                 {
-                                    // BUG: 95181 FIX : consider only the date for comparing StartDateLocked condition
+                                    // consider only the date for comparing StartDateLocked condition
                                     day1 = System.Convert.ToInt32(startActStatus.SelectSingleNode("DAY").Value);
                                     month1 = System.Convert.ToInt32(startActStatus.SelectSingleNode("MONTH").Value);
                                     year1 = System.Convert.ToInt32(startActStatus.SelectSingleNode("YEAR").Value);
@@ -367,10 +367,10 @@ namespace Welbeza.ProcessManager
                                                     ("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/ACTIVITYINFORMATIONID").
                                                     Value;
                                             
-                                            // Bug 90321 - Unable to select manual task finish in middle of a process path.
+                                            // Unable to select manual task finish in middle of a process path.
                                             isEndActivity = activityRDFNav.SelectSingleNode("ENDACTIVITY").Value;
 
-                                            // BUG 96073 FIX - For update, we are taking duration directly now
+                                            // For update, we are taking duration directly now
                                             currentActDuration = activityRDFNav.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION").Value;
                                             // isActStartDateFixed is read after the modify check
                                             // above. That check therefore sees the locked flag of
@@ -378,9 +378,9 @@ namespace Welbeza.ProcessManager
                                             // sets it for the date choice further down.
                                             isActStartDateFixed = activityRDFNav.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/STARTDATELOCKED").Value == "0"? false : true;
 
-                                            // BUG: 93501 FIX - If child is subprocess then there is no point in adding its duration, so adding check
+                                            // If child is subprocess then there is no point in adding its duration, so adding check
                                             
-                                            // Bug 90321 - Unable to select manual task finish in middle of a process path.
+                                            // Unable to select manual task finish in middle of a process path.
                                             if (!string.Equals(isEndActivity.ToUpper(), "TRUE", StringComparison.OrdinalIgnoreCase) && !containsSubProcess)
                                             {
                                                 totalPrcsDuration += Convert.ToInt64(currentActDuration);
@@ -493,7 +493,7 @@ namespace Welbeza.ProcessManager
                                                     }
                                                     else if (!isValidTimeline && isEndActivity.ToUpper() == "FALSE")
                                                     {
-                                                        // BUG: 98969- Update the time by adding 2 days to the duedate when mutiple start and end activity present and previous is finish activity and isTimelineValid is FALSE and current activity is not finish.
+                                                        // Update the time by adding 2 days to the duedate when mutiple start and end activity present and previous is finish activity and isTimelineValid is FALSE and current activity is not finish.
                                                         bufferDuration = ConvertDaysToMinutes(2);
 
                                                         GetDueDate(startActDueDate, bufferDuration.ToString(), out startActDueDate);
@@ -514,7 +514,7 @@ namespace Welbeza.ProcessManager
                                                                 updtEndActStart = startActDueDate;
                                                             }
                                                     }
-                                                        //Bug 90321 - End Activity date is not considered for Due Date Calculations
+                                                        //End Activity date is not considered for Due Date Calculations
                                                     else if (isEndActivity.ToUpper() == "FALSE")
                                                     {
                                                         if (currentActDuration != "0")
@@ -573,7 +573,7 @@ namespace Welbeza.ProcessManager
                                                         {
                                                             if (startActStatus.HasChildren)
                                                             {
-                                                                // BUG: 95181 FIX : consider only the date for comparing StartDateLocked condition
+                                                                // consider only the date for comparing StartDateLocked condition
                                                                 day1 = System.Convert.ToInt32(startActStatus.SelectSingleNode("DAY").Value);
                                                                 month1 = System.Convert.ToInt32(startActStatus.SelectSingleNode("MONTH").Value);
                                                                 year1 = System.Convert.ToInt32(startActStatus.SelectSingleNode("YEAR").Value);
@@ -700,7 +700,7 @@ namespace Welbeza.ProcessManager
                     // default(DateTime).
                     if (startActStatus.HasChildren)
                     {
-                        // BUG: 95181 FIX : consider only the date for comparing StartDateLocked condition
+                        // consider only the date for comparing StartDateLocked condition
                         day1 = System.Convert.ToInt32(startActStatus.SelectSingleNode("DAY").Value);
                         month1 = System.Convert.ToInt32(startActStatus.SelectSingleNode("MONTH").Value);
                         year1 = System.Convert.ToInt32(startActStatus.SelectSingleNode("YEAR").Value);

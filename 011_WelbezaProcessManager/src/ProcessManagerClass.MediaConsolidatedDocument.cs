@@ -23,7 +23,7 @@ namespace Welbeza.ProcessManager
 {
     public partial class ProcessManagerClass : WelbezaBase
     {
-        /*START: APPROV-5110  Pdf Pages not rotated when added in workflow adding as attachment. */
+        /* Pdf Pages not rotated when added in workflow adding as attachment. */
         //This function created appropriate media consolidated file for all iamage and pdf files that has annotations.
         //It will call function to get appropriate xml of different review comments according to comments/feedback attached to that media file.
         public string CreateMediaConsolidatedDocument(string ObjectID, XPathNavigator ObjectNavigator, XPathNavigator xpNav_File, string tempFieldValue, string MediaType, bool isMultiFile)
@@ -239,7 +239,6 @@ namespace Welbeza.ProcessManager
 
             return strReturn;
         }
-        /*END: APPROV-5110  Pdf Pages not rotated when added in workflow adding as attachment. */
         public string GetMediaConsolidatedDocument(string DiscussionId, XPathNavigator xpNav_File, string MediaType, ref string DestinationFilePath, ref bool PostAdded)
         {
             string strReturn = null;
@@ -256,11 +255,10 @@ namespace Welbeza.ProcessManager
             string strPostFile = null;
             string strTempFilePath = null;
             string strBinderPath = null;
-            /*START: APPROV-5110  Pdf Pages not rotated when added in workflow adding as attachment. */
+            /* Pdf Pages not rotated when added in workflow adding as attachment. */
             ALEngineError ALEngineError = null;
             StringDictionary htInputParams = null;
             Hashtable TempAnnotationNodes = null;
-            /*END: APPROV-5110  Pdf Pages not rotated when added in workflow adding as attachment. */
             try
             {
                 if (!string.IsNullOrEmpty(MediaType) && MediaType.ToUpper() == "IMAGE")
@@ -596,7 +594,7 @@ namespace Welbeza.ProcessManager
             catch (Exception e)
             {
                 strReturn = e.Message;
-                /*START: APPROV-5110  Pdf Pages not rotated when added in workflow adding as attachment. */
+                /* Pdf Pages not rotated when added in workflow adding as attachment. */
 
             }
             // Errors from anywhere in this method, including a caught image-conversion error, are
@@ -610,7 +608,6 @@ namespace Welbeza.ProcessManager
                 ALEngineError.AppendError("CONSOLIDATION_DOCUMENT_GENERATION_FAILED", this.GetType().ToString(), "GetMediaConsolidatedDocument()", null, htInputParams, null, strReturn);
                 strReturn = ALEngineError.ErrorCollectionXML;
             }
-            /*END: APPROV-5110  Pdf Pages not rotated when added in workflow adding as attachment. */    
             return strReturn;
         }
 

@@ -361,7 +361,7 @@ namespace Welbeza.ProcessManager
                                                 str_TempPath = ALSpecialCharHandling.TrimAndReplaceSpecialChars(xpNavIterCurrent.SelectSingleNode("PATH").Value);
                                                 str_TempFileSize = xpNavIterCurrent.SelectSingleNode("FILESIZE").Value;
 
-                                                // Binder change #59978 (To map file replicate/transfer enhancement).
+                                                // Binder change (To map file replicate/transfer enhancement).
                                                 str_CurrentFileID = xpNavIterCurrent.SelectSingleNode("FILEID").Value;
 
                                                 // Files are added to the binder that is already in the input.
