@@ -648,7 +648,6 @@ namespace Welbeza.ProcessManager
                 string oldXML = Temp_Process.InnerXml;
 
                 //make changes to ActivityIDs in the XML 
-                IDictionaryEnumerator Enu = Old_New_ActivityID.GetEnumerator();
                 foreach (XmlNode node_Text in Temp_Process.SelectNodes("descendant::text()"))
                 {
                     if (Old_New_ActivityID.ContainsKey(node_Text.Value))
