@@ -411,6 +411,8 @@ namespace Welbeza.ProcessManager
                                                 str_temp_ResourceRequestID = nav_ActivityResource.SelectSingleNode("RESOURCEREQUESTID").Value;
                                             }
 
+                                            // From here the lock flag holds this activity's own
+                                            // setting, which the date calculation below uses.
                                             bln_StartDateLocked = (nav_nextActivity.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/STARTDATELOCKED").Value == "0"
                                                 ? false : true) ;
 
@@ -427,10 +429,6 @@ namespace Welbeza.ProcessManager
                                             str_ActivityInfoID = nav_nextActivity.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/ACTIVITYINFORMATIONID").Value;
                                             str_Activity_EndActivity = nav_nextActivity.SelectSingleNode("ENDACTIVITY").Value;
                                             str_Activity_Duration = nav_nextActivity.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION").Value;
-                                            // From here the lock flag holds this activity's own
-                                            // setting, which the date calculation below uses.
-                                            bln_StartDateLocked = (nav_nextActivity.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/STARTDATELOCKED").Value == "0"
-                                                ? false : true) ;
 
                                             // Durations are summed only for activities that are
                                             // neither the end activity nor a sub-process, and a
