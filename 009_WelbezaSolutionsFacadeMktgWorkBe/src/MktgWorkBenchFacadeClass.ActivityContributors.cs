@@ -466,7 +466,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
             StringBuilder sGridXML;
             StringBuilder StringBuilder_RouteActivity;
             System.Text.StringBuilder XmlBuilder;
-            string szinDName;
+            string UserDisplayName;
             String CancelApprovalIfRejected="0";
 
             RouteXMLDoc = new XPathDocument(XmlReader.Create(new System.IO.StringReader(RouteXML), new XmlReaderSettings { DtdProcessing = DtdProcessing.Parse, XmlResolver = null }));
@@ -477,12 +477,12 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
             while (iterator_History_Activities.MoveNext())
             {
                 history_ACTIVITY = iterator_History_Activities.Current.SelectSingleNode("USER_ON_ROUTE/USER");
-                szinDName = Welbeza.ALCommon.FormatUserName(history_ACTIVITY.OuterXml, TenantName, CurrentLanguage);
+                UserDisplayName = Welbeza.ALCommon.FormatUserName(history_ACTIVITY.OuterXml, TenantName, CurrentLanguage);
                 
                 if(iterator_History_Activities.Current.SelectSingleNode("CANCELAPPROVALIFREJECTED")!=null)
                     CancelApprovalIfRejected=iterator_History_Activities.Current.SelectSingleNode("CANCELAPPROVALIFREJECTED").Value;
                 UniqueID.Read(ref _TempUi64);
-                StringBuilder_RouteActivity.AppendFormat("<ACTIVITY>\r\n                                                <ACTIVITYID>{0}</ACTIVITYID>\r\n                                                <INSTRUCTIONS>{1}</INSTRUCTIONS>\r\n                                                <RESOURCETYPE>EVERYONE</RESOURCETYPE>\r\n                                                <RESOURCEID></RESOURCEID>\r\n                                                <USERID>{2}</USERID>\r\n                                                <USERNAME>{3}</USERNAME>\r\n                                                <CANCELAPPROVALIFREJECTED>{4}</CANCELAPPROVALIFREJECTED>\r\n                                            </ACTIVITY>", _TempUi64.ToString(), ALSpecialCharHandling.TrimAndReplaceSpecialChars(iterator_History_Activities.Current.SelectSingleNode("INSTRUCTIONS").Value), history_ACTIVITY.SelectSingleNode("USERID").Value, ALSpecialCharHandling.TrimAndReplaceSpecialChars(szinDName),CancelApprovalIfRejected);
+                StringBuilder_RouteActivity.AppendFormat("<ACTIVITY>\r\n                                                <ACTIVITYID>{0}</ACTIVITYID>\r\n                                                <INSTRUCTIONS>{1}</INSTRUCTIONS>\r\n                                                <RESOURCETYPE>EVERYONE</RESOURCETYPE>\r\n                                                <RESOURCEID></RESOURCEID>\r\n                                                <USERID>{2}</USERID>\r\n                                                <USERNAME>{3}</USERNAME>\r\n                                                <CANCELAPPROVALIFREJECTED>{4}</CANCELAPPROVALIFREJECTED>\r\n                                            </ACTIVITY>", _TempUi64.ToString(), ALSpecialCharHandling.TrimAndReplaceSpecialChars(iterator_History_Activities.Current.SelectSingleNode("INSTRUCTIONS").Value), history_ACTIVITY.SelectSingleNode("USERID").Value, ALSpecialCharHandling.TrimAndReplaceSpecialChars(UserDisplayName),CancelApprovalIfRejected);
 
                 sGridXML.AppendFormat("<gridnode depth=\"0\" id=\"{0}\"><data><datafield name=\"ACTIVITYNAME\">", _TempUi64.ToString());
                 //Code to read activity name
@@ -523,7 +523,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
 
                 XmlBuilder.Append("<div><table><tr><td>");
                 XmlBuilder.AppendFormat("<div style=\"overflow: hidden;\" class=\"Text\" id=\"TD_{0}\">", _TempUi64.ToString());
-                XmlBuilder.Append(ALSpecialCharHandling.TrimAndReplaceSpecialChars(szinDName));
+                XmlBuilder.Append(ALSpecialCharHandling.TrimAndReplaceSpecialChars(UserDisplayName));
                 XmlBuilder.Append("</div></td><td><div style=\"width:20px;\">");
                 XmlBuilder.Append("<img src=\"../../App_Themes/Default/Images/Edit_Contributor.png\" alt=\"\" onclick=\"showtreeview('ALGridContributors','SelectResourceVW',this,'" + _TempUi64.ToString() + "')\" />");
                 XmlBuilder.Append("</div></td>");

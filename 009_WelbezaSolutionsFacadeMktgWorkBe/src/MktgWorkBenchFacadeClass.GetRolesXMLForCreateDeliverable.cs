@@ -156,9 +156,9 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                                 {
                                     if (ActIDsList.Contains(","))
                                     {
-                                        string[] _splitummyArray = ActIDsList.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
-                                        strActId = _splitummyArray[0];
-                                        ActIDsList = ActIDsList.Remove(ActIDsList.IndexOf(_splitummyArray[0]), _splitummyArray[0].Length);
+                                        string[] ActIDsArray = ActIDsList.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+                                        strActId = ActIDsArray[0];
+                                        ActIDsList = ActIDsList.Remove(ActIDsList.IndexOf(ActIDsArray[0]), ActIDsArray[0].Length);
                                         if (ActIDsList.StartsWith(","))
                                             ActIDsList = ActIDsList.Substring(1);
                                         
@@ -703,9 +703,9 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                         {
                             case "SEQUENTIAL":
 
-                                string[] ssf = strTransitionActivitiesSequential.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+                                string[] SequentialActivityIDs = strTransitionActivitiesSequential.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
 
-                                if (ssf.Length > 0)
+                                if (SequentialActivityIDs.Length > 0)
                                 {
                                     XPathNavigator xpNavTransitions = default(XPathNavigator);
 
@@ -724,29 +724,29 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                                                                         <TOACTIVITY TYPE='RELATION'>                                                                            
                                                                                 <ACTIVITYID>{2}</ACTIVITYID>                                                                            
                                                                         </TOACTIVITY>
-                                                                    </TRANSITION>", xpNavTransitions.SelectSingleNode("TRANSITIONID").Value, strTransition, ssf[0]);
+                                                                    </TRANSITION>", xpNavTransitions.SelectSingleNode("TRANSITIONID").Value, strTransition, SequentialActivityIDs[0]);
 
-                                        if (ssf.Length > 1)
+                                        if (SequentialActivityIDs.Length > 1)
                                         {
 
-                                            for (int ssff = 1; ssff <= ssf.Length - 1; ssff++)
+                                            for (int ActivityIndex = 1; ActivityIndex <= SequentialActivityIDs.Length - 1; ActivityIndex++)
                                             {
 
                                                 sbTransitionXML.AppendFormat(@"<TRANSITION>
                                                                                 <FROMACTIVITY TYPE='RELATION'>{0}</FROMACTIVITY>
                                                                                 <TOACTIVITY TYPE='RELATION'>{1}</TOACTIVITY>
-                                                                            </TRANSITION>", ssf[ssff - 1], ssf[ssff]);
+                                                                            </TRANSITION>", SequentialActivityIDs[ActivityIndex - 1], SequentialActivityIDs[ActivityIndex]);
 
                                             }
 
                                         }
 
-                                        if (ssf.Length >= 1)
+                                        if (SequentialActivityIDs.Length >= 1)
                                         {
                                             sbTransitionXML.AppendFormat(@"<TRANSITION>
                                                                                 <FROMACTIVITY TYPE='RELATION'>{0}</FROMACTIVITY>
                                                                                 <TOACTIVITY TYPE='RELATION'>{1}</TOACTIVITY>
-                                                                            </TRANSITION>", ssf[ssf.Length - 1], strEndActivityID);
+                                                                            </TRANSITION>", SequentialActivityIDs[SequentialActivityIDs.Length - 1], strEndActivityID);
                                         }
 
                                       System.Xml.XPath.XPathNodeIterator xpNodeIterator = default(System.Xml.XPath.XPathNodeIterator);

@@ -38,7 +38,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
             string allocIDList = null;
             string sRequestID = null;
             string strOpn = null;
-            string aresaddID = null;
+            string sDisassociatedAllocationsXml = null;
             Dictionary<string, RequestAllocation> reqAllocs = null;
             XmlNode oActivityList = null;
             Dictionary<string, NotificationData> notifData = new Dictionary<string, NotificationData>();
@@ -103,7 +103,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
                             {
                                 strOpn = null;
                                 sOMID = null;
-                                aresaddID = null;
+                                sDisassociatedAllocationsXml = null;
 
                                 sRequestID = Welbeza.ALCommon.TrimAndReplaceSpecialChars(tasklistmodel.GroupByColumnValue);
 
@@ -204,7 +204,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
                                             sAllocation = "0";
                                             ActivityContributor.RemoveContributor(sActivityID, sAllocThisResource);
 
-                                            aresaddID = aresaddID + "<RESREQUEST_ALLOCATION TYPE='RELATION' DISASSOCIATE='TRUE'>" + SecurityElement.Escape(sOMID) +
+                                            sDisassociatedAllocationsXml = sDisassociatedAllocationsXml + "<RESREQUEST_ALLOCATION TYPE='RELATION' DISASSOCIATE='TRUE'>" + SecurityElement.Escape(sOMID) +
                                                         "</RESREQUEST_ALLOCATION>";
                                             reqAllocs[sRequestID].AddAllocation(sOMID, sAllocation);
 
@@ -234,8 +234,8 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
                                 rooXML.Append("</RESREQUEST_ALLOCATION>");
                                 rooXML.AppendFormat("<STATUS>{0}</STATUS>", reqAllocs[sRequestID].GetRequestStatus());
 
-                                if (!string.IsNullOrEmpty(aresaddID))
-                                    rooXML.Append(aresaddID);
+                                if (!string.IsNullOrEmpty(sDisassociatedAllocationsXml))
+                                    rooXML.Append(sDisassociatedAllocationsXml);
 
                                 rooXML.Append("</RESOURCEREQUEST>");
                             }
