@@ -402,19 +402,19 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
                             // from the result.
                             node = xml.SelectSingleNode("WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/PROJECT_DELIVERABLE/WORKFLOWPROCESS/PROJECTMANAGER");
                             if (node != null)
-                                ((XmlElement)node).SetAttribute("ProjectManager", (mktgHelper.getUserName((((XmlNode)node).SelectSingleNode("USER")).CreateNavigator())));
+                                ((XmlElement)node).SetAttribute("ProjectManager", (mktgHelper.getUserName(node.SelectSingleNode("USER").CreateNavigator())));
                             node = null;
                             node = xml.SelectSingleNode("WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/DELIVERABLEMANAGER");
                             if (node != null)
-                                ((XmlElement)node).SetAttribute("DeliverableManager", (mktgHelper.getUserName((((XmlNode)node).SelectSingleNode("USER")).CreateNavigator())));
+                                ((XmlElement)node).SetAttribute("DeliverableManager", (mktgHelper.getUserName(node.SelectSingleNode("USER").CreateNavigator())));
                             node = null;
                             node = xml.SelectSingleNode("WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/PROJECT_DELIVERABLE/WORKFLOWPROCESS/ACTINGPROJECTMANAGER");
                             if (node != null)
-                                ((XmlElement)node).SetAttribute("ActingProjectManager", (mktgHelper.getUserName((((XmlNode)node).SelectSingleNode("USER")).CreateNavigator())));
+                                ((XmlElement)node).SetAttribute("ActingProjectManager", (mktgHelper.getUserName(node.SelectSingleNode("USER").CreateNavigator())));
                             node = null;
                             node = xml.SelectSingleNode("WORKFLOWPROCESS/TASKINITIATOR");
                             if (node != null)
-                                ((XmlElement)node).SetAttribute("TaskInitiator", (mktgHelper.getUserName((((XmlNode)node).SelectSingleNode("USER")).CreateNavigator())));
+                                ((XmlElement)node).SetAttribute("TaskInitiator", (mktgHelper.getUserName(node.SelectSingleNode("USER").CreateNavigator())));
 
                             // The first contributor's pass appends the element. Later passes find
                             // it and only overwrite its value, so the element is never added
