@@ -347,9 +347,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
                       
             string anyInputXml = XMLBody.ToString();
             ResourceRequest resReqService = new ResourceRequest(this.SessionID, this.UserID, this.TenantName, this.Language);
-            string strAnyOutputXml = resReqService.DeleteResourceRequests(anyInputXml);
-
-            return strAnyOutputXml;
+            return resReqService.DeleteResourceRequests(anyInputXml);
         }
 
        

@@ -151,8 +151,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 			string numberFormatting = "<NumberFormatting DecimalSeparator='" + cultureinfo.NumberFormat.NumberDecimalSeparator + "' GroupSeparator='" + cultureinfo.NumberFormat.NumberGroupSeparator + "' DecimalDigits='2'/>";
 			string dateFormat = Helper.GetDateFormatSeetings(session.Tenant, cultureinfo.Name);
 
-			string strREturnXml = "<ROOT>" + numberFormatting + dateFormat + strEastProjsNH + strStatusNH + strProjTypes + ProjectPMAPM + strResCatXml + strPersXml + "</ROOT>";
-			return strREturnXml;
+			return "<ROOT>" + numberFormatting + dateFormat + strEastProjsNH + strStatusNH + strProjTypes + ProjectPMAPM + strResCatXml + strPersXml + "</ROOT>";
 		}
 
 		/// <summary>
