@@ -258,7 +258,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
         /// <param name="str_ProcessDefinitionID"></param>
         /// <param name="str_SendNotificationFor"></param>
         /// <param name="str_EventFor"></param>
-        public string StampNotificationForProjectReaders(ref string str_ProcessXML, string str_ProcessID, string str_ProcessDefinitionID, string str_SendNotificationFor, string str_EventFor, bool bool_ReadersAdded, bool bool_ReadersRemoved)//CHANGE REQUEST 9925(CRTPFM-9614)
+        public string StampNotificationForProjectReaders(ref string str_ProcessXML, string str_ProcessID, string str_ProcessDefinitionID, string str_SendNotificationFor, string str_EventFor, bool bool_ReadersAdded, bool bool_ReadersRemoved)
         {
             StringBuilder sbMessage = null;
             StringBuilder sbSubject = null;
@@ -285,7 +285,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
             MWB_Helper obj_MWBHelper = null;
             NotificationFacadeClass objNotificationFacade = null;
 
-            bool bool_NotificationNeeded = false;//CHANGE REQUEST 9925(CRTPFM-9614)
+            bool bool_NotificationNeeded = false;
 
             try
             {
@@ -293,7 +293,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                 sb_Search = new System.Text.StringBuilder(50);
                 xpathDoc_ProcessXML = new XPathDocument(new StringReader(str_ProcessXML));
 
-                //STEP1: Configure the FacetList -  Facet List Changes as per the Change Request #9925(CRTPFM-9614)
+                //STEP1: Configure the FacetList
                 if (bool_ReadersAdded && !bool_ReadersRemoved)
                 {
                     //EVENT - 5002,  Mandatory Facets -->WORKFLOWPROCESSID
@@ -430,7 +430,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                         //Readers are taken from the incoming process XML, which carries the DISASSOCIATE markers
                         xpathnavigator_Readers = xpathDoc_ProcessXML.CreateNavigator();
 
-                        //BR#14 - Send a notification to of all type user as per the Attribute identfication of Users v/s Groups 
+                        //Send a notification to of all type user as per the Attribute identfication of Users v/s Groups 
                         if (str_SendNotificationFor.ToUpper() == "USER")
                         {
                             if (str_EventNotificationCode == "5002")
@@ -442,11 +442,11 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                             {
                                 str_UserGrp = xmlnodeIt_Readers.Current.Value;
                                 objEmail.AddRecipient("TO", str_UserGrp, false);
-                                bool_NotificationNeeded = true;//CHANGE REQUEST 9925(CRTPFM-9614) 
+                                bool_NotificationNeeded = true;
                             }
                         }
 
-                        //BR#15 - Send a notification to of all type Groups as per the Attribute identfication of Users v/s Groups
+                        //Send a notification to of all type Groups as per the Attribute identfication of Users v/s Groups
                         else if (str_SendNotificationFor.ToUpper() == "GROUP")
                         {
                             if (str_EventNotificationCode == "5002")
@@ -458,11 +458,11 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                             {
                                 str_UserGrp = xmlnodeIt_Readers.Current.Value;
                                 objEmail.AddRecipient("TO", str_UserGrp, true);
-                                bool_NotificationNeeded = true;//CHANGE REQUEST 9925(CRTPFM-9614) 
+                                bool_NotificationNeeded = true;
                             }
                         }
 
-                        //BR#15 - Send a notification to of all type user as per the Attribute identfication of Users v/s Groups ***MERGED***
+                        //Send a notification to of all type user as per the Attribute identfication of Users v/s Groups ***MERGED***
                         else if (str_SendNotificationFor.ToUpper() == "USERGROUP")
                         {
                             //Merging User with Group sections 
@@ -475,10 +475,10 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                             {
                                 str_UserGrp = xmlnodeIt_Readers.Current.Value;
                                 objEmail.AddRecipient("TO", str_UserGrp, false);
-                                bool_NotificationNeeded = true;//CHANGE REQUEST 9925(CRTPFM-9614) 
+                                bool_NotificationNeeded = true;
                             }
 
-                            //BR#15 - Send a notification to of all type Groups as per the Attribute identfication of Users v/s Groups ***MERGED***
+                            //Send a notification to of all type Groups as per the Attribute identfication of Users v/s Groups ***MERGED***
                             if (str_EventNotificationCode == "5002")
                                 xmlnodeIt_Readers = xpathnavigator_Readers.Select("WORKFLOWPROCESS/PROCESSREADER_GROUPS[not(attribute::DISASSOCIATE)]");
                             else if (str_EventNotificationCode == "5055")
@@ -488,13 +488,13 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                             {
                                 str_UserGrp = xmlnodeIt_Readers.Current.Value;
                                 objEmail.AddRecipient("TO", str_UserGrp, true);
-                                bool_NotificationNeeded = true;//CHANGE REQUEST 9925(CRTPFM-9614) 
+                                bool_NotificationNeeded = true;
 
                             }
                         }
                         //Creates the notification XML
 
-                        //CHANGE REQUEST 9925(CRTPFM-9614) - Checking only for notification neeeded logic
+                        //Checking only for notification neeeded logic
                         if (bool_NotificationNeeded)
                         {
                             objNotification.AddChannel(objEmail);
@@ -529,7 +529,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                                 objNotificationFacade = new NotificationFacadeClass(base.SessionID, base.UserID, base.TenantName, base.CurrentLanguage);
                                 str_ErrResponse = objNotificationFacade.StampNotification(strNotificationXML);
                             }
-                        } //CHANGE REQUEST 9925(CRTPFM-9614)
+                        }
                     }
                 }
                 return str_ErrResponse;

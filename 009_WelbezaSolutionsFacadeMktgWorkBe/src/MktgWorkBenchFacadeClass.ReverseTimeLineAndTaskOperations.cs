@@ -39,19 +39,16 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
             string str_StepId = null;
             string str_OutputXML = null;
             PMFacadeClass objPMFacadeClass = null;
-            //STRY0011336 starts
             XmlNode subflowActInfoNode = null;
             Hashtable htsubflowWorkflowProcessNode = null;
             Int64 int64Val1 = 0;
             Int64 int64Val2 = 0;
-            //STRY0011336 ends
             ALErrorCommon objError = new ALErrorCommon();
 
 
             try
-            {   //STRY0011336 starts
+            {
                 htsubflowWorkflowProcessNode = new Hashtable();
-                //STRY0011336 ends
 
                 UpdatedDateXML = string.Empty;
                 objScreenXpathDoc = new XPathDocument(new System.IO.StringReader(ScreenXML));
@@ -78,10 +75,10 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                     // The step id is pasted into the XPath unescaped, so an id holding a single
                     // quote breaks the query. A null result is fine here but is dereferenced below
                     // when the activity id is "0".
-                    subflowWorkflowProcessNode = parentWorkflowProcessNode.SelectSingleNode("PROCESS_ACTIVITY/ACTIVITY/SUBFLOWACTIVITY/WORKFLOWPROCESS[WORKFLOWPROCESSID='" + str_StepId + "']");//STRY0011336
+                    subflowWorkflowProcessNode = parentWorkflowProcessNode.SelectSingleNode("PROCESS_ACTIVITY/ACTIVITY/SUBFLOWACTIVITY/WORKFLOWPROCESS[WORKFLOWPROCESSID='" + str_StepId + "']");
                     //fetch the subflow process according to stepid.
 
-                    if (subflowWorkflowProcessNode != null)//STRY0011336 starts
+                    if (subflowWorkflowProcessNode != null)
                     {
                         subflowActInfoNode = subflowWorkflowProcessNode.SelectSingleNode("WORKFLOWPROCESS_WORKFLOWINFORMATION/WORKFLOWINFORMATION/WORKFLOWSUBCATEGORY");
                         if (subflowActInfoNode != null)
@@ -111,7 +108,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
 
                             }
                         }
-                    }//STRY0011336 ends
+                    }
 
                     // An activity id of "0" marks a row that carries the step's own duration
                     // rather than an activity's. It writes to the subflow process found above,
@@ -134,7 +131,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                             udActivityNode.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION").InnerText = objPMFacadeClass.ConvertDaysToMinutes((Convert.ToInt64(str_Duration))).ToString();
                         }
                     }
-                }//STRY0011336 starts
+                }
                 //Update the duration of default activity inside subflowprocesses as per the duration stored in the hashtable         
                 IDictionaryEnumerator tableEnumerator = htsubflowWorkflowProcessNode.GetEnumerator();
                 // This pass runs after the row loop so the DEFAULT-performer activity gets the
@@ -154,7 +151,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                             udActivityNode.SelectSingleNode("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION").InnerText = objPMFacadeClass.ConvertDaysToMinutes(Convert.ToInt64(tableEnumerator.Value)).ToString();
                         }
                     }
-                }//STRY0011336 ends
+                }
                 // The edited deliverable is written back before the service call, because the
                 // service takes it by ref and computes dates from these durations.
                 DeliverableXML = objDeliverableXmldoc.OuterXml;

@@ -150,7 +150,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                                             // example "Designers$ALGRP$17" gives "Designers".
                                             str_GrpLoginName = HttpReqObj.Form["Value_" + PageClientID + "_" + str_ActvitityID];
                                             str_UsergroupName = null;
-                                            if (!string.IsNullOrEmpty(str_GrpLoginName))//DOP-6096
+                                            if (!string.IsNullOrEmpty(str_GrpLoginName))
                                             {
                                                 string[] groupTxt = str_GrpLoginName.Split(new string[] { "$ALGRP$" }, StringSplitOptions.None);
                                                 // str_UsergroupName is reset per row in this
@@ -239,7 +239,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                                     str_GrpLoginName = HttpReqObj.Form["Value_" + PageClientID + "_" + str_ActvitityID];
                                     // A posted value of "0" is treated like an empty selection and
                                     // is ignored.
-                                    if (!string.IsNullOrEmpty(str_GrpLoginName)&&(str_GrpLoginName!="0"))//DOP-6096
+                                    if (!string.IsNullOrEmpty(str_GrpLoginName)&&(str_GrpLoginName!="0"))
                                     {                                        
                                         string[] groupTxt = str_GrpLoginName.Split(new string[] { "$ALGRP$" }, StringSplitOptions.None);
                                         str_UsergroupName = groupTxt[0];
@@ -268,7 +268,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                                     }
                                     break;
                                 case "SYSTEMUSERS":                                    
-                                    str_GrpLoginName = HttpReqObj.Form["Value_" + PageClientID + "_" + str_ActvitityID];//DOP-6096
+                                    str_GrpLoginName = HttpReqObj.Form["Value_" + PageClientID + "_" + str_ActvitityID];
                                     if (!string.IsNullOrEmpty(str_GrpLoginName)&&(str_GrpLoginName!="0"))
                                     {
                                         string[] groupTxt = str_GrpLoginName.Split(new string[] { "$ALGRP$" }, StringSplitOptions.None);

@@ -135,7 +135,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 			// The personalization XML is kept in the session so GetProjectList and the allocation
 			// calls can reuse it without fetching it again.
 			string strPersXml = objCommonService.GetPersonalizationFilterXml(PrepreDefaultPersonalizationFilter());
-			session.PersonalizationXML = strPersXml;	// Bug 252382 - store in session when loading. used to reuse in this session before values are updated
+			session.PersonalizationXML = strPersXml;	// store in session when loading. used to reuse in this session before values are updated
 			string strResCatXml = GetAllResourceCategories(session, objCommonService);
 			string strEastProjsNH = GetProjectFiscalYeadNH(session);
 			string strStatusNH = GetProjectStatusNH(session);
@@ -173,7 +173,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 
 			objCommonService = new CommonService(session);
 
-			string strPersXml = session.PersonalizationXML;		// Bug 252382 - Use session and do not get template again veriy time list is loaded. If the resource screen is reloaded then this is needed.
+			string strPersXml = session.PersonalizationXML;		// Use session and do not get template again veriy time list is loaded. If the resource screen is reloaded then this is needed.
 
 			// The project window is the full calendar year, "yyyy/01/01" to "yyyy/12/31".
 			string startDate = startYear + "/01/01";
@@ -205,7 +205,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 
 		#endregion
 
-		#region Added for Change Request ERM, WG1 and WG3
+		#region ERM, WG1 and WG3
 
 		/// <summary>
 		/// This remote method retrieve resource allocations for each resource category and each resource def( which is in resource cat). And accepts search option
@@ -333,9 +333,9 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 			SolutionName = session.SolutionName;
 			ControlID = session.ControlID;
 
-			string strPersXml = session.PersonalizationXML;	// Bug 252401 - Use Session
+			string strPersXml = session.PersonalizationXML;	// Use Session
 
-			// Bug 252401 - Use session cache rather than get the project tree again which is unmodified anyway by this screen.
+			// Use session cache rather than get the project tree again which is unmodified anyway by this screen.
 			string strProjectListXml = session.ProjectListXml;
 
 			#region "variable declarations"
@@ -365,7 +365,6 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 
 			string strDateFormatRSC = null;
 
-			//Bug No 230399 -START
 			string strShortDateFormat = null;
 
 			string FilterIds = null;
@@ -403,7 +402,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 			// allPrimaryActivityIDs is produced here and is used by every request lookup and by
 			// both request counts at the end, so this call must stay ahead of the search-option
 			// switch.
-			strResourceXml = GetProjectActivityIDList(sFilteres, resCatIDList, out allPrimaryActivityIDs);//Bug 258933 Used Array
+			strResourceXml = GetProjectActivityIDList(sFilteres, resCatIDList, out allPrimaryActivityIDs);
 
 			// Contains logic for all states Like
 			switch (SearchOption)
@@ -413,7 +412,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 				// caller's startDateStr is kept and the window runs toMonths from it.
 				case "EARLIESTPENDINGREQUEST":
 					{
-						strResourceXml = GetRequestsCountForResourceCategory(allPrimaryActivityIDs, resCatIDList, null, null, session.IsReadOnlyView, out strDateFormatRSC);//Bug 258933 Used Array
+						strResourceXml = GetRequestsCountForResourceCategory(allPrimaryActivityIDs, resCatIDList, null, null, session.IsReadOnlyView, out strDateFormatRSC);
 
 						if (!string.IsNullOrEmpty(strDateFormatRSC)) startDateStr = strDateFormatRSC; // set a real start date
 						endDateStr = GetEndDate(startDateStr, toMonths, false);
@@ -445,7 +444,6 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 						SearchOption = "EARLIESTPENDINGREQUEST";
 						break;
 					}
-				// Added for Bug No 233254 - Start
 				case "BYDATE":
 					{ 
 						// By-date windows pass true to GetEndDate, while the
@@ -454,7 +452,6 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 						endDateStr = GetEndDate(startDateStr, toMonths, true);
 						break;
 					}
-				// Added for Bug No 233527
 				case "BYDATENEXT":
 					{
 						// The next by-date window begins the day after the current window ends and
@@ -464,7 +461,6 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 						SearchOption = "BYDATE";
 						break;
 					}
-				// Added for Bug No 233527
 				case "BYDATEPERVIOUS":
 					{
 						// The previous window's start is derived back from the current start by
@@ -474,7 +470,6 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 						SearchOption = "BYDATE";
 						break;
 					}
-				// Added for Bug No 233254 - End
 				default:
 					{
 						break;
@@ -486,8 +481,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 			if (!string.IsNullOrEmpty(sFilteres))
 			{
 				// get the activity requests
-				// Bug 233433
-				strResourceXml = GetRequestsForResourceCategory(allPrimaryActivityIDs, resCatIDList, startDateStr, endDateStr, session.IsReadOnlyView, out FilterIds);//Bug 258933 Used Array
+				strResourceXml = GetRequestsForResourceCategory(allPrimaryActivityIDs, resCatIDList, startDateStr, endDateStr, session.IsReadOnlyView, out FilterIds);
 
 				// create a list of request ids which are within s-e-d
 				XPathDocument oRequestsXPathDoc = new XPathDocument(new StringReader(FilterIds));
@@ -522,7 +516,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 				oRequestsDoc = XDocument.Parse("<REQUESTLIST></REQUESTLIST>");
 				oActivityDoc = XDocument.Parse("<ACTIVITYLIST></ACTIVITYLIST>");
 				oResDefsDoc = XDocument.Parse("<RESOURCELIST></RESOURCELIST>");
-				oResCatsDoc = XDocument.Parse("<RESOURCECATEGORYLIST></RESOURCECATEGORYLIST>");               //Added for ER, 248832
+				oResCatsDoc = XDocument.Parse("<RESOURCECATEGORYLIST></RESOURCECATEGORYLIST>");
 				oResourceUnavailabilityDoc = XDocument.Parse("<RESOURCEUNAVAILABILITYLIST></RESOURCEUNAVAILABILITYLIST>");
 				oActivityPrimaryCntrDoc = XDocument.Parse("<ACTIVITYPRIMARYCONTRIBUTORLIST></ACTIVITYPRIMARYCONTRIBUTORLIST>");
 
@@ -538,16 +532,14 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 					string resCatName = rescatNode.SelectSingleNode("RESOURCECATNAME").Value;
 					string isObsoleteResCat = rescatNode.SelectSingleNode("ISOBSOLETE").Value;
 
-					//Bug 251956
 					if (isObsoleteResCat == "1")
 						resCatName = resCatName + " (" + Localization.GetString("ALResource", TenantName, "Obsolete_Shared") + ")";
-					//Bug 253218
 					else
 						isObsoleteResCat = "0";
 
 					// The name is encoded before it is spliced into the attribute text, because
 					// XElement.Parse would fail on a raw quote or angle bracket.
-					ALSolutionCommon.EncodeSpecialCharacters(ref resCatName);//Bug 258933
+					ALSolutionCommon.EncodeSpecialCharacters(ref resCatName);
 
 					// Categories the user filtered on are marked userhadselectedcategory='true'.
 					// Categories discovered later through allocations get 'false'.
@@ -601,7 +593,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 						if (!string.IsNullOrEmpty(allocationNode))
 							oAllocationsDoc.Root.Add(XElement.Parse(allocationNode));
 
-						#region "Fix Bug-251681 (#140) If the resource request exists already and the allocation exists without respective resource cat Id - under AA-237 To Do List"
+						#region "If the resource request exists already and the allocation exists without respective resource cat Id"
 
 
 						// An allocation may belong to a request whose category was not part of the
@@ -623,14 +615,12 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 								resCatName = Rescat.SelectSingleNode("RESOURCECATNAME").Value;
 								isObsoleteResCat = Rescat.SelectSingleNode("ISOBSOLETE").Value;
 
-								//Bug 251956
 								if (isObsoleteResCat == "1")
 									resCatName = resCatName + " (" + Localization.GetString("ALResource", TenantName, "Obsolete_Shared") + ")";
-								//Bug 253218
 								else
 									isObsoleteResCat = "0";
 
-								ALSolutionCommon.EncodeSpecialCharacters(ref resCatName);//Bug 258933
+								ALSolutionCommon.EncodeSpecialCharacters(ref resCatName);
 
 								oResCatEl1 = XElement.Parse("<RESOURCECATEGORY id='" + resCatID + "' objectname='" + resCatName + "' isobsolete='" + isObsoleteResCat + "' userhadselectedcategory='false' />");
 								oResCatsDoc.Root.Add(oResCatEl1);
@@ -642,7 +632,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 							// Add to allResourceIDs if not alreay added
 							if (System.Xml.XPath.Extensions.XPathSelectElement(oResCatEl1, "RESOURCE[@id='" + resDefID + "']") == null)
 							{
-								// Bug 235253: Add the resource to the allResourceIDs even if the Resource Def attributes doesn't exists in the Desired Resource Cat ID
+								// Add the resource to the allResourceIDs even if the Resource Def attributes doesn't exists in the Desired Resource Cat ID
 								if (!ResourceDefIds.Contains(resDefID))
 								{
 									ResourceDefIds.Add(resDefID);
@@ -653,7 +643,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 										allResourceIDs = allResourceIDs + "," + resDefID;
 								}
 
-								// Bug 235253: Add to the OResCat only if the Resource Def attributes exists in the Desired Resource Cat ID
+								// Add to the OResCat only if the Resource Def attributes exists in the Desired Resource Cat ID
 								if (resDefNode.SelectSingleNode("RESOURCECAT_RESOURCE/RESOURCECAT[RESOURCECATID/text() = '" + resCatID + "']") != null)
 									oResCatEl1.Add(XElement.Parse("<RESOURCE id='" + resDefID + "'/>"));
 							}
@@ -663,7 +653,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 					}
 				}
 
-				// Bug 231190 - Added the below code for pulling the Resource Defs based on the filters set for the screen... 
+				// The below code is for pulling the Resource Defs based on the filters set for the screen... 
 				// Lets say for example, there was no resource category attached to any Resource Def during Resource Category filter then that resource def must not be pulled ideally.... 
 				strResourceXml = GetResourceDefDetails(allResourceIDs, startDateStr, endDateStr, out FilterIds);
 
@@ -679,7 +669,6 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 					string resourceNode = null;
 					FilterIds = null;
 
-					// Bug 235253 - Code Starts Here
 					while (resDefList.MoveNext())
 					{
 						XPathNavigator resDefNode = resDefList.Current;
@@ -710,25 +699,21 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 						resourceAvailFriday = resDefNode.SelectSingleNode("AVAIL_ON_FRIDAY").Value;
 						resourceAvailSaturday = resDefNode.SelectSingleNode("AVAIL_ON_SATURDAY").Value;
 						resourceObsolteStatus = resDefNode.SelectSingleNode("ISOBSOLETE").Value;
-						resourceDefType = resDefNode.SelectSingleNode("RESOURCETYPE").Value;//Bug 260972
+						resourceDefType = resDefNode.SelectSingleNode("RESOURCETYPE").Value;
 						resDefCountry = resDefNode.SelectSingleNode("COUNTRY").Value;
 
-						//Bug 251956
 						if (resourceObsolteStatus == "1")
 							resourceDefName = resourceDefName + " (" + Localization.GetString("ALResource", TenantName, "Obsolete_Shared") + ")";
-						//Bug 253218
 						else
 							resourceObsolteStatus = "0";
 
-						ALSolutionCommon.EncodeSpecialCharacters(ref resourceDefName);//Bug 258933
-						ALSolutionCommon.EncodeSpecialCharacters(ref resourceDefType);//Bug 260972
-						//Start Bug:260323:ER/WG1:MDIN:Special Characters handled;
-						ALSolutionCommon.EncodeSpecialCharacters(ref resDefCountry);//Bug 258933
-																					//End Bug:260323:ER/WG1:MDIN:Special Characters handled;
+						ALSolutionCommon.EncodeSpecialCharacters(ref resourceDefName);
+						ALSolutionCommon.EncodeSpecialCharacters(ref resourceDefType);
+						//Special Characters handled;
+						ALSolutionCommon.EncodeSpecialCharacters(ref resDefCountry);
 						if (resDefNode.SelectSingleNode("RESOURCEDEF_USER/USER/USERID") != null)
 							resourceUserId = resDefNode.SelectSingleNode("RESOURCEDEF_USER/USER/USERID").Value;
 
-						// Bug 235253 - Fix - Start
 						// Remove resource if it has no user associated to it.
 
 						if (string.IsNullOrEmpty(resourceUserId))
@@ -756,22 +741,20 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 						}
 					}
 				}
-				// Bug 235253 - Code Ends Here
 
 				// remove the extra comma's
-				if (!string.Equals(allActivityIDs, ""))//Bug 258933 Used Array
+				if (!string.Equals(allActivityIDs, ""))
 				{
 					allActivityIDs = allActivityIDs.Replace(" ,", ",");
 					allActivityIDs = allActivityIDs.Substring(1, allActivityIDs.Length - 2);
 				}
 
-				// Bug 248834 - PROBLEM: An extra bit should be added to get the UserHoliday and Weekend dates STARTS
+				// An extra bit should be added to get the UserHoliday and Weekend dates
 				CommonService objALService = new CommonService(session);
 
 				// This must run after the resource loop, because resourceCountries is only filled
 				// there.
 				strShortDateFormat = objALService.GetUserSTDHolidaysAndWeekends(startDateStr, endDateStr, resourceCountries);
-				// Bug 248834 - PROBLEM: An extra bit should be added to get the UserHoliday and Weekend dates ENDS
 
 
 				string RescDefList = oResDefsDoc.Root.ToString();
@@ -860,8 +843,8 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
 			// start or after the window end. They are computed even when no project matched.
 			int intPreviousResourceCounts = 0;
 			int intNextResourceCounts = 0;
-			GetRequestsCountForResourceCategory(allPrimaryActivityIDs, resCatIDList, null, GetPreviousDate(startDateStr), session.IsReadOnlyView, out intPreviousResourceCounts);//Bug 258933 Used Array
-			GetRequestsCountForResourceCategory(allPrimaryActivityIDs, resCatIDList, GetNextDate(endDateStr), null, session.IsReadOnlyView, out intNextResourceCounts);  //Bug 258933 Used Array
+			GetRequestsCountForResourceCategory(allPrimaryActivityIDs, resCatIDList, null, GetPreviousDate(startDateStr), session.IsReadOnlyView, out intPreviousResourceCounts);
+			GetRequestsCountForResourceCategory(allPrimaryActivityIDs, resCatIDList, GetNextDate(endDateStr), null, session.IsReadOnlyView, out intNextResourceCounts);
 			string requestCounts = "<RequestCounts PrevAllocationsCount='" + intPreviousResourceCounts + "' NextAllocationsCount='" + intNextResourceCounts + "' />";
 			outputXML = "<ROOT>" + requestCounts + outputXML + strPersXml + "</ROOT>";
 
