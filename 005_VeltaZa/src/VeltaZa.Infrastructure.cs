@@ -760,7 +760,7 @@ namespace VeltaZa
             string mEntityName = "DIGITALASSET";
             //Solution Name
             string SolutionName = "DAM";
-            string MdnforForm = "DAM";
+            string SolutionNameforForm = "DAM";
             //Action
             string ActionforForm = "EDIT";
             //Entity Unique ID Field Name
@@ -828,7 +828,7 @@ namespace VeltaZa
                         {
                             FacetNames = kNewXMLNode.SelectSingleNode("TYPENAME").InnerText;
                             NodeDataType = objDAMCommonFunctions.PrepareFormConfigXmlforFacetAssociation(kNewXMLNode, ActionforForm, mEntityName,
-                                UniqueIDFieldName, DisplayContext, MdnforForm, ref assetCollectionXML, ref namedHeirarchyXML);
+                                UniqueIDFieldName, DisplayContext, SolutionNameforForm, ref assetCollectionXML, ref namedHeirarchyXML);
 
                             FacetForm facetForm = new FacetForm();
                             facetForm.Name = FacetNames;
@@ -836,7 +836,7 @@ namespace VeltaZa
                             facetForm.RelationshipName = xmlAtrr.InnerText;
                             facetForm.FormConfigXML = NodeDataType;
 
-                            facetForm = GetFacetForm(facetForm, MdnforForm,Tenant, ref namedHeirarchyXML, ref xEles_Languages);
+                            facetForm = GetFacetForm(facetForm, SolutionNameforForm,Tenant, ref namedHeirarchyXML, ref xEles_Languages);
 
                             objAssociationInfo.FacetFormList.Add(facetForm);
                         }
@@ -857,9 +857,9 @@ namespace VeltaZa
                 localizedStringsXML = xDocResult.Root.ToString();
                 objAssociationInfo.LocalizationXML = localizedStringsXML;
             }
-            catch (Exception Fpsx)
+            catch (Exception ex)
             {
-                throw Fpsx;
+                throw ex;
             }
 
             return objAssociationInfo;
