@@ -549,8 +549,8 @@ namespace Welbeza.CustomControls
                     DispElement = Inputdoc.CreateElement("DisplayValue");
                     prevVal = Inputdoc.CreateElement("Value");
 
-                    DispElement.InnerText = ALSolutionCommon.TrimAndReplaceSpecialChars(ALTimePickers[(int)FieldIndex].SelectedText);
-                    prevVal.InnerText = ALSolutionCommon.TrimAndReplaceSpecialChars(ALTimePickers[(int)FieldIndex].SelectedValue);
+                    DispElement.InnerText = ALSolutionCommon.TrimAndReplaceSpecialChars(ALTimePickers[FieldIndex].SelectedText);
+                    prevVal.InnerText = ALSolutionCommon.TrimAndReplaceSpecialChars(ALTimePickers[FieldIndex].SelectedValue);
                     Field.AppendChild(DispElement);
                     Field.AppendChild(prevVal);
                     break;
@@ -569,8 +569,8 @@ namespace Welbeza.CustomControls
                         ItemElement = Inputdoc.CreateElement("Item");
                         DispElement = Inputdoc.CreateElement("DisplayValue");
                         ValElement = Inputdoc.CreateElement("Value");
-                        DispElement.InnerText = ALSolutionCommon.TrimAndReplaceSpecialChars(UserNameSuggestionBox[(int)FieldIndex].SelectedText);
-                        ValElement.InnerText = ALSolutionCommon.TrimAndReplaceSpecialChars(UserNameSuggestionBox[(int)FieldIndex].SelectedValue);
+                        DispElement.InnerText = ALSolutionCommon.TrimAndReplaceSpecialChars(UserNameSuggestionBox[FieldIndex].SelectedText);
+                        ValElement.InnerText = ALSolutionCommon.TrimAndReplaceSpecialChars(UserNameSuggestionBox[FieldIndex].SelectedValue);
                         ItemElement.AppendChild(DispElement);
                         ItemElement.AppendChild(ValElement);
                         Field.AppendChild(ItemElement);
@@ -582,8 +582,8 @@ namespace Welbeza.CustomControls
                         Field.AppendChild(prevVal);
                         // The existing Item must already have DisplayValue and Value children. If
                         // either is missing, this line throws.
-                        ItemElement.SelectSingleNode("DisplayValue").InnerText = ALSolutionCommon.TrimAndReplaceSpecialChars(UserNameSuggestionBox[(int)FieldIndex].SelectedText);
-                        ItemElement.SelectSingleNode("Value").InnerText = ALSolutionCommon.TrimAndReplaceSpecialChars(UserNameSuggestionBox[(int)FieldIndex].SelectedValue);
+                        ItemElement.SelectSingleNode("DisplayValue").InnerText = ALSolutionCommon.TrimAndReplaceSpecialChars(UserNameSuggestionBox[FieldIndex].SelectedText);
+                        ItemElement.SelectSingleNode("Value").InnerText = ALSolutionCommon.TrimAndReplaceSpecialChars(UserNameSuggestionBox[FieldIndex].SelectedValue);
 
 
                     }
@@ -601,8 +601,8 @@ namespace Welbeza.CustomControls
                         ValElement = Inputdoc.CreateElement("Value");
                         // Unlike the user name box, these values are assigned as markup, so they
                         // must parse as XML content.
-                        DispElement.InnerXml = ALSolutionCommon.TrimAndReplaceSpecialChars(MultiEntitySuggestionBox[(int)FieldIndex].SelectedText);
-                        ValElement.InnerXml = ALSolutionCommon.TrimAndReplaceSpecialChars(MultiEntitySuggestionBox[(int)FieldIndex].SelectedValue);
+                        DispElement.InnerXml = ALSolutionCommon.TrimAndReplaceSpecialChars(MultiEntitySuggestionBox[FieldIndex].SelectedText);
+                        ValElement.InnerXml = ALSolutionCommon.TrimAndReplaceSpecialChars(MultiEntitySuggestionBox[FieldIndex].SelectedValue);
                         ItemElement.AppendChild(DispElement);
                         ItemElement.AppendChild(ValElement);
                         Field.AppendChild(ItemElement);
@@ -612,8 +612,8 @@ namespace Welbeza.CustomControls
                     {
                         prevVal.InnerXml = ItemElement.OuterXml;
                         Field.AppendChild(prevVal);
-                        ItemElement.SelectSingleNode("DisplayValue").InnerXml = ALSolutionCommon.TrimAndReplaceSpecialChars(MultiEntitySuggestionBox[(int)FieldIndex].SelectedText);
-                        ItemElement.SelectSingleNode("Value").InnerXml = ALSolutionCommon.TrimAndReplaceSpecialChars(MultiEntitySuggestionBox[(int)FieldIndex].SelectedValue);
+                        ItemElement.SelectSingleNode("DisplayValue").InnerXml = ALSolutionCommon.TrimAndReplaceSpecialChars(MultiEntitySuggestionBox[FieldIndex].SelectedText);
+                        ItemElement.SelectSingleNode("Value").InnerXml = ALSolutionCommon.TrimAndReplaceSpecialChars(MultiEntitySuggestionBox[FieldIndex].SelectedValue);
 
                     }
                     break;
@@ -642,7 +642,7 @@ namespace Welbeza.CustomControls
                     }
                     // The editor's HTML is inserted as markup, so it must be well-formed XML to
                     // load.
-                    prevVal.InnerXml = ALSolutionCommon.TrimAndReplaceSpecialChars(RichTextEditor[(int)FieldIndex].Text);
+                    prevVal.InnerXml = ALSolutionCommon.TrimAndReplaceSpecialChars(RichTextEditor[FieldIndex].Text);
                     break;
                 case "SELECTEDITOPTION":
                     XmlNode XTextNode = null; XmlNode Inputnode = null;
@@ -681,7 +681,7 @@ namespace Welbeza.CustomControls
                     }
 
 
-                    XTextNode.InnerXml = ALSpecialCharHandling.TrimAndReplaceSpecialChars(SelectEditOption[(int)FieldIndex].Value);
+                    XTextNode.InnerXml = ALSpecialCharHandling.TrimAndReplaceSpecialChars(SelectEditOption[FieldIndex].Value);
                     break;
                 case "SUBFORM":
                     if (Field != null)
