@@ -41,7 +41,7 @@ namespace Welbeza.CustomControls
             XPathNavigator xpValidatorNavigator = null;
 
             DisplayType =  xpFieldNav.GetAttribute("DisplayType", "").ToUpper();
-            ButtonClickMandatory = xpFieldNav.GetAttribute("ButtonClickMandatory", "").ToUpper(); //Task 24514
+            ButtonClickMandatory = xpFieldNav.GetAttribute("ButtonClickMandatory", "").ToUpper();
 
             //Mandatory Validator. We have to validate on the Mandatory of NotExpectedValueList for only Dropdownlist
             //We have to validate which are not disabled
@@ -80,7 +80,7 @@ namespace Welbeza.CustomControls
                     ValidatorInfo.Add(new Validator(FieldName, UIType, "ISMANDATORY", ControlIndex, ValidationFunction.ToString(), false));
                 }
                 //Validation that will be added in case of clicking the button
-                if (ButtonClickMandatory != "" && IsMandatory != "YES")//Task 24514
+                if (ButtonClickMandatory != "" && IsMandatory != "YES")
                 {
                     // This branch runs only when IsMandatory is not "YES", so the first branch did
                     // not run and the builder is still empty here. The script it builds is the
@@ -191,7 +191,7 @@ namespace Welbeza.CustomControls
                                 ValidationFunction.Append("2");
 
                         }
-                        //bug-50518 to validate based on event
+                        //to validate based on event
                         ValidationFunction.Append(", $AL$EVENT$AL$ ");
                         if (xpFieldNav.GetAttribute("AllowNegative", "").ToUpper() == "FALSE")
                         {
@@ -511,8 +511,6 @@ namespace Welbeza.CustomControls
             return false;
         }
 
-        //Task 22105
-
         //Add Custom Validators to Form
 
         /// <summary>
@@ -530,7 +528,7 @@ namespace Welbeza.CustomControls
             CustomValidatorInfo.Add(new CustomValidator(FieldName, EventName, JSFunction, ValidateOnButtonClick));
         }
 
-        //Task 67127 : Validation of Float field fails
+        //Validation of Float field fails
         //Function generates the code in Client Side for the entire form validation
         string GenerateValidationFunction()
         {
@@ -547,7 +545,7 @@ namespace Welbeza.CustomControls
             stbValidationFunction.Append("var NoError = true;");
             stbValidationFunction.Append("var CustomValidatorNoError = true;");
 
-            //Task 29464: [Issue]During executing some operation in response application is throwing an error" ,Field value need to be clear when click on other operation
+            //During executing some operation in response application is throwing an error" ,Field value need to be clear when click on other operation
             stbValidationFunction.Append("document.getElementById('IsButtonSubmitClick_" + this.ID + "').value = 'YES';");
             // When CurrentFilterValue is set, the focus target is not reset and no alert is shown.
             // The function still returns false on error.
@@ -574,7 +572,7 @@ namespace Welbeza.CustomControls
             stbValidationFunction.Append("if (NoError)  return true; else {");
             if (String.IsNullOrEmpty(CurrentFilterValue))
             {
-                //Task 26742: Date field is empty but not validated
+                //Date field is empty but not validated
                 stbValidationFunction.Append("if(document.getElementById('ShowAlert_" + this.ID + "').value == 'YES' && CustomValidatorNoError == true)");
                 stbValidationFunction.Append("ShowAlert('Alert_Frm_ValidationMsg');");
                 stbValidationFunction.Append("document.getElementById('ShowAlert_" + this.ID + "').value = 'YES';");//Always make this value YES for valid controls
