@@ -109,8 +109,7 @@ namespace Welbeza.Widgets.JALSATOR_SolutionAccessControl
         {
             get
             {
-                string LoginHandler = (string)SolutionAccessControl.GetType().GetProperty("LoginHandler").GetValue(SolutionAccessControl, null);
-                return LoginHandler;
+                return (string)SolutionAccessControl.GetType().GetProperty("LoginHandler").GetValue(SolutionAccessControl, null);
             }
         }
        
@@ -815,9 +814,7 @@ namespace Welbeza.Widgets.JALSATOR_SolutionAccessControl
 
             char[] utf8Characters = new char[utf8.GetCharCount(utf8Bytes, 0, utf8Bytes.Length)];
             utf8.GetChars(utf8Bytes, 0, utf8Bytes.Length, utf8Characters, 0);
-            string strTmpUTF8String = new string(utf8Characters);
-
-            return strTmpUTF8String;
+            return new string(utf8Characters);
         }
         private static string ConvertUnicodeToUTF8(String UnicodeString)
         {
@@ -838,8 +835,7 @@ namespace Welbeza.Widgets.JALSATOR_SolutionAccessControl
         {
             System.Text.UnicodeEncoding u = new System.Text.UnicodeEncoding();
             byte[] by = u.GetBytes(UTF8String);
-            string UnicodeString = u.GetString(by);
-            return UnicodeString;
+            return u.GetString(by);
         }
 
         private string IsApplicationAccessValid()
