@@ -719,7 +719,7 @@ namespace Welbeza.Widgets.JALSATOR_SolutionAccessControl
                     if (handler != null) handler(Sender, e);
                 }
 
-                //SPR-6008 new session sessionID is set here insted after login so that the new session gets the language id from the access control before login.
+                //new session sessionID is set here insted after login so that the new session gets the language id from the access control before login.
                 if (ullSessionID != 0)
                 {
                     SessionID = ullSessionID.ToString();
