@@ -2123,7 +2123,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                             strNamedHeirarchyID = ((XmlElement)Column).GetAttribute("NAMEDHIERARCHYID");
                             if (string.IsNullOrEmpty(strNamedHeirarchyID))
                             {
-                                ((XmlElement)ColumnElement).SetAttribute("NAMEDHIERARCHYID", "1170781974");
+                                ColumnElement.SetAttribute("NAMEDHIERARCHYID", "1170781974");
                             }
                             break;
 
@@ -2378,9 +2378,9 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                 // An empty attribute node is created first and then set, so the
                                 // attribute exists on the column even before it gets its value.
                                 ListColumn.SetAttributeNode("IsChanged", "");
-                                ((XmlElement)ListColumn).SetAttribute("IsChanged", "", "True");
+                                ListColumn.SetAttribute("IsChanged", "", "True");
                                 ListColumn.SetAttributeNode("StatusValue", "");
-                                ((XmlElement)ListColumn).SetAttribute("StatusValue", strStatusAttributeValue);
+                                ListColumn.SetAttribute("StatusValue", strStatusAttributeValue);
                             }
                         }
 
@@ -2397,7 +2397,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                             if (!string.IsNullOrEmpty(strIsDisabled))
                             {
                                 ListColumn.SetAttributeNode("IsDisabled", "");
-                                ((XmlElement)ListColumn).SetAttribute("IsDisabled", strIsDisabled);
+                                ListColumn.SetAttribute("IsDisabled", strIsDisabled);
                             }
                         }
 
@@ -2441,7 +2441,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                     //Namedhierarchy
                                     if (IsStatusField && dicStatusKey.ContainsKey(ColumnName + "_" + strColText))
                                     {
-                                        ((XmlElement)ListColumn).SetAttribute("DisplayTextID", dicStatusKey[ColumnName + "_" + strColText]);
+                                        ListColumn.SetAttribute("DisplayTextID", dicStatusKey[ColumnName + "_" + strColText]);
                                     }
                                     break;
                                 }
@@ -2552,7 +2552,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                                 else
                                                     strParamValue = "";
 
-                                                ((XmlElement)ListColumn).SetAttribute("Url", "Javascript:" + ((XmlElement)Column).GetAttribute("JavaScriptName") + "(" + strParamValue + ");");
+                                                ListColumn.SetAttribute("Url", "Javascript:" + ((XmlElement)Column).GetAttribute("JavaScriptName") + "(" + strParamValue + ");");
 
                                                 break;
 
@@ -2577,10 +2577,10 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                                 // example "Javascript:Fn(1,'page.aspx?Param=...');".
                                                 if (strParamValue == "")
                                                 {
-                                                    ((XmlElement)ListColumn).SetAttribute("Url", "Javascript:" + ((XmlElement)Column).GetAttribute("JavaScriptName") + "('" + ((XmlElement)Column).GetAttribute("Url") + strUrlParam + ExpressionValue + "');");
+                                                    ListColumn.SetAttribute("Url", "Javascript:" + ((XmlElement)Column).GetAttribute("JavaScriptName") + "('" + ((XmlElement)Column).GetAttribute("Url") + strUrlParam + ExpressionValue + "');");
                                                 }
                                                 else
-                                                    ((XmlElement)ListColumn).SetAttribute("Url", "Javascript:" + ((XmlElement)Column).GetAttribute("JavaScriptName") + "(" + strParamValue + ",'" + ((XmlElement)Column).GetAttribute("Url") + strUrlParam + ExpressionValue + "');");
+                                                    ListColumn.SetAttribute("Url", "Javascript:" + ((XmlElement)Column).GetAttribute("JavaScriptName") + "(" + strParamValue + ",'" + ((XmlElement)Column).GetAttribute("Url") + strUrlParam + ExpressionValue + "');");
 
                                                 break;
                                             default:
@@ -2588,7 +2588,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
 
                                                 //AL1-4730D4A2
                                                 strUrlParam = PrepareURL(UrlParamDoc, SearchRecord);
-                                                ((XmlElement)ListColumn).SetAttribute("Url", ((XmlElement)Column).GetAttribute("Url") + strUrlParam + ExpressionValue);
+                                                ListColumn.SetAttribute("Url", ((XmlElement)Column).GetAttribute("Url") + strUrlParam + ExpressionValue);
 
                                                 break;
                                         }
@@ -2775,17 +2775,17 @@ namespace Welbeza.Solutions.Facade.CommonFacade
 
                             case "DROPDOWNLIST":
                                 ListColumn.InnerXml = ColumnValue.InnerXml;
-                                ((XmlElement)ListColumn).SetAttribute("SelectedText", ColumnValue.InnerText);
+                                ListColumn.SetAttribute("SelectedText", ColumnValue.InnerText);
 
                                 if (Column.Attributes["DropDownValueColumnName"] != null)
                                 {
-                                    ((XmlElement)ListColumn).SetAttribute("SelectedValue", ColumnValue.ParentNode.SelectSingleNode(Column.Attributes["DropDownValueColumnName"].Value).InnerText);
+                                    ListColumn.SetAttribute("SelectedValue", ColumnValue.ParentNode.SelectSingleNode(Column.Attributes["DropDownValueColumnName"].Value).InnerText);
                                 }
                                 else
                                 {
-                                    ((XmlElement)ListColumn).SetAttribute("SelectedValue", ColumnValue.InnerText);
+                                    ListColumn.SetAttribute("SelectedValue", ColumnValue.InnerText);
                                 }
-                                ((XmlElement)ListColumn).SetAttribute("IsDisabled", ((XmlElement)ColumnValue).GetAttribute("IsDisabled"));
+                                ListColumn.SetAttribute("IsDisabled", ((XmlElement)ColumnValue).GetAttribute("IsDisabled"));
                                 strColText = ColumnValue.InnerXml;
                                 break;
 
@@ -2794,15 +2794,15 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                 //IR11956 : Checkbox does not return 1 as per the result xml.
                                 if (string.Compare(ColumnValue.InnerText, "TRUE", true) == 0 || string.Compare(ColumnValue.InnerText, "1", false) == 0)
                                 {
-                                    ((XmlElement)ListColumn).SetAttribute("Selected", "TRUE");
+                                    ListColumn.SetAttribute("Selected", "TRUE");
                                 }
                                 else
                                 {
-                                    ((XmlElement)ListColumn).SetAttribute("Selected", "FALSE");
+                                    ListColumn.SetAttribute("Selected", "FALSE");
                                 }
                                 if (((XmlElement)ColumnValue).HasAttribute("IsDisabled"))
                                 {
-                                    ((XmlElement)ListColumn).SetAttribute("IsDisabled", ((XmlElement)ColumnValue).GetAttribute("IsDisabled"));
+                                    ListColumn.SetAttribute("IsDisabled", ((XmlElement)ColumnValue).GetAttribute("IsDisabled"));
                                 }
                                 strColText = ColumnValue.InnerXml;
                                 break;
@@ -2843,7 +2843,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                 {
                                     UrlParamDoc = Column.SelectSingleNode("UrlParam");
                                     strUrlParam = PrepareURL(UrlParamDoc, SearchRecord);
-                                    ((XmlElement)ListColumn).SetAttribute("Url", ((XmlElement)Column).GetAttribute("Url") + strUrlParam + ExpressionValue);
+                                    ListColumn.SetAttribute("Url", ((XmlElement)Column).GetAttribute("Url") + strUrlParam + ExpressionValue);
 
                                     strColText = ((XmlElement)Column).GetAttribute("Url") + strUrlParam;
                                 }
@@ -2932,7 +2932,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                 //Namedhierarchy
                                 if (IsStatusField && dicStatusKey.ContainsKey(ColumnName + "_" + strColText))
                                 {
-                                    ((XmlElement)ListColumn).SetAttribute("DisplayTextID", dicStatusKey[ColumnName + "_" + strColText]);
+                                    ListColumn.SetAttribute("DisplayTextID", dicStatusKey[ColumnName + "_" + strColText]);
                                 }
 
                                 break;
@@ -2984,9 +2984,9 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                         {
                                             GetAspectRatio(MaxHeight, MaxWidth, ActualHeight, ActualWidth, out _maxHeight, out _maxWidth);
                                             if (_maxHeight > 0)
-                                                ((XmlElement)ListColumn).SetAttribute("ControlHeight", _maxHeight.ToString());
+                                                ListColumn.SetAttribute("ControlHeight", _maxHeight.ToString());
                                             if (_maxWidth > 0)
-                                                ((XmlElement)ListColumn).SetAttribute("ControlWidth", _maxWidth.ToString());
+                                                ListColumn.SetAttribute("ControlWidth", _maxWidth.ToString());
                                             if (RecordsColumn.ParentNode != null && RecordsColumn.ParentNode.ParentNode != null && RecordsColumn.ParentNode.ParentNode.SelectSingleNode("ASSETEXPIRED") != null)	//ALM-3LWBJ2 - Get Expired Status in case of DA
                                             {
                                                 ListColumn.SetAttribute("AssetExpired", RecordsColumn.ParentNode.ParentNode.SelectSingleNode("ASSETEXPIRED").InnerText);
@@ -3054,7 +3054,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                                 else
                                                     strParamValue = "";
 
-                                                ((XmlElement)ListColumn).SetAttribute("Url", "Javascript:" + ((XmlElement)Column).GetAttribute("JavaScriptName") + "(" + strParamValue + ");");
+                                                ListColumn.SetAttribute("Url", "Javascript:" + ((XmlElement)Column).GetAttribute("JavaScriptName") + "(" + strParamValue + ");");
 
                                                 break;
 
@@ -3076,10 +3076,10 @@ namespace Welbeza.Solutions.Facade.CommonFacade
 
                                                 if (strParamValue == "")
                                                 {
-                                                    ((XmlElement)ListColumn).SetAttribute("Url", "Javascript:" + ((XmlElement)Column).GetAttribute("JavaScriptName") + "('" + ((XmlElement)Column).GetAttribute("Url") + strUrlParam + ExpressionValue + "');");
+                                                    ListColumn.SetAttribute("Url", "Javascript:" + ((XmlElement)Column).GetAttribute("JavaScriptName") + "('" + ((XmlElement)Column).GetAttribute("Url") + strUrlParam + ExpressionValue + "');");
                                                 }
                                                 else
-                                                    ((XmlElement)ListColumn).SetAttribute("Url", "Javascript:" + ((XmlElement)Column).GetAttribute("JavaScriptName") + "(" + strParamValue + ",'" + ((XmlElement)Column).GetAttribute("Url") + strUrlParam + ExpressionValue + "');");
+                                                    ListColumn.SetAttribute("Url", "Javascript:" + ((XmlElement)Column).GetAttribute("JavaScriptName") + "(" + strParamValue + ",'" + ((XmlElement)Column).GetAttribute("Url") + strUrlParam + ExpressionValue + "');");
 
                                                 break;
                                             default:
@@ -3087,7 +3087,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
 
                                                 //AL1-4730D4A2
                                                 strUrlParam = PrepareURL(UrlParamDoc, SearchRecord);
-                                                ((XmlElement)ListColumn).SetAttribute("Url", ((XmlElement)Column).GetAttribute("Url") + strUrlParam + ExpressionValue);
+                                                ListColumn.SetAttribute("Url", ((XmlElement)Column).GetAttribute("Url") + strUrlParam + ExpressionValue);
 
                                                 break;
                                         }
