@@ -3762,7 +3762,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                     if (JavascriptParamValues[i].ColumnName.ToUpper() == ColumnName.ToUpper())
                     {
                         //AL7-0DF51420 : Start
-                        if (JavascriptParamValues[i].ParamDataType < 0 || JavascriptParamValues[i].ParamDataType > (DataType)1)
+                        if (JavascriptParamValues[i].ParamDataType < 0 || JavascriptParamValues[i].ParamDataType > DataType.Integer)
                         {
                             if (!string.IsNullOrEmpty(paramExtractedFromFacade))
                             {
@@ -3773,7 +3773,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                 paramExtractedFromFacade = "'" + Welbeza.ALSpecialCharHandling.EncodeSpecialCharactersForJS(JavascriptParamValues[i].ParamValue) + "'"; //Apostrophe (AL2-5DB058) 
                             }
                         }
-                        else if (JavascriptParamValues[i].ParamDataType == 0) // AL2-B0FA12
+                        else if (JavascriptParamValues[i].ParamDataType == DataType.String) // AL2-B0FA12
                         {
                             if (!string.IsNullOrEmpty(paramExtractedFromFacade))
                             {
