@@ -435,7 +435,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                 return true;
             }
         }
-        //IR24564: Grouping of Metering requests by JFN#/Meter Read Timestamp displayed the JFN# rather than the Job Description: This is a new method specifically for grouping job forms for displaying meter reading group by column value
+        //Grouping of Metering requests by JFN#/Meter Read Timestamp displayed the JFN# rather than the Job Description: This is a new method specifically for grouping job forms for displaying meter reading group by column value
         public bool GroupXML_Ex(string SourceXML, ref string GroupedXML, string ColumnName, string DisplayColumnName)
         {
             XmlDocument xmldoc = null;
@@ -1039,7 +1039,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                 {
                     Operator = ((XmlElement)SearchFilterNode).GetAttribute("Operator");
                     UIType = ((XmlElement)SearchFilterNode).GetAttribute("UIType");
-                    DataType = ((XmlElement)SearchFilterNode).GetAttribute("DataType");//Change AL1-8E239C0A
+                    DataType = ((XmlElement)SearchFilterNode).GetAttribute("DataType");
 
                     //this condition executes only when the inputXML preparation is used
                     if (!GetNSearchInputXML)
@@ -1165,7 +1165,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                     }
                                     else if (GetNSearchInputXML)
                                     {
-                                        if (String.IsNullOrEmpty(DataType))//Change AL1-8E239C0A
+                                        if (String.IsNullOrEmpty(DataType))
                                         {
                                             DataType = "";
                                         }
@@ -1182,7 +1182,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                             }
                                             sb_FilterList.Append(@"</FILTER>");
                                         }
-                                        else//Change AL1-8E239C0A
+                                        else
                                         {
                                             // Currency values arrive as "code$AL$amount". They are
                                             // split into two filters: an EQUALTO on the currency
@@ -1436,7 +1436,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
 
             // Only the first OrderClause column is used; it supplies the name and direction for
             // SetProperOrderAttribute.
-            if (DisplayLayout.SelectNodes("List/descendant::OrderClause").Count > 0) //IR 19356
+            if (DisplayLayout.SelectNodes("List/descendant::OrderClause").Count > 0)
             {
                 SortColumn = DisplayLayout.SelectSingleNode("List/descendant::OrderClause/Column");
                 strSortColumn = (string)SortColumn.Attributes.GetNamedItem("Name").Value;
@@ -1449,7 +1449,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
             //List element and Attributes
             ListElement = ListInputXML.CreateElement("List");
             ListNode = DisplayLayout.SelectSingleNode("List");
-            //AL1-47A3E8E6: Calculate total number of rows based on PageSize and provided SearchOutputDoc
+            //Calculate total number of rows based on PageSize and provided SearchOutputDoc
             if (SearchOutputDoc != null)
             {
                 // The search output is read positionally: the root element's first child holds one
@@ -1463,7 +1463,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
 
             foreach (XmlNode eachAttribute in ListNode.Attributes)
             {
-                //AL1-47A3E8E6: Handle PageSize attribute to calculate total number of rows to display from given search output based on PageSize
+                //Handle PageSize attribute to calculate total number of rows to display from given search output based on PageSize
                 switch (eachAttribute.Name.ToUpper())
                 {
                     case "TITLE":
@@ -1503,7 +1503,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
             sbFileSystemCollection = new StringBuilder(16);
             sbFileSystemCollection.Append("<FILESYSTEMCOLLECTION>");
 
-            if (SearchOutputDoc != null) //AL1-47A3E8E6: No need to proceed if SearchOutputDoc is null
+            if (SearchOutputDoc != null) //No need to proceed if SearchOutputDoc is null
             {
                 // The first record of the page is found by offset. For example, page 3 with a
                 // PageSize of 20 starts at index 40 and stops before index 60.
@@ -1514,7 +1514,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                 // widened page would otherwise include.
                 if (GenerateCompleteDataXml == true)
                 {
-                    PageSize = TotalNumberOfRecords; //AL1-47A3E8E6: Do not do paging when generating the complete output - to be used for excel export etc.,
+                    PageSize = TotalNumberOfRecords; //Do not do paging when generating the complete output - to be used for excel export etc.,
                 }
 
                 //added for namedhierarchy
@@ -1583,7 +1583,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
             ListData.AppendChild(ListGroup);
             ((XmlElement)ListData).SetAttribute("GroupLevel", "1");
 
-            //AL1-47A3E8E6: Set attribute that define total search records
+            //Set attribute that define total search records
             if (GenerateCompleteDataXml == false)
             {
                 // TotalSearchRecords is emitted only for paged output, where it lets the control
@@ -1591,7 +1591,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                 ListElement.SetAttribute("TotalSearchRecords", TotalNumberOfRecords.ToString());
             }
 
-            //AL1-47A3E8E6: Set attribute that define total rows based on paging in case of LIST Control
+            //Set attribute that define total rows based on paging in case of LIST Control
             ListElement.SetAttribute("NumberOfRows", RowCounter.ToString());
             this.m_NumberOfRows = Convert.ToUInt64(RowCounter);
 
@@ -1748,7 +1748,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
 
             //Load Configuration parameters
             DisplayLayout = ConfigurationNode.SelectSingleNode("DisplayLayout");
-            if (DisplayLayout.SelectNodes("List/descendant::OrderClause").Count > 0) //IR 19356
+            if (DisplayLayout.SelectNodes("List/descendant::OrderClause").Count > 0)
             {
                 SortColumn = DisplayLayout.SelectSingleNode("List/descendant::OrderClause/Column");
                 strSortColumn = (string)SortColumn.Attributes.GetNamedItem("Name").Value;
@@ -1912,7 +1912,6 @@ namespace Welbeza.Solutions.Facade.CommonFacade
 
         /// <summary>
         /// Sets the order attribute of the grouped xml in case of set sort order.
-		///IR NO -  18105
         /// </summary>
         /// <param name="SortColoum">Sort Column</param>
         /// <param name="SortOrder">Sort Order</param>
@@ -1922,7 +1921,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
             int NumberOfNodes = GroupNode.ChildNodes.Count;
             ulong[] ColChildNodeValues = new ulong[NumberOfNodes];
             XmlNodeList SortData = GroupNode.ChildNodes;
-            //IR12492: Counter to pass to sort method
+            //Counter to pass to sort method
             XmlNode tempXmlNode = null;
             XmlNode tempXmlNode1 = null;
             int counter = 0;
@@ -2011,7 +2010,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
 
                 }
             }
-            //IR38273: Display Related Facet Columns also
+            //Display Related Facet Columns also
             Facets_PartPlace = ConfigurationNode.SelectNodes("DisplayLayout/List/DisplayColumns/RelatedFacets/RelatedFacet");
             if (Facets_PartPlace != null)
             {
@@ -2034,16 +2033,11 @@ namespace Welbeza.Solutions.Facade.CommonFacade
             string strNamedHierarchyXml, strOutputXML, strOutHTML;
             XmlNode Node;
 
-            //IR26-4BBRVP - Start
-
             string RootNavPath = null;
             string RelatedEntityPath = null;
 
-            //IR26-4BBRVP - End
-
-            //IR28-EBAUKS - Start - Added to support linked data navigation in a dropDown list
+            //Added to support linked data navigation in a dropDown list
             string StrTxtCat, escapedHTML = "";
-            //IR28-EBAUKS - End - Added to support linked data navigation in a dropDown list
 
             foreach (XmlNode Column in ColumnsList)
             {
@@ -2053,7 +2047,6 @@ namespace Welbeza.Solutions.Facade.CommonFacade
 
                 if (ObjectType == "RELATEDENTITY" || ObjectType == "RELATEDFACET")
                 {
-                    //IR26-4BBRVP - Start
 
                     if (ParentDocumnet.SelectSingleNode("List") != null)
                     {
@@ -2070,15 +2063,13 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                     RelatedEntityPath = NavigationPath.Replace(".", "/");
                     RelatedEntityPath = RelatedEntityPath + "/" + ObjectName;
 
-                    //IR27-4HP72M - Start - When searching on forms both search parameters are returned, need to trim back the displayed search value
+                    //When searching on forms both search parameters are returned, need to trim back the displayed search value
                     if (RelatedEntityPath.StartsWith(RootNavPath + "/"))
                     {
                         RelatedEntityPath = RelatedEntityPath.Substring(RootNavPath.Length + 1);
                     }
 
                     ColumnElement.SetAttribute("SortExpression", RelatedEntityPath);
-
-                    //IR26-4BBRVP - End
 
                 }
 
@@ -2222,7 +2213,6 @@ namespace Welbeza.Solutions.Facade.CommonFacade
         /// <param name="IsObsolete">True - To Get Obsolete Values, False - To Get Non-Obsolete Values</param>
         /// <param name="NamedHierarchyXML">The parameter that returns the entire xml</param>
         /// <returns>string : Fail/OK</returns>
-        ///IR NO 12635
         private string GetNamedHierarchyValues(string NamedHierarchyID, bool IsObsolete, ref string NamedHierarchyXML)
         {
             Welbeza.WebServices.ALTMSWS.ALServiceHeader objALServiceHeader = null;
@@ -2293,7 +2283,6 @@ namespace Welbeza.Solutions.Facade.CommonFacade
             bool boolTemp = false;
             bool boolShowMultipleInstancesInOneRow = false;
 
-            //For AL1-3DCB581E
             string strColText = null;
             string strFormattedData = null;
             string strStatusAttributeValue = null;
@@ -2311,7 +2300,6 @@ namespace Welbeza.Solutions.Facade.CommonFacade
             int _maxHeight = 0;
             int _maxWidth = 0;
 
-            //For Fix issue: AL1-CD3E6BF3
             string strUrlParam = null;
 
             if (GetConfiguredDateFormat)
@@ -2384,7 +2372,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                             }
                         }
 
-                        //Change For Disabled Case AL1-37EE3DBA
+                        //For Disabled Case
                         strIsDisabled = null;
                         objXmlAttribute_StatusTemp = null;
 
@@ -2536,7 +2524,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                     // strColText as the cell text.
                                     if (((XmlElement)Column).GetAttribute("Url") != "" || UrlType.ToUpper() == "JAVASCRIPT" || UrlType.ToUpper() == "JAVASCRIPTWITHURL")
                                     {
-                                        //AL1-1CFDA4C7 - changes to the javascript URLType 
+                                        //javascript URLType
                                         // an attribute is added in the configuration XML.
                                         //Javascript- has only the javascript function
                                         //JavascriptWithURL- has javascript URL with the placeholders
@@ -2586,7 +2574,6 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                             default:
                                                 UrlParamDoc = Column.SelectSingleNode("UrlParam");
 
-                                                //AL1-4730D4A2
                                                 strUrlParam = PrepareURL(UrlParamDoc, SearchRecord);
                                                 ListColumn.SetAttribute("Url", ((XmlElement)Column).GetAttribute("Url") + strUrlParam + ExpressionValue);
 
@@ -2630,7 +2617,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                         Seconds = SecondNode.InnerText;
                                     }
 
-                                    //IR10720: Display the Date with '0' appended if Month or Day does not have atleast two digits
+                                    //Display the Date with '0' appended if Month or Day does not have atleast two digits
                                     if (Day.Trim().Length == 1)
                                     {
                                         Day = "0" + Day;
@@ -2791,7 +2778,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
 
                             case "CHECKBOX":
                                 ListColumn.InnerXml = ColumnValue.InnerXml;
-                                //IR11956 : Checkbox does not return 1 as per the result xml.
+                                //Checkbox does not return 1 as per the result xml.
                                 if (string.Compare(ColumnValue.InnerText, "TRUE", true) == 0 || string.Compare(ColumnValue.InnerText, "1", false) == 0)
                                 {
                                     ListColumn.SetAttribute("Selected", "TRUE");
@@ -2814,7 +2801,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                 break;
 
                             case "USERNAME":
-                                //IR NO 11451 Changed the method call to include the UserNameFormat
+                                //Method call includes the UserNameFormat
                                 strFormattedData = "";
                                 // A USERNAME column can hold several USER nodes, which are shown
                                 // comma-separated. For example, "Ann Lee, Bo Kim".
@@ -2832,10 +2819,10 @@ namespace Welbeza.Solutions.Facade.CommonFacade
 
                             case "USERNAMEWITHURL":
 
-                                //IR NO 10142: Url attribute for user name with url type missing if iseditor true
+                                //Url attribute for user name with url type missing if iseditor true
                                 ExpressionValue = ((XmlElement)Column).GetAttribute("AppendToURL");
 
-                                //IR NO 11451 Changed the method call to include the UserNameFormat
+                                //Method call includes the UserNameFormat
                                 strFormattedData = GetFormattedUserName(RecordsColumn, strUserNameFormat);
                                 ListColumn.InnerText = strFormattedData;
 
@@ -3038,7 +3025,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                     if (((XmlElement)Column).GetAttribute("Url") != "" || UrlType.ToUpper() == "JAVASCRIPT" || UrlType.ToUpper() == "JAVASCRIPTWITHURL")
 
                                     {
-                                        //AL1-1CFDA4C7 - changes to the javascript URLType 
+                                        //javascript URLType
                                         // an attribute is added in the configuration XML.
                                         //Javascript- has only the javascript function
                                         //JavascriptWithURL- has javascript URL with the placeholders
@@ -3085,7 +3072,6 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                             default:
                                                 UrlParamDoc = Column.SelectSingleNode("UrlParam");
 
-                                                //AL1-4730D4A2
                                                 strUrlParam = PrepareURL(UrlParamDoc, SearchRecord);
                                                 ListColumn.SetAttribute("Url", ((XmlElement)Column).GetAttribute("Url") + strUrlParam + ExpressionValue);
 
@@ -3182,7 +3168,6 @@ namespace Welbeza.Solutions.Facade.CommonFacade
         }
         /// <summary>
         /// To prepare the value which can be displayed using displaylayout configured in search filter value
-        /// IR#26-ES37G4
         /// </summary>
         /// <returns>string ColumnDisplayValue</returns>
         private string PrepareValueUsingDisplayLayout(XmlNode DisplayLayoutNode, XmlNode SearchRecord)
@@ -3450,7 +3435,6 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                     else
                     {
 
-                        //AL7-3077890D : Start
                         if (((XmlElement)Column).GetAttribute("UIType").ToUpper() == "FILEUPLOAD")
                         {
                             //Find the FILESYSTEM node inside FILESYSTEMCOLLECTION
@@ -3460,7 +3444,6 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                         {
                             ColumnValue = SearchResultNode.SelectSingleNode(ColumnName);
                         }
-                        //AL7-3077890D : End
                     }
 
                     break;
@@ -3721,7 +3704,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                             }
                             else
                             {
-                                param_Value = "'" + Welbeza.ALSpecialCharHandling.EncodeSpecialCharactersForJS(ParamValueNode.InnerText) + "'"; //Apostrophe (AL2-5DB058) 
+                                param_Value = "'" + Welbeza.ALSpecialCharHandling.EncodeSpecialCharactersForJS(ParamValueNode.InnerText) + "'"; //Apostrophe
                             }
                         }
                     }
@@ -3735,7 +3718,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                     }
                     else
                     {
-                        param_Value = "'" + Welbeza.ALSpecialCharHandling.EncodeSpecialCharactersForJS(((XmlElement)URLParamNode).GetAttribute("Value")) + "'"; //Apostrophe (AL2-5DB058) 
+                        param_Value = "'" + Welbeza.ALSpecialCharHandling.EncodeSpecialCharactersForJS(((XmlElement)URLParamNode).GetAttribute("Value")) + "'"; //Apostrophe
                     }
 
 
@@ -3761,27 +3744,26 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                 {
                     if (JavascriptParamValues[i].ColumnName.ToUpper() == ColumnName.ToUpper())
                     {
-                        //AL7-0DF51420 : Start
                         if (JavascriptParamValues[i].ParamDataType < 0 || JavascriptParamValues[i].ParamDataType > DataType.Integer)
                         {
                             if (!string.IsNullOrEmpty(paramExtractedFromFacade))
                             {
-                                paramExtractedFromFacade = paramExtractedFromFacade + ",'" + Welbeza.ALSpecialCharHandling.EncodeSpecialCharactersForJS(JavascriptParamValues[i].ParamValue) + "'";  //Apostrophe (AL2-5DB058) 
+                                paramExtractedFromFacade = paramExtractedFromFacade + ",'" + Welbeza.ALSpecialCharHandling.EncodeSpecialCharactersForJS(JavascriptParamValues[i].ParamValue) + "'";  //Apostrophe
                             }
                             else
                             {
-                                paramExtractedFromFacade = "'" + Welbeza.ALSpecialCharHandling.EncodeSpecialCharactersForJS(JavascriptParamValues[i].ParamValue) + "'"; //Apostrophe (AL2-5DB058) 
+                                paramExtractedFromFacade = "'" + Welbeza.ALSpecialCharHandling.EncodeSpecialCharactersForJS(JavascriptParamValues[i].ParamValue) + "'"; //Apostrophe
                             }
                         }
-                        else if (JavascriptParamValues[i].ParamDataType == DataType.String) // AL2-B0FA12
+                        else if (JavascriptParamValues[i].ParamDataType == DataType.String)
                         {
                             if (!string.IsNullOrEmpty(paramExtractedFromFacade))
                             {
-                                paramExtractedFromFacade = paramExtractedFromFacade + ",'" + Welbeza.ALSpecialCharHandling.EncodeSpecialCharactersForJS(JavascriptParamValues[i].ParamValue) + "'"; //Apostrophe (AL2-5DB058) 
+                                paramExtractedFromFacade = paramExtractedFromFacade + ",'" + Welbeza.ALSpecialCharHandling.EncodeSpecialCharactersForJS(JavascriptParamValues[i].ParamValue) + "'"; //Apostrophe
                             }
                             else
                             {
-                                paramExtractedFromFacade = "'" + Welbeza.ALSpecialCharHandling.EncodeSpecialCharactersForJS(JavascriptParamValues[i].ParamValue) + "'"; //Apostrophe (AL2-5DB058) 
+                                paramExtractedFromFacade = "'" + Welbeza.ALSpecialCharHandling.EncodeSpecialCharactersForJS(JavascriptParamValues[i].ParamValue) + "'"; //Apostrophe
                             }
                         }
                         else
@@ -3795,7 +3777,6 @@ namespace Welbeza.Solutions.Facade.CommonFacade
                                 paramExtractedFromFacade = JavascriptParamValues[i].ParamValue;
                             }
                         }
-                        //AL7-0DF51420 : End
                     }
                 }
             }
@@ -3872,7 +3853,7 @@ namespace Welbeza.Solutions.Facade.CommonFacade
             {
                 valueEle = parentDocument.CreateElement("VALUE");
             }
-            else //IR: 33409-2RWKJV for Inrange date values
+            else //for Inrange date values
                 if (operatorString.Equals("INRANGE"))
                 {
                     sb_FilterList.AppendFormat(@"<VALUE Order=""{0}"">", order.ToString());
