@@ -554,7 +554,7 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator
                 #endregion
                 // DashboardFiles is published only when at least one page contributed file nodes.
                 if (DashboardFileNode.ChildNodes.Count > 0)
-                    MyThreadContextData.OutputData.Add("DashboardFiles", (XmlNode)DashboardFileNode);
+                    MyThreadContextData.OutputData.Add("DashboardFiles", DashboardFileNode);
 
                 DashboardFiles = null;
 
