@@ -1722,7 +1722,7 @@ namespace Welbeza.Solutions.Facade.PredefinedSearchFacade
             }
             
             
-            ((XmlElement)tempColumn).SetAttribute("ObjectName", ObjectName);
+            tempColumn.SetAttribute("ObjectName", ObjectName);
             //Moving Dropdown values to client a level up
             XmlNode AttributeNode =SingleColumn.Attributes.GetNamedItem("UIType");
             if(AttributeNode!=null && AttributeNode.Value.ToString()=="DropDownList")
