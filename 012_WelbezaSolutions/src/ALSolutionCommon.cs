@@ -2586,7 +2586,7 @@ namespace Welbeza.Solutions
                 {
                     objErrorXMLDoc = new XmlDocument();
                     objErrorXMLDoc.Load(strErrorXMLPath.ToString());
-                    objRootNode = (XmlNode)objErrorXMLDoc.SelectSingleNode("ERRORCOLLECTION");
+                    objRootNode = objErrorXMLDoc.SelectSingleNode("ERRORCOLLECTION");
                 }
                 else
                 {
