@@ -1917,7 +1917,7 @@ namespace Welbeza.Solutions
                     if (string.Compare(tempErrorTypeStr, "Exception", true) == 0)
                     {
 
-                        // Check if the Inner Error node is RESPONSEJOURNEY or CONTENT ALEITN-2166
+                        // Check if the Inner Error node is RESPONSEJOURNEY or CONTENT
                         nav_InnerError = objXpNav.SelectSingleNode("ERRORCOLLECTION/ERROR/INNERERROR");
                         if (nav_InnerError != null)
                         {
@@ -3752,7 +3752,7 @@ namespace Welbeza.Solutions
                 case "MEDIALIBRARY":
                     SolutionDisplayName = Welbeza.Localization.GetString("ALResource", TenantName, "PCM_MediaLibrary_DisplayName_Shared");
                     break;
-                //PCM solution display name mapping (ALEC-191)
+                //PCM solution display name mapping
                 case "CAPABILITYMANAGEMENT":
                     SolutionDisplayName = Welbeza.Localization.GetString("ALResource", TenantName, "PCM_CapabilityMgmt_Shared");
                     break;
@@ -3761,17 +3761,17 @@ namespace Welbeza.Solutions
                     SolutionDisplayName = Welbeza.Localization.GetString("ALResource", TenantName, "PP_PromotionalPlanner_PageTitle");
                     break;
 
-                //recovery solution display name mapping (ALEC-189)
+                //recovery solution display name mapping
                 case "CLAIMSMANAGEMENT":
                     SolutionDisplayName = Welbeza.Localization.GetString("ALResource", TenantName, "CLM_ClaimsManagement_Shared");
                     break;
 
-                //timesheets solution display name mapping (ALEC-183)
+                //timesheets solution display name mapping
                 case "TIMESHEETS":
                     SolutionDisplayName = Welbeza.Localization.GetString("ALResource", TenantName, "TS_Timesheets");
                     break;
 
-                //estimate solution display name mapping (ALEC-182)
+                //estimate solution display name mapping
                 case "ESTIMATE":
                     SolutionDisplayName = Welbeza.Localization.GetString("ALResource", TenantName, "SP_EstimateWgt_ListHeading_Shared");
                     break;
