@@ -663,7 +663,6 @@ namespace Welbeza.Widgets.JALSATOR_SolutionAccessControl
                     SolutionAccessControl.GetType().GetProperty("ErrorString").SetValue(SolutionAccessControl, strMessageError, null);
                     SolutionAccessControl.GetType().GetProperty("ErrorXML").SetValue(SolutionAccessControl, strOutputXML, null);
 
-                    // SPR 7068
                     if (((string)ViewState["Mode"]).ToUpper() == "EMAIL" && m_UserNames == "")
                         SolutionAccessControl.GetType().GetProperty("IsModeEmail").SetValue(SolutionAccessControl, true, null);
                     else
