@@ -46,7 +46,7 @@ namespace Welbeza.Tests
 
         #region Jobs
         [Fact]
-        public void F1_GetListReturnsTheMatchingSeedRowsFormatted()
+        public void GetListReturnsTheMatchingSeedRowsFormatted()
         {
             XmlDocument objList = CampaignList("Active", "101");
             Assert.Equal("Campaigns", objList.DocumentElement.GetAttribute("Name"));
@@ -59,7 +59,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void F2_GetTreeBuildsSearchAndNamedHierarchyTrees()
+        public void GetTreeBuildsSearchAndNamedHierarchyTrees()
         {
             string str_Tree;
             TreeFacade objTree = new TreeFacade("103", User, Tenant, "en-US");
@@ -78,7 +78,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void F3_GanttChartListsCampaignsFromTheConfiguredStartDate()
+        public void GanttChartListsCampaignsFromTheConfiguredStartDate()
         {
             string str_Output;
             GanttChartFacade objGantt = new GanttChartFacade("104", User, Tenant, "en-US");
@@ -87,7 +87,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void F4_SearchConfigurationAnswersSearchesFromTheStore()
+        public void SearchConfigurationAnswersSearchesFromTheStore()
         {
             SearchConfiguration objSearch = new SearchConfiguration("105", User, Tenant, "en-US");
             string str_Output = null;
@@ -126,7 +126,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void F5_InitializeTabAppliesTheTabConfiguration()
+        public void InitializeTabAppliesTheTabConfiguration()
         {
             ALTab objTab = new ALTab();
             foreach (string str_ID in new[] { "pnlDetails", "pnlBudget", "pnlHistory" })
@@ -153,7 +153,7 @@ namespace Welbeza.Tests
             </FIELDCOLLECTION></TYPE>";
 
         [Fact]
-        public void F6_FacetSeriesListConfigurationAndExcelTemplate()
+        public void FacetSeriesListConfigurationAndExcelTemplate()
         {
             FacetSeries_Form objForm = new FacetSeries_Form("107", User, Tenant, "en-US");
             XPathNavigator objNav = new XPathDocument(new StringReader(TypeInfo)).CreateNavigator().SelectSingleNode("TYPE");
@@ -183,7 +183,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void F7_NamedHierarchyRoundTripsThroughTheStore()
+        public void NamedHierarchyRoundTripsThroughTheStore()
         {
             Configuration objConfiguration = new Configuration("108", User, Tenant, "en-US");
             string str_Name = "Channel" + Guid.NewGuid().ToString("N");
@@ -212,7 +212,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void F8_ConfigurationEntriesRoundTrip()
+        public void ConfigurationEntriesRoundTrip()
         {
             ALConfiguration objConfiguration = new ALConfiguration("109", User, Tenant, "en-US");
             string str_Value;
@@ -235,7 +235,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void F9_RoutesRoundTrip()
+        public void RoutesRoundTrip()
         {
             MyRouteFacade objRoutes = new MyRouteFacade("110", User, Tenant, "en-US");
             string str_Owner = "9" + new Random().Next(100000, 999999);
@@ -258,7 +258,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void F10_FileTransferCopiesTheListedFiles()
+        public void FileTransferCopiesTheListedFiles()
         {
             string str_Folder = Path.Combine(Path.GetTempPath(), "cf-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(str_Folder);
@@ -285,7 +285,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void F11_DynamicRenderingResizesTheImage()
+        public void DynamicRenderingResizesTheImage()
         {
             string str_Source = Path.Combine(Path.GetTempPath(), "cf-" + Guid.NewGuid().ToString("N") + ".png");
             using (Bitmap objImage = new Bitmap(200, 100))
@@ -310,7 +310,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void F12_BaseFacadeHelpers()
+        public void BaseFacadeHelpers()
         {
             ListFacade objFacade = new ListFacade("113", User, Tenant, "en-US") { SolutionName = Solution };
             Assert.EndsWith("ListConfiguration.xml", objFacade.GetConfigurationXMLPath(Solution, "", "ListConfiguration"));

@@ -134,7 +134,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void D1_GenerateDashboard_TabbedPagesWithChannels_TwiceInARow()
+        public void GenerateDashboard_TabbedPagesWithChannels_TwiceInARow()
         {
             for (int i = 0; i < 2; i++)
             {
@@ -152,7 +152,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void D2_GenerateDashboardPage_PageWithItsChannels()
+        public void GenerateDashboardPage_PageWithItsChannels()
         {
             StringBuilder obj_Html;
             string str_Name;
@@ -163,7 +163,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void D3_GenerateDashboardChannel_RendersTheChannel()
+        public void GenerateDashboardChannel_RendersTheChannel()
         {
             StringBuilder obj_Html;
             string str_Name;
@@ -173,7 +173,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void D3_FailingChannel_AnswersTheConfiguredFailureHtmlWithItsError()
+        public void FailingChannel_AnswersTheConfiguredFailureHtmlWithItsError()
         {
             StringBuilder obj_Html;
             string str_Name;
@@ -184,14 +184,14 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void D3_UnknownChannel_AnswersAnError()
+        public void UnknownChannel_AnswersAnError()
         {
             StringBuilder obj_Html;
             Assert.Contains("Channel Information returned is null", Channel("7011", "8888", false, out obj_Html));
         }
 
         [Fact]
-        public void D4_DoInvalidateCache_NextChannelCallRegenerates()
+        public void DoInvalidateCache_NextChannelCallRegenerates()
         {
             StringBuilder obj_Html;
             Assert.Null(Channel("7011", "7022", false, out obj_Html));

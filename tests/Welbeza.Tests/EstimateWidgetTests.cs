@@ -19,7 +19,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void E1_EachScreenNameLoadsItsViewWithTheWidgetSettings()
+        public void EachScreenNameLoadsItsViewWithTheWidgetSettings()
         {
             Assert.Contains("View=EstimateList; AccessMode=WRITE; UserAccessMode=WRITE; Delete=True; Copy=True; PageURL=EstimateExample.aspx; Filter=&lt;FILTERLIST/&gt;",
                 m_Host.Get("EstimateExample.aspx?screen=listview"));
@@ -32,7 +32,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void E2_E3_ViewEventIsReRaisedByTheWidgetAndTheViewRefreshes()
+        public void ViewEventIsReRaisedByTheWidgetAndTheViewRefreshes()
         {
             foreach (string[] arrCase in new[] { new[] { "listview", "ESTIMATELIST_SELECT" }, new[] { "EditView", "ESTIMATE_SAVE" }, new[] { "JOBLISTVIEW", "ESTIMATEJOB_APPROVE" } })
             {

@@ -53,7 +53,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void C1_EditAndReadOnlyModesRenderEveryConfiguredField()
+        public void EditAndReadOnlyModesRenderEveryConfiguredField()
         {
             string str_Edit = m_Host.Get("FormExample.aspx");
             foreach (string str_Part in new[] {
@@ -78,7 +78,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void C1_FieldHiddenByItsSectionKeepsItsOwnInputValue()
+        public void FieldHiddenByItsSectionKeepsItsOwnInputValue()
         {
             // The Web channel section is hidden while Channel is Print; its field LandingPage follows visible fields with values.
             string str_File = Regex.Match(m_Host.Get("FormExample.aspx"), "CondSectionInfoXMLPath=[^&']*/([^/&']+)").Groups[1].Value;
@@ -87,7 +87,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void C2_PostedValuesAreFoldedBackIntoInputXML()
+        public void PostedValuesAreFoldedBackIntoInputXML()
         {
             string str_Xml = InputXML(Save(new Dictionary<string, string> {
                 { Section1 + "EB_DemoForm_Title", "Summer launch" }, { Section1 + "EB_DemoForm_Price", "99.5" },
@@ -102,13 +102,13 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void C2_RichTextMarkupIsPostedBack()
+        public void RichTextMarkupIsPostedBack()
         {
             Assert.Contains("<Field Name=\"Notes\"><Value>&lt;p&gt;Agenda&lt;/p&gt;</Value>", InputXML(Save(new Dictionary<string, string> { { Section1 + "RTE_DemoForm_Notes", "<p>Agenda</p>" } })));
         }
 
         [Fact]
-        public void C2_MultiSelectListControlAndTimeArePostedBack()
+        public void MultiSelectListControlAndTimeArePostedBack()
         {
             string str_Page = m_Host.Get("FormExample.aspx");
             Assert.Contains("id=\"DemoForm_Form_MS_Hidden_DemoForm_Tags\" value=\"1:Spring$AL$2:Launch\"", str_Page);
@@ -128,7 +128,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void C2_ChoosingTheConditionValueShowsTheConditionalSection()
+        public void ChoosingTheConditionValueShowsTheConditionalSection()
         {
             string str_Page = m_Host.Get("FormExample.aspx");
             Assert.Contains("_RB_DemoForm_Channel\" class=\"Text\" onclick=\"javascript:setTimeout(function(){__doPostBack(&#39;DemoForm$DemoForm_HiddenCondAwareButton&#39;", str_Page);
@@ -139,7 +139,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void C2_FilterTabSwitchKeepsTheValuesOfEachFilter()
+        public void FilterTabSwitchKeepsTheValuesOfEachFilter()
         {
             const string str_Path = "FormExample.aspx?input=DemoForm_Filters";
             string str_Page = m_Host.PostBack(str_Path, m_Host.Get(str_Path), new Dictionary<string, string> {
@@ -155,7 +155,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void C3_ValidationScriptChecksTheConfiguredRules()
+        public void ValidationScriptChecksTheConfiguredRules()
         {
             string str_Page = m_Host.Get("FormExample.aspx");
             string str_Script = Regex.Match(str_Page, "function ValidateForm_DemoForm\\(\\).*?function HandleSubmit_DemoForm.*?\\}\\}", RegexOptions.Singleline).Value;
@@ -182,7 +182,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void C3_CalendarDependencyMovesTheDependantDate()
+        public void CalendarDependencyMovesTheDependantDate()
         {
             string str_Page = m_Host.Get("FormExample.aspx");
             string str_Cal = "DemoForm_DemoForm_Section_1_DemoForm_JCAL_DemoForm_";
@@ -194,7 +194,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void C3_ActionBarAndFieldButtonsRaiseTheirEvents()
+        public void ActionBarAndFieldButtonsRaiseTheirEvents()
         {
             Assert.Contains("<span id=\"lblEvent\">Action: Save</span>", Save(new Dictionary<string, string>()));
             string str_Page = m_Host.Get("FormExample.aspx");
@@ -205,7 +205,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void C3_WebServiceButtonFillsTheFormOrShowsTheServiceMessage()
+        public void WebServiceButtonFillsTheFormOrShowsTheServiceMessage()
         {
             string str_Page = m_Host.Get("FormExample.aspx");
             Dictionary<string, string> dctClick = new Dictionary<string, string> {

@@ -37,7 +37,7 @@ namespace Welbeza.Tests
 
         #region Jobs
         [Fact]
-        public void M1_CreateProjectAndDeliverableThenReadThemBack()
+        public void CreateProjectAndDeliverableThenReadThemBack()
         {
             MktgWorkBenchFacadeClass objFacade = Facade();
             string str_Project = "<WORKFLOWPROCESS><PROCESSNAME>Launch M1</PROCESSNAME></WORKFLOWPROCESS>";
@@ -64,7 +64,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void M2_ReadsTypesAndTheSeededDeliverable()
+        public void ReadsTypesAndTheSeededDeliverable()
         {
             MktgWorkBenchFacadeClass objFacade = Facade();
             string str_Types;
@@ -79,7 +79,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void M3_GetAllProjectsListsTheProjects()
+        public void GetAllProjectsListsTheProjects()
         {
             string str_List = ProjectSearch;
             Assert.True(string.IsNullOrEmpty(Facade().GetAllProjects(null, ref str_List)));
@@ -87,14 +87,14 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void M4_GridEditOfStepInstructionsIsStored()
+        public void GridEditOfStepInstructionsIsStored()
         {
             Assert.Null(Facade().UpdateStepInstructionsFromGrid("9403PA9421", "Use the new logo"));
             Assert.Equal("Use the new logo", Xml(Search(StepSearch("9421"))).SelectSingleNode("ACTIVITYCOLLECTION/ACTIVITY/INSTRUCTIONS").InnerText);
         }
 
         [Fact]
-        public void M5_RoleContributorsComeFromThePickedGroup()
+        public void RoleContributorsComeFromThePickedGroup()
         {
             System.Collections.Generic.List<string> lst_Roles = new System.Collections.Generic.List<string> { "9201" };
             string str_Groups, str_Rows;
@@ -115,7 +115,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void M6_StepDurationChangeRecalculatesTheTaskTimeline()
+        public void StepDurationChangeRecalculatesTheTaskTimeline()
         {
             bool bln_Alert = true;
             Assert.Null(Facade().UpdateStepDuration(TaskNavigator(), "2", ref bln_Alert));
@@ -126,7 +126,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void M7_PredecessorsAreSavedForANewDeliverable()
+        public void PredecessorsAreSavedForANewDeliverable()
         {
             string[] arr_Steps;
             string str_DeliverableID = NewDeliverable(out arr_Steps);
@@ -140,7 +140,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void M8_ManagersAndCompleteAccessOfAProject()
+        public void ManagersAndCompleteAccessOfAProject()
         {
             string str_PM, str_APM, str_DM;
             bool bln_CompleteAccess;
@@ -151,7 +151,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void M9_ExportBriefTypesWritesTheZip()
+        public void ExportBriefTypesWritesTheZip()
         {
             string str_Zip;
             Assert.True(string.IsNullOrEmpty(Facade().ExportBriefTypes("9502", out str_Zip)));
@@ -163,7 +163,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void M10_DigitalAssetDataIsTransferredFromTheDeliverable()
+        public void DigitalAssetDataIsTransferredFromTheDeliverable()
         {
             MktgWorkBenchFacadeClass objFacade = Facade();
             objFacade.SolutionName = "MarketingWorkbench";
@@ -173,14 +173,14 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void M11_EmailLinkToATaskScreen()
+        public void EmailLinkToATaskScreen()
         {
             string str_URL = new MWB_Helper("901", User, Tenant, "en-US").GetEmailScreenURL("MarketingWorkbench", "9403", "READONLY", null);
             Assert.StartsWith("http://127.0.0.1/DemoTenant/default.aspx?Language=en-US%26Mode=EMAIL%26SolutionPage=http://127.0.0.1/DemoTenant/MarketingWorkbench/ASPX/WorkBenchLinkHandler.ashx%26Param=", str_URL);
         }
 
         [Fact]
-        public void M12_VisualWorkflowDiagramOfTheSeededDeliverable()
+        public void VisualWorkflowDiagramOfTheSeededDeliverable()
         {
             MWB_VisualWorkflow objDesigner = new MWB_VisualWorkflow();
             PrepareDesignerFiles("912", "9402");
@@ -200,7 +200,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void M13_ResourceAllocationServiceRequestsAResourceForAStep()
+        public void ResourceAllocationServiceRequestsAResourceForAStep()
         {
             Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement.ResourceAllocation_WBRemoteService objService =
                 new Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement.ResourceAllocation_WBRemoteService { SessionID = "913", UserID = User, TenantName = Tenant, Language = "en-US" };
@@ -460,7 +460,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void M5_RolesSavedForADeliverableAreReadBackAsContributors()
+        public void RolesSavedForADeliverableAreReadBackAsContributors()
         {
             string str_Dir = Welbeza.Solutions.ALSolutionCommon.GetTempPath("915");
             System.IO.Directory.CreateDirectory(str_Dir);
@@ -475,7 +475,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void M5_RolesOfADeliverableTypeComeFromItsSubflowStepsTaskTypes()
+        public void RolesOfADeliverableTypeComeFromItsSubflowStepsTaskTypes()
         {
             string str_Dir = Welbeza.Solutions.ALSolutionCommon.GetTempPath("916"), str_Roles;
             System.IO.Directory.CreateDirectory(str_Dir);
@@ -492,7 +492,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void M8_ReaderUpdatesAnswerWellFormedXml()
+        public void ReaderUpdatesAnswerWellFormedXml()
         {
             string str_Project, str_Brief;
             Assert.Null(Facade().UpdateReaders("9401", "9301", "", "9103_U,9202_G", "<List/>", true, "PROJECT", "User", out str_Project));
@@ -516,7 +516,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void M13_AllocationViewListsTheRequestsOfTheProjectsSteps()
+        public void AllocationViewListsTheRequestsOfTheProjectsSteps()
         {
             Session objSession = new Session { SessionID = "914", UserID = User, Tenant = Tenant, Language = "en-US", PersonalizationXML = "<FILTERLIST/>",
                 ProjectListXml = "<ProjectList><Project id='9401'/></ProjectList>" };
@@ -526,7 +526,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void M13_AllocationViewListsANewRequestWithoutAllocationComments()
+        public void AllocationViewListsANewRequestWithoutAllocationComments()
         {
             Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement.ResourceAllocation_WBRemoteService objService =
                 new Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement.ResourceAllocation_WBRemoteService { SessionID = "914", UserID = User, TenantName = Tenant, Language = "en-US" };
@@ -569,7 +569,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void M13_GetInitialData_FiltersYearsStatusesTypesManagersAndCategoriesFromTheStore()
+        public void GetInitialData_FiltersYearsStatusesTypesManagersAndCategoriesFromTheStore()
         {
             XmlDocument objData = MktgWorkBenchTests.Xml((string)Call("ResourceManagement.ResourceAllocation_WBRemoteService", "GetInitialData",
                 JObject.FromObject(new { SessionID = "914", UserID = "9101", Tenant = "DemoTenant", Language = "en-US" })));
@@ -583,7 +583,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void M13_GetProjectList_TakesRawXmlArgumentsAndFiltersTheProjects()
+        public void GetProjectList_TakesRawXmlArgumentsAndFiltersTheProjects()
         {
             object objSession = JObject.FromObject(new { SessionID = "914", UserID = "9101", Tenant = "DemoTenant", Language = "en-US", PersonalizationXML = "<FILTERLIST/>" });
             Assert.Equal(new[] { "9401" }, MktgWorkBenchTests.Names(MktgWorkBenchTests.Xml((string)Call("ResourceManagement.ResourceAllocation_WBRemoteService", "GetProjectList",
@@ -593,7 +593,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void M13_UpdateAllocations_AnswersTheServicesOwnErrorForRawXmlItCannotRead()
+        public void UpdateAllocations_AnswersTheServicesOwnErrorForRawXmlItCannotRead()
         {
             object objSession = JObject.FromObject(new { SessionID = "914", UserID = "9101", Tenant = "DemoTenant", Language = "en-US" });
             Assert.StartsWith("<RESULT><ERROR><MESSAGE>", (string)Call("ResourceManagement.ResourceAllocation_WBRemoteService", "UpdateAllocations", "<ALLOCATIONS><BAD>", objSession));

@@ -83,7 +83,7 @@ namespace Welbeza.Tests
 
         #region Jobs
         [Fact]
-        public void P1_ConfiguredSearchBecomesSearchInputTheStoreAnswers()
+        public void ConfiguredSearchBecomesSearchInputTheStoreAnswers()
         {
             XmlDocument objInput = new XmlDocument();
             Assert.Equal(0, Facade().PrepareSearchInputXml(Config(), null, objInput));
@@ -100,7 +100,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void P2_ConfigurationsBecomePredefinedFiltersWithNamedHierarchyValues()
+        public void ConfigurationsBecomePredefinedFiltersWithNamedHierarchyValues()
         {
             XmlDocument objDs = Xml(DataSource());
             XmlElement objFilter = (XmlElement)objDs.SelectSingleNode("PredefinedSearch/PredefinedFilters/PredefinedFilter[@Value='OpenPromotions']");
@@ -115,7 +115,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void P3_UserSelectionBecomesFilterListTheStoreAnswers()
+        public void UserSelectionBecomesFilterListTheStoreAnswers()
         {
             string str_FilterList = Facade().PrepareSearchFilterXML(DataSource(), Selection);
             Assert.Equal(new[] {
@@ -129,7 +129,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void P4_StoreAnswerBecomesListWithConfiguredColumnsAndFormats()
+        public void StoreAnswerBecomesListWithConfiguredColumnsAndFormats()
         {
             XmlNode objList;
             Facade().PrepareListXml(Config(), Promotions(Facade().PrepareSearchFilterXML(DataSource(), "<PredefinedSearch/>")), out objList);
@@ -160,7 +160,7 @@ namespace Welbeza.Tests
         [InlineData("LAUNCHDATE", "<Value><Day>5</Day><Month>3</Month><Year>2026</Year></Value>", "LAUNCHDATE EQUALTO <VALUE><DAY>5</DAY><MONTH>3</MONTH><YEAR>2026</YEAR></VALUE>")]
         [InlineData("MARKET", "<Value>EMEA</Value>", "MARKET EQUALTO EMEA")]
         [InlineData("NAME", " R&amp;D Days ", "NAME LIKE R&amp;D Days")]
-        public void P3_EachUITypeGivesItsFilter(string Name, string Value, string Expected)
+        public void EachUITypeGivesItsFilter(string Name, string Value, string Expected)
         {
             string str_FilterList = Facade().PrepareSearchFilterXML(DataSource(),
                 "<PredefinedSearch><Filter Name='" + Name + "'><FilterValueList><FilterValue>" + Value + "</FilterValue></FilterValueList></Filter></PredefinedSearch>");
@@ -172,7 +172,7 @@ namespace Welbeza.Tests
         [InlineData("EQUALTO", "STRING", "CODE IN ('a','b')")]
         [InlineData("NOTIN", "INTEGER", "CODE NOTIN (1,2)")]
         [InlineData("LIKE", "STRING", "CODE LIKE a|CODE LIKE b")]
-        public void P3_MultiValuedEditBoxGivesValueListOrOneFilterPerValue(string Operator, string FieldType, string Expected)
+        public void MultiValuedEditBoxGivesValueListOrOneFilterPerValue(string Operator, string FieldType, string Expected)
         {
             string str_Values = FieldType == "INTEGER" ? "<FilterValue>1</FilterValue><FilterValue>2</FilterValue>" : "<FilterValue>a</FilterValue><FilterValue>b</FilterValue>";
             string str_FilterList = Facade().PrepareSearchFilterXML(
@@ -183,7 +183,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void P3_SearchByIDMultiSelectAndUserPlaceholder()
+        public void SearchByIDMultiSelectAndUserPlaceholder()
         {
             string str_Ds = "<PredefinedSearch><PredefinedFilters><PredefinedFilter>" +
                 "<Filter FilterID='1' Name='OWNERID' UIType='HIDDEN' Operator='EQUALTO'><FilterValueList><FilterValue><Value>$UserID$</Value></FilterValue></FilterValueList></Filter>" +
@@ -197,7 +197,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void P3_EmptyInputsGiveNullAndEmptyChoicesNoFilter()
+        public void EmptyInputsGiveNullAndEmptyChoicesNoFilter()
         {
             Assert.Null(Facade().PrepareSearchFilterXML("", Selection));
             Assert.Null(Facade().PrepareSearchFilterXML(DataSource(), null));
@@ -209,7 +209,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void P1_SelectedFiltersGiveDayBoundRangesValueListsAndSearchString()
+        public void SelectedFiltersGiveDayBoundRangesValueListsAndSearchString()
         {
             XmlDocument objInput = new XmlDocument();
             Facade().PrepareSearchInputXml(Config(), Xml("<PredefinedSearch>" +
@@ -239,7 +239,7 @@ namespace Welbeza.Tests
 
         #region Predefined filters and list
         [Fact]
-        public void P2_ListBoxWithoutNoneAndUnknownHierarchyFails()
+        public void ListBoxWithoutNoneAndUnknownHierarchyFails()
         {
             XmlDocument objDs = new XmlDocument();
             Facade().PreparePredefinedInputXml(Xml("<C><Configuration Value='V'><SearchTarget><SearchFilters><TargetObject ObjectName='PROMOTION'>" +
@@ -252,7 +252,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void P4_OrderClauseSortsNumericallyAndNoAnswerGivesNoRows()
+        public void OrderClauseSortsNumericallyAndNoAnswerGivesNoRows()
         {
             XmlElement objConfig = Xml("<C><Configuration><DisplayLayout><List Title='L'><Header/><DisplayColumns><TargetObject ObjectName='T'>" +
                 "<Column Name='N' UIType='Text'/></TargetObject></DisplayColumns><OrderClause><Column Name='N' OrderType='Descending'/></OrderClause>" +
@@ -267,7 +267,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void P4_TextOrderColumnKeepsRowOrderAndTextScriptParamIsQuoted()
+        public void TextOrderColumnKeepsRowOrderAndTextScriptParamIsQuoted()
         {
             XmlElement objConfig = Xml("<C><Configuration><DisplayLayout><List Title='L'><Header/><DisplayColumns><TargetObject ObjectName='T'>" +
                 "<Column Name='N' UIType='TextUrl' URLType='JavaScript' JavaScriptName='Open'><JavaScriptParam>" +

@@ -99,7 +99,7 @@ namespace Welbeza.Tests
         #endregion
 
         [Fact]
-        public void PM1_PackageDefinitionIsStoredAndReadBackAsXPDL()
+        public void PackageDefinitionIsStoredAndReadBackAsXPDL()
         {
             string str_ID = CreatePackage("BriefPackage1");
             ProcessManagerClass objPM = Manager();
@@ -122,7 +122,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void PM1_PackageListWithXPDLAnswersWhichPackagesAreReferenced()
+        public void PackageListWithXPDLAnswersWhichPackagesAreReferenced()
         {
             string str_Input = Data("BriefPackage.xml").Replace("BriefPackage", "BriefPackage3").Replace("<ACTIVITYNAME>Draft</ACTIVITYNAME>",
                 "<ACTIVITYNAME>Draft</ACTIVITYNAME><ACTIVITY_SUBFLOWINFORMATION><SUBFLOWINFORMATION><PACKAGEREFID>11100</PACKAGEREFID></SUBFLOWINFORMATION></ACTIVITY_SUBFLOWINFORMATION>");
@@ -139,7 +139,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void PM1_PackageNameMustBeUnique()
+        public void PackageNameMustBeUnique()
         {
             CreatePackage("BriefPackage2");
             string str_Input = Data("BriefPackage.xml").Replace("BriefPackage", "BriefPackage2");
@@ -148,7 +148,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void PM1_DeleteByNameDeletesAnUnreferencedPackageAndRefusesAReferencedOne()
+        public void DeleteByNameDeletesAnUnreferencedPackageAndRefusesAReferencedOne()
         {
             string str_Input = Data("BriefPackage.xml").Replace("BriefPackage", "BriefPackage4").Replace("<ACTIVITYNAME>Draft</ACTIVITYNAME>",
                 "<ACTIVITYNAME>Draft</ACTIVITYNAME><ACTIVITY_SUBFLOWINFORMATION><SUBFLOWINFORMATION><PACKAGEREFID>11100</PACKAGEREFID></SUBFLOWINFORMATION></ACTIVITY_SUBFLOWINFORMATION>");
@@ -163,7 +163,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void PM2_CreateProcessInstantiatesActivitiesAndTransitionsInOrder()
+        public void CreateProcessInstantiatesActivitiesAndTransitionsInOrder()
         {
             // One-letter activity IDs (S, W, P, E): each letter also occurs in the transitions' element names.
             string str_Input = Data("BriefPackage.xml").Replace("BriefPackage", "LetterPackage").Replace(">START<", ">S<").Replace(">DRAFT<", ">W<").Replace(">APPROVE<", ">P<").Replace(">END<", ">E<");
@@ -180,7 +180,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void PM3_ProcessAndActivityAreReadAndDeleted()
+        public void ProcessAndActivityAreReadAndDeleted()
         {
             ulong ul_ID = CreateProcess(new DateTime(2027, 1, 4));
             ProcessManagerClass objPM = Manager();
@@ -194,7 +194,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void PM3_ActivityOfACreatedProcessIsUpdated()
+        public void ActivityOfACreatedProcessIsUpdated()
         {
             XmlNode objDraft = ReadProcess(CreateProcess(new DateTime(2027, 1, 8))).SelectSingleNode("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY[ACTIVITYNAME='Draft']");
             string str_ID = objDraft["ACTIVITYID"].InnerText, str_Activity = "<ACTIVITY><ACTIVITYID>" + str_ID + "</ACTIVITYID><DESCRIPTION>Write it again</DESCRIPTION>"
@@ -207,7 +207,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void PM3_StoredActivitySetIsReadBack()
+        public void StoredActivitySetIsReadBack()
         {
             string str_Queue = "<INPUTXML><OPERATION><OBJECTNAME>ENTITY</OBJECTNAME><METHOD>CREATEDATA</METHOD><PARAM Name='INPUTXML'><ACTIVITYSET><ACTIVITYSETID>0</ACTIVITYSETID>"
                 + "<ACTIVITYSETNAME>Reviews</ACTIVITYSETNAME></ACTIVITYSET></PARAM></OPERATION></INPUTXML>", str_Set;
@@ -217,7 +217,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void PM3_RemovedActivityGoesWithItsTransitionsAndTheFlowRunsOnOverItsNeighbours()
+        public void RemovedActivityGoesWithItsTransitionsAndTheFlowRunsOnOverItsNeighbours()
         {
             ulong ul_ID = CreateProcess(new DateTime(2027, 1, 8));
             ProcessManagerClass objPM = Manager();
@@ -242,7 +242,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void PM2_ActivityDefinitionWithoutInstantiationIsCreatedOnce()
+        public void ActivityDefinitionWithoutInstantiationIsCreatedOnce()
         {
             string str_Input = Data("BriefPackage.xml").Replace("BriefPackage", "PlainPackage").Replace("<INSTANTIATION>Once</INSTANTIATION>", "");
             Assert.Null(Manager().CreatePackageDefinition(ref str_Input));
@@ -251,7 +251,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void PM3_ActivityRenamedWithANewDurationUpdatesItsProcessPercentDone()
+        public void ActivityRenamedWithANewDurationUpdatesItsProcessPercentDone()
         {
             ulong ul_ID = CreateProcess(new DateTime(2027, 1, 8));
             XmlNode objDraft = ReadProcess(ul_ID).SelectSingleNode("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY[ACTIVITYNAME='Draft']");
@@ -262,7 +262,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void PM4_ProcessRunsThroughItsActivitiesToCompleted()
+        public void ProcessRunsThroughItsActivitiesToCompleted()
         {
             ulong ul_ID = CreateProcess(new DateTime(2027, 1, 4));
             ProcessManagerClass objPM = Manager();
@@ -287,7 +287,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void PM4_ActivityStateChangesOutsideTheAllowedMovesAreRefused()
+        public void ActivityStateChangesOutsideTheAllowedMovesAreRefused()
         {
             ulong ul_ID = CreateProcess(new DateTime(2027, 1, 4));
             XmlDocument objProcess = ReadProcess(ul_ID);
@@ -304,7 +304,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void PM4_AndJoinStartsOnlyWhenEveryIncomingActivityIsDone()
+        public void AndJoinStartsOnlyWhenEveryIncomingActivityIsDone()
         {
             string str_Input = Data("JoinPackage.xml");
             Assert.Null(Manager().CreatePackageDefinition(ref str_Input));
@@ -326,7 +326,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void PM5_PercentDoneIsTheCompletedShareOfTheTaskDurations()
+        public void PercentDoneIsTheCompletedShareOfTheTaskDurations()
         {
             // Draft (2 days) completed, Approve (2 days) open; Start and End do not count.
             ulong ul_ID = CreateProcess(new DateTime(2027, 1, 4));
@@ -345,7 +345,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void PM5_TimelineCountsWorkingDaysOnly()
+        public void TimelineCountsWorkingDaysOnly()
         {
             // Start Friday 8 Jan 2027: Draft (2 days) Fri-Mon, Approve (2 days) Tue-Wed.
             ulong ul_ID = CreateProcess(new DateTime(2027, 1, 8));
@@ -360,7 +360,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void PM5_ReverseTimelinePlansBackFromTheDueDate()
+        public void ReverseTimelinePlansBackFromTheDueDate()
         {
             // Due Wednesday 13 Jan 2027: End on the 13th, Approve (2) Tue 12-Wed 13, two buffer days
             // before it, so Draft (3) ends Mon 11 and starts Thu 7 over the weekend; Start on the 7th.
@@ -383,7 +383,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void PM6_SubProcessReceivesTheParentsDataFieldOnInitialisation()
+        public void SubProcessReceivesTheParentsDataFieldOnInitialisation()
         {
             ulong ul_Parent = 0, ul_Activity = 0, ul_Sub = 0;
             UniqueID.Read(ref ul_Parent); UniqueID.Read(ref ul_Activity); UniqueID.Read(ref ul_Sub);
@@ -411,7 +411,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void PM7_WsdlRegistryCreateUpdateDelete()
+        public void WsdlRegistryCreateUpdateDelete()
         {
             ProcessManagerClass objPM = Manager();
             string str_Wsdl = "<REGISTEREDWSDL><REGISTEREDWSDLID>0</REGISTEREDWSDLID><WSDLNAME>Pricing</WSDLNAME><WEBSERVICEPROTOCOL>SOAP</WEBSERVICEPROTOCOL></REGISTEREDWSDL>";
@@ -428,7 +428,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void PM7_ServiceTaskCallsItsWebServiceAndCompletes()
+        public void ServiceTaskCallsItsWebServiceAndCompletes()
         {
             System.Net.HttpListener objListener = new System.Net.HttpListener();
             int int_Port = 18000 + new Random().Next(1000);
@@ -472,7 +472,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void PM8_MediaProcessorJobCopiesTheProcessFileAndQueuesTheConversion()
+        public void MediaProcessorJobCopiesTheProcessFileAndQueuesTheConversion()
         {
             string str_Source = Path.Combine(ALCommon.GetTempPath().Replace('\\', '/'), "cover_" + Guid.NewGuid().ToString("N") + ".jpg");
             File.WriteAllBytes(str_Source, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
@@ -498,7 +498,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void PM8_ReviewAnnotationsAndTheirCommentsAreBurntIntoThePdf()
+        public void ReviewAnnotationsAndTheirCommentsAreBurntIntoThePdf()
         {
             string str_Folder = Path.Combine(ALCommon.GetTempPath().Replace('\\', '/'), "pm8_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(str_Folder);
@@ -541,7 +541,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void PM8_BothConsolidationModesKeepTheConsolidatedFileWhereTheProcessNamesIt()
+        public void BothConsolidationModesKeepTheConsolidatedFileWhereTheProcessNamesIt()
         {
             foreach (string str_Mode in new[] { "Simultaneous", "Sequential" })
             {
@@ -563,7 +563,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void PM9_DesignerNodesGetTheDefaultSizesAndConnectors()
+        public void DesignerNodesGetTheDefaultSizesAndConnectors()
         {
             ProcessManagerClass objPM = Manager();
             XPathNavigator objEmpty = new XPathDocument(new StringReader("<ACTIVITY/>")).CreateNavigator().SelectSingleNode("ACTIVITY");
@@ -575,7 +575,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void PM10_TypeInfoComesFromTheObjectManager()
+        public void TypeInfoComesFromTheObjectManager()
         {
             string str_Info = null;
             Assert.Null(Manager().GetTypeInfobyName("ACTIVITY,TRANSITION", "ACTIVITYINFORMATION", "PROCESS_ACTIVITY", ref str_Info));
@@ -588,7 +588,7 @@ namespace Welbeza.Tests
 
         #region Review-file conversion, binders handed back by a sub-process, a task beside a subflow
         [Fact]
-        public void PM8_GenerateFLVsReportsAFailedFileThoughALaterFileSucceeds()
+        public void GenerateFLVsReportsAFailedFileThoughALaterFileSucceeds()
         {
             string str_Source = Path.Combine(ALCommon.GetTempPath().Replace('\\', '/'), "clip_" + Guid.NewGuid().ToString("N") + ".jpg");
             File.WriteAllBytes(str_Source, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
@@ -598,7 +598,7 @@ namespace Welbeza.Tests
             Assert.Contains("GET_FILE_FAILED", Manager().GenerateFLVs("19035", str_Details));
         }
         [Fact]
-        public void PM6_BinderWithoutOverwriteKeepsItsFilesAfterAnOverwritingBinder()
+        public void BinderWithoutOverwriteKeepsItsFilesAfterAnOverwritingBinder()
         {
             // Sub-process completes: its binders DOCSA and DOCSB go back to the parent. Only the
             // parent's DOCSA field says OVERWRITEBINDERFILES; the file already in DOCSB stays.
@@ -632,7 +632,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void PM4_TaskBesideASubflowStartsWhateverTheOrderOfTheTransitions()
+        public void TaskBesideASubflowStartsWhateverTheOrderOfTheTransitions()
         {
             // Marketing workbench process: Brief completed, its transitions lead to a manual task and then to a subflow.
             ulong ul_Process = 0, ul_Brief = 0, ul_Task = 0, ul_Sub = 0, ul_Subflow = 0;
@@ -656,7 +656,7 @@ namespace Welbeza.Tests
 
         #region Reverse timeline, consolidation without reviewers, deleting a task without successors
         [Fact]
-        public void PM5_ReverseTimelineGivesAnActivityWithoutDurationZeroDays()
+        public void ReverseTimelineGivesAnActivityWithoutDurationZeroDays()
         {
             // Draft has no DURATION; it must not take Approve's two days.
             string str_Process = Data("ReverseTimeline.xml").Replace("<DURATION>3</DURATION>", "");
@@ -668,7 +668,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void PM8_SimultaneousConsolidationWithoutReviewStepsLeavesTheProcessFileInPlace()
+        public void SimultaneousConsolidationWithoutReviewStepsLeavesTheProcessFileInPlace()
         {
             string str_Folder = ALCommon.GetTempPath() + "pm8_" + Guid.NewGuid().ToString("N") + "\\";
             Directory.CreateDirectory(str_Folder);
@@ -686,7 +686,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void PM3_TaskWithoutSuccessorIsRemoved()
+        public void TaskWithoutSuccessorIsRemoved()
         {
             // Start -> Draft -> End, and a Notes task after Draft that leads nowhere yet.
             ulong ul_Process = 0, ul_Start = 0, ul_Draft = 0, ul_Notes = 0, ul_End = 0;

@@ -43,7 +43,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void Q1_RenditionResponse_WritesOutputListWithRequestToken()
+        public void RenditionResponse_WritesOutputListWithRequestToken()
         {
             m_Component.ProcessMessage(Response("MEDIACONVERTER", "UploadRendition", "DONE", "<REQUESTTOKEN>T-1</REQUESTTOKEN>", Output("\\\\mediaserver\\jobs\\a.jpg")));
 
@@ -54,7 +54,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void Q1_IllustratorResponseOnOtherNetwork_CopiesFilesIntoOutputFolder()
+        public void IllustratorResponseOnOtherNetwork_CopiesFilesIntoOutputFolder()
         {
             File.WriteAllText(Path.Combine(m_Folder, "a.ai.jpg"), "image");
             string str_Out = Path.Combine(m_Folder, "out");
@@ -75,7 +75,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void Q2_CatalogerResponse_ForwardedToUpdateAssetProcessorQueue()
+        public void CatalogerResponse_ForwardedToUpdateAssetProcessorQueue()
         {
             string str_RequestID = DateTime.Now.Ticks.ToString();
             m_Component.ProcessMessage(Response("MEDIACONVERTER", "CATALOGER", "DONE", "", Output("thumb.jpg"), "<TENANTNAME>DemoTenant</TENANTNAME><USERID>12</USERID><SESSIONID>7</SESSIONID><LANGUAGE>en-US</LANGUAGE><SOLUTIONNAME>DAM</SOLUTIONNAME><REQUESTID>" + str_RequestID + "</REQUESTID>"));
@@ -95,7 +95,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void Q3_IntermediateFile_GeneratesThumbnailAtDestination()
+        public void IntermediateFile_GeneratesThumbnailAtDestination()
         {
             File.WriteAllText(Path.Combine(m_Folder, "intermediate.png"), "png");
             m_Component.ProcessMessage(Response("MEDIACONVERTER", "CATALOGER", "DONE",
@@ -106,7 +106,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void Q3_MessageWithoutNetworkFlag_ThumbnailAtItsOwnDestination()
+        public void MessageWithoutNetworkFlag_ThumbnailAtItsOwnDestination()
         {
             File.WriteAllText(Path.Combine(m_Folder, "intermediate.png"), "png");
             foreach (string str_Flag in new[] { "<ISMEDIAPROCESSORONSAMENETWORK>TRUE</ISMEDIAPROCESSORONSAMENETWORK>", "" })
@@ -149,7 +149,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void Q1_MessageWithoutRequestToken_DoesNotTakeThePreviousMessagesToken()
+        public void MessageWithoutRequestToken_DoesNotTakeThePreviousMessagesToken()
         {
             m_Component.ProcessMessage(Response("MEDIACONVERTER", "OTHER", "DONE", "<REQUESTTOKEN>T-3</REQUESTTOKEN>", Output("a.jpg")));
             m_Component.ProcessMessage(Response("MEDIACONVERTER", "OTHER", "DONE", "", Output("b.jpg")));

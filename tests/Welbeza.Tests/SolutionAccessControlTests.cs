@@ -43,7 +43,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void W1_W4_SignInWritesTheUserDataAndTheSessionValidates()
+        public void SignInWritesTheUserDataAndTheSessionValidates()
         {
             string str_Page = SignIn("", "jsmith", "Secret#1");
             Assert.Matches("Signed in: SessionID=[1-9][0-9]* UserID=4101", str_Page);
@@ -54,7 +54,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void W1_WrongPasswordIsRefusedAndThirdFailureLocksTheAccount()
+        public void WrongPasswordIsRefusedAndThirdFailureLocksTheAccount()
         {
             Assert.Contains("Invalid login name or password.", SignIn("", "tlock", "wrong"));
             SignIn("", "tlock", "wrong");
@@ -63,7 +63,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void W1_FailedSignInOfANameWithAmpersandIsAudited()
+        public void FailedSignInOfANameWithAmpersandIsAudited()
         {
             Assert.Contains("Invalid login name or password.", SignIn("", "smith&jones", "wrong"));
             Assert.Contains(Welbeza.AppServer.EntityStore.ForTenant("DemoTenant").GetEntities("AUDITLOG"),
@@ -71,7 +71,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void W1_EmailModeAdmitsOnlyListedUsersOrGroupMembers()
+        public void EmailModeAdmitsOnlyListedUsersOrGroupMembers()
         {
             Assert.Contains("User jsmith is not allowed to sign in here.", SignIn("?mode=EMAIL&users=0106nobody", "jsmith", "Secret#1"));
             Assert.Contains("User jsmith is not allowed to sign in here.", SignIn("?mode=EMAIL&groups=01044201", "jsmith", "Secret#1"));
@@ -79,13 +79,13 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void W1_ImpersonationSignsInTheNamedUserWithoutPassword()
+        public void ImpersonationSignsInTheNamedUserWithoutPassword()
         {
             Assert.Matches("Signed in: SessionID=[0-9]+ UserID=4106", m_Host.Get(Page + "?mode=EMAIL&Imp=Y&user=rimp"));
         }
 
         [Fact]
-        public void W1_RememberedSessionSignInChecksPasswordExpiry()
+        public void RememberedSessionSignInChecksPasswordExpiry()
         {
             string str_SessionID = SessionIDOf(SignIn("?remember=Y", "pold", "Secret#7"));
             Assert.Contains("Signed in", Press(SignIn("", "pold", "Secret#7"), "Access$LoginUC$btnTerminate", "Access$LoginUC$txtPassword", "Secret#7"));
@@ -95,7 +95,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void W2_ChangePasswordChecksTheOldOneAndThePolicy()
+        public void ChangePasswordChecksTheOldOneAndThePolicy()
         {
             string str_Page = SignIn("", "lpark", "Secret#4");
             Assert.Contains("The old password is not correct.", Press(str_Page, "Access$LoginUC$btnSave", "Access$LoginUC$txtOldPassword", "bad", "Access$LoginUC$txtNewPassword", "Newer#44"));
@@ -111,7 +111,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void W1_W3_RememberedUserSignsInOnANewVisitAlsoAfterItsSessionWasTerminated()
+        public void RememberedUserSignsInOnANewVisitAlsoAfterItsSessionWasTerminated()
         {
             string str_SessionID = SessionIDOf(SignIn("?remember=Y", "kdoe", "Secret#3"));
             Assert.Contains("Signed in: SessionID=" + str_SessionID + " UserID=4103", NewVisit(str_SessionID));
@@ -126,7 +126,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void W1_AnotherUserSignsInOnARememberedVisitAndEndsTheRememberedSession()
+        public void AnotherUserSignsInOnARememberedVisitAndEndsTheRememberedSession()
         {
             m_Host.Cookie = "WELBEZA_REMEMBER_ME_DemoTenant=" + SessionIDOf(SignIn("?remember=Y", "lpark", "Secret#4"));
             string str_Page = SignIn("?remember=Y", "kdoe", "Secret#3");
@@ -137,7 +137,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void W1_EmailModeShowsNoLanguageList()
+        public void EmailModeShowsNoLanguageList()
         {
             Assert.DoesNotContain("ddlLanguage", m_Host.Get(Page + "?mode=EMAIL"));
         }

@@ -27,7 +27,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void S1_EncryptedParamRoundTripsIntoALParam()
+        public void EncryptedParamRoundTripsIntoALParam()
         {
             ALSolutionCommon objCommon = new ALSolutionCommon();
             string str_Encrypted = objCommon.EncryptURL(Standard() + "&Note=a+b/c");
@@ -47,7 +47,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void S1_TamperedParamDecryptsToNothing()
+        public void TamperedParamDecryptsToNothing()
         {
             ALSolutionCommon objCommon = new ALSolutionCommon();
             Assert.Equal("", objCommon.DecryptURL("NotAnEncryptedValue"));
@@ -55,7 +55,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void S2_TenantFoldersResolveUnderTheInstallation()
+        public void TenantFoldersResolveUnderTheInstallation()
         {
             string str_Install = ALSolutionCommon.GetInstallationDir();
             Assert.True(Directory.Exists(str_Install + Tenant), str_Install);
@@ -69,7 +69,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void S3_ErrorXmlIsLoggedUnderANewIdAndBadErrorXmlIsReported()
+        public void ErrorXmlIsLoggedUnderANewIdAndBadErrorXmlIsReported()
         {
             string str_Error = ALSolutionCommon.PrepareErrorXML("10356", "Name and date are missing");
             Assert.Equal("<ERRORCOLLECTION><ERROR><ERRORCODE>10356</ERRORCODE><ERRORMESSAGE>Name and date are missing</ERRORMESSAGE></ERROR></ERRORCOLLECTION>", str_Error);
@@ -88,7 +88,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void S4_ValuesAreFormattedByTheTenantFormats()
+        public void ValuesAreFormattedByTheTenantFormats()
         {
             ALSolutionCommon objCommon = new ALSolutionCommon();
             Assert.Equal("1,234,567.50", objCommon.FormatFieldValueInXSLTForNumbers(Tenant, "1234567.5", "CURRENCY"));
@@ -112,7 +112,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void S5_SearchXmlIsSortedAndActiveEndDateTakesTheDefaultRange()
+        public void SearchXmlIsSortedAndActiveEndDateTakesTheDefaultRange()
         {
             string str_Output;
             ALSolutionCommon.GetSortedXML("<ROWS><ROW><N>b</N><S>9</S></ROW><ROW><N>a</N><S>10</S></ROW><ROW><N>c</N><S>1</S></ROW></ROWS>",
@@ -136,7 +136,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void S6_AccessPageUrlSkipsPagesOfUnlicensedEditions()
+        public void AccessPageUrlSkipsPagesOfUnlicensedEditions()
         {
             File.WriteAllText(ALSolutionCommon.GetTempPath("61") + "\\MarketingWorkbench_PageAccess.xml",
                 "<SOLUTION><PAGE PAGEID='MWB_PROJECTS'/><PAGE PAGEID='MWB_RESOURCES'/><PAGE PAGEID='MWB_TASKS'/></SOLUTION>");
@@ -151,7 +151,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void S7_UserNameComesFromTheStoredUserXml()
+        public void UserNameComesFromTheStoredUserXml()
         {
             string str_User = "<USER><USERID>71</USERID><FIRSTNAME> Ada </FIRSTNAME><LASTNAME>Lovelace</LASTNAME></USER>";
             Assert.True(ALSolutionCommon.SaveXML(str_User, ALSolutionCommon.GetDataFolderPath(Tenant, "71"), "71.xml"));
@@ -161,7 +161,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void S8_MediaStreamingSettingsRoundTripEncrypted()
+        public void MediaStreamingSettingsRoundTripEncrypted()
         {
             MediaStreamingSettings objSettings = new MediaStreamingSettings(Tenant);
             Assert.True(objSettings.IsEnabled);
@@ -179,7 +179,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void S9_MultiSelectValuesAreListedAndRemoved()
+        public void MultiSelectValuesAreListedAndRemoved()
         {
             ListItem[] arrItems = { new ListItem("Red &#x26; Blue", "1$COLON$RB"), new ListItem("Green", "2") };
             XmlDocument XmlDoc_Html = new XmlDocument();

@@ -35,7 +35,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void C4_RendersSingleAndMultipleAndAnswersCallbacks()
+        public void RendersSingleAndMultipleAndAnswersCallbacks()
         {
             string str_Page = m_Page.Value;
             Assert.Contains("id='__fuexfilename_UploadSingle'", str_Page);
@@ -87,14 +87,14 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void C4_MultipleUploadButtonCarriesTheIdItsScriptsUse()
+        public void MultipleUploadButtonCarriesTheIdItsScriptsUse()
         {
             Assert.Contains("document.getElementById('objectagUploadMultiple')", m_Page.Value);
             Assert.Contains("<div id='objectagUploadMultiple'", m_Page.Value);
         }
 
         [Fact]
-        public void C4_CallbacksWithoutHandlersAnswerNothing()
+        public void CallbacksWithoutHandlersAnswerNothing()
         {
             AlraZo objSingle = Control(AlraZo.FileUploadTypes.SINGLE);
             objSingle.RaiseCallbackEvent("a.txt__fuex__a.txt");
@@ -109,7 +109,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void C5_UploadHandlerSavesPostedFilesAndAnswersSavedNames()
+        public void UploadHandlerSavesPostedFilesAndAnswersSavedNames()
         {
             string str_Session = "S_C5_" + Guid.NewGuid().ToString("N");
             string str_Folder = UploadFolder(str_Session);
@@ -128,7 +128,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void C5_SingleUploadThroughTheControlsPayloadAnswersOnlyTheSavedName()
+        public void SingleUploadThroughTheControlsPayloadAnswersOnlyTheSavedName()
         {
             string str_UploadPage = HttpUtility.UrlDecode(Regex.Match(m_Page.Value, "&uploadPage=([^']*)'").Groups[1].Value);
             Assert.StartsWith("/Upload.axd?Param=", str_UploadPage);
@@ -144,7 +144,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void C5_ExistingNameIsKeptUnlessOverwriteAndEmptyFileIsNotSaved()
+        public void ExistingNameIsKeptUnlessOverwriteAndEmptyFileIsNotSaved()
         {
             string str_Session = "S_C5_" + Guid.NewGuid().ToString("N");
             string str_Folder = UploadFolder(str_Session);
@@ -178,7 +178,7 @@ namespace Welbeza.Tests
         public UploadPageTests(WebHost objHost) { m_Host = objHost; }
 
         [Fact]
-        public void C4_ExamplePageAnswersRemoveAllAndDescriptions()
+        public void ExamplePageAnswersRemoveAllAndDescriptions()
         {
             string str_Page = m_Host.Get("UploadExample.aspx");
             string str_Folder = ALSolutionCommon.GetUploadFilePath("DemoTenant", "DemoSession");

@@ -43,7 +43,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void V1_ValidateUser_ReturnsSessionOfUserWithInstallerVersion()
+        public void ValidateUser_ReturnsSessionOfUserWithInstallerVersion()
         {
             // The folder exactly as the service builds it: the base directory and the name, with no separator added.
             string str_Folder = AppDomain.CurrentDomain.BaseDirectory + "VeltaZaInstaller";
@@ -65,7 +65,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void V1_Errors_WrongPasswordGivesNull_MissingVersionFileKeepsDefault()
+        public void Errors_WrongPasswordGivesNull_MissingVersionFileKeepsDefault()
         {
             Assert.Null(new InfrastructureService().ValidateUser("lgreen", "wrong", "DemoTenant"));
             Session objSession = new InfrastructureService().ValidateUser("lgreen", "Desk#6", "DemoTenant");
@@ -74,13 +74,13 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void V2_GetSectionHierarchy_InflatesToSeededTree()
+        public void GetSectionHierarchy_InflatesToSeededTree()
         {
             AssertSeededTree(Inflate(new InfrastructureService().GetSectionHierarchy(DemoSession()).ToArray()));
         }
 
         [Fact]
-        public void V2_Errors_SearchErrorGivesNull_ExceptionGivesCompressedError()
+        public void Errors_SearchErrorGivesNull_ExceptionGivesCompressedError()
         {
             Session objSession = DemoSession();
             objSession.Tenant = "Demo'Tenant";
@@ -93,7 +93,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void V3_GetLocalizationXML_EveryLanguageWithStringsFormatsAndPacketSize()
+        public void GetLocalizationXML_EveryLanguageWithStringsFormatsAndPacketSize()
         {
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.LoadXml(new InfrastructureService().GetLocalizationXML(DemoSession()).LocalizationXML);
@@ -111,14 +111,14 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void V4_GetCatalogerInformation_MountPointAddressAndProtocol()
+        public void GetCatalogerInformation_MountPointAddressAndProtocol()
         {
             List<string> lstInfo = new InfrastructureService().GetCatalogerInformation(DemoSession());
             Assert.Equal(new List<string> { @"\\127.0.0.1\CatalogerPreview", "127.0.0.1", "HTTP://" }, lstInfo);
         }
 
         [Fact]
-        public void V7_GetFacetList_FacetNamesGeneratedFormsTreesAndStrings()
+        public void GetFacetList_FacetNamesGeneratedFormsTreesAndStrings()
         {
             string str_FormBuilder = Path.Combine(WebHost.RepoRoot, "install", "DemoTenant", "DAM", "Configuration", "XML", "FormBuilder");
             if (Directory.Exists(str_FormBuilder)) Directory.Delete(str_FormBuilder, true);
@@ -161,7 +161,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void V7_FacetNameWithAmpersandGivesWellFormedList()
+        public void FacetNameWithAmpersandGivesWellFormedList()
         {
             XmlDocument xmlTypes = new XmlDocument();
             xmlTypes.LoadXml("<ROOT><TYPE RelationshipName='DIGITALASSET_IMAGEINFO'><TYPENAME>IMAGEINFO</TYPENAME><DISPLAYNAME>Photos &amp; Images</DISPLAYNAME></TYPE></ROOT>");
@@ -198,7 +198,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void V5_GetJobStatus_UsersJobsWithStatusTextsAndLinks()
+        public void GetJobStatus_UsersJobsWithStatusTextsAndLinks()
         {
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.LoadXml((string)Call("GetJobStatus", SessionJson(), "Spring Shoot$JBID$d1,Logo Batch$JBID$d2,Summer Batch$JBID$d3"));
@@ -218,7 +218,7 @@ namespace Welbeza.Tests
         }
 
         [Fact]
-        public void V6_EncodeThenDecodeURL_RoundTripsWithOldSessionID()
+        public void EncodeThenDecodeURL_RoundTripsWithOldSessionID()
         {
             string str_Encoded = (string)Call("EncodeURLForResponseRedirects", "/DemoTenant/DAM/ASPX/DAM_JobError.aspx?UserID=5101&SessionID=77&TenantName=DemoTenant");
             Assert.StartsWith("/DemoTenant/DAM/ASPX/DAM_JobError.aspx?Param=", str_Encoded);
