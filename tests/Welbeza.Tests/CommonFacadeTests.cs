@@ -10,7 +10,7 @@ using Xunit;
 namespace Welbeza.Tests
 {
     /// <summary>
-    /// 006 CommonFacade (jobs F1-F12) against install/DemoTenant: configurations in
+    /// 006 CommonFacade against install/DemoTenant: configurations in
     /// DemoSolution/Configuration/XML, seed entities in Store/CommonFacade.xml (campaigns 6201-6204,
     /// users 6101-6102, named hierarchies Region 6301 and CampaignStatus 6311, route 6501).
     /// </summary>
@@ -44,7 +44,7 @@ namespace Welbeza.Tests
             return Xml(str_List);
         }
 
-        #region Jobs
+        #region Main paths
         [Fact]
         public void GetListReturnsTheMatchingSeedRowsFormatted()
         {

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Welbeza.Tests
 {
-    /// <summary>002 Form control (C1-C3) on web/FormExample.aspx: the sample form DemoForm of install/DemoTenant.</summary>
+    /// <summary>002 Form control on web/FormExample.aspx: the sample form DemoForm of install/DemoTenant.</summary>
     [Collection("web")]
     public class FormTests
     {

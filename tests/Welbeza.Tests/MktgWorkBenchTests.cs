@@ -9,7 +9,7 @@ using Xunit;
 namespace Welbeza.Tests
 {
     /// <summary>
-    /// 009 MktgWorkBenchFacade (jobs M1-M13) against install/DemoTenant: seed entities in
+    /// 009 MktgWorkBenchFacade against install/DemoTenant: seed entities in
     /// Store/MktgWorkBench.xml (project 9401 with deliverable 9402 and task 9403, types 9301-9303,
     /// users 9101-9103, groups 9201-9202, brief 9501).
     /// </summary>
@@ -35,7 +35,7 @@ namespace Welbeza.Tests
             <FILTERLIST><FILTER><EXPRESSION>PROCESSTYPE</EXPRESSION><OPERATOR>EQUALTO</OPERATOR><EXPRESSIONVALUE>PROJECT</EXPRESSIONVALUE></FILTER></FILTERLIST>
             $FILTERCOMBINATION$</TARGETENTITY></SEARCH>";
 
-        #region Jobs
+        #region Main paths
         [Fact]
         public void CreateProjectAndDeliverableThenReadThemBack()
         {
@@ -548,7 +548,7 @@ namespace Welbeza.Tests
         }
     }
 
-    /// <summary>009's resource allocation remoting service through the web host's gateway (Gateway.aspx): M13.</summary>
+    /// <summary>009's resource allocation remoting service through the web host's gateway (Gateway.aspx).</summary>
     [Collection("web")]
     public class MktgWorkBenchGatewayTests
     {

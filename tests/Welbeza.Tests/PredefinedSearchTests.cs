@@ -9,7 +9,7 @@ using Xunit;
 namespace Welbeza.Tests
 {
     /// <summary>
-    /// 010 PredefinedSearchFacade (jobs P1-P4) against install/DemoTenant: the configuration
+    /// 010 PredefinedSearchFacade against install/DemoTenant: the configuration
     /// DemoSolution/Configuration/XML/PredefinedSearch.xml, seed entities in Store/PredefinedSearch.xml
     /// (promotions 10201-10205, users 10101-10102, named hierarchies Market 10301 and ProductLine 10311).
     /// </summary>
@@ -81,7 +81,7 @@ namespace Welbeza.Tests
             "<Filter Name='PRODUCTLINE'><FilterValueList><FilterValue ID='10312'><Value>Beverages</Value></FilterValue>" +
             "<FilterValue ID='10313'><Value>Snacks</Value></FilterValue></FilterValueList></Filter></PredefinedSearch>";
 
-        #region Jobs
+        #region Main paths
         [Fact]
         public void ConfiguredSearchBecomesSearchInputTheStoreAnswers()
         {

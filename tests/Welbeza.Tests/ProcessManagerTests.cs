@@ -11,7 +11,7 @@ using Xunit;
 namespace Welbeza.Tests
 {
     /// <summary>
-    /// 011 ProcessManager (jobs PM1-PM10) against the application-server store of install/DemoTenant.
+    /// 011 ProcessManager against the application-server store of install/DemoTenant.
     /// The state machine tests need rabbitmq-server and MONO_MESSAGING_PROVIDER (test.sh): the
     /// PROCESSMANAGER queue is drained here into ProcessManagerQueueComponent, as the listener does.
     /// </summary>

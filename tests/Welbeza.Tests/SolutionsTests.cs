@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Welbeza.Tests
 {
-    /// <summary>012 Solutions (jobs S1-S9) against install/DemoTenant (registry "Installed Path").</summary>
+    /// <summary>012 Solutions against install/DemoTenant (registry "Installed Path").</summary>
     public class SolutionsTests
     {
         private const string Tenant = "DemoTenant";

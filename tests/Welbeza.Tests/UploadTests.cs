@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Welbeza.Tests
 {
-    /// <summary>003 CustomControls upload: AlraZo (C4) and UploadHandler / Upload.axd (C5), against install/DemoTenant.</summary>
+    /// <summary>003 CustomControls upload: AlraZo and UploadHandler / Upload.axd, against install/DemoTenant.</summary>
     public class UploadTests : IDisposable
     {
         private const string Tenant = "DemoTenant";
@@ -170,7 +170,7 @@ namespace Welbeza.Tests
         }
     }
 
-    /// <summary>003 AlraZo (C4) on web/UploadExample.aspx through the web host: the page's client callbacks.</summary>
+    /// <summary>003 AlraZo on web/UploadExample.aspx through the web host: the page's client callbacks.</summary>
     [Collection("web")]
     public class UploadPageTests
     {

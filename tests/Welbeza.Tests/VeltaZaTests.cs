@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Welbeza.Tests
 {
-    /// <summary>005 VeltaZa: the desktop remoting service InfrastructureService called directly (jobs V1-V4, V7).</summary>
+    /// <summary>005 VeltaZa: the desktop remoting service InfrastructureService called directly.</summary>
     public class VeltaZaTests
     {
         private static Session DemoSession()
@@ -171,8 +171,8 @@ namespace Welbeza.Tests
         }
     }
 
-    /// <summary>005 VeltaZa through the remoting gateway of the web host (Gateway.aspx): the jobs that
-    /// need a web request (V5 links, V6 URL encoding).</summary>
+    /// <summary>005 VeltaZa through the remoting gateway of the web host (Gateway.aspx): the calls that
+    /// need a web request (links, URL encoding).</summary>
     [Collection("web")]
     public class VeltaZaGatewayTests
     {
