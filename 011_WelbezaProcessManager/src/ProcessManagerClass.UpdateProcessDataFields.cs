@@ -279,7 +279,7 @@ namespace Welbeza.ProcessManager
                                                             // leave seqOrder at 5, so the next new file gets 6.
                                                             int itrSeqOrder = Convert.ToInt32(xpIterFiles.Current.SelectSingleNode("SEQUENCEORDER").Value);
 
-                                                            // 3167 : to get the maximum sequence order, to resolve the issue 
+                                                            // to get the maximum sequence order, to resolve the issue 
                                                             // that sequence order is not coming correctly if there are existing files.
                                                             if(itrSeqOrder > seqOrder)
                                                                 seqOrder = itrSeqOrder;
