@@ -368,7 +368,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
             return str_RouteMethod ?? "SEQUENTIAL";
         }
 
-        private static string Value(XPathNavigator Nav, string XPath)
+        internal static string Value(XPathNavigator Nav, string XPath)
         {
             XPathNavigator xpNode = Nav.SelectSingleNode(XPath);
             return xpNode == null ? "" : xpNode.Value;

@@ -400,22 +400,22 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
                     // parentid stays "0" when the activity has no PROCESS_ACTIVITY process node.
                     strParentID = "0";
 
-                    strProjectID = GetOptionalNodeValue(nodeVal, "PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/PROJECT_DELIVERABLE/WORKFLOWPROCESS/WORKFLOWPROCESSUNIQUEID");
-                    strProjectTitle = GetOptionalNodeValue(nodeVal, "PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/PROJECT_DELIVERABLE/WORKFLOWPROCESS/PROCESSNAME");
+                    strProjectID = MktgWorkBenchFacadeClass.Value(nodeVal, "PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/PROJECT_DELIVERABLE/WORKFLOWPROCESS/WORKFLOWPROCESSUNIQUEID");
+                    strProjectTitle = MktgWorkBenchFacadeClass.Value(nodeVal, "PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/PROJECT_DELIVERABLE/WORKFLOWPROCESS/PROCESSNAME");
                     strProjManager = GetOptionalUserName(nodeVal, "PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/PROJECT_DELIVERABLE/WORKFLOWPROCESS/PROJECTMANAGER/USER");
                     strActingProjManager = GetOptionalUserName(nodeVal, "PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/PROJECT_DELIVERABLE/WORKFLOWPROCESS/ACTINGPROJECTMANAGER/USER");
                     strDeliverableManager = GetOptionalUserName(nodeVal, "PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/DELIVERABLEMANAGER/USER");
-                    strTaskUniqueID = GetOptionalNodeValue(nodeVal, "PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/WORKFLOWPROCESSUNIQUEID");
-                    strTaskTitle = GetOptionalNodeValue(nodeVal, "PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/PROCESSNAME");
+                    strTaskUniqueID = MktgWorkBenchFacadeClass.Value(nodeVal, "PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/WORKFLOWPROCESSUNIQUEID");
+                    strTaskTitle = MktgWorkBenchFacadeClass.Value(nodeVal, "PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/PROCESSNAME");
                     strTaskStartDate = Helper.ConvertDateXMLToString(nodeVal.SelectSingleNode("PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/STARTDATE"));
                     strTaskDueDate = Helper.ConvertDateXMLToString(nodeVal.SelectSingleNode("PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/DUEDATE"));
-                    strTaskStatus = GetOptionalNodeValue(nodeVal, "PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/STATUS");
+                    strTaskStatus = MktgWorkBenchFacadeClass.Value(nodeVal, "PROCESS_ACTIVITY/WORKFLOWPROCESS/DELIVERABLE_TASK/WORKFLOWPROCESS/STATUS");
 
-                    strProcessID = GetOptionalNodeValue(nodeVal, "PROCESS_ACTIVITY/WORKFLOWPROCESS/WORKFLOWPROCESSUNIQUEID");
-                    strProcessName = GetOptionalNodeValue(nodeVal, "PROCESS_ACTIVITY/WORKFLOWPROCESS/PROCESSNAME");
+                    strProcessID = MktgWorkBenchFacadeClass.Value(nodeVal, "PROCESS_ACTIVITY/WORKFLOWPROCESS/WORKFLOWPROCESSUNIQUEID");
+                    strProcessName = MktgWorkBenchFacadeClass.Value(nodeVal, "PROCESS_ACTIVITY/WORKFLOWPROCESS/PROCESSNAME");
                     strProcessStartDate = Helper.ConvertDateXMLToString(nodeVal.SelectSingleNode("PROCESS_ACTIVITY/WORKFLOWPROCESS/STARTDATE"));
                     strProcessDueDate = Helper.ConvertDateXMLToString(nodeVal.SelectSingleNode("PROCESS_ACTIVITY/WORKFLOWPROCESS/DUEDATE"));
-                    strProcessStatus = GetOptionalNodeValue(nodeVal, "PROCESS_ACTIVITY/WORKFLOWPROCESS/STATUS");
+                    strProcessStatus = MktgWorkBenchFacadeClass.Value(nodeVal, "PROCESS_ACTIVITY/WORKFLOWPROCESS/STATUS");
 
                     // Requested hours come from the activity's resource request. Activities
                     // without a resource request fail at this line, like any other required node.
@@ -544,12 +544,6 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade.ResourceManagement
             }
 
             return strSearchOutput;
-        }
-
-        private static string GetOptionalNodeValue(XPathNavigator nav, string path)
-        {
-            XPathNavigator node = nav.SelectSingleNode(path);
-            return node == null ? "" : node.Value;
         }
 
         private string GetOptionalUserName(XPathNavigator nav, string path)
