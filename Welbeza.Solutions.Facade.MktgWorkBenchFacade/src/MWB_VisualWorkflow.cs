@@ -67,7 +67,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
 
             /* ****************************************************************************************
             /* Check for either of the following combination: 
-             * 1. solutionName = 'MARKETINGWORKBENCH' and customData contains 'INPUTXMLPATH=' tag, to render diagram based on the file supplied
+             * 1. solutionName = 'MARKETINGWORKBENCH' and customData contains 'INPUTXMLPATH=' tag, to render diagram based on the file supplied (a file in the temporary folder)
              * ****************************************************************************************
              */
 
@@ -85,7 +85,9 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
 
                 if (htTestCustomData.Contains("INPUTXMLPATH"))
                 {
-                    inputXMLPath = htTestCustomData["INPUTXMLPATH"] as string;
+                    inputXMLPath = Path.GetFullPath((htTestCustomData["INPUTXMLPATH"] as string).Replace('\\', Path.DirectorySeparatorChar));
+                    if (!inputXMLPath.StartsWith(Path.GetFullPath(ALCommon.GetTempPath().Replace('\\', Path.DirectorySeparatorChar)), StringComparison.OrdinalIgnoreCase))
+                        throw new ArgumentException("The input XML file must be located in the temporary folder.", "customData");
                     localizedNode = GetLocalizedMessageNode(tenantName, Language);
                     output = File.ReadAllText(inputXMLPath);
                     output = output.Replace("$AL$Messages$AL$", localizedNode);

@@ -432,6 +432,14 @@ namespace Welbeza.Tests
             Assert.Equal("A,AEMPTYOBJECTS", objDesigner.SaveDiagram(Diagram("S>B,B>E"), null, Tenant, "912", User, ""));
         }
 
+        [Fact]
+        public void Diagram_AnInputFileOutsideTheTemporaryFolderIsRefused()
+        {
+            string str_File = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "mwb_diagram.xml");
+            System.IO.File.WriteAllText(str_File, ALVisualEditor.VisualEditorHelper.SerializeDiagram(Diagram("S>A,A>B,B>E")));
+            Assert.Throws<ArgumentException>(() => new MWB_VisualWorkflow().GetDiagram("9402", Tenant, "MarketingWorkbench", "912", User, "en-US", "INPUTXMLPATH=" + str_File));
+        }
+
         /// <summary>A diagram of start S, steps A and B and end E with the connections ("from>to", comma separated).</summary>
         private static ALVisualEditor.DiagramVO Diagram(string Connections)
         {
