@@ -274,9 +274,9 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                      oSearchXML.AppendFormat("<ISCASESENSITIVE>False</ISCASESENSITIVE>");
                      oSearchXML.AppendFormat("<NAVIGATIONPATH>{0}</NAVIGATIONPATH>", TargetObject);
                      oSearchXML.AppendFormat("</FILTER>");
-                     oSearchXML.AppendFormat("<FILTER ApplyFilter='Yes'>");
                      if (!string.IsNullOrEmpty(RelatedEntityNavPath) && RelatedEntityNavPath.ToUpper() == "GROUP.GROUP_MEMBERUSER")
                      {
+                         oSearchXML.AppendFormat("<FILTER ApplyFilter='Yes'>");
                          oSearchXML.AppendFormat("<FIELDNAME>STATUS</FIELDNAME>");
                          oSearchXML.AppendFormat("<OPERATOR>EQUALTO</OPERATOR>");
                          oSearchXML.AppendFormat("<FIELDVALUE>ACTIVE</FIELDVALUE>");

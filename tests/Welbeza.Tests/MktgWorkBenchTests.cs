@@ -545,6 +545,15 @@ namespace Welbeza.Tests
             Assert.Equal(new[] { "9421", "9422" }, Names(Xml(str_Out), "ROOT/DATA/ALLOCATIONDATA/REQUESTLIST/REQUEST/@activityid"));
         }
 
+        [Fact]
+        public void GroupSearchWithoutMemberUsersRunsAndFindsTheGroups()
+        {
+            MWB_Helper objHelper = new MWB_Helper("901", User, Tenant, "en-US");
+            string str_Groups;
+            Assert.Null(objHelper.GetUserListForActualResources(objHelper.GetSearchXMLForListOfEntities("GROUP", "GROUPID", "", "", "9201;9202"), out str_Groups));
+            Assert.Equal(2, Xml(str_Groups).SelectNodes("SEARCHOUTPUTXML/GROUPCOLLECTION/GROUP").Count);
+        }
+
         #endregion
 
         internal static string[] Names(XmlDocument Doc, string XPath)
