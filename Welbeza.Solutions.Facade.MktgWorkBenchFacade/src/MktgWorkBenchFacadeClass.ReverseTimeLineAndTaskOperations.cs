@@ -227,10 +227,10 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                             parentWorkflowProcessNode.SelectSingleNode("PROCESS_INFORMATION/WORKFLOWPROCESSINFO/DURATION").InnerXml = objDevActNav.SelectSingleNode("PROCESS_INFORMATION/WORKFLOWPROCESSINFO/DURATION").InnerXml;
 
                         }
+                        //set the updated deliverable
+                        DeliverableXML = objDeliverableXmldoc.OuterXml;
                     }
                 }
-                //set the updated deliverable
-                DeliverableXML = objDeliverableXmldoc.OuterXml;
                 return str_OutputXML;
             }
 

@@ -554,6 +554,16 @@ namespace Welbeza.Tests
             Assert.Equal(2, Xml(str_Groups).SelectNodes("SEARCHOUTPUTXML/GROUPCOLLECTION/GROUP").Count);
         }
 
+        [Fact]
+        public void ReverseTimeline_OutsideEditModeTheDeliverableCarriesTheServicesDates()
+        {
+            string str_Deliverable = "<WORKFLOWPROCESS><WORKFLOWPROCESSID>9402</WORKFLOWPROCESSID></WORKFLOWPROCESS>", str_Dates;
+            double dbl_Duration;
+            DateTime dt_Start;
+            Assert.Null(Facade().CalculateReverseTimeLine(ref str_Deliverable, "<List><Data/></List>", "CREATE", new DateTime(2026, 3, 6), out dbl_Duration, out dt_Start, out str_Dates));
+            Assert.Equal("6", Xml(str_Deliverable).SelectSingleNode("WORKFLOWPROCESS/DUEDATE/DAY").InnerText);
+        }
+
         #endregion
 
         internal static string[] Names(XmlDocument Doc, string XPath)
