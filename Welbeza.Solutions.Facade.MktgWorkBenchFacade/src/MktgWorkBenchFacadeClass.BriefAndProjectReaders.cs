@@ -516,6 +516,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                                 else if (!String.IsNullOrEmpty(str_EventFor) && str_EventFor.ToUpper() == "TASK")
                                 {
                                     str_ScreenURL = obj_MWBHelper.GetEmailScreenURL(base.SolutionName, str_ProcessID, "READONLY", null);
+                                    str_ErrResponse = objNotification.AddLink("RO_TaskScreenURL", str_ScreenURL);
                                 }
                             }
                             str_ErrResponse = objNotification.AddSubject(sbSubject.ToString());

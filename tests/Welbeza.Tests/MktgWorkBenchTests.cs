@@ -564,6 +564,17 @@ namespace Welbeza.Tests
             Assert.Equal("6", Xml(str_Deliverable).SelectSingleNode("WORKFLOWPROCESS/DUEDATE/DAY").InnerText);
         }
 
+        [Fact]
+        public void Readers_ATasksNewReadersAreSentTheTaskLink()
+        {
+            string str_Process = "<WORKFLOWPROCESS><READERS>9103</READERS></WORKFLOWPROCESS>";
+            MktgWorkBenchFacadeClass objFacade = Facade();
+            objFacade.SolutionName = "MarketingWorkbench";
+            Assert.Null(objFacade.StampNotificationForProjectReaders(ref str_Process, "9403", "9303", "User", "TASK", true, false));
+            List<XmlElement> lst_Notifications = Welbeza.AppServer.EntityStore.ForTenant(Tenant).GetEntities("NOTIFICATION");
+            Assert.NotNull(lst_Notifications[lst_Notifications.Count - 1].SelectSingleNode("LINKS/LINK[@NAME='RO_TaskScreenURL']"));
+        }
+
         #endregion
 
         internal static string[] Names(XmlDocument Doc, string XPath)
