@@ -324,9 +324,9 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
                             listFacadeObj.PrepareListXml(sGroupConfigXML, sGroupValuesNodeSet, out ReturnXML);
                             UpdateGroupXMLWithSelectedGroups(sGroupXMLFile, htGroupAndSelGroup, out xmlGroupDoc);
                             AddUsersForRoles(ReturnXML, xmlGroupDoc.OuterXml, HiddenBtnID, out ReturnXML);
+                            string sTempFolder = ALSolutionCommon.GetTempPath(SessionID);
+                            File.WriteAllText(EnsurePathInFolder(sTempFolder, Path.Combine(sTempFolder, GroupsFileName)), xmlGroupDoc.OuterXml);
                         }
-                        string sTempFolder = ALSolutionCommon.GetTempPath(SessionID);
-                        File.WriteAllText(EnsurePathInFolder(sTempFolder, Path.Combine(sTempFolder, GroupsFileName)), xmlGroupDoc.OuterXml);
                     }
                 }
                 return ReturnValue;
