@@ -85,10 +85,10 @@ namespace Welbeza.Tests
             return m_Fixture.Server.GenerateDashboard(Name, Page, out Html, out ID, "S1", "1", "DemoTenant", "en-US", null);
         }
 
-        private string Channel(string PageID, string ChannelID, bool Explicit, out StringBuilder Html)
+        private string Channel(string PageID, string ChannelID, bool Explicit, out StringBuilder Html, string UserID = "1")
         {
             string str_Name;
-            return m_Fixture.Server.GenerateDashboardChannel("7001", PageID, ChannelID, out Html, out str_Name, "S1", "1", "DemoTenant", "en-US", null, Explicit);
+            return m_Fixture.Server.GenerateDashboardChannel("7001", PageID, ChannelID, out Html, out str_Name, "S1", UserID, "DemoTenant", "en-US", null, Explicit);
         }
 
         // Runs in the service's domain: a new active announcement in the tenant's store.
@@ -96,6 +96,14 @@ namespace Welbeza.Tests
         {
             XmlDocument obj_Doc = new XmlDocument();
             obj_Doc.LoadXml("<ANNOUNCEMENT><ANNOUNCEMENTTITLE>" + AppDomain.CurrentDomain.GetData("Title") + "</ANNOUNCEMENTTITLE><ANNOUNCEMENTSTATUS>Active</ANNOUNCEMENTSTATUS></ANNOUNCEMENT>");
+            EntityStore.ForTenant("DemoTenant").CreateEntity(obj_Doc.DocumentElement);
+        }
+
+        // Runs in the service's domain: user 3's personalisation of the announcements channel 7022.
+        private static void AddPersonalisation()
+        {
+            XmlDocument obj_Doc = new XmlDocument();
+            obj_Doc.LoadXml("<OBJECTPERSONALIZATION><USERID>3</USERID><OBJECTID>7022</OBJECTID><OBJPERSONALIZATIONDETAILS><CONFIGURATION><Rows>5</Rows></CONFIGURATION></OBJPERSONALIZATIONDETAILS></OBJECTPERSONALIZATION>");
             EntityStore.ForTenant("DemoTenant").CreateEntity(obj_Doc.DocumentElement);
         }
 
@@ -216,6 +224,19 @@ namespace Welbeza.Tests
             Assert.Contains(str_Title, obj_Html.ToString());
             Assert.Null(Channel("7012", "7022", false, out obj_Html));
             Assert.Contains(str_Title, obj_Html.ToString());
+        }
+
+        [Fact]
+        public void PersonalisedChannel_NeitherServedFromNorStoredInTheSharedCache()
+        {
+            StringBuilder obj_Html;
+            Assert.Null(Channel("7011", "7022", true, out obj_Html));
+            m_Fixture.ServiceDomain.DoCallBack(AddPersonalisation);
+            string str_Title = AddAnnouncementInService();
+            Assert.Null(Channel("7011", "7022", false, out obj_Html, "3"));
+            Assert.Contains(str_Title, obj_Html.ToString());
+            Assert.Null(Channel("7011", "7022", false, out obj_Html));
+            Assert.DoesNotContain(str_Title, obj_Html.ToString());
         }
 
         [Fact]

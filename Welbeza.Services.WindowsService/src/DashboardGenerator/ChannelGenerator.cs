@@ -223,8 +223,9 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator
                     // key, e.g. "abc" gives "abc_OutputParams".
                     OutputParamUniqueID = ContentUniqueID + "_OutputParams";
 
-                    //if the content is cached either invalidate it or return it
-                    if (CanCache)
+                    //if the content is cached either invalidate it or return it; a personalised
+                    //channel is never cached, so it is not served from the shared cache either
+                    if (CanCache && ChannelDefNode.SelectSingleNode("CONFIGURATION/PERSONALIZATION") == null && UserChannelPersonalisation == null)
                     {
                         // An explicit generate drops both cached entries and falls through to a
                         // fresh render, which caches the new result.
@@ -340,8 +341,8 @@ namespace Welbeza.Services.WindowsService.DashboardGenerator
                     // retried on the next request.
                     if (DBChannel.ErrorXML == null)
                     {
-                        //cache the data only for this case
-                        if (CanCache)
+                        //cache the data only when caching was enabled for the channel above
+                        if (DBChannel.DoChannelContentCaching)
                         {
                             //set the channel in cache
                             TD.Cachemanger.SetChannelContents(ContentUniqueID, ref ChannelHTML, TS, "<CID>" + ChannelID + "</CID>", ref TD.InputData.Standardparameters);
