@@ -142,9 +142,9 @@ namespace Welbeza.CustomControls
 					DoActions(objUPData);
 
 					if (FileUploadType.ToUpper() == "SINGLE")
-					  HttpContext.Current.Response.Write(objUPData.EncodedName);
+					  HttpContext.Current.Response.Write(HttpUtility.HtmlEncode(objUPData.EncodedName));
 					else
-					HttpContext.Current.Response.Write(objUPData.EncodedName + "$AL$" + objUPData.File.FileName);
+					HttpContext.Current.Response.Write(HttpUtility.HtmlEncode(objUPData.EncodedName) + "$AL$" + HttpUtility.HtmlEncode(objUPData.File.FileName));
 				}
 			}
 		}

@@ -116,10 +116,10 @@ namespace Welbeza.Tests
             try
             {
                 string str_Answer = m_Web.Value.Post("TenantName=" + Tenant + "&SessionID=" + str_Session + "&FileUploadType=MULTIPLE",
-                    "a.txt", "first", "my file&1.txt", "second");
-                Assert.Equal("a.txt$AL$a.txt" + "my_file_1.txt$AL$my file&1.txt", str_Answer);
+                    "a.txt", "first", "<b>my file&1.txt", "second");
+                Assert.Equal("a.txt$AL$a.txt" + "_b_my_file_1.txt$AL$&lt;b&gt;my file&amp;1.txt", str_Answer);
                 Assert.Equal("first", File.ReadAllText(Path.Combine(str_Folder, "a.txt")));
-                Assert.Equal("second", File.ReadAllText(Path.Combine(str_Folder, "my_file_1.txt")));
+                Assert.Equal("second", File.ReadAllText(Path.Combine(str_Folder, "_b_my_file_1.txt")));
             }
             finally
             {
