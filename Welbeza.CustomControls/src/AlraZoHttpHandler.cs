@@ -70,7 +70,7 @@ namespace Welbeza.CustomControls
 
 		public bool IsReusable
 		{
-			get { return true; }
+			get { return false; }
 		}
 
 		public void ProcessRequest(HttpContext context)
