@@ -436,10 +436,11 @@ namespace Welbeza.CustomControls
                             conditional_expr_secs = System.Xml.XPath.XPathExpression.Compile("Section[((translate(@SectionVisibleMode, 'abcdefghijklmnopqrstuvwxyz','ABCDEFGHIJKLMNOPQRSTUVWXYZ')='READONLY' or translate(@SectionVisibleMode, 'abcdefghijklmnopqrstuvwxyz','ABCDEFGHIJKLMNOPQRSTUVWXYZ')='BOTH' or not(@SectionVisibleMode)) and (translate(@DisplaySectionHeadingOnDetailPage, 'abcdefghijklmnopqrstuvwxyz','ABCDEFGHIJKLMNOPQRSTUVWXYZ')='TRUE' or not(@DisplaySectionHeadingOnDetailPage)))]");
                             iter = xpFormnav.Select(conditional_expr_secs);
                         }
-                        else if ((string)this.ViewState["DisplayMode"] == "EDIT")
+                        else
                         {
-                            // The focus state and all per-control indexes and lists are reset only
-                            // in EDIT mode. The READONLY path builds no input controls.
+                            // The focus state and all per-control indexes and lists are reset in
+                            // every mode but READONLY, whose path builds no input controls. Other
+                            // modes count the EDIT sections, as the section loop below selects them.
                             SetFocus = true;
                             SetFocusIndex = -1;
                             SetFocusUIType = null;

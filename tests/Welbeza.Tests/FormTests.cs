@@ -75,6 +75,9 @@ namespace Welbeza.Tests
             Assert.Contains("<span class=\"Text\">Ann Lee</span>", str_ReadOnly);
             Assert.DoesNotContain("type=\"text\"", str_ReadOnly);
             Assert.DoesNotContain("function ValidateForm_DemoForm", str_ReadOnly);
+
+            // A FieldList whose DisplayMode is neither EDIT nor READONLY shows the values as text.
+            Assert.Contains("<span class=\"Text\">Spring launch</span>", m_Host.Get("FormExample.aspx?mode=VIEW"));
         }
 
         [Fact]
