@@ -243,7 +243,7 @@ namespace Welbeza.CustomControls
 			{
 				if (ALFileUploadComponent[uploadIndex].ShowDescription &&
 					ALFileUploadComponent[uploadIndex].FileUploadType == FileUploadComponent.FileUploadTypes.MULTIPLE &&
-					dictionary.ContainsKey(FieldInfo[uploadIndex].FieldName))
+					FieldInfo.Exists(f => f.UIType == "FILEBROWSER" && f.Index == uploadIndex && dictionary.ContainsKey(f.FieldName)))
 				{
 					AddUpdateDescription(sbFunction, ALFileUploadComponent[uploadIndex]);
 				}
