@@ -943,7 +943,7 @@ Category("InitDataAction")
                 + " var strDTI = null; var objDT = null;"
                 + " var iFileCount = parseInt(objFileCount.value);"
                 + " for(var iIndex = 1;iIndex <= iFileCount;iIndex++){"
-                + " strDTI = '_fuex_desc_" + this.ClientID + "'+'_' + String(iIndex); objDT = document.getElementById(strDTI);"
+                + " strDTI = '_fuex_desc_" + this.ClientID + "_fuexFilesToUpload_' + String(iIndex); objDT = document.getElementById(strDTI);"
                 + "if(objDT != null){strDesc = strDesc + '$DESCSEP$' + String(iIndex) + '$AL$' + EncodeSpecialCharactersForJS(objDT.value); } }args = strDesc; " + strCSHandler + ";} ");
 
             strCSHandler = csm.GetCallbackEventReference(this, "args", "__fuex_RAcb" + this.ClientID, "context", false);

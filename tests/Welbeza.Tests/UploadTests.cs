@@ -94,6 +94,16 @@ namespace Welbeza.Tests
         }
 
         [Fact]
+        public void DescriptionUpdateLooksUpTheTextareasOfTheFileRows()
+        {
+            AlraZo objMultiple = Control(AlraZo.FileUploadTypes.MULTIPLE);
+            objMultiple.ID = "UploadMultiple";
+            objMultiple.RaiseCallbackEvent("$UPLOADSTART$a.txt$AL$10$AL$1");
+            string str_Row = Regex.Match(objMultiple.GetCallbackResult(), "<textarea [^>]*id='([^']*)_1'").Groups[1].Value;
+            Assert.Contains("strDTI = '" + str_Row + "_' + String(iIndex);", m_Page.Value);
+        }
+
+        [Fact]
         public void CallbacksWithoutHandlersAnswerNothing()
         {
             AlraZo objSingle = Control(AlraZo.FileUploadTypes.SINGLE);
