@@ -611,7 +611,7 @@ namespace Welbeza.ProcessManager
                                                     actDependancy = new ActivityDependancy(fromActivityID, predActivityID,
                                                                                            currentActInfoID, currentActDuration,
                                                                                            currentActStatus);
-                                                    forwardSearchActivity.ResourceRequestID = resourceRequestID;
+                                                    actDependancy.ResourceRequestID = resourceRequestID;
                                                     ActivityDependancyQueue.Enqueue(actDependancy); 
                                                 }
 
@@ -621,7 +621,7 @@ namespace Welbeza.ProcessManager
                                                 actDependancy = new ActivityDependancy(fromActivityID, predActivityID,
                                                                                            currentActInfoID, currentActDuration,
                                                                                            currentActStatus);
-                                                forwardSearchActivity.ResourceRequestID = resourceRequestID;
+                                                actDependancy.ResourceRequestID = resourceRequestID;
                                                 ActivityDependancyQueue.Enqueue(actDependancy); 
                                             }
                                         }

@@ -98,6 +98,52 @@ namespace Welbeza.Tests
         }
         #endregion
 
+        #region Timelines with a deferred activity
+        /// <summary>
+        /// Stores Start -> A, Start -> B -> C, A and C -> D -> X -> End, D and X with a resource request: D waits for C, X for D.
+        /// Returns the stored queue XML with its IDs; IDs holds the process ID, then the activity IDs in that order.
+        /// </summary>
+        private static XmlDocument BranchedProcess(out ulong[] IDs)
+        {
+            IDs = new ulong[8];
+            for (int i = 0; i < IDs.Length; i++) UniqueID.Read(ref IDs[i]);
+            string str_Date = "<DAY>4</DAY><MONTH>1</MONTH><YEAR>2027</YEAR>", str_Activities = "", str_Transitions = "";
+            string[] arr_Names = { "Start", "A", "B", "C", "D", "X", "End" };
+            for (int i = 0; i < 7; i++)
+            {
+                str_Activities += "<ACTIVITY><ACTIVITYID>" + IDs[i + 1] + "</ACTIVITYID><ACTIVITYNAME>" + arr_Names[i] + "</ACTIVITYNAME><STATUS>New</STATUS><STARTACTIVITY>" + (i == 0 ? "True" : "False")
+                    + "</STARTACTIVITY><ENDACTIVITY>" + (i == 6 ? "True" : "False") + "</ENDACTIVITY><STARTDATE>" + str_Date + "</STARTDATE><DUEDATE>" + str_Date + "</DUEDATE>"
+                    + "<ACTIVITY_INFORMATION TYPE='RELATION'><ACTIVITYINFORMATION><ACTIVITYINFORMATIONID>0</ACTIVITYINFORMATIONID><DURATION>1</DURATION><STARTDATELOCKED>0</STARTDATELOCKED></ACTIVITYINFORMATION></ACTIVITY_INFORMATION>"
+                    + (i == 4 || i == 5 ? "<ACTIVITY_RESOURCEREQUEST TYPE='RELATION'><RESOURCEREQUEST><RESOURCEREQUESTID>0</RESOURCEREQUESTID></RESOURCEREQUEST></ACTIVITY_RESOURCEREQUEST>" : "") + "</ACTIVITY>";
+            }
+            foreach (int[] arr_Link in new[] { new[] { 1, 2 }, new[] { 1, 3 }, new[] { 3, 4 }, new[] { 2, 5 }, new[] { 4, 5 }, new[] { 5, 6 }, new[] { 6, 7 } })
+            {
+                str_Transitions += "<TRANSITION><TRANSITIONID>0</TRANSITIONID><FROMACTIVITY TYPE='RELATION'><ACTIVITY><ACTIVITYID>" + IDs[arr_Link[0]] + "</ACTIVITYID></ACTIVITY></FROMACTIVITY>"
+                    + "<TOACTIVITY TYPE='RELATION'><ACTIVITY><ACTIVITYID>" + IDs[arr_Link[1]] + "</ACTIVITYID></ACTIVITY></TOACTIVITY></TRANSITION>";
+            }
+            string str_Queue = "<INPUTXML><OPERATION><OBJECTNAME>ENTITY</OBJECTNAME><METHOD>CREATEDATA</METHOD><PARAM Name='INPUTXML'><WORKFLOWPROCESS><WORKFLOWPROCESSID>" + IDs[0]
+                + "</WORKFLOWPROCESSID><STATUS>New</STATUS><STARTDATE>" + str_Date + "</STARTDATE><PROCESS_INFORMATION TYPE='RELATION'><WORKFLOWPROCESSINFO><WORKFLOWPROCESSINFOID>0</WORKFLOWPROCESSINFOID>"
+                + "<DURATION>0</DURATION><STARTDATELOCKED>0</STARTDATELOCKED></WORKFLOWPROCESSINFO></PROCESS_INFORMATION><PROCESS_ACTIVITY TYPE='RELATION'>" + str_Activities
+                + "</PROCESS_ACTIVITY><PROCESS_TRANSITION TYPE='RELATION'>" + str_Transitions + "</PROCESS_TRANSITION></WORKFLOWPROCESS></PARAM></OPERATION></INPUTXML>";
+            Assert.Null(new OMInterface(7, "en-US", Tenant).Execute(ref str_Queue));
+            return Xml(str_Queue);
+        }
+
+        [Fact]
+        public void DeferredActivitiesKeepTheirResourceRequests()
+        {
+            ulong[] arr_IDs;
+            XmlDocument objProcess = BranchedProcess(out arr_IDs);
+            string str_Duration;
+            DateTime dt_Due;
+            Assert.Null(Manager().NewCalculateTimeLine_ForCreateDeliverable(arr_IDs[0].ToString(), new DateTime(2027, 1, 4), objProcess.CreateNavigator(), out str_Duration, out dt_Due));
+            // B and C are the activities dated just before D and X were deferred.
+            Welbeza.AppServer.EntityStore objStore = Welbeza.AppServer.EntityStore.ForTenant(Tenant);
+            Assert.Empty(objStore.GetRelated(arr_IDs[3].ToString(), "ACTIVITY_RESOURCEREQUEST"));
+            Assert.Empty(objStore.GetRelated(arr_IDs[4].ToString(), "ACTIVITY_RESOURCEREQUEST"));
+        }
+        #endregion
+
         [Fact]
         public void PackageDefinitionIsStoredAndReadBackAsXPDL()
         {
