@@ -748,8 +748,9 @@ ActivityDefinitionID, ProcessStartDate.Day.ToString(), ProcessStartDate.Month.To
                     if (xnActivityNode != null)
                     {
                         // The existing entry is replaced, not edited. Any child other than
-                        // ACTIVITYID, STARTDATE, DUEDATE and MODIFIED is dropped, and the activity
-                        // moves to the end of the collection.
+                        // ACTIVITYID, STARTDATE, DUEDATE, MODIFIED and the dependency entry's
+                        // ACTIVITY_INFORMATION is dropped, and the activity moves to the end of the
+                        // collection.
                         xnActivityCollectionNode.RemoveChild(xnActivityNode);
                     }
 
@@ -765,6 +766,7 @@ ActivityDefinitionID, ProcessStartDate.Day.ToString(), ProcessStartDate.Month.To
 
                     xnActivityNode.AppendChild(xnActivityStartDateNode);
                     xnActivityNode.AppendChild(xnActivityDueDateNode);
+                    xnActivityNode.AppendChild(xdCreatedActivityXML.ImportNode(xnActivityDependency.SelectSingleNode("ACTIVITY_INFORMATION"), true));
 
                     //Create the structure of the nodes for the new dates
                     xnActivityDayNode = xdCreatedActivityXML.CreateElement("DAY");

@@ -736,13 +736,6 @@ namespace Welbeza.ProcessManager
                                                     ((XmlElement)objXmlNode_ModifiedActivityInformation).SetAttribute("TYPE", "RELATION");
                                                     objXmlNode_ModifiedActivityInformation.InnerXml = sbBuildString.ToString();
                                                     objXmlNode_DependentActivity.AppendChild(objXmlNode_ModifiedActivityInformation);
-
-                                                    objXmlNode_ModifiedActivityInformation = null;
-
-                                                    objXmlNode_ModifiedActivityInformation = objXmlDocument_OutputXML.CreateElement("ACTIVITY_INFORMATION");
-                                                    ((XmlElement)objXmlNode_ModifiedActivityInformation).SetAttribute("TYPE", "RELATION");
-                                                    objXmlNode_ModifiedActivityInformation.InnerXml = sbBuildString.ToString();
-                                                    objXmlNode_SourceActivity.AppendChild(objXmlNode_ModifiedActivityInformation);
                                                 }
                                             }
                                             else
@@ -774,13 +767,6 @@ namespace Welbeza.ProcessManager
                                                 ((XmlElement)objXmlNode_ModifiedActivityInformation).SetAttribute("TYPE", "RELATION");
                                                 objXmlNode_ModifiedActivityInformation.InnerXml = sbBuildString.ToString();
                                                 objXmlNode_DependentActivity.AppendChild(objXmlNode_ModifiedActivityInformation);
-
-                                                objXmlNode_ModifiedActivityInformation = null;
-
-                                                objXmlNode_ModifiedActivityInformation = objXmlDocument_OutputXML.CreateElement("ACTIVITY_INFORMATION");
-                                                ((XmlElement)objXmlNode_ModifiedActivityInformation).SetAttribute("TYPE", "RELATION");
-                                                objXmlNode_ModifiedActivityInformation.InnerXml = sbBuildString.ToString();
-                                                objXmlNode_SourceActivity.AppendChild(objXmlNode_ModifiedActivityInformation);
                                             }
                                         }
                                     }

@@ -142,6 +142,23 @@ namespace Welbeza.Tests
             Assert.Empty(objStore.GetRelated(arr_IDs[3].ToString(), "ACTIVITY_RESOURCEREQUEST"));
             Assert.Empty(objStore.GetRelated(arr_IDs[4].ToString(), "ACTIVITY_RESOURCEREQUEST"));
         }
+
+        [Fact]
+        public void DeferredActivitiesAreSavedWithTheirOwnActivityInformation()
+        {
+            ulong[] arr_IDs;
+            XmlDocument objProcess = BranchedProcess(out arr_IDs);
+            string str_Timeline, str_Duration;
+            DateTime dt_Due;
+            Assert.Null(Manager().CalculateTimeLine(arr_IDs[0].ToString(), new DateTime(2027, 1, 4), out str_Timeline, out str_Duration, out dt_Due));
+            XmlNodeList objSaved = Xml(str_Timeline).SelectNodes("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY");
+            Assert.Equal(7, objSaved.Count);
+            foreach (XmlNode objActivity in objSaved)
+            {
+                Assert.Equal(objProcess.SelectSingleNode("//ACTIVITY[ACTIVITYID='" + objActivity["ACTIVITYID"].InnerText + "']/ACTIVITY_INFORMATION/ACTIVITYINFORMATION/ACTIVITYINFORMATIONID").InnerText,
+                    string.Join(",", objActivity.SelectNodes("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/ACTIVITYINFORMATIONID").Cast<XmlNode>().Select(objID => objID.InnerText)));
+            }
+        }
         #endregion
 
         [Fact]
