@@ -795,36 +795,36 @@ namespace Welbeza.ProcessManager
                                     ProcessTransitionNode.AppendChild(XMLTransitionNode);
                                 }
                             }
-                            // Without a DURATION node the built activity and transition nodes are
-                            // never appended to the process, so the start and end pair is lost.
+                            // Without a DURATION node the duration is left as it is; the built
+                            // activity and transition nodes are appended either way.
                             if (ProcessNavigator.SelectSingleNode("PROCESS_INFORMATION/WORKFLOWPROCESSINFO/DURATION") != null)
                             {
                                 DurationStr = ProcessNavigator.SelectSingleNode("PROCESS_INFORMATION/WORKFLOWPROCESSINFO/DURATION").Value;
                                 Duration = System.Convert.ToInt32(DurationStr);
                                 if (ActivityNode.Count == 2 && Duration == 0)
                                     Duration = Convert.ToInt32(ConvertDaysToMinutes(Convert.ToInt64(strDefaultStepDuration)));
-                                if (ProcessActivityNode == null)
-                                {
-                                    ProcessActivityNode = ProcessXMLDoc.CreateElement("PROCESS_ACTIVITY");
-                                    if (String.IsNullOrEmpty(ProcessActivityNode.CreateNavigator().GetAttribute("TYPE", "")))
-                                        ProcessActivityNode.CreateNavigator().CreateAttribute("", "TYPE", "", "RELATION");
-                                }
-                                // The start and end activity XML from GetStart_EndActivityInputXML
-                                // is appended after any activities copied from the input.
-                                ProcessActivityNode.InnerXml = ProcessActivityNode.InnerXml + StartEndActivityTransition;
-                                if (ProcessTransitionNode == null)
-                                {
-                                    ProcessTransitionNode = ProcessXMLDoc.CreateElement("PROCESS_TRANSITION");
-                                    if (String.IsNullOrEmpty(ProcessTransitionNode.CreateNavigator().GetAttribute("TYPE", "")))
-                                        ProcessTransitionNode.CreateNavigator().CreateAttribute("", "TYPE", "", "RELATION");
-                                }
-                                // StartEndActivityTransition_XML is filled only when
-                                // CreateStartEndActivityTransition ran; otherwise it is null and
-                                // adds nothing.
-                                ProcessTransitionNode.InnerXml = ProcessTransitionNode.InnerXml + StartEndActivityTransition_XML;
-                                XMLNode.AppendChild(ProcessActivityNode);
-                                XMLNode.AppendChild(ProcessTransitionNode);
                             }
+                            if (ProcessActivityNode == null)
+                            {
+                                ProcessActivityNode = ProcessXMLDoc.CreateElement("PROCESS_ACTIVITY");
+                                if (String.IsNullOrEmpty(ProcessActivityNode.CreateNavigator().GetAttribute("TYPE", "")))
+                                    ProcessActivityNode.CreateNavigator().CreateAttribute("", "TYPE", "", "RELATION");
+                            }
+                            // The start and end activity XML from GetStart_EndActivityInputXML
+                            // is appended after any activities copied from the input.
+                            ProcessActivityNode.InnerXml = ProcessActivityNode.InnerXml + StartEndActivityTransition;
+                            if (ProcessTransitionNode == null)
+                            {
+                                ProcessTransitionNode = ProcessXMLDoc.CreateElement("PROCESS_TRANSITION");
+                                if (String.IsNullOrEmpty(ProcessTransitionNode.CreateNavigator().GetAttribute("TYPE", "")))
+                                    ProcessTransitionNode.CreateNavigator().CreateAttribute("", "TYPE", "", "RELATION");
+                            }
+                            // StartEndActivityTransition_XML is filled only when
+                            // CreateStartEndActivityTransition ran; otherwise it is null and
+                            // adds nothing.
+                            ProcessTransitionNode.InnerXml = ProcessTransitionNode.InnerXml + StartEndActivityTransition_XML;
+                            XMLNode.AppendChild(ProcessActivityNode);
+                            XMLNode.AppendChild(ProcessTransitionNode);
                         }
                     }
 

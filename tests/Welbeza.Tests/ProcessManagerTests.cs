@@ -98,7 +98,7 @@ namespace Welbeza.Tests
         }
         #endregion
 
-        #region Timelines with a deferred activity
+        #region Timelines with a deferred activity, a process instantiated without its children
         /// <summary>
         /// Stores Start -> A, Start -> B -> C, A and C -> D -> X -> End, D and X with a resource request: D waits for C, X for D.
         /// Returns the stored queue XML with its IDs; IDs holds the process ID, then the activity IDs in that order.
@@ -158,6 +158,16 @@ namespace Welbeza.Tests
                 Assert.Equal(objProcess.SelectSingleNode("//ACTIVITY[ACTIVITYID='" + objActivity["ACTIVITYID"].InnerText + "']/ACTIVITY_INFORMATION/ACTIVITYINFORMATION/ACTIVITYINFORMATIONID").InnerText,
                     string.Join(",", objActivity.SelectNodes("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/ACTIVITYINFORMATIONID").Cast<XmlNode>().Select(objID => objID.InnerText)));
             }
+        }
+        [Fact]
+        public void ProcessWithoutChildInstantiationGetsItsStartAndEndActivitiesWhenTheDefinitionHasNoDuration()
+        {
+            string str_Input = Data("BriefPackage.xml").Replace("BriefPackage", "NoDurationPackage").Replace("<DURATION>0</DURATION>", "");
+            Assert.Null(Manager().CreatePackageDefinition(ref str_Input));
+            string str_Process = "<WORKFLOWPROCESS ProcessDefinitionID='REVIEW'><PROCESSNAME>Spring brochure</PROCESSNAME></WORKFLOWPROCESS>";
+            Assert.Null(Manager().CreateProcess(Xml(str_Input).SelectSingleNode("PACKAGEDEFINITION/PACKAGEDEFINITIONID").InnerText, "REVIEW", false, false, "MARKETING WORKBENCH", ref str_Process));
+            Assert.Equal(2, Xml(str_Process).SelectNodes("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY").Count);
+            Assert.Equal(1, Xml(str_Process).SelectNodes("WORKFLOWPROCESS/PROCESS_TRANSITION/TRANSITION").Count);
         }
         #endregion
 
