@@ -565,7 +565,8 @@ namespace Welbeza.ProcessManager
      
             // A newly created facet (not modified) is linked to its parent here. An ENTITY
             // container gets an ENTITYFACETASSOCIATION with a new association ID; any other
-            // container is linked through ASSOCIATEINSTANCE.
+            // container gets an ASSEMBLY record with a new assembly ID, linked through
+            // ASSOCIATEINSTANCE.
             if(ObjectName == "FACET")
             {
                 if(!IsModified)
@@ -623,6 +624,34 @@ namespace Welbeza.ProcessManager
                         else
                         {
                             //Related to List/Lookups -  Related to create instance
+                            AssociationNode = FacetOperationXMLDoc.CreateElement("ASSEMBLY");
+                            FacetOperationXMLDoc.AppendChild(AssociationNode);
+                            AssociationIDNode = FacetOperationXMLDoc.CreateElement("ASSEMBLYID");
+                            UniqueID.Read(ref NumSepcifiedXMLID);
+                            AssociationIDNode.InnerText = NumSepcifiedXMLID.ToString();
+                            AssociationNode.AppendChild(AssociationIDNode);
+                            ContainerIDNode = FacetOperationXMLDoc.CreateElement("CONTAINERID");
+                            ContainerIDNode.InnerText = ParentEntityID;
+                            AssociationNode.AppendChild(ContainerIDNode);
+                            AssemblyContainerTypeIDNode = FacetOperationXMLDoc.CreateElement("CONTAINERTYPEID");
+                            AssemblyContainerTypeIDNode.InnerText = ContainerTypeIDNode.InnerText;
+                            AssociationNode.AppendChild(AssemblyContainerTypeIDNode);
+                            ContainsIDNode = FacetOperationXMLDoc.CreateElement("CONTAINSID");
+                            ContainsIDNode.InnerText = TargetEntityID;
+                            AssociationNode.AppendChild(ContainsIDNode);
+                            AssemblyContainsTypeIDNode = FacetOperationXMLDoc.CreateElement("CONTAINSTYPEID");
+                            AssemblyContainsTypeIDNode.InnerText = ContainsTypeIDNode.InnerText;
+                            AssociationNode.AppendChild(AssemblyContainsTypeIDNode);
+                            EntityTypeIDNode = FacetOperationXMLDoc.CreateElement("TYPE");
+                            EntityTypeIDNode.InnerText = ObjectName;
+                            AssociationNode.AppendChild(EntityTypeIDNode);
+                            AssociationNode.AppendChild(FacetOperationXMLDoc.ImportNode(getTypeRetDoc.SelectSingleNode("RELATIONSHIPTYPE/RELATIONSHIPTYPE"), true));
+                            AssociationNode.AppendChild(FacetOperationXMLDoc.ImportNode(RelationshipTypeIDNode, true));
+                            RelationshipNameNode = FacetOperationXMLDoc.CreateElement("RELATIONSHIPNAME");
+                            RelationshipNameNode.InnerText = RelationShipName;
+                            AssociationNode.AppendChild(RelationshipNameNode);
+
+                            InputXML = FacetOperationXMLDoc.OuterXml;
                             strXMLID = GetOperationXML(ref InputXML, IsModified, "RELATION", "ASSOCIATEINSTANCE");
                             InputXMLDoc = new XmlDocument();
                             InputXMLDoc.LoadXml(InputXML);
