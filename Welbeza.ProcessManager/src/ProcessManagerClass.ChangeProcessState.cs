@@ -960,7 +960,7 @@ namespace Welbeza.ProcessManager
 
                                         case "SUBMISSION IN PROGRESS":
                                             // Draft->Submission In Progress
-                                            szRetXML = ModifyProcessState(WorkflowProcessID, ProcessStatus, "New", oSubFlowNavigator);
+                                            szRetXML = ModifyProcessState(WorkflowProcessID, ProcessStatus, "Draft", oSubFlowNavigator);
                                             if (szRetXML != null)
                                             {
                                                 sdbParameters = new StringDictionary();
