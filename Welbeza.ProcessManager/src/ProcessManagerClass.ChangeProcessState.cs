@@ -1323,12 +1323,10 @@ namespace Welbeza.ProcessManager
                                                     // NAME must exist under the file node; if it is
                                                     // missing, this throws.
                                                     szFileName = subFileNav.SelectSingleNode("NAME").Value;
-                                                    // This value is read again directly, not taken from
-                                                    // szAnnotationMethod. A missing ANNOTATIONMETHOD
-                                                    // throws here, while szAnnotationMethod falls back
-                                                    // to the empty string. The "Manual" default is
-                                                    // always overwritten on this path.
-                                                    szAnnotationMode = oWFNavigator.SelectSingleNode("WORKFLOWPROCESS_WORKFLOWINFORMATION/WORKFLOWINFORMATION/ANNOTATIONMETHOD").Value;
+                                                    // Without an annotation method in the workflow
+                                                    // information the "Manual" default is kept.
+                                                    if (!string.IsNullOrEmpty(szAnnotationMethod))
+                                                        szAnnotationMode = szAnnotationMethod;
                                                     // IsMediaFile fills szMediaType by reference. If it
                                                     // sets nothing, szMediaType stays null and the media
                                                     // branch is skipped.
