@@ -1428,12 +1428,9 @@ namespace Welbeza.ProcessManager
                                                 szRetXML = TransferDataOnProcessCompletion(WorkflowProcessID.ToString(), szSubflowActivityId);
                                             }
 
-                                            // For a process that is not a flow activity, szRetXML
-                                            // still holds what the consolidation steps left. A
-                                            // consolidation error therefore comes back here as
-                                            // DATA_TRANSFER_FAILED. When no consolidation ran,
-                                            // szRetXML is null from CompleteActivies.
-                                            if (szRetXML != null)
+                                            // Only the completion transfer of a flow activity is
+                                            // checked here; consolidation errors were logged above.
+                                            if (isProcessOfTypeFlowActivty && szRetXML != null)
                                             {
                                                 sdbParameters = new StringDictionary();
                                                 sdbParameters.Add("WORKFLOWPROCESSID", WorkflowProcessID.ToString());

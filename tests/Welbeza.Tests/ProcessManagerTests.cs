@@ -781,5 +781,21 @@ namespace Welbeza.Tests
             Assert.NotNull(objProcess.SelectSingleNode("WORKFLOWPROCESS/PROCESS_ACTIVITY/ACTIVITY[ACTIVITYID='" + ul_Draft + "']"));
         }
         #endregion
+
+        #region Completing a route process
+        [Fact]
+        public void RouteProcessCompletesThoughItsDocumentCannotBeConsolidated()
+        {
+            // The process file named by the route process is no longer there, so consolidation fails.
+            string str_Queue = "<INPUTXML><OPERATION><OBJECTNAME>ENTITY</OBJECTNAME><METHOD>CREATEDATA</METHOD><PARAM Name='INPUTXML'><WORKFLOWPROCESS><WORKFLOWPROCESSID>0</WORKFLOWPROCESSID>"
+                + "<STATUS>Active</STATUS><SOLUTIONNAME>MARKETING WORKBENCH</SOLUTIONNAME><FILESYSTEM><FILE><FIELDNAME>PROCESSFILE</FIELDNAME><NAME>brief.docx</NAME><DISPLAYNAME>Brief</DISPLAYNAME><PATH>"
+                + ALCommon.GetTempPath() + "pm8_" + Guid.NewGuid().ToString("N") + "\\brief.docx</PATH></FILE></FILESYSTEM><WORKFLOWPROCESS_WORKFLOWINFORMATION TYPE='RELATION'><WORKFLOWINFORMATION>"
+                + "<WORKFLOWSUBCATEGORY>Route</WORKFLOWSUBCATEGORY><ROUTEMETHOD>Simultaneous</ROUTEMETHOD></WORKFLOWINFORMATION></WORKFLOWPROCESS_WORKFLOWINFORMATION><PROCESS_INFORMATION TYPE='RELATION'>"
+                + "<WORKFLOWPROCESSINFO><PACKAGEDEFINITIONID>11100</PACKAGEDEFINITIONID><PROCESSDEFINITIONID>REVIEW</PROCESSDEFINITIONID></WORKFLOWPROCESSINFO></PROCESS_INFORMATION></WORKFLOWPROCESS></PARAM></OPERATION></INPUTXML>";
+            Assert.Null(new OMInterface(7, "en-US", Tenant).Execute(ref str_Queue));
+            Assert.Null(Manager().ChangeProcessState(Convert.ToUInt64(Xml(str_Queue).SelectSingleNode("//WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText), "Completed", false, false));
+            Pump();
+        }
+        #endregion
     }
 }
