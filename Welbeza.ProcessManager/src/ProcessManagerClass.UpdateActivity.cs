@@ -187,7 +187,8 @@ namespace Welbeza.ProcessManager
                                 // set isChiledProcessRequired, while DURATION, COMPLETEDDURATION
                                 // and PERCENTDONE set isDurationModified, so the probes may set
                                 // both of the two flags. If none of these fields is present,
-                                // nothing is fetched and none of the derived values below are
+                                // the activity is fetched only for the time line (to know its
+                                // parent process), and none of the derived values below are
                                 // computed.
                                 objTempNode = objActivityNode.SelectSingleNode("ACTIVITYNAME");
                                 if (objTempNode != null)
@@ -250,7 +251,7 @@ namespace Welbeza.ProcessManager
                                     }
                                 }
 
-                                if (IsInputForCalculatePercentDone)
+                                if (IsInputForCalculatePercentDone || CalculateTimeLineFlag)
                                 {
                                     sb.Append(@"<SEARCH>
                                                                 <TARGETOBJECT>ACTIVITY</TARGETOBJECT>
@@ -277,12 +278,13 @@ namespace Welbeza.ProcessManager
 			                                                                <ALIAS>STARTDATE</ALIAS>
 		                                                                </EXPRESSION>
 	                                                                </SELECTLIST>");
-                                    // The search shape depends on which probe matched. A duration
-                                    // field asks for ACTIVITY_INFORMATION and PROCESS_ACTIVITY, so
-                                    // the parent process id becomes known. A name, description,
-                                    // start date or lock asks for ACTIVITY_INFORMATION and
-                                    // SUBFLOWACTIVITY with its PROCESS_INFORMATION, so an
-                                    // instantiated sub process can be found.
+                                    // The search shape depends on which probe matched. Every shape
+                                    // asks for PROCESS_ACTIVITY, so the parent process id becomes
+                                    // known. A duration field also asks for ACTIVITY_INFORMATION. A
+                                    // name, description, start date or lock asks for
+                                    // ACTIVITY_INFORMATION and SUBFLOWACTIVITY with its
+                                    // PROCESS_INFORMATION, so an instantiated sub process can be
+                                    // found.
                                     if ((isDurationModified) && isChiledProcessRequired != false)
                                     {
                                         sb.Append(@"<RELATIONSHIP NAME='ACTIVITY_INFORMATION'>
@@ -390,6 +392,14 @@ namespace Welbeza.ProcessManager
 	                                                            </RELATIONSHIP>
 	                                                            </RELATIONSHIP>");
                                         }
+                                        sb.Append(@"<RELATIONSHIP NAME='PROCESS_ACTIVITY'>
+		                                                            <SELECTLIST>
+			                                                            <EXPRESSION>
+				                                                            <FIELDNAME>WORKFLOWPROCESSID</FIELDNAME>
+				                                                            <ALIAS>WORKFLOWPROCESSID</ALIAS>
+			                                                            </EXPRESSION>				                                                            
+		                                                            </SELECTLIST>
+	                                                            </RELATIONSHIP>");
                                     }
                                     
 
@@ -428,12 +438,11 @@ namespace Welbeza.ProcessManager
                                         {
                                             if (objParentProcess.HasChildNodes)
                                             {
-                                                // parentProcessIdForActivity is filled only when the
-                                                // search asked for PROCESS_ACTIVITY, that is when a
-                                                // duration field matched, and the activity has
-                                                // a parent with content. Otherwise it stays null
-                                                // when it is passed to the parent percent-done and
-                                                // time line calculations below.
+                                                // parentProcessIdForActivity is filled when the
+                                                // activity was fetched and has a parent with
+                                                // content. Otherwise it stays null when it is
+                                                // passed to the parent percent-done and time line
+                                                // calculations below.
                                                 parentProcessIdForActivity = objParentProcess.SelectSingleNode("WORKFLOWPROCESSID").InnerText;
                                             }
                                         }

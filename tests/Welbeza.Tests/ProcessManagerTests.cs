@@ -797,5 +797,21 @@ namespace Welbeza.Tests
             Pump();
         }
         #endregion
+
+        #region Updating an activity with the time line flag
+        [Fact]
+        public void ActivityUpdatedWithoutADurationRecalculatesItsProcessTimeLine()
+        {
+            ulong ul_ID = CreateProcess(new DateTime(2027, 1, 8));
+            string str_Draft = ActivityID(ReadProcess(ul_ID), "Draft");
+            foreach (string str_Field in new[] { "<DESCRIPTION>Write it again</DESCRIPTION>", "<STATUS>Cancelled</STATUS>" })
+            {
+                string str_Activity = "<ACTIVITY><ACTIVITYID>" + str_Draft + "</ACTIVITYID>" + str_Field + "</ACTIVITY>";
+                Assert.Null(Manager().UpdateActivity(ref str_Activity, false, true, false, false));
+            }
+            Assert.Equal("Cancelled", Status(ReadProcess(ul_ID), "Draft"));
+            Pump();
+        }
+        #endregion
     }
 }
