@@ -857,8 +857,8 @@ ErrorObjectType.Activity, "Entity", ErrorType.Business, null, InputXMLRootNode.O
                         //Prepare The WSDL and other Information For Web Service Call
                         str_xmlResultANDError = PrepareWebServiceInfoXML(ActivityDefNode, InputXMLRootNode, out str_xmlWebServiceInfo, out strWsdl);
                         // A service task needs both the web-service info and the WSDL. If either
-                        // is empty, the build fails even when no error text came back, and the
-                        // return value may be null or empty in that case.
+                        // is empty, the build fails even when no error text came back; an error
+                        // is then made here.
                         if (string.IsNullOrEmpty(str_xmlResultANDError) && !string.IsNullOrEmpty(str_xmlWebServiceInfo) && !string.IsNullOrEmpty(strWsdl))
                         {
                             sb_StartDate1.Append(@"<ACTIVITY_WEBSERVICE TYPE='RELATION'>");
@@ -872,6 +872,8 @@ ErrorObjectType.Activity, "Entity", ErrorType.Business, null, InputXMLRootNode.O
                         else
                         {
                             OutPutXML = null;
+                            if (string.IsNullOrEmpty(str_xmlResultANDError))
+                                str_xmlResultANDError = new ALError(ErrorCodes.WEBSERVICE_ERROR, "Details about Web Service not found.", ErrorObjectType.Activity, "Entity", ErrorType.Error, null, ActivityDefNode.OuterXml).Serialize();
                             return str_xmlResultANDError;
                         }
                     }
