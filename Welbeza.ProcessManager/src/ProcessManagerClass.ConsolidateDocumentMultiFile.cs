@@ -23,9 +23,9 @@ namespace Welbeza.ProcessManager
         /// Builds one consolidated file for each reviewed document of the workflow process TaskID
         /// and records it on that document's PROCESSREVIEWDETAILS as CONSOLIDATEDFILE. When
         /// ReviewFileID is null or empty, every review file of the process is handled; otherwise
-        /// only that one is. Returns null on success, or an error collection XML string. The value
-        /// returned comes from the last document processed, because each pass of the loop
-        /// overwrites strInputXML.
+        /// only that one is. Returns null on success, or an error collection XML string. The error
+        /// of the first document that failed is returned, though later documents are still
+        /// handled.
         /// </summary>
         public string ConsolidateDocument_MultiFile(string TaskID, string ReviewFileID)
         {
@@ -72,6 +72,7 @@ namespace Welbeza.ProcessManager
             string strFolderStamp = null;
             string strLocalHierarchicalPath = null;
             string strSourceHierarchicalPath = null;
+            string strConsolidationError = null;
             WebServices.ALMSOfficeProcessorWS.ALMSOfficeProcessorWS objMSOfficeProcessWSClient = null;
 
             Context objContext = null;
@@ -548,10 +549,13 @@ namespace Welbeza.ProcessManager
                             }// Sequential route method loop ends here
 
                         }
+                        // A later document's success must not hide this document's failure.
+                        if (strConsolidationError == null && !string.IsNullOrEmpty(strInputXML))
+                            strConsolidationError = strInputXML;
                     }
                 }
 
-                return strInputXML;
+                return strConsolidationError ?? strInputXML;
 
             }
             catch (Exception ex)

@@ -813,5 +813,27 @@ namespace Welbeza.Tests
             Pump();
         }
         #endregion
+
+        #region Multi-file consolidation
+        [Fact]
+        public void MultiFileConsolidationReportsAFailedDocumentThoughALaterDocumentSucceeds()
+        {
+            // The photo's review topic holds no image, so the photo is not consolidated; the brief after it is.
+            string str_Folder = ALCommon.GetTempPath() + "pm8_" + Guid.NewGuid().ToString("N") + "\\";
+            Directory.CreateDirectory(str_Folder);
+            File.WriteAllText(str_Folder + "brief.docx", "base");
+            File.WriteAllBytes(str_Folder + "photo.jpg", new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+            Func<string, string, string> Review = (Name, Extra) => "<PROCESSREVIEWDETAILS><FILESYSTEM><FILE><FIELDNAME>FILEFORAPPROVAL</FIELDNAME><NAME>" + Name + "</NAME><DISPLAYNAME>" + Name
+                + "</DISPLAYNAME><PATH>" + str_Folder + Name + "</PATH></FILE></FILESYSTEM>" + Extra + "</PROCESSREVIEWDETAILS>";
+            string str_Queue = "<INPUTXML><OPERATION><OBJECTNAME>ENTITY</OBJECTNAME><METHOD>CREATEDATA</METHOD><PARAM Name='INPUTXML'><WORKFLOWPROCESS><WORKFLOWPROCESSID>0</WORKFLOWPROCESSID>"
+                + "<SOLUTIONNAME>MARKETING WORKBENCH</SOLUTIONNAME><WORKFLOWPROCESS_WORKFLOWINFORMATION TYPE='RELATION'><WORKFLOWINFORMATION><ANNOTATIONMETHOD>Manual</ANNOTATIONMETHOD>"
+                + "<ROUTEMETHOD>Sequential</ROUTEMETHOD></WORKFLOWINFORMATION></WORKFLOWPROCESS_WORKFLOWINFORMATION><WORKFLOWPROCESS_PROCESSREVIEWDETAILS TYPE='RELATION'>"
+                + Review("photo.jpg", "<ANNOTATIONMETHOD>Welbeza Proprietary</ANNOTATIONMETHOD><TOPIC_REVIEWDETAILS TYPE='RELATION'><TOPIC><TOPICID>0</TOPICID></TOPIC></TOPIC_REVIEWDETAILS>")
+                + Review("brief.docx", "") + "</WORKFLOWPROCESS_PROCESSREVIEWDETAILS><PROCESS_ACTIVITY TYPE='RELATION'><ACTIVITY><ACTIVITYID>0</ACTIVITYID><STARTACTIVITY>False</STARTACTIVITY>"
+                + "<ENDACTIVITY>True</ENDACTIVITY><SEQUENCENUMBER>2</SEQUENCENUMBER></ACTIVITY></PROCESS_ACTIVITY></WORKFLOWPROCESS></PARAM></OPERATION></INPUTXML>";
+            Assert.Null(new OMInterface(7, "en-US", Tenant).Execute(ref str_Queue));
+            Assert.Contains("ERROR_CREATING_CONSOLIDATED_MEDIA_FILE", Manager().ConsolidateDocument_MultiFile(Xml(str_Queue).SelectSingleNode("//WORKFLOWPROCESS/WORKFLOWPROCESSID").InnerText, null));
+        }
+        #endregion
     }
 }
