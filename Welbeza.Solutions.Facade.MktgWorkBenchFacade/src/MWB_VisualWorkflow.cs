@@ -85,9 +85,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
 
                 if (htTestCustomData.Contains("INPUTXMLPATH"))
                 {
-                    inputXMLPath = Path.GetFullPath((htTestCustomData["INPUTXMLPATH"] as string).Replace('\\', Path.DirectorySeparatorChar));
-                    if (!inputXMLPath.StartsWith(Path.GetFullPath(ALCommon.GetTempPath().Replace('\\', Path.DirectorySeparatorChar)), StringComparison.OrdinalIgnoreCase))
-                        throw new ArgumentException("The input XML file must be located in the temporary folder.", "customData");
+                    inputXMLPath = MktgWorkBenchFacadeClass.EnsurePathInFolder(ALCommon.GetTempPath(), htTestCustomData["INPUTXMLPATH"] as string);
                     localizedNode = GetLocalizedMessageNode(tenantName, Language);
                     output = File.ReadAllText(inputXMLPath);
                     output = output.Replace("$AL$Messages$AL$", localizedNode);

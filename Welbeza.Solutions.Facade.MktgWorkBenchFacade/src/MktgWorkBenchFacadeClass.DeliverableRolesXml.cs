@@ -487,12 +487,13 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
             }
         }
 
-        private static string EnsurePathInFolder(string folder, string filePath)
+        // Backslashes count as separators in the check, as the file calls treat them (MONO_IOMAP).
+        internal static string EnsurePathInFolder(string folder, string filePath)
         {
-            string baseDir = Path.GetFullPath(string.IsNullOrEmpty(folder) ? "." : folder);
+            string baseDir = Path.GetFullPath(string.IsNullOrEmpty(folder) ? "." : folder.Replace('\\', Path.DirectorySeparatorChar));
             if (!baseDir.EndsWith(Path.DirectorySeparatorChar.ToString()))
                 baseDir += Path.DirectorySeparatorChar;
-            string fullPath = Path.GetFullPath(filePath);
+            string fullPath = Path.GetFullPath(filePath.Replace('\\', Path.DirectorySeparatorChar));
             if (!fullPath.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase))
                 throw new ArgumentException("The file must be located in the temporary folder.", "filePath");
             return filePath;
