@@ -159,6 +159,7 @@ namespace Welbeza.Tests
                     string.Join(",", objActivity.SelectNodes("ACTIVITY_INFORMATION/ACTIVITYINFORMATION/ACTIVITYINFORMATIONID").Cast<XmlNode>().Select(objID => objID.InnerText)));
             }
         }
+
         [Fact]
         public void ProcessWithoutChildInstantiationGetsItsStartAndEndActivitiesWhenTheDefinitionHasNoDuration()
         {
