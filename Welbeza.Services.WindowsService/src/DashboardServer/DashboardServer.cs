@@ -188,7 +188,7 @@ namespace Welbeza.Services.WindowsService.DashboardServer
             catch (Exception ex)
             {
                 // If construction of the context failed, MyThreadContextData is still null, and
-                // PrepareError dereferences it for the tenant name.
+                // PrepareError files the error under the constructor's placeholder tenant name.
                 return PrepareError(MyThreadContextData, ex, ErrorXml, "GenerateDashboard");
             }
         }
@@ -402,19 +402,20 @@ namespace Welbeza.Services.WindowsService.DashboardServer
         {
             string Exceptionxml = null;
             ALEngineError ErrorObj = null;
+            string TenantName = (MyThreadContextData == null) ? "DummyTenantName" : MyThreadContextData.InputData.Standardparameters.TenantName;
             ErrorObj = new ALEngineError();
             if (ExcepObj != null)
             {
                 Exceptionxml = ALEngineError.PrepareExceptionXML(ExcepObj);
                 // The exception is logged only when one exists. Error XML returned by a generator
                 // is wrapped and traced below but not logged a second time here.
-                ExceptionTracing.LogError(MyThreadContextData.InputData.Standardparameters.TenantName, Exceptionxml);
+                ExceptionTracing.LogError(TenantName, Exceptionxml);
             }
             // The server-level error code wraps any inner error XML from the generator, so callers
             // receive a nested error collection.
             ErrorObj.AppendError("DASHBOARDGENERATOR_DASHBOARDSERVER_FAILED", GetType().ToString(), FunctionName, ExcepObj, ErrorXml);
             Exceptionxml = ErrorObj.ErrorCollectionXML;
-            ExceptionTracing.TraceLog(Exceptionxml, FunctionName, MyThreadContextData.InputData.Standardparameters.TenantName, DateTime.Now);
+            ExceptionTracing.TraceLog(Exceptionxml, FunctionName, TenantName, DateTime.Now);
             return Exceptionxml;
         }
 
