@@ -22,8 +22,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
 			Formats objFormats=null;
 			System.Globalization.CultureInfo cultureInfo=null;
 
-            // Only the parsed integers reach the result. The tenant culture and format loaded here
-            // are not used, and the string comes from the current thread culture.
+            // The result is written with the tenant's date-time format and culture.
             strFormatDetails = ALCommon.GetFormatDetails(TenantName, out strArtifactCulture);
             objFormats = new Formats(strFormatDetails);
             cultureInfo = new System.Globalization.CultureInfo(strArtifactCulture);
@@ -31,7 +30,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
             // Each part goes through int.Parse, so empty or non-numeric input throws
             // FormatException, and an impossible date throws ArgumentOutOfRangeException.
             da_Date = new DateTime(int.Parse(str_Year), int.Parse(str_Month), int.Parse(str_Day), int.Parse(str_Hour), int.Parse(str_Minute), int.Parse(str_second));
-			return da_Date.ToString();
+			return da_Date.ToString(objFormats.ColumnDateTimeFieldFormat, cultureInfo);
 		}
 
 		public string GetLocalizedDate(string str_Day, string str_Month, string str_Year)

@@ -780,7 +780,7 @@ namespace Welbeza.Solutions.Facade.MktgWorkBenchFacade
             dt_Date = new DateTime(int.Parse(str_Year),
                                    int.Parse(str_Month), int.Parse(str_Day));
 
-            return dt_Date.ToString();
+            return dt_Date.ToString(objFormats.ColumnDateFieldFormat, cInfo);
         }
         #endregion
     }

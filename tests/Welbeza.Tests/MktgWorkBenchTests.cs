@@ -289,6 +289,12 @@ namespace Welbeza.Tests
 
         #region Edge cases
         [Fact]
+        public void Timeline_BaselineDatesAreWrittenInTheTenantsDateFormat()
+        {
+            Assert.Equal("01/11/2027", Facade().GetDate("11", "1", "2027"));
+        }
+
+        [Fact]
         public void Lookups_AProjectWithoutManagersKeepsTheDefaultIDs()
         {
             string str_Project = "<WORKFLOWPROCESS><PROCESSNAME>Summer Launch</PROCESSNAME></WORKFLOWPROCESS>";
