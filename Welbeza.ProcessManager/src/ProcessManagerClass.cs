@@ -399,9 +399,8 @@ namespace Welbeza.ProcessManager
                         ActivityElemnt.AppendChild(ImportNode);
                         ImportNode = null;
                     }
-                    // A missing GetAllFacets attribute gives an empty string, which reaches the
-                    // FALSE branch here but fails the "FALSE" test below, so no
-                    // ACTIVITY_INFORMATION is added for it.
+                    // A missing GetAllFacets attribute gives an empty string, which counts as
+                    // FALSE here and below.
                     strGetAllFacet = ((XmlElement)AssociationNode).GetAttribute("GetAllFacets");
 
                     if (strGetAllFacet != null)
@@ -425,7 +424,7 @@ namespace Welbeza.ProcessManager
                 // XML, also counts.
                 if (ProcessInfoNode == null)
                 {
-                    if (strGetAllFacet == null || strGetAllFacet.ToUpper() == "FALSE")
+                    if (strGetAllFacet == null || strGetAllFacet.ToUpper() != "TRUE")
                     {
 
                         ImportNode = ActivityDefDoc.CreateElement("ACTIVITY_INFORMATION");

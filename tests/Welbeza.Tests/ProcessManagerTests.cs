@@ -261,6 +261,9 @@ namespace Welbeza.Tests
             string str_Activity;
             Assert.Null(objPM.GetActivity(Convert.ToUInt64(ActivityID(ReadProcess(ul_ID), "Draft")), null, null, out str_Activity));
             Assert.Equal("Draft", Xml(str_Activity).SelectSingleNode("ACTIVITY/ACTIVITYNAME").InnerText);
+            // An association without GetAllFacets still brings the activity's information.
+            Assert.Null(objPM.GetActivity(Convert.ToUInt64(ActivityID(ReadProcess(ul_ID), "Draft")), "<ASSOCIATION/>", null, out str_Activity));
+            Assert.NotNull(Xml(str_Activity).SelectSingleNode("ACTIVITY/ACTIVITY_INFORMATION/ACTIVITYINFORMATION/DURATION"));
 
             Assert.Null(objPM.DeleteProcess(ul_ID, null));
             string str_Process;
