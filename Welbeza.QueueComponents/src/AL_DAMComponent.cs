@@ -625,8 +625,8 @@ namespace Welbeza.QueueComponents
         /// <summary>
         /// Inserts an ErrorMessage attribute before the first "&gt;" in the text; for
         /// "&lt;A&gt;&lt;B/&gt;&lt;/A&gt;" and "x" the result is "&lt;A
-        /// ErrorMessage=\"x\"&gt;&lt;B/&gt;&lt;/A&gt;". IndexOf returns -1 when there is no "&gt;"
-        /// and Insert then throws, and quotes in the message are not escaped.
+        /// ErrorMessage=\"x\"&gt;&lt;B/&gt;&lt;/A&gt;". A text without "&gt;" is returned as it is,
+        /// and quotes in the message are not escaped.
         /// </summary>
         private string AppendStatustoOutputXml(string OutputXml,string ErrorMessage)
         {
@@ -634,7 +634,10 @@ namespace Welbeza.QueueComponents
             string strErrorMessage = " ErrorMessage=\"" + ErrorMessage + "\"";
 
             tempModifiedOutputXml = OutputXml;
-            tempModifiedOutputXml = tempModifiedOutputXml.Insert(tempModifiedOutputXml.IndexOf(">"), strErrorMessage);
+            if (tempModifiedOutputXml.IndexOf(">") >= 0)
+            {
+                tempModifiedOutputXml = tempModifiedOutputXml.Insert(tempModifiedOutputXml.IndexOf(">"), strErrorMessage);
+            }
             return tempModifiedOutputXml;
 
         }
@@ -755,9 +758,13 @@ namespace Welbeza.QueueComponents
 
                             }
                             // The whole response is forwarded, not just the output, so the router
-                            // can read the EXTRAINFORMATION from it; a transfer failure is only
-                            // logged and is not added to what gets sent.
+                            // can read the EXTRAINFORMATION from it; after a failed transfer the
+                            // transfer error is forwarded in place of the output.
                             ActualResponse = xpNav_Response.OuterXml;
+                            if (MTOM_TFS_ERR != "Success")
+                            {
+                                ActualResponse = "<ERRORXML>" + ALCommon.TrimAndReplaceSpecialChars(MTOM_TFS_ERR) + "</ERRORXML>" + xpNav_Response.SelectSingleNode("EXTRAINFORMATION").OuterXml;
+                            }
 
                         }
 
@@ -903,9 +910,15 @@ namespace Welbeza.QueueComponents
 
             xpNavRoot_ExtraInformation = xpNav_Response.SelectSingleNode("EXTRAINFORMATION");
 
-            // Its error return is ignored: the destination is read before the optional network
-            // flag, so a message without the flag still gets its own DestinationName.
-            this.SetExtraInformation(xpNavRoot_ExtraInformation);
+            // The destination is read before the optional network flag, so a message without the
+            // flag still gets its own DestinationName; a message without a destination gets no
+            // thumbnail.
+            stbErrorMessage.Append(this.SetExtraInformation(xpNavRoot_ExtraInformation));
+            if (stbErrorMessage.Length > 0 && xpNavRoot_ExtraInformation.SelectSingleNode("JOBDETAILS/DESTINATIONFILEPATH") == null)
+            {
+                this.AppendToClientLog("GenerareThumbnailFromIntermediateFile. " + stbErrorMessage.ToString());
+                return;
+            }
 
             if (xpNav_Response.SelectSingleNode("OUTPUTXML/FILECONVERTEROUTPUT/OUTPUTLIST/OUTPUT") != null)
             {

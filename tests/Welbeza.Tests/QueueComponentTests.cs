@@ -72,26 +72,40 @@ namespace Welbeza.Tests
             m_Component.ProcessMessage(obj_Response(""));
             Assert.Contains("<ERRORXML>", File.ReadAllText(Path.Combine(str_Out, "FILECONVERTEROUTPUT.XML")));
             Assert.DoesNotContain("<ERRORXML>Success</ERRORXML>", File.ReadAllText(Path.Combine(str_Out, "FILECONVERTEROUTPUT.XML")));
+
+            // On the same network an output without any element is written as it came.
+            m_Component.ProcessMessage(Response("Illustrator", "OTHER", "DONE", "<FILEPATH><NETWORKPATH>\\\\mediaserver\\jobs</NETWORKPATH><REPLACEABLEPATH>" + m_Folder
+                + "</REPLACEABLEPATH></FILEPATH><EXTRAINFORMATION><OUTPUTFOLDERPATH>" + str_Out + "</OUTPUTFOLDERPATH></EXTRAINFORMATION>", "<OUTPUTXML>no files</OUTPUTXML>"));
+            Assert.Equal("no files", File.ReadAllText(Path.Combine(str_Out, "FILECONVERTEROUTPUT.XML")));
         }
 
         [Fact]
         public void CatalogerResponse_ForwardedToUpdateAssetProcessorQueue()
         {
-            string str_RequestID = DateTime.Now.Ticks.ToString();
-            m_Component.ProcessMessage(Response("MEDIACONVERTER", "CATALOGER", "DONE", "", Output("thumb.jpg"), "<TENANTNAME>DemoTenant</TENANTNAME><USERID>12</USERID><SESSIONID>7</SESSIONID><LANGUAGE>en-US</LANGUAGE><SOLUTIONNAME>DAM</SOLUTIONNAME><REQUESTID>" + str_RequestID + "</REQUESTID>"));
-
-            MessageQueue obj_Queue = new MessageQueue(@".\private$\UPDATEASSETPROCESSOR");
-            obj_Queue.Formatter = new XmlMessageFormatter(new Type[] { typeof(string) });
-            Message obj_Message = obj_Queue.Receive(TimeSpan.FromSeconds(10));
-            while (obj_Message.Label != str_RequestID)
+            Func<string, string, string> obj_Forward = (JobDetails, FileName) =>
             {
-                obj_Message = obj_Queue.Receive(TimeSpan.FromSeconds(10));
-            }
-            string str_Body = (string)obj_Message.Body;
-            Assert.Contains("<REQUESTID>" + str_RequestID + "</REQUESTID>", str_Body);
-            Assert.Contains("FILENAME=\"thumb.jpg\"", ALCommon.GetInnerValue(ref str_Body, "<INPUTXML>", "</INPUTXML>"));
-            Assert.Contains("<REQUESTGENERATOR>CATALOGER</REQUESTGENERATOR>", str_Body);
+                string str_RequestID = DateTime.Now.Ticks.ToString();
+                m_Component.ProcessMessage(Response("MEDIACONVERTER", "CATALOGER", "DONE", JobDetails, Output(FileName), "<TENANTNAME>DemoTenant</TENANTNAME><USERID>12</USERID><SESSIONID>7</SESSIONID><LANGUAGE>en-US</LANGUAGE><SOLUTIONNAME>DAM</SOLUTIONNAME><REQUESTID>" + str_RequestID + "</REQUESTID>"));
+
+                MessageQueue obj_Queue = new MessageQueue(@".\private$\UPDATEASSETPROCESSOR");
+                obj_Queue.Formatter = new XmlMessageFormatter(new Type[] { typeof(string) });
+                Message obj_Message = obj_Queue.Receive(TimeSpan.FromSeconds(10));
+                while (obj_Message.Label != str_RequestID)
+                {
+                    obj_Message = obj_Queue.Receive(TimeSpan.FromSeconds(10));
+                }
+                string str_Message = (string)obj_Message.Body;
+                Assert.Contains("<REQUESTID>" + str_RequestID + "</REQUESTID>", str_Message);
+                Assert.Contains("<REQUESTGENERATOR>CATALOGER</REQUESTGENERATOR>", str_Message);
+                return ALCommon.GetInnerValue(ref str_Message, "<INPUTXML>", "</INPUTXML>");
+            };
+            Assert.Contains("FILENAME=\"thumb.jpg\"", obj_Forward("", "thumb.jpg"));
             Assert.False(File.Exists(ResultFile()));
+
+            // Output files that could not be copied from the other network are not forwarded as the output.
+            string str_Body = obj_Forward("<ISMEDIAPROCESSORONSAMENETWORK>FALSE</ISMEDIAPROCESSORONSAMENETWORK>", "\\\\mediaserver\\jobs/missing.jpg");
+            Assert.Contains("<ERRORXML>Error in transfering files to output folder</ERRORXML>", str_Body);
+            Assert.DoesNotContain("missing.jpg", str_Body);
         }
 
         [Fact]
@@ -113,6 +127,11 @@ namespace Welbeza.Tests
                 m_Component.ProcessMessage(Response("MEDIACONVERTER", "CATALOGER", "DONE", "<ISINTERMIDIATEFILE>TRUE</ISINTERMIDIATEFILE>" + str_Flag
                     + "<DESTINATIONFILEPATH>" + m_Folder + "/thumb" + str_Flag.Length + ".jpg</DESTINATIONFILEPATH>", Output(m_Folder + "/intermediate.png")));
 
+            Assert.Equal("png", File.ReadAllText(Path.Combine(m_Folder, "thumb0.jpg")));
+
+            // A message without a destination does not take the previous message's destination.
+            File.WriteAllText(Path.Combine(m_Folder, "intermediate.png"), "other");
+            m_Component.ProcessMessage(Response("MEDIACONVERTER", "CATALOGER", "DONE", "<ISINTERMIDIATEFILE>TRUE</ISINTERMIDIATEFILE>", Output(m_Folder + "/intermediate.png")));
             Assert.Equal("png", File.ReadAllText(Path.Combine(m_Folder, "thumb0.jpg")));
         }
 
