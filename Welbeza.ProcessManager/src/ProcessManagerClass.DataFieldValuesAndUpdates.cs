@@ -293,12 +293,13 @@ private String GetDataFieldValues(ref List<EntityFacetCollection> lstEFObj)
 								}
 								else
 								{
-	                                // XML and DATETIME keep their inner markup. CURRENCY keeps it
-	                                // only when an AMOUNT child exists and is otherwise left
+	                                // XML, DATE and DATETIME keep their inner markup. CURRENCY keeps
+	                                // it only when an AMOUNT child exists and is otherwise left
 	                                // unchanged. Every other type takes the text value.
 	                                switch (objParamMap.DataType.ToUpper())
 	                                {
 	                                    case "XML":
+	                                    case "DATE":
 	                                    case "DATETIME":
 	                                        objParamMap.ParameterValue = XpNav.InnerXml;
 	                                        break;

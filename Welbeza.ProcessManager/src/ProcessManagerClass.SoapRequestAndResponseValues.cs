@@ -770,8 +770,9 @@ namespace Welbeza.ProcessManager
                         str_ParameterReturnValue = "false";
                     }
                     break;
-                // Only DATETIME is converted on the way out; DATE falls to the default and returns
-                // null. The caller then leaves the template element's text as it is.
+                // DATE and DATETIME are converted on the way out. A DATE sends only the date part,
+                // the text before the "T".
+                case ProcessManagerConstants.DATE:
                 case ProcessManagerConstants.DATETIME:
                     strB_Values = new StringBuilder(20);
                     // The stored value is a fragment of sibling elements. It is wrapped in one
@@ -815,7 +816,7 @@ namespace Welbeza.ProcessManager
                     }
                     if (strB_Values.Length > 0)
                     {
-                        str_ParameterReturnValue = strB_Values.ToString();
+                        str_ParameterReturnValue = (str_PrameterDataType.ToUpper() == ProcessManagerConstants.DATE) ? strB_Values.ToString().Split('T')[0] : strB_Values.ToString();
                     }
                     break;
                 default:
